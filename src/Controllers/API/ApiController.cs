@@ -1,0 +1,28 @@
+using AutoMapper;
+using EMSPR.BLLFactory;
+using EMSPR.Common.MD5;
+using EMSPR.DALFactory;
+using EMSPR.Model;
+using EMSPR.Model.Auth;
+using EMSPR.Model.Enum;
+using EMSPR.Model.ResultModel;
+using EMSPR.Model.V_Entity;
+using EMSPR.Share.Code;
+using Newtonsoft.Json.Linq;
+using SPR.WebAPI.Code;
+using SPR.WebAPI.Logic;
+using SPR.WebAPI.Models;
+using System.Net.Http;
+using System.Web;
+using System.Web.Http;
+using System.Web.Http.Description;
+using Swashbuckle.Swagger;
+
+namespace SPR.WebAPI.Controllers.API
+{
+  public class ApiController : System.Web.Http.ApiController
+  {
+
+
+  }
+}

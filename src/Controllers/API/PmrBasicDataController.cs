@@ -1,0 +1,19 @@
+using Dapper;
+using EMSPR.DALFactory;
+using EMSPR.IDAL;
+using EMSPR.Model;
+using EMSPR.Model.Enum;
+using EMSPR.Model.PMR;
+using EMSPR.Model.ResultModel;
+using Newtonsoft.Json;
+using SPR.WebAPI.Models;
+using System.Data.SqlClient;
+using System.Net.Http;
+using System.Web;
+using System.Web.Http;
+using System.Web.Http.Description;
+using Swashbuckle.Swagger;
+
+namespace SPR.WebAPI.Controllers.API
+{
+}

@@ -1,0 +1,12 @@
+using EMSPR.Model;
+using System.Net.Http;
+using System.Web.Http;
+using SPR.WebAPI.Controllers;
+using EMSPR.Model.Enum;
+using EMSPR.Model.PAB;
+using System.Web.Security;
+using EMSPR.Share.Code;
+
+namespace SPR.WebAPI.Controllers.API
+{
+}

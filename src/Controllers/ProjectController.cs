@@ -1,0 +1,23 @@
+using System.Net.Http;
+using System.Web;
+using System.Web.Http;
+using EMSPR.Model;
+using EMSPR.IBLL;
+using EMSPR.BLLFactory;
+using EMSPR.DALFactory;
+using EMSPR.Model.Enum;
+using SPR.WebAPI.Models;
+using EMSPR.Model.Tag;
+using EMSPR.Common;
+using System.Data.SqlClient;
+using Dapper;
+using System.Data.Entity;
+using EMSPR.Model.Auth;
+using EMSPR.Model.Other;
+
+namespace SPR.WebAPI.Controllers
+{
+    public class ProjectController : ApiController
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace SPR.WebAPI.Models
+{
+   public class OcrModel
+    {
+        public string Path { get; set; }
+        
+    }
+}
