@@ -1,6 +1,6 @@
-using BRIDENOR.Common.OrderBy;
-using BRIDENOR.IBLL;
-using BRIDENOR.Model;
+using EMSPR.Common.OrderBy;
+using EMSPR.IBLL;
+using EMSPR.Model;
 using Newtonsoft.Json;
 using SPR.WebAPI.Filters;
 using SPR.WebAPI.Models;

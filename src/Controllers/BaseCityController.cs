@@ -1,8 +1,5 @@
 using EMSPR.Model;
 using EMSPR.Model.Enum;
-using EMSPR.Model.Helper;
-using EMSPR.Model.ViewModel.Common;
-using EMSPR.Model.ViewModel.Request.Common;
 using Newtonsoft.Json;
 using SPR.WebAPI.Models;
 using Spring.Web.Mvc;

@@ -4,12 +4,11 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Web.Http;
-using BRIDENOR.Model;
-using BRIDENOR.Model.Enum;
-using BRIDENOR.IBLL;
+using EMSPR.Model;
+using EMSPR.Model.Enum;
+using EMSPR.IBLL;
 using SPR.WebAPI.Models;
-using BRIDENOR.Common;
-using SPR.WebAPI.Codes;
+using EMSPR.Common;
 using System.Transactions;
 using System.Data;
 using Newtonsoft.Json;
@@ -21,7 +20,7 @@ namespace SPR.WebAPI.Controllers
 {
     public class BaseKeyAccountController : BaseApiController
     {
-        public BRIDENOR.IBLL.IBase_KeyAccountService BaseKeyAccountService { get; set; }
+        public EMSPR.IBLL.IBase_KeyAccountService BaseKeyAccountService { get; set; }
 
         //查询客户搜索页面表格
         [HttpPost]
@@ -70,7 +69,7 @@ namespace SPR.WebAPI.Controllers
             }
             else
             {
-                BRIDENOR.Model.Base_KeyAccount baseModel = new Base_KeyAccount();
+                EMSPR.Model.Base_KeyAccount baseModel = new Base_KeyAccount();
                 //如果传递的排序参数为数据表中存在的列，则说明可以按照此列排序
                 if (baseModel.GetType().GetProperty(PageInfo.sortItem, System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public) != null)
                 {
@@ -173,7 +172,7 @@ namespace SPR.WebAPI.Controllers
                         }
                         catch (Exception ex)
                         {
-                            BRIDENOR.Common.LogHelper.WriteLog("KeyAccountSave:" + System.DateTime.Now.ToString() + "保存错误" + ex.ToString()
+                            EMSPR.Common.LogHelper.WriteLog("KeyAccountSave:" + System.DateTime.Now.ToString() + "保存错误" + ex.ToString()
                                             + "错误源：" + ex.Source + "堆栈信息：" + ex.StackTrace);
                             message = Enum_Message.SytemException;
                         }

@@ -2,11 +2,11 @@
 
 namespace SPR.WebAPI.Controllers
 {
-    using BRIDENOR.IBLL;
-    using BRIDENOR.IDAL;
-    using BRIDENOR.Model;
-    using BRIDENOR.Model.Enum;    
-    using BRIDENOR.Common.OrderBy;
+    using EMSPR.IBLL;
+    using EMSPR.IDAL;
+    using EMSPR.Model;
+    using EMSPR.Model.Enum;    
+    using EMSPR.Common.OrderBy;
     using Newtonsoft.Json;
     using SPR.WebAPI.Models;
     using System;
@@ -19,7 +19,7 @@ namespace SPR.WebAPI.Controllers
     using System.Net.Http.Headers;
     using System.Net;
     using System.Data;
-    using BRIDENOR.Common;
+    using EMSPR.Common;
 
     public class BaseLoAController : BaseApiController
     {

@@ -1,9 +1,8 @@
-using BRIDENOR.Common;
-using BRIDENOR.IBLL;
-using BRIDENOR.Model;
-using BRIDENOR.Model.Enum;
+using EMSPR.Common;
+using EMSPR.IBLL;
+using EMSPR.Model;
+using EMSPR.Model.Enum;
 using Newtonsoft.Json;
-using SPR.WebAPI.MessageHandler;
 using SPR.WebAPI.Models;
 using System;
 using System.Collections.Generic;

@@ -15,7 +15,7 @@ using Spring.Transaction.Interceptor;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class BaseMLFBController:BaseApiController
+    public partial class BaseMLFBController:BaseApiController
     {
         /// <summary>
         /// this method is used to export the MLFB list to an Excel file.Please make sure your data base connection config is right

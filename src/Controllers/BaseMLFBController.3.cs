@@ -6,15 +6,10 @@ using System.Net.Http;
 using EMSPR.IBLL;
 using System.Web.Http;
 using EMSPR.Model;
-using EMSPR.Model.SearchModel;
 using Newtonsoft.Json;
 using System.Web;
 using SPR.WebAPI.Models;
-using EMSPR.Model.ModelView;
 using EMSPR.Model.Enum;
-using EMSPR.Model.Common;
-using EMSPR.Common.Helper;
-using EMSPR.Common.Model;
 using Spire.Xls;
 using EMSPR.Common;
 using System.Text;
@@ -27,17 +22,15 @@ namespace SPR.WebAPI.Controllers
     /// <summary>
     /// Paged price-history search and cascaded deletion of product codes.
     /// </summary>
-    public class BaseMLFBController : BaseApiController
+    public partial class BaseMLFBController : BaseApiController
     {
         /// <summary>
         /// base界面接口
         /// </summary>
-        public IBase_MLFBService BaseMLFBService { get; set; }
 
         /// <summary>
         /// base明细界面接口
         /// </summary>
-        public IBase_MLFB_MDService BaseMLFBMDService { get; set; }
 
         [HttpPost]
         public string Post_SearchBaseMLFBPriceHistoryManagementList(dynamic obj)

@@ -13,10 +13,8 @@ using System.Transactions;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class BaseMLFBController : BaseApiController
+    public partial class BaseMLFBController : BaseApiController
     {
-        public IBase_MLFBService BaseMLFBService { get; set; }
-        public IBase_MLFB_MDService BaseMLFBMDService { get; set; }
 
 
         #region 保存Simotics Motors(1LE1、1RP4、1LE5-UI1)信息

@@ -1,9 +1,6 @@
 using EMSPR.Common;
 using EMSPR.DALFactory;
 using EMSPR.Model;
-using EMSPR.Model.Enums;
-using EMSPR.Model.ModelExRelation;
-using EMSPR.Model.ModelExtend;
 using Newtonsoft.Json;
 using SPR.WebAPI.Models;
 using System.Collections.Generic;

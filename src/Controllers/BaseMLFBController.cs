@@ -20,7 +20,7 @@ namespace SPR.WebAPI.Controllers
     /// <summary>
     /// 基础物料维护
     /// </summary>
-    public class BaseMLFBController : BaseApiController
+    public partial class BaseMLFBController : BaseApiController
     {
         public EMSPR.IBLL.IBase_MLFBService BaseMLFBService { get; set; }
         public EMSPR.IBLL.IBase_MLFB_MDService BaseMLFBMDService { get; set; }

@@ -1,7 +1,7 @@
-using BRIDENOR.Common;
-using BRIDENOR.IBLL;
-using BRIDENOR.Model;
-using BRIDENOR.Model.Enum;
+using EMSPR.Common;
+using EMSPR.IBLL;
+using EMSPR.Model;
+using EMSPR.Model.Enum;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

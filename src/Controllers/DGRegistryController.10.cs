@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using SPR.WebAPI.Models;
 using System.Data.Entity;
 using EMSPR.Common;
-using EMSPR.Common.Attributes;
 using EMSPR.IBLL;
 using EMSPR.Model.Enum;
 using Newtonsoft.Json.Linq;

@@ -11,9 +11,8 @@ using System.Web.Http;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class DGRegistryController : BaseApiController
+    public partial class DGRegistryController : BaseApiController
     {
-        public IProc_DG_Project_RegistryService ProcDgProjectRegistryService { get; set; }
          
       
 

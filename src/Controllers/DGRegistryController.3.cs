@@ -16,7 +16,7 @@ namespace SPR.WebAPI.Controllers
     /// <summary>
     /// 工程登记 Controller
     /// </summary>
-    public class DGRegistryController : BaseApiController
+    public partial class DGRegistryController : BaseApiController
     {
         /// <summary>
         /// 高级查询

@@ -9,7 +9,7 @@ using SPR.WebAPI.Models;
 using EMSPR.Model;
 namespace SPR.WebAPI.Controllers
 {
-    public class DGRegistryController : BaseApiController
+    public partial class DGRegistryController : BaseApiController
     {
         [HttpPost]
         public string Post_SearchAllView(dynamic obj)

@@ -10,7 +10,6 @@ using System.Text;
 using EMSPR.Common;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
-using EMSPR.Model.ExtendModel;
 using System.Web.Http.Description;
 using System.IO;
 

@@ -11,12 +11,8 @@ using EMSPR.Model.Enum;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class DGRegistryController : BaseApiController
+    public partial class DGRegistryController : BaseApiController
     {
-        public IProc_DG_Project_CPInfo_DTService CpInfoDtService { get; set; }
-        public IProc_DG_Project_EPCInfo_DTService EpcInfoDtService { get; set; }
-        public IProc_DG_Project_PGInfo_DTService PgInfoDtService { get; set; }
-        public IProc_DG_Project_Registry_DTService InfoDtService { get; set; }
 
         /// <summary>
         /// 获取登记表详情

@@ -1,9 +1,9 @@
-using BRIDENOR.Common;
-using BRIDENOR.DALFactory;
-using BRIDENOR.IBLL;
-using BRIDENOR.IDAL;
-using BRIDENOR.Model;
-using BRIDENOR.Model.Enum;
+using EMSPR.Common;
+using EMSPR.DALFactory;
+using EMSPR.IBLL;
+using EMSPR.IDAL;
+using EMSPR.Model;
+using EMSPR.Model.Enum;
 using Newtonsoft.Json;
 using SPR.WebAPI.Models;
 using System;
@@ -16,7 +16,7 @@ using System.Web.Http;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class DGRegistryController : BaseApiController
+    public partial class DGRegistryController : BaseApiController
     {
         /// <summary>
         /// 保存提交登记接口
@@ -102,7 +102,7 @@ namespace SPR.WebAPI.Controllers
                     projectRegistry.Status = 0;
                     projectRegistry.Created_Date = DateTime.Now;
                     projectRegistry.Created_By = current.Login_ID;
-                    messageStr = ProcDgProjectRegistryService.SaveData(BRIDENOR.Common.SaveDataOperation.Add, tables, string.Empty);//新增的时候
+                    messageStr = ProcDgProjectRegistryService.SaveData(EMSPR.Common.SaveDataOperation.Add, tables, string.Empty);//新增的时候
                 }
                 else
                 {
@@ -229,7 +229,7 @@ namespace SPR.WebAPI.Controllers
                         LogHelper.WriteLog(ex.ToString());
                     }
 
-                    messageStr = ProcDgProjectRegistryService.SaveData(BRIDENOR.Common.SaveDataOperation.Modify, tables, projectRegistry.FORMID.ToString());//修改的时候
+                    messageStr = ProcDgProjectRegistryService.SaveData(EMSPR.Common.SaveDataOperation.Modify, tables, projectRegistry.FORMID.ToString());//修改的时候
                 }
                 if (messageStr == "ok")
                 {

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Spire.Xls;
-using SPR.WebAPI.AppCode;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -14,7 +13,7 @@ using System.Web.Script.Serialization;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class DGRegistryController : BaseApiController
+    public partial class DGRegistryController : BaseApiController
     {
         public bool IsSelf(List<EMSPR.Model.Proc_DG_Project_PGInfo_DT> pgDts, DateTime? Bidding_Date)
         {

@@ -1,4 +1,3 @@
-using EMSPR.Common.Utility;
 using EMSPR.IBLL;
 using Newtonsoft.Json;
 using System.Net.Http;

@@ -1,7 +1,6 @@
 namespace SPR.WebAPI.Controllers
 {
     using EMSPR.Common;
-    using EMSPR.Common.Cache;
     using EMSPR.IBLL;
     using EMSPR.Model;
     using EMSPR.Model.Enum;

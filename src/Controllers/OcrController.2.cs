@@ -1,7 +1,6 @@
 using EMSPR.Common;
 using EMSPR.Common.Orc;
 using EMSPR.Model;
-using EMSPR.Model.CustView;
 using EMSPR.Model.Enum;
 using SPR.WebAPI.Models;
 using System;
@@ -15,7 +14,7 @@ using System.Web.Http.ModelBinding;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class OcrController : BaseApiController
+    public partial class OcrController : BaseApiController
     {
 
         [HttpPost]

@@ -1,6 +1,5 @@
 using EMSPR.Common.Http;
 using EMSPR.Model.Enum;
-using EMSPR.Model.ForOcr;
 using Newtonsoft.Json;
 using SPR.WebAPI.Models;
 using System.Web.Http;
@@ -10,7 +9,7 @@ namespace SPR.WebAPI.Controllers
     /// <summary>
     /// OCR
     /// </summary>
-    public class OcrController : ApiController
+    public partial class OcrController : BaseApiController
     {
     }
 }

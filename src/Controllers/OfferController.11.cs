@@ -23,13 +23,10 @@ namespace SPR.WebAPI.Controllers
     /// <summary>
     /// 报价管理模块
     /// </summary>
-    public class OfferController : BaseApiController
+    public partial class OfferController : BaseApiController
     {
-        public IProc_OfferService OfferService { get; set; }
 
-        public IProc_CommentsService CommentsService { get; set; }
 
-        public IProc_Offer_WinService OfferWinService { get; set; }
 
 
         /// <summary>

@@ -1,6 +1,6 @@
 using CsvHelper;
-using BRIDENOR.Common;
-using BRIDENOR.Model;
+using EMSPR.Common;
+using EMSPR.Model;
 using Newtonsoft.Json;
 using Spire.Xls;
 using SPR.WebAPI.Models;
@@ -173,7 +173,7 @@ namespace SPR.WebAPI.Controllers
             }
             else
             {
-                BRIDENOR.Model.Proc_Offer m_gop = new BRIDENOR.Model.Proc_Offer();
+                EMSPR.Model.Proc_Offer m_gop = new EMSPR.Model.Proc_Offer();
                 // The sort name is checked against the public instance properties of Proc_Offer,
                 // ignoring case, before it is pasted into SQL. A name with no matching property
                 // adds no ORDER BY clause at all.

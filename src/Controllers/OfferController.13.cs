@@ -16,7 +16,6 @@ using System.Web.Http;
 
 
 using EMSPR.Common;
-using SPR.WebAPI.Models.BranchCode;
 
 
 

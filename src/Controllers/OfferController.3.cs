@@ -1,10 +1,8 @@
-using BRIDENOR.Common;
-using BRIDENOR.Common.Excel;
-using BRIDENOR.DALFactory;
-using BRIDENOR.IBLL;
-using BRIDENOR.IDAL;
-using BRIDENOR.Model;
-using BRIDENOR.Common.BPM;
+using EMSPR.Common;
+using EMSPR.DALFactory;
+using EMSPR.IBLL;
+using EMSPR.IDAL;
+using EMSPR.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SPR.WebAPI.Models;

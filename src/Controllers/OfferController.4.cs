@@ -1,5 +1,5 @@
-using BRIDENOR.Common;
-using BRIDENOR.Model;
+using EMSPR.Common;
+using EMSPR.Model;
 using Newtonsoft.Json;
 using SPR.WebAPI.Models;
 using System;

@@ -11,8 +11,6 @@ using EMSPR.Common;
 using EMSPR.IBLL;
 using EMSPR.BLLFactory;
 using EMSPR.Model;
-using EMSPR.Model.ZJEntity;
-using EMSPR.WebApi.Filters;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using SPR.WebAPI.Models;

@@ -13,10 +13,8 @@ using System.Web.Http;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class OfferController : BaseApiController
+    public partial class OfferController : BaseApiController
     {
-        public EMSPR.IBLL.IProc_OfferService OfferService { get; set; }
-        public EMSPR.IBLL.IProc_Offer_DTService OfferDtService { get; set; }
 
         [HttpGet]
         public string Get_OEMInfo(string OEMName = "", string OEMCode = "")

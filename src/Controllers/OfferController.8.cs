@@ -5,26 +5,23 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Web;
 using System.Web.Http;
-using BRIDENOR.Model;
-using BRIDENOR.Common;
+using EMSPR.Model;
+using EMSPR.Common;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using SPR.WebAPI.DOA;
-using BRIDENOR.Model.Enum;
+using EMSPR.Model.Enum;
 using SPR.WebAPI.Models;
 using System.Data.Entity;
 using SPR.WebAPI.Logic;
 using static SPR.WebAPI.Logic.Encrypted;
 using CsvHelper;
-using SPR.WebAPI.CommonHelper;
 using Spire.Xls;
 
 namespace SPR.WebAPI.Controllers
 {
     public partial class OfferController : BaseApiController
     {
-        public BRIDENOR.IBLL.IProc_OfferService  OfferService { get; set; }
-        public BRIDENOR.IBLL.IBase_OEM_Biz_DetailService BaseOemBizDetailService { get; set; }
 
         [HttpPost]
         public string Post_SubmitOffer(dynamic obj)

@@ -1,8 +1,7 @@
 using CsvHelper;
-using BRIDENOR.Common;
-using BRIDENOR.Model;
-using BRIDENOR.Model.Enum;
-using BRIDENOR.Model.ViewModel;
+using EMSPR.Common;
+using EMSPR.Model;
+using EMSPR.Model.Enum;
 using Newtonsoft.Json;
 using SPR.WebAPI.DOA;
 using SPR.WebAPI.Filters;

@@ -2,7 +2,6 @@ using EMSPR.Common;
 using EMSPR.IBLL;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
-using EMSPR.Model.Enum_Entity;
 using Newtonsoft.Json;
 using SPR.WebAPI.Models;
 using System;

@@ -13,7 +13,6 @@ using Newtonsoft.Json;
 using System.Data;
 using System.Data.SqlClient;
 using SPR.WebAPI.Models;
-using SPR.WebAPI.Models.ApiParam;
 using EMSPR.IBLL;
 using System.Text;
 using System.Web.Http.Results;

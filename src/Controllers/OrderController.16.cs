@@ -11,9 +11,8 @@ using System.Web.Http;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class OrderController : BaseApiController
+    public partial class OrderController : BaseApiController
     {
-        public IProc_Offer_DTService OfferDtService { get; set; }
         public static readonly string CPBU = "00010003";
 
         public static readonly string LPBU = "00010001";

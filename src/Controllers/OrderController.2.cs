@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
-using SPR.WebAPI.Attribute;
 using SPR.WebAPI.Models;
 using System.Data;
 using EMSPR.Model;

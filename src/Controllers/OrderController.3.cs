@@ -1,10 +1,7 @@
-using CommonReport.ReportHelper;
-using BRIDENOR.Common;
-using BRIDENOR.Model;
-using BRIDENOR.Util;
+using EMSPR.Common;
+using EMSPR.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SPR.WebAPI.CommonMethods;
 using SPR.WebAPI.Models;
 using System;
 using System.Collections.Generic;
@@ -84,7 +81,7 @@ namespace SPR.WebAPI.Controllers
             if (AdminRole.Count <= 0 && userInfo.ID >= 0)
             {
                 //查看该用户是否存在
-                List<BRIDENOR.Model.Base_View_Management> vbms = pc.ExecuteList<BRIDENOR.Model.Base_View_Management>(string.Format(" select * from Base_View_Management  where user_id= '{0}' ", (userInfo.Login_ID ?? "").Replace("'", "''")));
+                List<EMSPR.Model.Base_View_Management> vbms = pc.ExecuteList<EMSPR.Model.Base_View_Management>(string.Format(" select * from Base_View_Management  where user_id= '{0}' ", (userInfo.Login_ID ?? "").Replace("'", "''")));
                 if (vbms.Count > 0)
                 {
                     //查询是否存在1P  大类单类

@@ -6,8 +6,8 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Web.Http;
-using BRIDENOR.Common;
-using BRIDENOR.Model;
+using EMSPR.Common;
+using EMSPR.Model;
 using Newtonsoft.Json;
 using SPR.WebAPI.Models;
 

@@ -1,6 +1,6 @@
 using CsvHelper;
-using BRIDENOR.Common;
-using BRIDENOR.Model;
+using EMSPR.Common;
+using EMSPR.Model;
 using log4net;
 using Newtonsoft.Json;
 using Spire.Xls;

@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
-using UMP.Tools;
 using SPR.WebAPI.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using UMP.Services.Log;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
 using EMSPR.Common;
 using EMSPR.IBLL;
-using SPR.WebAPI.Models.CustomClass;
 using System.Reflection;
 
 namespace SPR.WebAPI.Controllers

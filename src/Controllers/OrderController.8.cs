@@ -1,7 +1,7 @@
-using BRIDENOR.Common;
-using BRIDENOR.IBLL;
-using BRIDENOR.Model;
-using BRIDENOR.Model.Enum;
+using EMSPR.Common;
+using EMSPR.IBLL;
+using EMSPR.Model;
+using EMSPR.Model.Enum;
 using Newtonsoft.Json;
 using SPR.WebAPI.DOA;
 using SPR.WebAPI.Logic;
@@ -201,7 +201,7 @@ namespace SPR.WebAPI.Controllers
 
             string result = "ok";
 
-            BRIDENOR.Common.SaveDataOperation type = SaveDataOperation.Insert;
+            EMSPR.Common.SaveDataOperation type = SaveDataOperation.Insert;
             if (order != null)
             {
                 order.Modified_Date = DateTime.Now;

@@ -13,7 +13,7 @@ using System.Web.Http;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class OrderVCBController : BaseApiController
+    public partial class OrderVCBController : BaseApiController
     {
         [HttpPost]
         public string Post_VCBSearchOrders(dynamic obj)

@@ -1,4 +1,3 @@
-using SPR.WebAPI.WxServiceReference;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,8 @@
 namespace SPR.WebAPI.Controllers
 {
-    using BRIDENOR.Common;
-    using BRIDENOR.Model;
-    using BRIDENOR.Model.Enum;
+    using EMSPR.Common;
+    using EMSPR.Model;
+    using EMSPR.Model.Enum;
     using Newtonsoft.Json.Linq;
     using SPR.WebAPI.Models;
     using System;
@@ -16,7 +16,7 @@ namespace SPR.WebAPI.Controllers
     using System.Web.Http;
     using Newtonsoft.Json;
     using Spire.Xls;
-    using BRIDENOR.IBLL;
+    using EMSPR.IBLL;
 
     public partial class OrderVCBController : BaseApiController
     {

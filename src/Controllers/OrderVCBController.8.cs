@@ -5,11 +5,9 @@ namespace SPR.WebAPI.Controllers
     using Newtonsoft.Json;
     using Spire.Xls;
     using SPR.WebAPI.Common;
-    using SPR.WebAPI.XApi.Common;
     using EMSPR.Common;
     using EMSPR.IBLL;
     using EMSPR.Model;
-    using EMSPR.Model.Dtos;
     using System;
     using System.Collections.Generic;
     using System.Configuration;

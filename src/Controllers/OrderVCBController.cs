@@ -4,17 +4,14 @@ using System.Linq;
 using System.Net.Http;
 using System.Web;
 using EMSPR.Common;
-using EMSPR.Enum;
 using EMSPR.IBLL;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
-using EMSPR.ViewModel;
 using Spire.Xls;
 using System.Web.Http;
 using Newtonsoft.Json.Linq;
 using SPR.WebAPI.Controllers;
 using SPR.WebAPI.Models;
-using EMSPR.Model.Model_Extra;
 using System.Data.SqlClient;
 
 

@@ -14,7 +14,7 @@ using System.Data;
 
 namespace SPR.WebAPI.Controllers
 {
-	public class PabOrderController : BaseApiController
+	public partial class PabOrderController : BaseApiController
 	{
 		// POST: api/Dis_SearchMyAssignment
 		[System.Web.Mvc.HttpPost]

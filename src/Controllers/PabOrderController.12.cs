@@ -15,7 +15,6 @@ using System.Web.Mvc;
 using EMSPR.Common;
 using EMSPR.Model.Enum;
 using EMSPR.Model;
-using EMSPR.Model.EFModel;
 
 
 namespace SPR.WebAPI.Controllers

@@ -7,7 +7,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Web;
 using System.Web.Http;
-using System.Web.Http.Cors;
 using System.Net;
 using EMSPR.Common;
 using Newtonsoft.Json;

@@ -1,7 +1,7 @@
 using log4net;
-using BRIDENOR.Common;
-using BRIDENOR.Model;
-using BRIDENOR.Model.Enum;
+using EMSPR.Common;
+using EMSPR.Model;
+using EMSPR.Model.Enum;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -42,7 +42,7 @@ namespace SPR.WebAPI.Controllers
             //获取当前登录用户
             V_User_Info userinfo = currentUserInfo.GetUserInfo();
             #region 表单ID处理
-            BRIDENOR.Common.SaveDataOperation type = SaveDataOperation.add;
+            EMSPR.Common.SaveDataOperation type = SaveDataOperation.add;
 
             if (order != null && string.IsNullOrEmpty(order.ReqID))
             {

@@ -2,12 +2,9 @@ using EMSPR.Common;
 using EMSPR.IBLL;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
-using EMSPR.Model.ReportViewModels;
 using Newtonsoft.Json;
 using SPR.WebAPI.Common;
-using SPR.WebAPI.Helpers;
 using SPR.WebAPI.Models;
-using SPR.WebAPI.Providers;
 using Spire.Xls;
 using System;
 using System.Collections.Generic;
@@ -17,23 +14,18 @@ using System.Linq;
 using System.Net.Http;
 using System.Transactions;
 using System.Web.Mvc;
-using ToolControlEntity;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class PabOrderController : BaseApiController
+    public partial class PabOrderController : BaseApiController
     {
         public string attachmentsPath = ToolCommons.GetProjectPath() + System.Configuration.ConfigurationManager.AppSettings["PabAttachmentsPath"];
         /// <summary>
         /// Pab订单签核服务
         /// </summary>
-        public IProc_Pab_OrderService PabOrderService { get; set; }
         /// <summary>
         /// Pab订单明细服务
         /// </summary>
-        public IProc_Pab_Order_DTService PabOrderDtService { get; set; }
-        public IWF_AttachmentService AttachmentService { get; set; }
-        public IFS_FileManagerService FileManagerService { get; set; }
 
         #region 提交签核Pab订单
 

@@ -15,20 +15,15 @@ using Spire.Xls;
 
 using EMSPR.Model;
 using EMSPR.IBLL;
-using EMSPR.Model.DTO;
 using EMSPR.Common;
 using EMSPR.Model.Enum;
-using EMSPR.IDAL.Repository;
 using EMSPR.DALFactory;
-using EMSPR.Model.Helper;
-using EMSPR.DALFactory.ClassMap;
 
 
 namespace SPR.WebAPI.Controllers
 {
     public partial class PabOrderController : BaseApiController
     {
-        public IProc_Pab_OrderService PabOrderService { get; set; }
 
         #region 退回修改
         [HttpPost]

@@ -16,11 +16,9 @@ using System.Data;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class PabOrderController : BaseApiController
+    public partial class PabOrderController : BaseApiController
     {
-        public IProc_Pab_OrderService PabOrderService { get; set; }
 
-        public IProc_Pab_Order_DTService PabOrderDtService { get; set; }
 
         [HttpPost]
         public string Post_PabFinalConfirm(dynamic obj)

@@ -1,6 +1,6 @@
-using BRIDENOR.DALFactory;
-using BRIDENOR.IBLL;
-using BRIDENOR.Model;
+using EMSPR.DALFactory;
+using EMSPR.IBLL;
+using EMSPR.Model;
 using Newtonsoft.Json;
 using SPR.WebAPI.Models;
 using System;
@@ -12,11 +12,11 @@ using System.Reflection;
 using System.Text;
 using System.Web.Mvc;
 using SPR.WebAPI.Common;
-using BRIDENOR.Common;
+using EMSPR.Common;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class PabOrderController : BaseApiController
+    public partial class PabOrderController : BaseApiController
     {
         [HttpPost]
         public string Post_Pab_SearchView(dynamic obj)

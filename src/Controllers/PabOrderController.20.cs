@@ -13,11 +13,8 @@ using System.Transactions;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class PabOrderController : BaseApiController
+    public partial class PabOrderController : BaseApiController
     {
-        public IProc_Pab_OrderService PabOrderService { get; set; }
-        public IProc_Pab_Order_DTService PabOrderDtService { get; set; }
-        public IProc_Pab_BathOrderService ProcPabBathOrderService { get; set; }
 
         /// <summary>
         /// 根据报价单Id，根据热卖品规则， 获取MLFB明细初始特批折扣率（热卖品是按物料）  

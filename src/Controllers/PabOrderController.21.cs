@@ -22,13 +22,10 @@ using System.Transactions;
 
 namespace SPR.WebAPI.Controllers
 {	
-	public class PabOrderController : BaseApiController
+	public partial class PabOrderController : BaseApiController
     {
-        public IProc_Pab_OrderService PabOrderService { get; set; }
 
-        public IProc_Pab_Order_DTService PabOrderDtService { get; set; }
 
-        public IProc_Pab_Ship_ReceiveService ProcPabShipReceiveService { get; set; }
 
         [System.Web.Mvc.HttpPost]
         public string Post_DisShip(dynamic obj)

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using EMSPR.Common;
-using EMSPR.Model.Entity;
 using EMSPR.Model.Enum;
 using System.Data.Entity;
 using System.Data.SqlClient;
@@ -16,12 +15,9 @@ using System.Data;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class PabOrderController : BaseApiController
+    public partial class PabOrderController : BaseApiController
     {
-        public IProc_Pab_OrderService PabOrderService { get; set; }
-        public IProc_Pab_Order_DTService PabOrderDtService { get; set; }
 
-        public IProc_Pab_Ship_ReceiveService ProcPabShipReceiveService { get; set; }
 
         /// <summary>
         /// 盘厂收货

@@ -2,7 +2,6 @@ using EMSPR.DALFactory;
 using EMSPR.IBLL;
 using EMSPR.IDAL;
 using EMSPR.Model;
-using EMSPR.Model.ModelBSV;
 using log4net;
 using Newtonsoft.Json;
 using SPR.WebAPI.Models;
@@ -12,7 +11,7 @@ using System.Linq;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class PabOrderController : BaseApiController
+    public partial class PabOrderController : BaseApiController
     {
         /// <summary>
         /// 根据form获取操作日志记录

@@ -9,7 +9,6 @@ namespace SPR.WebAPI.Controllers
 {
     public partial class PabOrderController : BaseApiController
     {
-        public IProc_Pab_OrderService PabOrderService { get; set; }
 
         /// <summary>
         /// Returns false when no order matches formid, when status is null, or when status is not

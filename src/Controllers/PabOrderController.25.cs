@@ -18,7 +18,7 @@ namespace SPR.WebAPI.Controllers
     /// <summary>
     /// PabOrderController类用来处理PAB订单
     /// </summary>
-    public class PabOrderController : BaseApiController
+    public partial class PabOrderController : BaseApiController
     {
         #region PAB清单查询
 

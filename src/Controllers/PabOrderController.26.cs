@@ -25,7 +25,6 @@ namespace SPR.WebAPI.Controllers
 {
     public partial class PabOrderController : BaseApiController
     {
-        public string attachmentsPath = System.Configuration.ConfigurationManager.AppSettings["AttachmentsPath"];
                              
         public PabOrderController()
         { }

@@ -17,7 +17,7 @@ using System.Web.Mvc;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class PabOrderController : BaseApiController
+    public partial class PabOrderController : BaseApiController
     {
         /// <summary>
         /// 导出列表合并Post

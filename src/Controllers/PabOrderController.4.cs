@@ -5,7 +5,6 @@ using EMSPR.IBLL;
 using EMSPR.IDAL;
 using EMSPR.Model;
 using Spire.Xls;
-using SPR.WebAPI.Authorize;
 using SPR.WebAPI.Models;
 using System;
 using System.Collections.Generic;

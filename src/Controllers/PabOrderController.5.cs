@@ -28,7 +28,7 @@ namespace SPR.WebAPI.Controllers
     /// Web API controller serving PAB order queries; each action returns its result as a JSON
     /// string built by APIResult.
     /// </summary>
-    public class PabOrderController : BaseApiController
+    public partial class PabOrderController : BaseApiController
     {
         /// <summary>
         /// PAB订单分页查询。

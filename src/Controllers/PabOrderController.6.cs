@@ -5,15 +5,11 @@ using System.Net.Http;
 using System.Text;
 using System.Web.Http;
 using SPR.WebAPI.Controllers;
-using SPR.Model.ViewModel;
-using SPR.Model;
 using EMSPR.Model;
 using EMSPR.Common;
 using System.Web.Mvc;
-using EMSPR.Model.ViewModel;
 using Spire.Xls;
 using Spire.Xls.Core;
-using EMSPR.ModelVM;
 using System.Dynamic;
 using System.Data;
 using System.Data.SqlClient;
@@ -21,7 +17,7 @@ using System.Data.SqlClient;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class PabOrderController : BaseApiController
+    public partial class PabOrderController : BaseApiController
     {
 
 

@@ -1,4 +1,4 @@
-using BRIDENOR.Model;
+using EMSPR.Model;
 using Newtonsoft.Json;
 using Spire.Xls;
 using SPR.WebAPI.Models;
@@ -11,7 +11,7 @@ using System.Web.Mvc;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class PabOrderController : BaseApiController
+    public partial class PabOrderController : BaseApiController
     {
         /// <summary>
         /// 获取分销报价单列表

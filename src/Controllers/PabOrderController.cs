@@ -2,10 +2,8 @@ using System.Web.Http;
 using System.Web.Http.Description;
 using EMSPR.Model;
 using EMSPR.IBLL;
-using EMSPR.Model.ViewModel;
 using EMSPR.Common;
 using Newtonsoft.Json;
-using EMSPR.Model.ETL;
 using System.Data.SqlClient;
 
 using System.Transactions;

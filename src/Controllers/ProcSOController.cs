@@ -1,6 +1,6 @@
-using BRIDENOR.IBLL;
-using BRIDENOR.Model;
-using BRIDENOR.Model.Enum;
+using EMSPR.IBLL;
+using EMSPR.Model;
+using EMSPR.Model.Enum;
 using SPR.WebAPI.Models;
 using System;
 using System.Data;
@@ -162,7 +162,7 @@ namespace SPR.WebAPI.Controllers
             }
 
             currentUserInfo.GetUserInfo();
-            System.Collections.Generic.List<BRIDENOR.Model.Auth_Role> roles = currentUserInfo.GetAuthRoleOrg();
+            System.Collections.Generic.List<EMSPR.Model.Auth_Role> roles = currentUserInfo.GetAuthRoleOrg();
 
             string Org1 = roles[0].Org1;
             string Org2 = roles[0].Org2;

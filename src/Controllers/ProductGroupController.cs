@@ -1,6 +1,4 @@
 using EMSPR.Common.Expand;
-using EMSPR.Common.Handler;
-using EMSPR.Common.Util;
 using EMSPR.IBLL;
 using EMSPR.Model;
 using EMSPR.Model.Enum;

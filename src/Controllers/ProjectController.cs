@@ -7,13 +7,10 @@ using EMSPR.BLLFactory;
 using EMSPR.DALFactory;
 using EMSPR.Model.Enum;
 using SPR.WebAPI.Models;
-using EMSPR.Model.Tag;
 using EMSPR.Common;
 using System.Data.SqlClient;
 using Dapper;
 using System.Data.Entity;
-using EMSPR.Model.Auth;
-using EMSPR.Model.Other;
 
 namespace SPR.WebAPI.Controllers
 {

@@ -1,10 +1,8 @@
-using BRIDENOR.Common;
-using BRIDENOR.IBLL;
-using BRIDENOR.Model;
-using BRIDENOR.Model.Enum;
+using EMSPR.Common;
+using EMSPR.IBLL;
+using EMSPR.Model;
+using EMSPR.Model.Enum;
 using Newtonsoft.Json;
-using SPR.Common.Controllers;
-using SPR.WebAPI.Common.Encrypt;
 using SPR.WebAPI.Models;
 using System;
 using System.Collections.Generic;
@@ -15,12 +13,10 @@ using System.Web.Http;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class ProjectRegistryController : BaseApiController
+    public partial class ProjectRegistryController : BaseApiController
     {
-        public IProc_Project_RegistryService ProcProjectRegistryService { get; set; }
 
 
-        public ICOM_EmailNoticeService EmailNoticeService { get; set; }
 
         /// <summary>
         /// 项目注册审批

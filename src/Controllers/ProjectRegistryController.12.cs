@@ -7,15 +7,15 @@ using System.Net.Http.Headers;
 using System.Web;
 using System.Web.Http;
 using SPR.WebAPI.Models;
-using BRIDENOR.IBLL;
+using EMSPR.IBLL;
 using System.Linq.Expressions;
-using BRIDENOR.Model;
-using BRIDENOR.IDAL;
+using EMSPR.Model;
+using EMSPR.IDAL;
 using System.IO;
-using BRIDENOR.DALFactory;
+using EMSPR.DALFactory;
 using System.Data;
-using BRIDENOR.Common;
-using BRIDENOR.Model.Enum;
+using EMSPR.Common;
+using EMSPR.Model.Enum;
 using System.Data.Entity;
 
 namespace SPR.WebAPI.Controllers

@@ -1,4 +1,3 @@
-using EMSPR.ERROLOG;
 using SPR.WebAPI.Models;
 using System;
 using System.Data;
@@ -14,19 +13,13 @@ namespace SPR.WebAPI.Controllers
     /// message, status and datenew members, and the success flag passed in is always true. Callers
     /// have to inspect message and the payload to tell whether the request worked.
     /// </summary>
-    public class ProjectRegistryController : BaseApiController
+    public partial class ProjectRegistryController : BaseApiController
     {
         #region
         /// <summary>
         /// These service properties are assigned from outside the controller, and every action
         /// dereferences one of them without a null check.
         /// </summary>
-        public EMSPR.IBLL.IBase_PAB_Basic_InfoService Base_PAB_Basic_InfoService { get; set; }
-        public EMSPR.IBLL.IBase_ProvinceService Base_ProvinceService { get; set; }
-        public EMSPR.IBLL.IBase_CityService Base_CityService { get; set; }
-        public EMSPR.IBLL.IV_Project_RegistryService VProjectRegistryService { get; set; }
-        public EMSPR.IBLL.IV_Project_TaskService ProjectTaskService { get; set; }
-        public EMSPR.IBLL.IV_Base_City_Main_OfficeService VBaseCityMainOfficeService { get; set; }
         #endregion
         /// <summary>
         /// 获取代理SSM列表

@@ -5,9 +5,7 @@ namespace SPR.WebAPI.Controllers
     using EMSPR.Common;
     using EMSPR.IBLL;
     using EMSPR.Model;
-    using EMSPR.Model.Common;
     using EMSPR.Model.Enum;
-    using EMSPR.Model.Json;
     using log4net;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
-using BRIDENOR.Common;
-using BRIDENOR.Common.OrderBy;
-using BRIDENOR.Model;
+using EMSPR.Common;
+using EMSPR.Common.OrderBy;
+using EMSPR.Model;
 using Newtonsoft.Json;
 using SPR.WebAPI.Models;
 

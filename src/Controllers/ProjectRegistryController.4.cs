@@ -1,5 +1,5 @@
-using BRIDENOR.Common.OrderBy;
-using BRIDENOR.Model;
+using EMSPR.Common.OrderBy;
+using EMSPR.Model;
 using Newtonsoft.Json;
 using System;
 using System.Data;

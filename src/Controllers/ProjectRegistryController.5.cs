@@ -21,7 +21,7 @@ namespace SPR.WebAPI.Controllers
     using System.Data.Entity;
 
 
-    public class ProjectRegistryController : BaseApiController
+    public partial class ProjectRegistryController : BaseApiController
     {
         [HttpPost]
         public string Post_AllView(dynamic obj)

@@ -13,7 +13,7 @@ using System.Web.Http.Description;
 
 namespace SPR.WebAPI.Controllers
 {
-    public class ProjectRegistryController : BaseApiController
+    public partial class ProjectRegistryController : BaseApiController
     {
         /// <summary>
         /// 导出Excel

@@ -1,7 +1,7 @@
-using BRIDENOR.Common;
-using BRIDENOR.IBLL;
-using BRIDENOR.Model;
-using BRIDENOR.Model.Enum;
+using EMSPR.Common;
+using EMSPR.IBLL;
+using EMSPR.Model;
+using EMSPR.Model.Enum;
 using Newtonsoft.Json;
 using SPR.WebAPI.Models;
 using System;
@@ -15,9 +15,8 @@ namespace SPR.WebAPI.Controllers
     /// <summary>
     /// 项目编号申请的后端
     /// </summary>
-    public class ProjectRegistryController : BaseApiController
+    public partial class ProjectRegistryController : BaseApiController
     {
-        public IProc_Project_RegistryService ProcProjectRegistryService { get; set; }
 
         /// <summary>
         /// 新增或编辑项目编码申请

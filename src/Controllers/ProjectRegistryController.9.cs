@@ -16,9 +16,8 @@ namespace SPR.WebAPI.Controllers
     using System.Net.Http;
     using System.Web.Http;
 
-    public class ProjectRegistryController : BaseApiController
+    public partial class ProjectRegistryController : BaseApiController
     {
-        public EMSPR.IBLL.IProc_Project_RegistryService ProcProjectRegistryService { get; set; }
 
         /// <summary>
         /// SPR项目注册

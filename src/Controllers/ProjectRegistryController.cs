@@ -1,6 +1,6 @@
-using BRIDENOR.Common;
-using BRIDENOR.IBLL;
-using BRIDENOR.Model;
+using EMSPR.Common;
+using EMSPR.IBLL;
+using EMSPR.Model;
 using Newtonsoft.Json;
 using SPR.WebAPI.Code;
 using System.Net.Http;

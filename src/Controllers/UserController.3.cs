@@ -1,5 +1,4 @@
 using EMSPR.Model;
-using EMSPR.Model.ViewModel;
 using SPR.WebAPI.Models;
 using EMSPR.IBLL;
 using System;

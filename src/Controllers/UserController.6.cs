@@ -1,11 +1,9 @@
-using BRIDENOR.Common;
-using BRIDENOR.Model;
-using BRIDENOR.Model.Enum;
-using BRIDENOR.Model.ViewModel;
-using BRIDENOR.IBLL;
+using EMSPR.Common;
+using EMSPR.Model;
+using EMSPR.Model.Enum;
+using EMSPR.IBLL;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SPR.WebAPI.App_Start;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -79,7 +77,7 @@ namespace SPR.WebAPI.Controllers
                 }
                 catch (Exception ex)
                 {
-                    BRIDENOR.Common.LogHelper.WriteLog("RoleSave:" + DateTime.Now.ToString() + "保存错误" + ex.ToString() + "错误源：" + ex.Source + "堆栈信息：" +
+                    EMSPR.Common.LogHelper.WriteLog("RoleSave:" + DateTime.Now.ToString() + "保存错误" + ex.ToString() + "错误源：" + ex.Source + "堆栈信息：" +
                 ex.StackTrace);
                     message = Enum_Message.操作失败;
                 }

@@ -1,9 +1,7 @@
 using EMSPR.Model;
-using EMSPR.Model.Models;
 using EMSPR.IBLL;
 using EMSPR.Common;
 using SPR.WebAPI.Models;
-using SPR.WebAPI.ModelsOutput;
 using SPR.WebAPI.Models.Filter;
 using System;
 using System.Data.SqlClient;

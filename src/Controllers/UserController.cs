@@ -1,9 +1,6 @@
 using EMSPR.Common;
-using EMSPR.Common.LogHelper;
 using EMSPR.IBLL;
 using EMSPR.Model;
-using EMSPR.SystemSettings;
-using SPR.Exchange.Common.Authentication;
 using System.Net.Http;
 using System.Web.Http;
 

@@ -13,8 +13,6 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Web;
 using System.Web.Http;
-using SPR.ApiClass.Comm;
-using SPR.WebAPI.App_Start;
 using SPR.WebAPI.Models;
 
 namespace SPR.WebAPI.Controllers

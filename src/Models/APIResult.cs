@@ -1,5 +1,4 @@
 using EMSPR.Common.Json;
-using EMSPR.Common.MD5;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
 using System.Web;

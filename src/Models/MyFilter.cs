@@ -4,13 +4,8 @@ using System.Web;
 using Newtonsoft.Json;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
-using EMSPR.Model.OrderSite;
-using EMSPR.Model.ResultModel;
 using EMSPR.DALFactory;
-using EMSPR.Model.PAB;
 using System.Web.Http.Description;
-using EMSPR.Model.Shopcart;
-using EMSPR.Model.Auth;
 using Swashbuckle.Swagger;
 
 namespace SPR.WebAPI.Models

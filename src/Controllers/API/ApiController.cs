@@ -1,12 +1,7 @@
-using AutoMapper;
 using EMSPR.BLLFactory;
-using EMSPR.Common.MD5;
 using EMSPR.DALFactory;
 using EMSPR.Model;
-using EMSPR.Model.Auth;
 using EMSPR.Model.Enum;
-using EMSPR.Model.ResultModel;
-using EMSPR.Model.V_Entity;
 using EMSPR.Share.Code;
 using Newtonsoft.Json.Linq;
 using SPR.WebAPI.Code;

@@ -3,8 +3,6 @@ using EMSPR.DALFactory;
 using EMSPR.IDAL;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
-using EMSPR.Model.PMR;
-using EMSPR.Model.ResultModel;
 using Newtonsoft.Json;
 using SPR.WebAPI.Models;
 using System.Data.SqlClient;

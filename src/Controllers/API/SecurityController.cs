@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Web.Http;
 using SPR.WebAPI.Controllers;
 using EMSPR.Model.Enum;
-using EMSPR.Model.PAB;
 using System.Web.Security;
 using EMSPR.Share.Code;
 

@@ -2,7 +2,6 @@ using EMSPR.Common.Json;
 using EMSPR.DALFactory;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
-using EMSPR.Model.Search;
 using EMSPR.Share.Code;
 using Newtonsoft.Json;
 using SPR.WebAPI.Code;

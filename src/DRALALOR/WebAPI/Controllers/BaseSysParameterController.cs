@@ -3,7 +3,7 @@ using EMSPR.DALFactory;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
 using Newtonsoft.Json;
-using DRALALOR.WebAPI.Models;
+using SPR.WebAPI.Models;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -15,9 +15,9 @@ using System.Web;
 using System.Web.Http;
 using EMSPR.IBLL;
 
-namespace DRALALOR.WebAPI.Controllers
+namespace SPR.WebAPI.Controllers
 {
-    public class BaseSysParameterController : BaseApiController
+    public partial class BaseSysParameterController : BaseApiController
     {
         #region DI Service
         public IBase_Sys_ParameterService BaseSysParameterService { get; set; }

@@ -3,22 +3,19 @@ using EMSPR.IBLL;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
 using Newtonsoft.Json;
-using DRALALOR.WebAPI.Filters;
-using DRALALOR.WebAPI.Models;
+using SPR.WebAPI.Filters;
+using SPR.WebAPI.Models;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Transactions;
 using System.Web.Mvc;
-namespace DRALALOR.WebAPI.Controllers
+namespace SPR.WebAPI.Controllers
 {
-    public class PabOrderController : BaseApiController
+    public partial class PabOrderController : BaseApiController
     {
         #region 成员接口
-        public IProc_Pab_OrderService PabOrderService { get; set; }
-        public IProc_Pab_Order_DTService PabOrderDtService { get; set; }
-        public IProc_Pab_Ship_ReceiveService ProcPabShipReceiveService { get; set; }
         #endregion
 
 
