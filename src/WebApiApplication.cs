@@ -3,7 +3,6 @@ using System.Web.Http;
 using System.Web.Mvc;
 using System.Web.Optimization;
 using System.Web.Routing;
-using Spring.Context.Support;
 using Spring.Web.Mvc;
 using SPR.WebAPI;
 using SPR.WebAPI.Models;

@@ -22,7 +22,7 @@ namespace SPR.WebAPI.Controllers
     [RequestAuthorize]
     public class BaseApiController : ApiController
     {
-        public WebApiClass webApiClass = new WebApiClass();
+        public API.WebApiClass webApiClass = new API.WebApiClass();
         public PublicClass pc = new PublicClass();
         public SerialNoLogic snl = new SerialNoLogic();
         public GetCurrentUserInfo currentUserInfo = new GetCurrentUserInfo();

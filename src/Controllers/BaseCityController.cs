@@ -2,7 +2,6 @@ using EMSPR.Model;
 using EMSPR.Model.Enum;
 using Newtonsoft.Json;
 using SPR.WebAPI.Models;
-using Spring.Web.Mvc;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -11,7 +11,6 @@ using System.Text;
 using System.Web.Http;
 using EMSPR.Model;
 using Newtonsoft.Json;
-using Spring.Transaction.Interceptor;
 
 namespace SPR.WebAPI.Controllers
 {

@@ -7,8 +7,6 @@ using System.Data.SqlClient;
 using System.Data;
 using EMSPR.Model;
 using EMSPR.IBLL;
-using Spring.Context;
-using Spring.Context.Support;
 using SPR.WebAPI.Models;
 using Newtonsoft.Json;
 using System.Web.Http;

@@ -14,7 +14,6 @@ using EMSPR.Model.Enum;
 using SPR.WebAPI.Models;
 using System.Data.Entity;
 using SPR.WebAPI.Logic;
-using static SPR.WebAPI.Logic.Encrypted;
 using CsvHelper;
 using Spire.Xls;
 

@@ -12,7 +12,6 @@ using EMSPR.IBLL;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
 using SPR.WebAPI.Models;
-using static EMSPR.Model.Auth_User_Profile;
 using System.Data.SqlClient;
 using System.Reflection;
 using System.Text;

@@ -10,7 +10,6 @@ using SPR.WebAPI.RefClass;
 using System.Web;
 using System.Web.Http;
 using System.Web.Http.Results;
-using Module = EMSPR.Model.Module;
 
 
 namespace SPR.WebAPI.Controllers

@@ -12,7 +12,6 @@ using System.Net.Http.Headers;
 using System.Web.Http;
 using System.IO;
 using System.Text;
-using static SPR.WebAPI.Models.CommonHelper;
 using System.Web.Mvc;
 
 namespace SPR.WebAPI.Controllers

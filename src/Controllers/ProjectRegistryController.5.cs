@@ -12,8 +12,6 @@ namespace SPR.WebAPI.Controllers
     using System.Web.Http;
     using SPR.WebAPI.Filters;
     using EMSPR.Model;
-    using Spring.Context;
-    using Spring.Context.Support;
     using EMSPR.IBLL;
     using EMSPR.Common;
     using EMSPR.Common.OrderBy;

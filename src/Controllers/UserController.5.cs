@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using System;
 using System.Linq;
 using System.Web;
-using Spring.Web.Mvc;
 using System.Web.Http;
 using SPR.WebAPI.Models;
 using EMSPR.IBLL;

@@ -1,0 +1,17 @@
+using log4net;
+
+namespace EMSPR.Common
+{
+    /// <summary>
+    /// Writes the application's log through log4net (configured in Web.config).
+    /// </summary>
+    public static class LogHelper
+    {
+        private static readonly ILog log = LogManager.GetLogger("SPR");
+
+        public static void WriteLog(string message)
+        {
+            log.Info(message);
+        }
+    }
+}

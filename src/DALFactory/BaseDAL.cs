@@ -1,0 +1,146 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.Data.Common;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+using EMSPR.Common;
+using EMSPR.IDAL;
+
+namespace EMSPR.DALFactory
+{
+    /// <summary>
+    /// Table = class name, columns = the properties of simple types, key = the property marked
+    /// [Key], else ID/Id; an int key is an identity column. Collections of other entities whose
+    /// rows carry this entity's key (as Xxx_ID, Xxx being the last part of the class name) are filled.
+    /// </summary>
+    public class BaseDAL<T> : IBaseDAL<T> where T : class, new()
+    {
+        protected static readonly string Table = typeof(T).Name;
+        protected static readonly PropertyInfo[] Columns = typeof(T).GetProperties()
+            .Where(p => p.CanWrite && DataMapper.IsColumnType(p.PropertyType) && !p.IsDefined(typeof(System.ComponentModel.DataAnnotations.Schema.NotMappedAttribute))).ToArray();
+        protected static readonly PropertyInfo Key = Columns.FirstOrDefault(p => p.IsDefined(typeof(KeyAttribute)))
+            ?? Columns.FirstOrDefault(p => p.Name.Equals("ID", StringComparison.OrdinalIgnoreCase));
+        private static bool Identity { get { return Key != null && (Key.PropertyType == typeof(int) || Key.PropertyType == typeof(long)); } }
+
+        private readonly PublicClass pc = new PublicClass();
+
+        public IQueryable<T> IQueryable(Expression<Func<T, bool>> predicate = null)
+        {
+            IQueryable<T> all = Load("select * from [" + Table + "]").AsQueryable();
+            return predicate == null ? all : all.Where(predicate);
+        }
+
+        private List<T> Load(string sql, params SqlParameter[] parameters)
+        {
+            List<T> list = pc.ExecuteList<T>(sql, parameters);
+            FillCollections(list);
+            return list;
+        }
+
+        private static void FillCollections(List<T> list)
+        {
+            if (Key == null || list.Count == 0) return;
+            foreach (PropertyInfo nav in typeof(T).GetProperties().Where(p => p.CanWrite && p.PropertyType.IsGenericType && typeof(IEnumerable).IsAssignableFrom(p.PropertyType)))
+            {
+                Type child = nav.PropertyType.GetGenericArguments()[0];
+                string fkName = Table.Substring(Table.LastIndexOf('_') + 1) + "_ID";
+                PropertyInfo fk = child.GetProperty(fkName);
+                if (fk == null) continue;
+                object dal = Activator.CreateInstance(typeof(BaseDAL<>).MakeGenericType(child));
+                IEnumerable rows = (IEnumerable)dal.GetType().GetMethod("FindList", new[] { typeof(string), typeof(SqlParameter[]) })
+                    .Invoke(dal, new object[] { "select * from [" + child.Name + "]", new SqlParameter[0] });
+                var byKey = rows.Cast<object>().ToLookup(r => Convert.ToString(fk.GetValue(r)));
+                foreach (T item in list)
+                {
+                    IList target = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(child));
+                    foreach (object r in byKey[Convert.ToString(Key.GetValue(item))]) target.Add(r);
+                    nav.SetValue(item, target);
+                }
+            }
+        }
+
+        public T FindEntity(object keyValue)
+        {
+            return Load("select * from [" + Table + "] where [" + Key.Name + "]=@key", new SqlParameter("@key", DataMapper.ConvertTo(keyValue, Key.PropertyType))).FirstOrDefault();
+        }
+
+        public T FindEntity(Expression<Func<T, bool>> predicate)
+        {
+            return IQueryable(predicate).FirstOrDefault();
+        }
+
+        public T FindEntityByNoTracking(Expression<Func<T, bool>> predicate)
+        {
+            return IQueryable(predicate).FirstOrDefault();
+        }
+
+        public List<T> FindList(Expression<Func<T, bool>> predicate)
+        {
+            return IQueryable(predicate).ToList();
+        }
+
+        public List<T> FindList(string sql, params SqlParameter[] parameters)
+        {
+            return Load(sql, parameters);
+        }
+
+        private static SqlParameter Param(PropertyInfo p, T entity)
+        {
+            object value = p.GetValue(entity);
+            if (value != null && p.PropertyType.IsEnum) value = Convert.ToInt32(value);
+            return new SqlParameter("@" + p.Name, value ?? DBNull.Value);
+        }
+
+        public int Insert(T entity)
+        {
+            var cols = Columns.Where(p => !(Identity && p == Key)).ToList();
+            string sql = "insert into [" + Table + "] (" + string.Join(",", cols.Select(p => "[" + p.Name + "]")) + ") values ("
+                + string.Join(",", cols.Select(p => "@" + p.Name)) + ")";
+            if (!Identity) return pc.ExecuteNonQuery(sql, cols.Select(p => Param(p, entity)).ToArray());
+            string id = pc.ExecuteScalar(sql + "; select SCOPE_IDENTITY()", cols.Select(p => Param(p, entity)).ToArray());
+            Key.SetValue(entity, DataMapper.ConvertTo(id, Key.PropertyType));
+            return 1;
+        }
+
+        public int Insert(IEnumerable<T> entities)
+        {
+            return entities.Sum(e => Insert(e));
+        }
+
+        public int Update(T entity)
+        {
+            var cols = Columns.Where(p => p != Key).ToList();
+            string sql = "update [" + Table + "] set " + string.Join(",", cols.Select(p => "[" + p.Name + "]=@" + p.Name))
+                + " where [" + Key.Name + "]=@" + Key.Name;
+            return pc.ExecuteNonQuery(sql, Columns.Select(p => Param(p, entity)).ToArray());
+        }
+
+        public int Update(IEnumerable<T> entities)
+        {
+            return entities.Sum(e => Update(e));
+        }
+
+        public int Delete(T entity)
+        {
+            return pc.ExecuteNonQuery("delete from [" + Table + "] where [" + Key.Name + "]=@" + Key.Name, Param(Key, entity));
+        }
+
+        /// <summary>
+        /// Deletes the rows of one form (FORMID = formid); a table without FORMID has none.
+        /// </summary>
+        public int DeleteForm(string formid)
+        {
+            PropertyInfo p = Columns.FirstOrDefault(c => c.Name.Equals("FORMID", StringComparison.OrdinalIgnoreCase));
+            return p == null ? 0 : pc.ExecuteNonQuery("delete from [" + Table + "] where [" + p.Name + "]=@formid", new SqlParameter("@formid", DataMapper.ConvertTo(formid, p.PropertyType)));
+        }
+
+        public int Delete(Expression<Func<T, bool>> predicate)
+        {
+            return IQueryable(predicate).ToList().Sum(e => Delete(e));
+        }
+    }
+}

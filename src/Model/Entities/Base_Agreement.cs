@@ -1,0 +1,14 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class Base_Agreement
+    {
+        public string Agreement_NO { get; set; }
+        public string Create_By { get; set; }
+        public DateTime? Create_On { get; set; }
+        public int ID { get; set; }
+        public string Update_By { get; set; }
+        public DateTime? Update_On { get; set; }
+    }
+}

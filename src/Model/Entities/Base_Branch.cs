@@ -1,0 +1,21 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class Base_Branch
+    {
+        public string Create_By { get; set; }
+        public DateTime? Create_On { get; set; }
+        public int ID { get; set; }
+        public string Level_1 { get; set; }
+        public string Level_2 { get; set; }
+        public string Level_3 { get; set; }
+        public string Level_4_CN { get; set; }
+        public string Level_4_Code { get; set; }
+        public string Level_4_EN { get; set; }
+        public string Org1 { get; set; }
+        public string Org2 { get; set; }
+        public string Update_By { get; set; }
+        public DateTime? Update_On { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class Base_DI_Basic_Info
+    {
+        public string Di_Name_Cn { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace EMSPR.Model
+{
+    public class Base_Transfer_History
+    {
+    }
+}

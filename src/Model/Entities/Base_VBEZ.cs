@@ -1,0 +1,10 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class Base_VBEZ
+    {
+        public string Login_ID { get; set; }
+        public string VBEZ_Info { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class Proc_DG_Project_PGInfo_DT
+    {
+        public Guid FORMID { get; set; }
+        public int ID { get; set; }
+        public string PG2 { get; set; }
+        public string Qty { get; set; }
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class Proc_DG_Project_Registry
+    {
+        public string Applicant_Name { get; set; }
+        public DateTime? Bidding_Date { get; set; }
+        public string City_Code { get; set; }
+        public string Created_By { get; set; }
+        public DateTime? Created_Date { get; set; }
+        public Guid FORMID { get; set; }
+        public string IS_Self { get; set; }
+        public string Incident { get; set; }
+        public string Main_Office_ID { get; set; }
+        public string Modified_By { get; set; }
+        public DateTime? Modified_Date { get; set; }
+        public string Office_Approver { get; set; }
+        public string ProcessName { get; set; }
+        public string Project_NO { get; set; }
+        public string Project_Name_CN { get; set; }
+        public string Project_Name_EN { get; set; }
+        public string RBD { get; set; }
+        public string Region_ID { get; set; }
+        public string Status { get; set; }
+    }
+}

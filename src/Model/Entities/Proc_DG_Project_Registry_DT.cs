@@ -1,0 +1,10 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class Proc_DG_Project_Registry_DT
+    {
+        public Guid FORMID { get; set; }
+        public int ID { get; set; }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class Proc_Pab_Order
+    {
+        public string Created_By { get; set; }
+        public DateTime? Created_Date { get; set; }
+        public Guid FORMID { get; set; }
+        public string Modified_By { get; set; }
+        public DateTime? Modified_Date { get; set; }
+        public string PAB_NO { get; set; }
+        public string ReqID { get; set; }
+        public string Req_NO { get; set; }
+        public string Status { get; set; }
+        public DateTime? Staus0_Date { get; set; }
+        public DateTime? Staus1_Date { get; set; }
+        public DateTime? Staus2_Date { get; set; }
+        public DateTime? Staus3_Date { get; set; }
+        public DateTime? Staus4_Date { get; set; }
+        public DateTime? Staus5_Date { get; set; }
+        public DateTime? Staus6_Date { get; set; }
+        public DateTime? Staus7_Date { get; set; }
+        public DateTime? Staus9_Date { get; set; }
+    }
+}

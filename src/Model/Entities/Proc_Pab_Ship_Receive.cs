@@ -1,0 +1,16 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class Proc_Pab_Ship_Receive
+    {
+        public bool? Is_Receive { get; set; }
+        public bool? Is_Ship { get; set; }
+        public string PabOrder_DT_Id { get; set; }
+        public DateTime? Receive_Date { get; set; }
+        public string Req_NO { get; set; }
+        public string Ship_Batch { get; set; }
+        public DateTime? Ship_Date { get; set; }
+        public string Ship_Qty { get; set; }
+    }
+}

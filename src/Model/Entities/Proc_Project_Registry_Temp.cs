@@ -1,0 +1,11 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class Proc_Project_Registry_Temp
+    {
+        public string Project_Source_Number { get; set; }
+        public string Project_Status { get; set; }
+        public string Tip_Sales_Email { get; set; }
+    }
+}

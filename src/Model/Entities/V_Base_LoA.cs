@@ -1,0 +1,21 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class V_Base_LoA
+    {
+        public DateTime? Active_Time { get; set; }
+        public int ID { get; set; }
+        public DateTime? Inactive_Time { get; set; }
+        public string LoA_Discount_Off { get; set; }
+        public string LoA_Margin { get; set; }
+        public string LoA_Volume { get; set; }
+        public string OC_ID { get; set; }
+        public string Org1 { get; set; }
+        public string Org2 { get; set; }
+        public string SLC_ID { get; set; }
+        public string User_Login_ID { get; set; }
+        public string User_Name_CN { get; set; }
+        public string User_Name_EN { get; set; }
+    }
+}

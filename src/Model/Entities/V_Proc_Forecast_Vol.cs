@@ -1,0 +1,43 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class V_Proc_Forecast_Vol
+    {
+        public Guid FORMID { get; set; }
+        public string MLFB { get; set; }
+        public string Offer_NO { get; set; }
+        public string OrderQtyBy { get; set; }
+        public string P1 { get; set; }
+        public string P10 { get; set; }
+        public string P11 { get; set; }
+        public string P12 { get; set; }
+        public string P13 { get; set; }
+        public string P14 { get; set; }
+        public string P15 { get; set; }
+        public string P2 { get; set; }
+        public string P3 { get; set; }
+        public string P4 { get; set; }
+        public string P5 { get; set; }
+        public string P6 { get; set; }
+        public string P7 { get; set; }
+        public string P8 { get; set; }
+        public string P9 { get; set; }
+        public string Qty { get; set; }
+        public string QtyP1 { get; set; }
+        public string QtyP10 { get; set; }
+        public string QtyP11 { get; set; }
+        public string QtyP12 { get; set; }
+        public string QtyP13 { get; set; }
+        public string QtyP14 { get; set; }
+        public string QtyP15 { get; set; }
+        public string QtyP2 { get; set; }
+        public string QtyP3 { get; set; }
+        public string QtyP4 { get; set; }
+        public string QtyP5 { get; set; }
+        public string QtyP6 { get; set; }
+        public string QtyP7 { get; set; }
+        public string QtyP8 { get; set; }
+        public string QtyP9 { get; set; }
+    }
+}

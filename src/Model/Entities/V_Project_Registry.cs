@@ -1,0 +1,46 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class V_Project_Registry
+    {
+        public DateTime? Approved_Date { get; set; }
+        public string BDM { get; set; }
+        public DateTime? Bidding_Date { get; set; }
+        public string Branch_Name_CN { get; set; }
+        public string Branch_Name_EN { get; set; }
+        public string Created_By { get; set; }
+        public DateTime? Created_Date { get; set; }
+        public string Cusomer_NO { get; set; }
+        public string End_User_Name_CN { get; set; }
+        public Guid FORMID { get; set; }
+        public int ID { get; set; }
+        public string Level_4_Code { get; set; }
+        public string Main_Office_ID { get; set; }
+        public string Main_Office_Name { get; set; }
+        public DateTime? Modified_Date { get; set; }
+        public string OM { get; set; }
+        public string Org1 { get; set; }
+        public string Org2 { get; set; }
+        public string Pab_List { get; set; }
+        public string Potential_Volume { get; set; }
+        public string Product_Line { get; set; }
+        public string Project_NO { get; set; }
+        public string Project_Name_CN { get; set; }
+        public string Project_Name_EN { get; set; }
+        public string Project_Source { get; set; }
+        public string Project_Source_Name { get; set; }
+        public string Project_Status { get; set; }
+        public string Project_Status_Name { get; set; }
+        public string RBD { get; set; }
+        public string RGM { get; set; }
+        public string Region_ID { get; set; }
+        public string Region_Name { get; set; }
+        public string SalesMain_Office_Name { get; set; }
+        public string SalesRegion_Name { get; set; }
+        public string User_Name_CN { get; set; }
+        public string User_Name_EN { get; set; }
+        public DateTime? Valid_Date { get; set; }
+        public string Win_Rate { get; set; }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class V_User_Info
+    {
+        public string Com_Company_Name { get; set; }
+        public string Company_Name { get; set; }
+        public string Customer_NO { get; set; }
+        public string Email { get; set; }
+        public string ExternalType { get; set; }
+        public int ID { get; set; }
+        public string IsGroup { get; set; }
+        public bool? Is_Valid { get; set; }
+        public string Login_ID { get; set; }
+        public string Main_Office_ID { get; set; }
+        public string Main_Office_Name { get; set; }
+        public string PAB_NO { get; set; }
+        public string Sales_Sub_Type { get; set; }
+        public string Sales_Type { get; set; }
+        public string Sold_To_Branch_Code { get; set; }
+        public string Sub_Customer_Name { get; set; }
+        public string UserType_Name { get; set; }
+        public string User_Name_CN { get; set; }
+        public string User_Name_EN { get; set; }
+        public string User_Type { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class WF_Attachment
+    {
+        public DateTime? Created_On { get; set; }
+        public Guid FORMID { get; set; }
+        public string File_Id { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace EMSPR.Model
+{
+    public class WF_Definition_Hist
+    {
+    }
+}

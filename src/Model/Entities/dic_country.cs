@@ -1,0 +1,9 @@
+using System;
+
+namespace EMSPR.Model
+{
+    public class dic_country
+    {
+        public string cy_name { get; set; }
+    }
+}
