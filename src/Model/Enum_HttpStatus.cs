@@ -7,7 +7,9 @@ namespace EMSPR.Model
     {
         OK = 200,
         Ok = 200,
+        操作成功 = 200,
         RequestError = 400,
+        无效请求 = 400,
         Fail = 400,
         ExpectationFailed = 417,
         ERROR_SERVER = 500,
