@@ -4,7 +4,7 @@ namespace EMSPR.Model
 {
     public class Auth_External_User_Profile
     {
-        public string Create_By { get; set; }
+        public int? Create_By { get; set; }
         public DateTime? Create_On { get; set; }
         public string Customer_NO { get; set; }
         public string ExternalType { get; set; }
@@ -13,7 +13,7 @@ namespace EMSPR.Model
         public string Main_Office_ID { get; set; }
         public string PAB_NO { get; set; }
         public string Sub_Customer_Name { get; set; }
-        public string Update_By { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
     }
 }

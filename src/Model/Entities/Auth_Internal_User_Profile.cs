@@ -4,12 +4,12 @@ namespace EMSPR.Model
 {
     public class Auth_Internal_User_Profile
     {
-        public string Create_By { get; set; }
+        public int? Create_By { get; set; }
         public DateTime? Create_On { get; set; }
         public string Email { get; set; }
         public int ID { get; set; }
         public string Login_ID { get; set; }
-        public string Update_By { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
         public string User_Name_CN { get; set; }
     }

@@ -5,7 +5,7 @@ namespace EMSPR.Model
     public class Auth_Menu
     {
         public bool? Is_Valid { get; set; }
-        public string Menu_ID { get; set; }
+        public int Menu_ID { get; set; }
         public string Menu_Key { get; set; }
         public string Menu_Key_Parent { get; set; }
         public string Sort { get; set; }

@@ -4,7 +4,8 @@ namespace EMSPR.Model
 {
     public class Auth_User_Relation
     {
-        public string Role_ID { get; set; }
-        public string User_ID { get; set; }
+        public Auth_Role Auth_Role { get; set; }
+        public int Role_ID { get; set; }
+        public int User_ID { get; set; }
     }
 }

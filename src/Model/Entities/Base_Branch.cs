@@ -4,7 +4,7 @@ namespace EMSPR.Model
 {
     public class Base_Branch
     {
-        public string Create_By { get; set; }
+        public int? Create_By { get; set; }
         public DateTime? Create_On { get; set; }
         public int ID { get; set; }
         public string Level_1 { get; set; }
@@ -15,7 +15,7 @@ namespace EMSPR.Model
         public string Level_4_EN { get; set; }
         public string Org1 { get; set; }
         public string Org2 { get; set; }
-        public string Update_By { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
     }
 }

@@ -5,7 +5,7 @@ namespace EMSPR.Model
     public class Base_Dictionary
     {
         public string Code { get; set; }
-        public string Create_By { get; set; }
+        public int? Create_By { get; set; }
         public DateTime? Create_On { get; set; }
         public int ID { get; set; }
         public bool? Is_Valid { get; set; }
@@ -14,7 +14,7 @@ namespace EMSPR.Model
         public string Org2 { get; set; }
         public string Sort { get; set; }
         public string Type { get; set; }
-        public string Update_By { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
     }
 }

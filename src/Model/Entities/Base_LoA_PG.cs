@@ -4,10 +4,10 @@ namespace EMSPR.Model
 {
     public class Base_LoA_PG
     {
-        public string Create_By { get; set; }
+        public int? Create_By { get; set; }
         public DateTime? Create_On { get; set; }
         public int ID { get; set; }
-        public string Update_By { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
     }
 }

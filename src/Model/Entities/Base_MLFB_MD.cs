@@ -5,7 +5,7 @@ namespace EMSPR.Model
     public class Base_MLFB_MD
     {
         public DateTime? Active_Time { get; set; }
-        public string Create_By { get; set; }
+        public int? Create_By { get; set; }
         public DateTime? Create_On { get; set; }
         public string HK_Cost { get; set; }
         public int ID { get; set; }
@@ -25,7 +25,7 @@ namespace EMSPR.Model
         public string PK_Cost { get; set; }
         public string SK_Cost { get; set; }
         public string Standard_Discount_Off { get; set; }
-        public string Update_By { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
     }
 }

@@ -4,12 +4,12 @@ namespace EMSPR.Model
 {
     public class Base_Mail
     {
-        public string Create_By { get; set; }
+        public int? Create_By { get; set; }
         public DateTime? Create_On { get; set; }
         public int ID { get; set; }
         public string Mail_Category { get; set; }
         public string Mail_Sub_Category { get; set; }
-        public string Update_By { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
     }
 }

@@ -4,12 +4,12 @@ namespace EMSPR.Model
 {
     public class Base_Main_Office_Region_DG
     {
-        public string Create_By { get; set; }
+        public int? Create_By { get; set; }
         public DateTime? Create_On { get; set; }
         public int ID { get; set; }
         public string Main_Office_ID { get; set; }
         public string Region_ID { get; set; }
-        public string Update_By { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
     }
 }

@@ -13,6 +13,6 @@ namespace EMSPR.Model
         public string OEM_Province { get; set; }
         public string OEM_Type { get; set; }
         public string Sales_Login_ID { get; set; }
-        public string Status { get; set; }
+        public int? Status { get; set; }
     }
 }

@@ -4,7 +4,7 @@ namespace EMSPR.Model
 {
     public class Base_Sold_To_Ship_To_Mapping
     {
-        public string Create_By { get; set; }
+        public int? Create_By { get; set; }
         public DateTime? Create_On { get; set; }
         public string Cusomer_NO { get; set; }
         public int ID { get; set; }
@@ -17,7 +17,7 @@ namespace EMSPR.Model
         public string Ship_To_Name_CN { get; set; }
         public string Ship_To_Name_EN { get; set; }
         public string Ship_To_Tel { get; set; }
-        public string Update_By { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
         public string flag { get; set; }
     }

@@ -5,7 +5,7 @@ namespace EMSPR.Model
     public class Base_View_Management
     {
         public string Branch { get; set; }
-        public string Create_By { get; set; }
+        public int? Create_By { get; set; }
         public DateTime? Create_On { get; set; }
         public int ID { get; set; }
         public string Main_Office { get; set; }
@@ -14,8 +14,8 @@ namespace EMSPR.Model
         public string Region { get; set; }
         public string SPR_Type { get; set; }
         public string Sold_To { get; set; }
-        public string Update_By { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
-        public string User_ID { get; set; }
+        public int User_ID { get; set; }
     }
 }

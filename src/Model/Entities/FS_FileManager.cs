@@ -4,13 +4,13 @@ namespace EMSPR.Model
 {
     public class FS_FileManager
     {
-        public string Created_By { get; set; }
+        public int? Created_By { get; set; }
         public string Created_Name { get; set; }
         public DateTime? Created_On { get; set; }
-        public string File_Id { get; set; }
+        public Guid File_Id { get; set; }
         public string File_Name { get; set; }
         public string File_Path { get; set; }
-        public string File_Size { get; set; }
+        public int? File_Size { get; set; }
         public string File_Type { get; set; }
         public bool? Is_Active { get; set; }
     }

@@ -4,7 +4,7 @@ namespace EMSPR.Model
 {
     public class Proc_Comments
     {
-        public string Created_By { get; set; }
+        public int? Created_By { get; set; }
         public DateTime? Created_On { get; set; }
         public string Created_Role { get; set; }
         public Guid Formid { get; set; }
@@ -12,7 +12,7 @@ namespace EMSPR.Model
         public string Invited { get; set; }
         public string Remark { get; set; }
         public string SPR_Type { get; set; }
-        public string Update_By { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
     }
 }

@@ -7,11 +7,11 @@ namespace EMSPR.Model
         public string Applicant_Name { get; set; }
         public DateTime? Bidding_Date { get; set; }
         public string City_Code { get; set; }
-        public string Created_By { get; set; }
+        public int? Created_By { get; set; }
         public DateTime? Created_Date { get; set; }
         public Guid FORMID { get; set; }
-        public string IS_Self { get; set; }
-        public string Incident { get; set; }
+        public bool? IS_Self { get; set; }
+        public int? Incident { get; set; }
         public string Main_Office_ID { get; set; }
         public string Modified_By { get; set; }
         public DateTime? Modified_Date { get; set; }
@@ -22,6 +22,6 @@ namespace EMSPR.Model
         public string Project_Name_EN { get; set; }
         public string RBD { get; set; }
         public string Region_ID { get; set; }
-        public string Status { get; set; }
+        public int? Status { get; set; }
     }
 }

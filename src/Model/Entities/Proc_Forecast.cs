@@ -4,7 +4,7 @@ namespace EMSPR.Model
 {
     public class Proc_Forecast
     {
-        public string Created_By { get; set; }
+        public int? Created_By { get; set; }
         public DateTime? Created_On { get; set; }
         public Guid FORMID { get; set; }
         public string Fiscal_Year { get; set; }
@@ -25,7 +25,7 @@ namespace EMSPR.Model
         public string P7 { get; set; }
         public string P8 { get; set; }
         public string P9 { get; set; }
-        public string Update_By { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
     }
 }

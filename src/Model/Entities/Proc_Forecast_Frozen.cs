@@ -4,12 +4,12 @@ namespace EMSPR.Model
 {
     public class Proc_Forecast_Frozen
     {
-        public string Created_By { get; set; }
+        public int? Created_By { get; set; }
         public DateTime? Created_On { get; set; }
         public Guid FORMID { get; set; }
         public string Fiscal_Year { get; set; }
-        public string Month { get; set; }
-        public string Update_By { get; set; }
+        public int? Month { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
     }
 }

@@ -12,14 +12,14 @@ namespace EMSPR.Model
         public string Category { get; set; }
         public string CoC { get; set; }
         public string Coordinator { get; set; }
-        public string Created_By { get; set; }
+        public int? Created_By { get; set; }
         public DateTime? Created_Date { get; set; }
         public string Customer_No { get; set; }
         public Guid FORMID { get; set; }
         public string Final_Discount_Off { get; set; }
         public string GM { get; set; }
-        public string Gross_Margin { get; set; }
-        public string Incident { get; set; }
+        public decimal? Gross_Margin { get; set; }
+        public int? Incident { get; set; }
         public string Key_Account_Name { get; set; }
         public string Level_4_Code { get; set; }
         public string Modified_By { get; set; }
@@ -27,13 +27,13 @@ namespace EMSPR.Model
         public string Offer_NO { get; set; }
         public string ProcessName { get; set; }
         public string Project_Id { get; set; }
-        public string Round { get; set; }
+        public int? Round { get; set; }
         public string SM { get; set; }
         public string Sales_BA_Name { get; set; }
         public string Special_Agreement_No { get; set; }
-        public string Status { get; set; }
-        public string Total_Price { get; set; }
+        public int? Status { get; set; }
+        public decimal? Total_Price { get; set; }
         public DateTime? Valid_Date { get; set; }
-        public string WF_Definition_ID { get; set; }
+        public int? WF_Definition_ID { get; set; }
     }
 }

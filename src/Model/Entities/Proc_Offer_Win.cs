@@ -6,11 +6,11 @@ namespace EMSPR.Model
     {
         public string Bidding_File_Status { get; set; }
         public string CoC { get; set; }
-        public string Created_By { get; set; }
+        public int? Created_By { get; set; }
         public DateTime? Created_On { get; set; }
         public Guid Formid { get; set; }
         public string Sales_Login_ID { get; set; }
-        public string Update_By { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
         public string VBEZ1 { get; set; }
         public string VBEZ1_Name { get; set; }

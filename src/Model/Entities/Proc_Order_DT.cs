@@ -6,7 +6,7 @@ namespace EMSPR.Model
     {
         public Guid FORMID { get; set; }
         public int Id { get; set; }
-        public string Initial_Qty { get; set; }
+        public int? Initial_Qty { get; set; }
         public string Mlfb { get; set; }
         public string Offer_Qty { get; set; }
         public string Offer_Special_Discount_Off { get; set; }
@@ -15,7 +15,7 @@ namespace EMSPR.Model
         public string PG2 { get; set; }
         public string PG3 { get; set; }
         public string Product_Source { get; set; }
-        public string Sort_No { get; set; }
+        public int? Sort_No { get; set; }
         public string Standard { get; set; }
         public string Description { get; set; }
     }

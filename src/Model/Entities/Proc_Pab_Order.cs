@@ -4,7 +4,7 @@ namespace EMSPR.Model
 {
     public class Proc_Pab_Order
     {
-        public string Created_By { get; set; }
+        public int? Created_By { get; set; }
         public DateTime? Created_Date { get; set; }
         public Guid FORMID { get; set; }
         public string Modified_By { get; set; }
@@ -12,7 +12,7 @@ namespace EMSPR.Model
         public string PAB_NO { get; set; }
         public string ReqID { get; set; }
         public string Req_NO { get; set; }
-        public string Status { get; set; }
+        public int? Status { get; set; }
         public DateTime? Staus0_Date { get; set; }
         public DateTime? Staus1_Date { get; set; }
         public DateTime? Staus2_Date { get; set; }

@@ -4,20 +4,20 @@ namespace EMSPR.Model
 {
     public class Proc_Pab_Order_DT
     {
-        public string Can_Ship_Qty { get; set; }
+        public int? Can_Ship_Qty { get; set; }
         public DateTime? Confirm_Delivery_Date { get; set; }
         public Guid FORMID { get; set; }
-        public string Feedback_Qty { get; set; }
+        public int? Feedback_Qty { get; set; }
         public string HasNo_Receive_Qty { get; set; }
-        public string Has_Receive_Qty { get; set; }
-        public string Has_Ship_Qty { get; set; }
+        public int? Has_Receive_Qty { get; set; }
+        public int? Has_Ship_Qty { get; set; }
         public int Id { get; set; }
         public string Mlfb { get; set; }
         public string PG0 { get; set; }
         public DateTime? Requested_Elivery_Date { get; set; }
-        public string Ship_Status { get; set; }
+        public int? Ship_Status { get; set; }
         public string Siemens_Can_Qty { get; set; }
-        public string Siemens_Has_Qty { get; set; }
-        public string Sort_No { get; set; }
+        public int? Siemens_Has_Qty { get; set; }
+        public int? Sort_No { get; set; }
     }
 }

@@ -6,15 +6,15 @@ namespace EMSPR.Model
     {
         public DateTime? Approve_On { get; set; }
         public string Approver_Login_ID { get; set; }
-        public string Created_By { get; set; }
+        public int? Created_By { get; set; }
         public DateTime? Created_On { get; set; }
         public DateTime? Est_Delivery_Date { get; set; }
         public DateTime? Est_OI_Date { get; set; }
         public Guid FORMID { get; set; }
         public string Offer_No { get; set; }
         public string Pre_Order_NO { get; set; }
-        public string Status { get; set; }
-        public string Update_By { get; set; }
+        public int? Status { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
     }
 }

@@ -7,10 +7,10 @@ namespace EMSPR.Model
         public string Applicant { get; set; }
         public string BDM { get; set; }
         public string City_Code { get; set; }
-        public string Created_By { get; set; }
+        public int? Created_By { get; set; }
         public DateTime? Created_Date { get; set; }
         public Guid FORMID { get; set; }
-        public string Incident { get; set; }
+        public int? Incident { get; set; }
         public string Level_4_Code { get; set; }
         public string Modified_By { get; set; }
         public DateTime? Modified_Date { get; set; }
@@ -18,11 +18,11 @@ namespace EMSPR.Model
         public string Project_NO { get; set; }
         public string Project_Name_CN { get; set; }
         public string Project_Name_EN { get; set; }
-        public string Project_Source { get; set; }
+        public int? Project_Source { get; set; }
         public string Project_Source_NO { get; set; }
         public string Project_Status { get; set; }
         public string RBD { get; set; }
-        public string Status { get; set; }
+        public int? Status { get; set; }
         public DateTime? Valid_Date { get; set; }
     }
 }

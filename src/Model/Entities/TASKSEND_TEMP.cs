@@ -12,8 +12,8 @@ namespace EMSPR.Model
         public string formid { get; set; }
         public string incident { get; set; }
         public string processname { get; set; }
-        public string retrytimes { get; set; }
-        public string status { get; set; }
+        public int? retrytimes { get; set; }
+        public int? status { get; set; }
         public string stepname { get; set; }
         public string summary { get; set; }
         public string tablename { get; set; }

@@ -14,7 +14,7 @@ namespace EMSPR.Model
         public int ID { get; set; }
         public string Region_Code { get; set; }
         public string Registration_City_Code { get; set; }
-        public string Status { get; set; }
+        public int? Status { get; set; }
         public string Tip_Di_Number { get; set; }
     }
 }

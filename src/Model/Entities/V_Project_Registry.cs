@@ -9,7 +9,7 @@ namespace EMSPR.Model
         public DateTime? Bidding_Date { get; set; }
         public string Branch_Name_CN { get; set; }
         public string Branch_Name_EN { get; set; }
-        public string Created_By { get; set; }
+        public int? Created_By { get; set; }
         public DateTime? Created_Date { get; set; }
         public string Cusomer_NO { get; set; }
         public string End_User_Name_CN { get; set; }
@@ -28,7 +28,7 @@ namespace EMSPR.Model
         public string Project_NO { get; set; }
         public string Project_Name_CN { get; set; }
         public string Project_Name_EN { get; set; }
-        public string Project_Source { get; set; }
+        public int? Project_Source { get; set; }
         public string Project_Source_Name { get; set; }
         public string Project_Status { get; set; }
         public string Project_Status_Name { get; set; }

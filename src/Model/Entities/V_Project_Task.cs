@@ -10,7 +10,7 @@ namespace EMSPR.Model
         public DateTime? Bidding_Date { get; set; }
         public string Branch_Name_CN { get; set; }
         public string Branch_Name_EN { get; set; }
-        public string Created_By { get; set; }
+        public int? Created_By { get; set; }
         public string Cusomer_NO { get; set; }
         public string End_User_Name_CN { get; set; }
         public int ID { get; set; }
@@ -23,7 +23,7 @@ namespace EMSPR.Model
         public string Project_NO { get; set; }
         public string Project_Name_CN { get; set; }
         public string Project_Name_EN { get; set; }
-        public string Project_Source { get; set; }
+        public int? Project_Source { get; set; }
         public string Project_Status { get; set; }
         public string Project_Status_Name { get; set; }
         public string Region_ID { get; set; }

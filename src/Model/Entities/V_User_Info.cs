@@ -11,7 +11,7 @@ namespace EMSPR.Model
         public string ExternalType { get; set; }
         public int ID { get; set; }
         public string IsGroup { get; set; }
-        public bool? Is_Valid { get; set; }
+        public bool Is_Valid { get; set; }
         public string Login_ID { get; set; }
         public string Main_Office_ID { get; set; }
         public string Main_Office_Name { get; set; }

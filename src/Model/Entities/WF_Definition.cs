@@ -5,7 +5,7 @@ namespace EMSPR.Model
     public class WF_Definition
     {
         public string Branch { get; set; }
-        public string Create_By { get; set; }
+        public int? Create_By { get; set; }
         public DateTime? Create_On { get; set; }
         public bool? Is_valid { get; set; }
         public string OEM_Type { get; set; }
@@ -16,9 +16,9 @@ namespace EMSPR.Model
         public string Region { get; set; }
         public string SPR_Type { get; set; }
         public string Special_Agreement_NO { get; set; }
-        public string Update_By { get; set; }
+        public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
-        public string WF_Definition_ID { get; set; }
+        public int WF_Definition_ID { get; set; }
         public string WF_Definition_Name { get; set; }
         public string WF_Type { get; set; }
     }
