@@ -9,10 +9,6 @@ namespace EMSPR.Common.Http { class _P {} }
 namespace EMSPR.Common.OrderBy { class _P {} }
 namespace EMSPR.Common.Orc { class _P {} }
 namespace EMSPR.Share.Code { class _P {} }
-namespace Spire.Xls { class _P {} }
-namespace Spire.Xls.Core { class _P {} }
-namespace Spire.Pdf { class _P {} }
-namespace Spire.Xls.Core.Spreadsheet.Collections { class _P {} }
 
 namespace Swashbuckle.Swagger.Annotations { class _P {} }
 namespace Swashbuckle.Application { class _P {} }
@@ -22,4 +18,3 @@ namespace Spring.Context.Support { class _P {} }
 namespace System.Web.Optimization { class _P {} }
 namespace Spring.Web.Mvc { public class SpringMvcApplication : System.Web.HttpApplication { public virtual void Init() {} } }
 namespace Swashbuckle.Swagger { public interface IOperationFilter {} public class Operation { public System.Collections.Generic.List<Parameter> parameters; } public class SchemaRegistry {} public class Parameter { public string name, @in, description, type; public bool required; } }
-namespace Spire.Xls { public class Worksheet {} }

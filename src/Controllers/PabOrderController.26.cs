@@ -1,7 +1,6 @@
 using EMSPR.IBLL;
 using EMSPR.BLLFactory;
 using EMSPR.Model;
-using Spire.Pdf;
 using System;
 using System.Collections.Generic;
 using System.IO;
