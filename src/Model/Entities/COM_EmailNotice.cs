@@ -4,8 +4,8 @@ namespace EMSPR.Model
 {
     public class COM_EmailNotice
     {
-        public Guid FORMID { get; set; }
-        public int? Incident { get; set; }
+        public string FORMID { get; set; }
+        public string Incident { get; set; }
         public string IsSend { get; set; }
         public string Mail_Body { get; set; }
         public string Mail_Subject { get; set; }

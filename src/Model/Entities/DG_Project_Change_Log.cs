@@ -4,7 +4,7 @@ namespace EMSPR.Model
 {
     public class DG_Project_Change_Log
     {
-        public int? Modify_BY { get; set; }
+        public string Modify_BY { get; set; }
         public DateTime? Modify_Date { get; set; }
         public string Modify_Element { get; set; }
         public string New_Data { get; set; }

@@ -12,6 +12,6 @@ namespace EMSPR.Model
         public string File_Path { get; set; }
         public int? File_Size { get; set; }
         public string File_Type { get; set; }
-        public bool? Is_Active { get; set; }
+        public int? Is_Active { get; set; }
     }
 }

@@ -7,6 +7,6 @@ namespace EMSPR.Model
         public Guid FORMID { get; set; }
         public int ID { get; set; }
         public string PG2 { get; set; }
-        public string Qty { get; set; }
+        public int? Qty { get; set; }
     }
 }

@@ -7,13 +7,13 @@ namespace EMSPR.Model
         public string Applicant_Name { get; set; }
         public DateTime? Bidding_Date { get; set; }
         public string City_Code { get; set; }
-        public int? Created_By { get; set; }
+        public string Created_By { get; set; }
         public DateTime? Created_Date { get; set; }
         public Guid FORMID { get; set; }
         public bool? IS_Self { get; set; }
         public int? Incident { get; set; }
         public string Main_Office_ID { get; set; }
-        public string Modified_By { get; set; }
+        public int? Modified_By { get; set; }
         public DateTime? Modified_Date { get; set; }
         public string Office_Approver { get; set; }
         public string ProcessName { get; set; }

@@ -10,21 +10,21 @@ namespace EMSPR.Model
         public string Fiscal_Year { get; set; }
         public int ID { get; set; }
         public string Offer_NO { get; set; }
-        public string P1 { get; set; }
-        public string P10 { get; set; }
-        public string P11 { get; set; }
-        public string P12 { get; set; }
-        public string P13 { get; set; }
-        public string P14 { get; set; }
-        public string P15 { get; set; }
-        public string P2 { get; set; }
-        public string P3 { get; set; }
-        public string P4 { get; set; }
-        public string P5 { get; set; }
-        public string P6 { get; set; }
-        public string P7 { get; set; }
-        public string P8 { get; set; }
-        public string P9 { get; set; }
+        public int? P1 { get; set; }
+        public int? P10 { get; set; }
+        public int? P11 { get; set; }
+        public int? P12 { get; set; }
+        public int? P13 { get; set; }
+        public int? P14 { get; set; }
+        public int? P15 { get; set; }
+        public int? P2 { get; set; }
+        public int? P3 { get; set; }
+        public int? P4 { get; set; }
+        public int? P5 { get; set; }
+        public int? P6 { get; set; }
+        public int? P7 { get; set; }
+        public int? P8 { get; set; }
+        public int? P9 { get; set; }
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
     }

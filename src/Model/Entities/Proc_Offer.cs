@@ -16,20 +16,20 @@ namespace EMSPR.Model
         public DateTime? Created_Date { get; set; }
         public string Customer_No { get; set; }
         public Guid FORMID { get; set; }
-        public string Final_Discount_Off { get; set; }
+        public decimal? Final_Discount_Off { get; set; }
         public string GM { get; set; }
         public decimal? Gross_Margin { get; set; }
         public int? Incident { get; set; }
         public string Key_Account_Name { get; set; }
         public string Level_4_Code { get; set; }
-        public string Modified_By { get; set; }
+        public int? Modified_By { get; set; }
         public DateTime? Modified_Date { get; set; }
         public string Offer_NO { get; set; }
         public string ProcessName { get; set; }
         public string Project_Id { get; set; }
         public int? Round { get; set; }
         public string SM { get; set; }
-        public string Sales_BA_Name { get; set; }
+        public int? Sales_BA_Name { get; set; }
         public string Special_Agreement_No { get; set; }
         public int? Status { get; set; }
         public decimal? Total_Price { get; set; }

@@ -7,7 +7,7 @@ namespace EMSPR.Model
         public int? Created_By { get; set; }
         public DateTime? Created_Date { get; set; }
         public Guid FORMID { get; set; }
-        public string Modified_By { get; set; }
+        public int? Modified_By { get; set; }
         public DateTime? Modified_Date { get; set; }
         public string PAB_NO { get; set; }
         public string ReqID { get; set; }

@@ -8,7 +8,7 @@ namespace EMSPR.Model
         public DateTime? Confirm_Delivery_Date { get; set; }
         public Guid FORMID { get; set; }
         public int? Feedback_Qty { get; set; }
-        public string HasNo_Receive_Qty { get; set; }
+        public int? HasNo_Receive_Qty { get; set; }
         public int? Has_Receive_Qty { get; set; }
         public int? Has_Ship_Qty { get; set; }
         public int Id { get; set; }
@@ -16,7 +16,7 @@ namespace EMSPR.Model
         public string PG0 { get; set; }
         public DateTime? Requested_Elivery_Date { get; set; }
         public int? Ship_Status { get; set; }
-        public string Siemens_Can_Qty { get; set; }
+        public int? Siemens_Can_Qty { get; set; }
         public int? Siemens_Has_Qty { get; set; }
         public int? Sort_No { get; set; }
     }

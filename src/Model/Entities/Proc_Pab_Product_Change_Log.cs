@@ -7,7 +7,7 @@ namespace EMSPR.Model
         public string Amendments { get; set; }
         public Guid FORMID { get; set; }
         public string Mlfb { get; set; }
-        public int? Modify_BY { get; set; }
+        public string Modify_BY { get; set; }
         public DateTime? Modify_Date { get; set; }
         public string Operate { get; set; }
         public int? Sort_No { get; set; }

@@ -9,6 +9,6 @@ namespace EMSPR.Model
         public string Modify_Element { get; set; }
         public string New_Data { get; set; }
         public string Original_Data { get; set; }
-        public string Project_NO { get; set; }
+        public int? Project_NO { get; set; }
     }
 }

@@ -12,10 +12,10 @@ namespace EMSPR.Model
         public Guid FORMID { get; set; }
         public int? Incident { get; set; }
         public string Level_4_Code { get; set; }
-        public string Modified_By { get; set; }
+        public int? Modified_By { get; set; }
         public DateTime? Modified_Date { get; set; }
         public string ProcessName { get; set; }
-        public string Project_NO { get; set; }
+        public int? Project_NO { get; set; }
         public string Project_Name_CN { get; set; }
         public string Project_Name_EN { get; set; }
         public int? Project_Source { get; set; }

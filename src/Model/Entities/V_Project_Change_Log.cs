@@ -9,7 +9,7 @@ namespace EMSPR.Model
         public string Modify_Element { get; set; }
         public string New_Data { get; set; }
         public string Original_Data { get; set; }
-        public string Project_NO { get; set; }
+        public int? Project_NO { get; set; }
         public string User_Name_CN { get; set; }
     }
 }

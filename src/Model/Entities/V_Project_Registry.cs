@@ -9,7 +9,7 @@ namespace EMSPR.Model
         public DateTime? Bidding_Date { get; set; }
         public string Branch_Name_CN { get; set; }
         public string Branch_Name_EN { get; set; }
-        public int? Created_By { get; set; }
+        public int Created_By { get; set; }
         public DateTime? Created_Date { get; set; }
         public string Cusomer_NO { get; set; }
         public string End_User_Name_CN { get; set; }
@@ -23,9 +23,9 @@ namespace EMSPR.Model
         public string Org1 { get; set; }
         public string Org2 { get; set; }
         public string Pab_List { get; set; }
-        public string Potential_Volume { get; set; }
+        public int? Potential_Volume { get; set; }
         public string Product_Line { get; set; }
-        public string Project_NO { get; set; }
+        public int? Project_NO { get; set; }
         public string Project_Name_CN { get; set; }
         public string Project_Name_EN { get; set; }
         public int? Project_Source { get; set; }

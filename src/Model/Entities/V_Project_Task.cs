@@ -10,7 +10,7 @@ namespace EMSPR.Model
         public DateTime? Bidding_Date { get; set; }
         public string Branch_Name_CN { get; set; }
         public string Branch_Name_EN { get; set; }
-        public int? Created_By { get; set; }
+        public int Created_By { get; set; }
         public string Cusomer_NO { get; set; }
         public string End_User_Name_CN { get; set; }
         public int ID { get; set; }
@@ -20,7 +20,7 @@ namespace EMSPR.Model
         public string Org1 { get; set; }
         public string Org2 { get; set; }
         public string Pab_List { get; set; }
-        public string Project_NO { get; set; }
+        public int? Project_NO { get; set; }
         public string Project_Name_CN { get; set; }
         public string Project_Name_EN { get; set; }
         public int? Project_Source { get; set; }
@@ -29,7 +29,7 @@ namespace EMSPR.Model
         public string Region_ID { get; set; }
         public string Region_Name { get; set; }
         public string SalesRegion_Name { get; set; }
-        public string UltimusStatus { get; set; }
+        public int? UltimusStatus { get; set; }
         public string User_Name_CN { get; set; }
         public string User_Name_EN { get; set; }
     }

@@ -10,7 +10,7 @@ namespace EMSPR.Model
         public string Email { get; set; }
         public string ExternalType { get; set; }
         public int ID { get; set; }
-        public string IsGroup { get; set; }
+        public bool? IsGroup { get; set; }
         public bool Is_Valid { get; set; }
         public string Login_ID { get; set; }
         public string Main_Office_ID { get; set; }
