@@ -16,6 +16,6 @@ namespace EMSPR.Model
         public string Sold_To { get; set; }
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
-        public int User_ID { get; set; }
+        public string User_ID { get; set; }
     }
 }

@@ -13,7 +13,7 @@ namespace EMSPR.Model
         public bool? IS_Self { get; set; }
         public int? Incident { get; set; }
         public string Main_Office_ID { get; set; }
-        public int? Modified_By { get; set; }
+        public string Modified_By { get; set; }
         public DateTime? Modified_Date { get; set; }
         public string Office_Approver { get; set; }
         public string ProcessName { get; set; }
