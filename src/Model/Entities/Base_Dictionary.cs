@@ -12,7 +12,7 @@ namespace EMSPR.Model
         public string Name { get; set; }
         public string Org1 { get; set; }
         public string Org2 { get; set; }
-        public string Sort { get; set; }
+        public int? Sort { get; set; }
         public string Type { get; set; }
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }

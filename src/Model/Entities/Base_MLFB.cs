@@ -9,9 +9,9 @@ namespace EMSPR.Model
         public DateTime? Create_On { get; set; }
         public string Description { get; set; }
         public string GA_Currency { get; set; }
-        public string GA_Price { get; set; }
+        public decimal? GA_Price { get; set; }
         public int ID { get; set; }
-        public string List_Price { get; set; }
+        public decimal? List_Price { get; set; }
         public string List_Price_Currency { get; set; }
         public string Mlfb_Sort_Option { get; set; }
         public string Sales_Org { get; set; }

@@ -7,7 +7,7 @@ namespace EMSPR.Model
         public DateTime? Active_Time { get; set; }
         public int? Create_By { get; set; }
         public DateTime? Create_On { get; set; }
-        public string HK_Cost { get; set; }
+        public decimal? HK_Cost { get; set; }
         public int ID { get; set; }
         public DateTime? Inactive_Time { get; set; }
         public bool? Is_Valid { get; set; }
@@ -22,9 +22,9 @@ namespace EMSPR.Model
         public string PG5 { get; set; }
         public string PG6 { get; set; }
         public string PG7 { get; set; }
-        public string PK_Cost { get; set; }
-        public string SK_Cost { get; set; }
-        public string Standard_Discount_Off { get; set; }
+        public decimal? PK_Cost { get; set; }
+        public decimal? SK_Cost { get; set; }
+        public decimal? Standard_Discount_Off { get; set; }
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
     }

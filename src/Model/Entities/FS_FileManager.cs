@@ -7,6 +7,7 @@ namespace EMSPR.Model
         public int? Created_By { get; set; }
         public string Created_Name { get; set; }
         public DateTime? Created_On { get; set; }
+        [System.ComponentModel.DataAnnotations.Key]
         public Guid File_Id { get; set; }
         public string File_Name { get; set; }
         public string File_Path { get; set; }

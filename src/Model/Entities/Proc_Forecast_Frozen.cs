@@ -11,6 +11,7 @@ namespace EMSPR.Model
         public int? Forecast_ANM_Qty { get; set; }
         public int? Forecast_CM_Qty { get; set; }
         public int? Forecast_NM_Qty { get; set; }
+        public int ID { get; set; }
         public int? Month { get; set; }
         public string Offer_NO { get; set; }
         public int? Update_By { get; set; }

@@ -15,6 +15,7 @@ namespace EMSPR.Model
         public int? Created_By { get; set; }
         public DateTime? Created_Date { get; set; }
         public string Customer_No { get; set; }
+        [System.ComponentModel.DataAnnotations.Key]
         public Guid FORMID { get; set; }
         public decimal? Final_Discount_Off { get; set; }
         public string GM { get; set; }

@@ -5,6 +5,7 @@ namespace EMSPR.Model
     public class Proc_Offer_DT
     {
         public Guid FORMID { get; set; }
+        public int ID { get; set; }
         public string Mlfb { get; set; }
         public string PG0 { get; set; }
         public string PG1 { get; set; }

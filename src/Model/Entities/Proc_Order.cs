@@ -44,13 +44,13 @@ namespace EMSPR.Model
         public decimal? Total_Price { get; set; }
         public string VBEZ1 { get; set; }
         public string VBEZ1_Name { get; set; }
-        public string VBEZ1_Ratio { get; set; }
+        public decimal? VBEZ1_Ratio { get; set; }
         public string VBEZ2 { get; set; }
         public string VBEZ2_Name { get; set; }
-        public string VBEZ2_Ratio { get; set; }
+        public decimal? VBEZ2_Ratio { get; set; }
         public string VBEZ3 { get; set; }
         public string VBEZ3_Name { get; set; }
-        public string VBEZ3_Ratio { get; set; }
+        public decimal? VBEZ3_Ratio { get; set; }
         public int? WF_Definition_ID { get; set; }
     }
 }

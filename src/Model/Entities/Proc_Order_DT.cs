@@ -9,7 +9,7 @@ namespace EMSPR.Model
         public int? Initial_Qty { get; set; }
         public string Mlfb { get; set; }
         public int? Offer_Qty { get; set; }
-        public string Offer_Special_Discount_Off { get; set; }
+        public decimal? Offer_Special_Discount_Off { get; set; }
         public string PG0 { get; set; }
         public string PG1 { get; set; }
         public string PG2 { get; set; }

@@ -6,6 +6,7 @@ namespace EMSPR.Model
     {
         public int? Created_By { get; set; }
         public DateTime? Created_Date { get; set; }
+        [System.ComponentModel.DataAnnotations.Key]
         public Guid FORMID { get; set; }
         public int? Modified_By { get; set; }
         public DateTime? Modified_Date { get; set; }

@@ -4,6 +4,7 @@ namespace EMSPR.Model
 {
     public class Proc_Pab_Ship_Receive
     {
+        public int Id { get; set; }
         public bool? Is_Receive { get; set; }
         public bool? Is_Ship { get; set; }
         public int? PabOrder_DT_Id { get; set; }

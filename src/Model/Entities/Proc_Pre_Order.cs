@@ -10,6 +10,7 @@ namespace EMSPR.Model
         public DateTime? Created_On { get; set; }
         public DateTime? Est_Delivery_Date { get; set; }
         public DateTime? Est_OI_Date { get; set; }
+        [System.ComponentModel.DataAnnotations.Key]
         public Guid FORMID { get; set; }
         public string Offer_No { get; set; }
         public string Pre_Order_NO { get; set; }

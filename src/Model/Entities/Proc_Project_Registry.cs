@@ -9,6 +9,7 @@ namespace EMSPR.Model
         public string City_Code { get; set; }
         public int? Created_By { get; set; }
         public DateTime? Created_Date { get; set; }
+        [System.ComponentModel.DataAnnotations.Key]
         public Guid FORMID { get; set; }
         public int? Incident { get; set; }
         public string Level_4_Code { get; set; }

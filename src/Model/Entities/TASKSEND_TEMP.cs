@@ -10,6 +10,7 @@ namespace EMSPR.Model
         public string comments { get; set; }
         public string documentno { get; set; }
         public string formid { get; set; }
+        public int id { get; set; }
         public int? incident { get; set; }
         public string processname { get; set; }
         public int? retrytimes { get; set; }

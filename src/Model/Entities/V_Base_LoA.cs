@@ -7,9 +7,9 @@ namespace EMSPR.Model
         public DateTime? Active_Time { get; set; }
         public int ID { get; set; }
         public DateTime? Inactive_Time { get; set; }
-        public string LoA_Discount_Off { get; set; }
-        public string LoA_Margin { get; set; }
-        public string LoA_Volume { get; set; }
+        public decimal? LoA_Discount_Off { get; set; }
+        public decimal? LoA_Margin { get; set; }
+        public decimal? LoA_Volume { get; set; }
         public string OC_ID { get; set; }
         public string Org1 { get; set; }
         public string Org2 { get; set; }

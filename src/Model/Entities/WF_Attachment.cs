@@ -7,5 +7,6 @@ namespace EMSPR.Model
         public DateTime? Created_On { get; set; }
         public Guid FORMID { get; set; }
         public Guid File_Id { get; set; }
+        public int ID { get; set; }
     }
 }

@@ -18,6 +18,7 @@ namespace EMSPR.Model
         public string Special_Agreement_NO { get; set; }
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
+        [System.ComponentModel.DataAnnotations.Key]
         public int WF_Definition_ID { get; set; }
         public string WF_Definition_Name { get; set; }
         public string WF_Type { get; set; }

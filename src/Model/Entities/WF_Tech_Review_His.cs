@@ -5,7 +5,7 @@ namespace EMSPR.Model
     public class WF_Tech_Review_His
     {
         public int? Action { get; set; }
-        public DateTime? Action_Time { get; set; }
+        public DateTime Action_Time { get; set; }
         public int? Create_By { get; set; }
         public DateTime? Create_On { get; set; }
         public string Detail_Info { get; set; }
