@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="SPR.WebAPI.WebApiApplication" Language="C#" %>
