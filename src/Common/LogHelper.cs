@@ -13,5 +13,13 @@ namespace EMSPR.Common
         {
             log.Info(message);
         }
+
+        /// <summary>
+        /// Writes the message to the log named after type.
+        /// </summary>
+        public static void WriteLog(System.Type type, string message)
+        {
+            LogManager.GetLogger(type).Info(message);
+        }
     }
 }

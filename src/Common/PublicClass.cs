@@ -18,18 +18,40 @@ namespace EMSPR.Common
     {
         public const string ConnectionName = "SPR";
 
+        private readonly string connectionName;
+
+        public PublicClass() : this(ConnectionName) { }
+
+        /// <summary>
+        /// Runs the SQL on the database of the named connection string instead ("CPQ", "UltDB", ...).
+        /// </summary>
+        public PublicClass(string connectionName)
+        {
+            this.connectionName = connectionName;
+        }
+
         public string sortItem { get; set; }
         public string sortType { get; set; }
 
         public static DbProviderFactory Factory
         {
-            get { return DbProviderFactories.GetFactory(ConfigurationManager.ConnectionStrings[ConnectionName].ProviderName); }
+            get { return GetFactory(ConnectionName); }
         }
 
         public static DbConnection OpenConnection()
         {
-            DbConnection conn = Factory.CreateConnection();
-            conn.ConnectionString = ConfigurationManager.ConnectionStrings[ConnectionName].ConnectionString;
+            return OpenConnection(ConnectionName);
+        }
+
+        private static DbProviderFactory GetFactory(string name)
+        {
+            return DbProviderFactories.GetFactory(ConfigurationManager.ConnectionStrings[name].ProviderName);
+        }
+
+        private static DbConnection OpenConnection(string name)
+        {
+            DbConnection conn = GetFactory(name).CreateConnection();
+            conn.ConnectionString = ConfigurationManager.ConnectionStrings[name].ConnectionString;
             conn.Open();
             return conn;
         }
@@ -64,12 +86,21 @@ namespace EMSPR.Common
             return Fill(sql, 0, 0, parameters);
         }
 
-        private static DataTable Fill(string sql, int start, int max, SqlParameter[] parameters)
+        /// <summary>
+        /// As ExecuteDataTable, with the command's timeout in seconds.
+        /// </summary>
+        public DataTable ExecuteDataTable(string sql, int timeout, params SqlParameter[] parameters)
         {
-            using (DbConnection conn = OpenConnection())
+            return Fill(sql, 0, 0, parameters, timeout);
+        }
+
+        private DataTable Fill(string sql, int start, int max, SqlParameter[] parameters, int timeout = 0)
+        {
+            using (DbConnection conn = OpenConnection(connectionName))
             using (DbCommand cmd = CreateCommand(conn, sql, parameters))
-            using (DbDataAdapter adapter = Factory.CreateDataAdapter())
+            using (DbDataAdapter adapter = GetFactory(connectionName).CreateDataAdapter())
             {
+                if (timeout > 0) cmd.CommandTimeout = timeout;
                 adapter.SelectCommand = cmd;
                 DataTable table = new DataTable();
                 if (max > 0) adapter.Fill(start, max, table); else adapter.Fill(table);
@@ -80,7 +111,7 @@ namespace EMSPR.Common
 
         public string ExecuteScalar(string sql, params SqlParameter[] parameters)
         {
-            using (DbConnection conn = OpenConnection())
+            using (DbConnection conn = OpenConnection(connectionName))
             using (DbCommand cmd = CreateCommand(conn, sql, parameters))
             {
                 object value = cmd.ExecuteScalar();
@@ -89,9 +120,17 @@ namespace EMSPR.Common
             }
         }
 
+        /// <summary>
+        /// The first value of sql run on the database of the named connection string.
+        /// </summary>
+        public string ExecuteScalar(string sql, string connectionName)
+        {
+            return new PublicClass(connectionName).ExecuteScalar(sql);
+        }
+
         public int ExecuteNonQuery(string sql, params SqlParameter[] parameters)
         {
-            using (DbConnection conn = OpenConnection())
+            using (DbConnection conn = OpenConnection(connectionName))
             using (DbCommand cmd = CreateCommand(conn, sql, parameters))
             {
                 int rows = cmd.ExecuteNonQuery();
@@ -146,5 +185,14 @@ namespace EMSPR.Common
     public static class sqllocal
     {
         public static DataTable ExecuteDataTable(string sql, params SqlParameter[] parameters) { return new PublicClass().ExecuteDataTable(sql, parameters); }
+        public static int ExecuteNonQuery(string sql, params SqlParameter[] parameters) { return new PublicClass().ExecuteNonQuery(sql, parameters); }
+    }
+
+    /// <summary>
+    /// The SQL helpers for the CPQ database (connection string "CPQ").
+    /// </summary>
+    public static class CPQ
+    {
+        public static DataTable ExecuteDataTable(string sql, params SqlParameter[] parameters) { return new PublicClass("CPQ").ExecuteDataTable(sql, parameters); }
     }
 }

@@ -33,7 +33,7 @@ namespace SPR.WebAPI.Controllers
                 MLFB.Mlfb_Sort_Option = MLFB.Mlfb_Sort_Option.Replace("\\", "").Replace("/", "").Replace("\"", "").Replace("'", "").Replace("-", "").Replace("+", "").Replace("=", "");
                 if (MLFB.Mlfb_Sort_Option.Contains("Z"))
                 {
-                    MLFB.Mlfb_Sort_Option = new WebApiClass().SortZOption(MLFB.Mlfb_Sort_Option);
+                    MLFB.Mlfb_Sort_Option = new API.WebApiClass().SortZOption(MLFB.Mlfb_Sort_Option);
                 }
                 // The detail record gets the same cleaned key, so the lookup by sort key finds
                 // both records.

@@ -152,7 +152,7 @@ namespace SPR.WebAPI.Controllers
                             // The rewrite happens before the MVC check and before the column
                             // rename, so the converted value is the one that is cleaned and used
                             // for matching later.
-                            dt.Rows[m]["Mlfb_Sort_Option"] = new WebApiClass().SortZOption(dt.Rows[m]["Mlfb_Sort_Option"].ToString());
+                            dt.Rows[m]["Mlfb_Sort_Option"] = new API.WebApiClass().SortZOption(dt.Rows[m]["Mlfb_Sort_Option"].ToString());
                         }
 
                         //检查MVC产品的PG6、PG7是否有效

@@ -48,7 +48,7 @@ namespace SPR.WebAPI.Controllers
                 Base_MLFB_MD Base_MLFB_MD2 = BaseMLFBMDService.FindEntityByNoTracking(u => u.MLFB_Sort_Option == Base_MLFB.Mlfb_Sort_Option);
                 if (Base_MLFB.Mlfb_Sort_Option.Contains("Z"))
                 {
-                    Base_MLFB.Mlfb_Sort_Option = new WebApiClass().SortZOption(Base_MLFB.Mlfb_Sort_Option);
+                    Base_MLFB.Mlfb_Sort_Option = new API.WebApiClass().SortZOption(Base_MLFB.Mlfb_Sort_Option);
                 }
                 //处理MLFB_MD主数据数据处理
                 if (Base_MLFB_MD2 == null)
@@ -168,7 +168,7 @@ namespace SPR.WebAPI.Controllers
         public string Post_SortZOption(dynamic obj)
         {
             string carrier = obj.mlfb.ToString();
-            carrier = new WebApiClass().SortZOption(carrier);
+            carrier = new API.WebApiClass().SortZOption(carrier);
             datenew = new { mlfb = carrier };
             return APIResult.ResponseJson(true, message, status, datenew);
         }

@@ -2,6 +2,7 @@ using EMSPR.Common;
 using EMSPR.IBLL;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
+using SPR.WebAPI.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -115,7 +115,7 @@ namespace SPR.WebAPI.Controllers
                             RemindUserCode = projectRegistry.Created_By;
                         }
                         #endregion
-                        DB.ExecuteNonQuery(string.Format(" insert into [COM_EmailNotice] (ProcessName, Incident, TableName, RemindUserCode, IsSend, Message, FORMID,mail_subject,mail_body,CC_UserCode) values('{0}','{1}','{2}','{3}','0',N'{5}','{4}',N'{6}',N'{7}','{8}') ", SqlLiteral(processName), SqlLiteral(projectRegistry.Incident), "Proc_DG_Project_Registry", SqlLiteral(RemindUserCode), SqlLiteral(projectRegistry.FORMID), SqlLiteral(MessageContext), SqlLiteral(Title), SqlLiteral(Context), SqlLiteral(CCUserCode)));
+                        DbHelperSQL.ExecuteNonQuery(string.Format(" insert into [COM_EmailNotice] (ProcessName, Incident, TableName, RemindUserCode, IsSend, Message, FORMID,mail_subject,mail_body,CC_UserCode) values('{0}','{1}','{2}','{3}','0',N'{5}','{4}',N'{6}',N'{7}','{8}') ", SqlLiteral(processName), SqlLiteral(projectRegistry.Incident), "Proc_DG_Project_Registry", SqlLiteral(RemindUserCode), SqlLiteral(projectRegistry.FORMID), SqlLiteral(MessageContext), SqlLiteral(Title), SqlLiteral(Context), SqlLiteral(CCUserCode)));
                         message = Enum_Message.Message29;
                     }
                     else 
@@ -126,7 +126,7 @@ namespace SPR.WebAPI.Controllers
                             RemindUserCode = projectRegistry.Created_By;
                             Title = "您在DG项目注册平台提交的【" + projectRegistry.Project_Name_CN + "】项目已被【同意】";
                             Context = string.Format("项目编号：{0} <br/> 项目名称：{1} <br/> 提交时间：{2} ", HttpUtility.HtmlEncode(projectRegistry.Project_NO), HttpUtility.HtmlEncode(projectRegistry.Project_Name_CN), projectRegistry.Created_Date);
-                            DB.ExecuteNonQuery(string.Format(" insert into [COM_EmailNotice] (ProcessName, Incident, TableName, RemindUserCode, IsSend, Message, FORMID,mail_subject,mail_body,CC_UserCode) values('{0}','{1}','{2}','{3}','0',N'{5}','{4}',N'{6}',N'{7}','{8}') ", SqlLiteral(processName), SqlLiteral(projectRegistry.Incident), "Proc_DG_Project_Registry", SqlLiteral(RemindUserCode), SqlLiteral(projectRegistry.FORMID), SqlLiteral(MessageContext), SqlLiteral(Title), SqlLiteral(Context), SqlLiteral(CCUserCode)));
+                            DbHelperSQL.ExecuteNonQuery(string.Format(" insert into [COM_EmailNotice] (ProcessName, Incident, TableName, RemindUserCode, IsSend, Message, FORMID,mail_subject,mail_body,CC_UserCode) values('{0}','{1}','{2}','{3}','0',N'{5}','{4}',N'{6}',N'{7}','{8}') ", SqlLiteral(processName), SqlLiteral(projectRegistry.Incident), "Proc_DG_Project_Registry", SqlLiteral(RemindUserCode), SqlLiteral(projectRegistry.FORMID), SqlLiteral(MessageContext), SqlLiteral(Title), SqlLiteral(Context), SqlLiteral(CCUserCode)));
                             #endregion
                         }
                         if (task.StepName.TrimEnd() == "办事处审批人")
@@ -140,7 +140,7 @@ namespace SPR.WebAPI.Controllers
                             sb.AppendLine(string.Format("提交人：{0}", HttpUtility.HtmlEncode(projectRegistry.Applicant_Name)));
                             sb.AppendLine(string.Format("提交时间：{0}", projectRegistry.Modified_Date));
                             sb.AppendLine(string.Format("审批链接：{0}", "https://www.portal.example/sso"));
-                            DB.ExecuteNonQuery(string.Format(" insert into [COM_EmailNotice] (ProcessName, Incident, TableName, RemindUserCode, IsSend, Message, FORMID,mail_subject,mail_body,CC_UserCode) values('{0}','{1}','{2}','{3}','0',N'{5}','{4}',N'{6}',N'{7}','{8}') ", SqlLiteral(processName), SqlLiteral(projectRegistry.Incident), "Proc_DG_Project_Registry", SqlLiteral(RemindUserCode), SqlLiteral(projectRegistry.FORMID), SqlLiteral(MessageContext), SqlLiteral(Title), SqlLiteral(sb.ToString()), SqlLiteral(CCUserCode)));
+                            DbHelperSQL.ExecuteNonQuery(string.Format(" insert into [COM_EmailNotice] (ProcessName, Incident, TableName, RemindUserCode, IsSend, Message, FORMID,mail_subject,mail_body,CC_UserCode) values('{0}','{1}','{2}','{3}','0',N'{5}','{4}',N'{6}',N'{7}','{8}') ", SqlLiteral(processName), SqlLiteral(projectRegistry.Incident), "Proc_DG_Project_Registry", SqlLiteral(RemindUserCode), SqlLiteral(projectRegistry.FORMID), SqlLiteral(MessageContext), SqlLiteral(Title), SqlLiteral(sb.ToString()), SqlLiteral(CCUserCode)));
                             #endregion
                         }
                         message = Enum_Message.Message27;

@@ -112,7 +112,7 @@ namespace SPR.WebAPI.Controllers
                 SqlParameter[] sp = {
                     new SqlParameter("@login_id", login_id)
                 };
-                DataTable dt = dal.ExecuteDataTable(strSql, sp);
+                DataTable dt = pc.ExecuteDataTable(strSql, sp);
                 datenew = new { kkmcdata = dt };
 
             }

@@ -135,7 +135,7 @@ namespace SPR.WebAPI.Controllers
 
             if (Mlfb_Sort_Option.Contains("Z"))
             {
-                Mlfb_Sort_Option = new WebApiClass().SortZOption(Mlfb_Sort_Option);
+                Mlfb_Sort_Option = new API.WebApiClass().SortZOption(Mlfb_Sort_Option);
             }
 
             string strSql = "";
@@ -319,7 +319,7 @@ where Mlfb_Sort_Option=@Mlfb_Sort_Option ";
                                 //需求：0004 MVC Z开头的Mlfb自动转换为无z的Mlfb
                                 if (source.Rows[i]["MLFB"].ToString().Contains("Z"))
                                 {
-                                    source.Rows[i]["MLFB"] = new WebApiClass().SortZOption(source.Rows[i]["MLFB"].ToString());
+                                    source.Rows[i]["MLFB"] = new API.WebApiClass().SortZOption(source.Rows[i]["MLFB"].ToString());
                                 }
                                 source.Rows[i]["SortNo"] = i;
                             }

@@ -51,12 +51,12 @@ namespace SPR.WebAPI.Controllers
 
 
             ///当前用户
-            var user = EMSPR.Common.currentUserInfo.GetUserInfo();
+            var user = currentUserInfo.GetUserInfo();
 
 
             
             // Admin is detected by a case-insensitive match of Role_Mark against "admin".
-            var role = EMSPR.Common.currentUserInfo.GetAuthRoleOrg().Where(u => u.Role_Mark.ToLower() == "admin").ToList();//角色
+            var role = currentUserInfo.GetAuthRoleOrg().Where(u => u.Role_Mark.ToLower() == "admin").ToList();//角色
             // A task is visible when it is assigned to the user and not delegated, delegated to
             // the user with invitedid 0, has the user as Invited, or was created by the user and
             // has status 0. The outer parentheses keep the appended " and " filters applying to

@@ -263,7 +263,7 @@ namespace SPR.WebAPI.Controllers
 				                where b.Mlfb_Sort_Option is not null ", "TMP_Offer_" + guid);
 
                             var secondDrop = string.Format(@" if object_id('TMP_Offer_" + guid + "') is not null Begin drop table TMP_Offer_" + guid + " End;");
-                            sql = (new WebApiClass()).SelectAndSortOrderNew(sb.ToString() + sql + secondDrop);
+                            sql = (new API.WebApiClass()).SelectAndSortOrderNew(sb.ToString() + sql + secondDrop);
                             DataTable dtMlfb = pc.ExecuteDataTable(sql);
                             datenew = new j<DataTable>(dtMlfb);
                         }
@@ -326,7 +326,7 @@ namespace SPR.WebAPI.Controllers
                         {
                             if (dt.Rows[i]["MLFB"].ToString().Contains("Z"))
                             {
-                                dt.Rows[i]["MLFB"] = new WebApiClass().SortZOption(dt.Rows[i]["MLFB"].ToString());
+                                dt.Rows[i]["MLFB"] = new API.WebApiClass().SortZOption(dt.Rows[i]["MLFB"].ToString());
                             }
                             dt.Rows[i]["SortNo"] = i;
                         }

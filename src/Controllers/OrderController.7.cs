@@ -46,7 +46,7 @@ namespace SPR.WebAPI.Controllers
             string regoin = DbHelperSQL.ExecuteScalar(string.Format(" select b.name  from [dbo].[Base_Main_Office_Region] a\r\n left join Base_Dictionary b on a.region_id=b.code and type='REGION'\r\n where a.main_office_id='{0}'", (user.Main_Office_ID + "").Replace("'", "''")));
             SaveDataOperation BllType1 = SaveDataOperation.Create;
             //判断如果订单单号为空，则生成订单单号。
-            if (string.IsNullOrEmpty(order.Order_NO)) order.Order_NO = SystemNumberLail.Getnumcode("Offer", "SPREM", regoin, "年月日", 4);
+            if (string.IsNullOrEmpty(order.Order_NO)) order.Order_NO = snl.Getnumcode("Offer", "SPREM", regoin, "年月日", 4);
             if (!string.IsNullOrEmpty(order.Pre_Order_No))
             {
                 //判断合同号在订单、项目中是否存在 ，如果存在返回提示信息

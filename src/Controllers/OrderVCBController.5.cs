@@ -101,7 +101,7 @@ namespace SPR.WebAPI.Controllers
             // Single quotes are doubled so the values stay inside their SQL literals. Round is
             // inserted unquoted.
             sql = string.Format(sql, (Project_Id ?? "").Replace("'", "''"), (Order_No ?? "").Replace("'", "''"), (Order_DT_Id ?? "").Replace("'", "''"), round);
-            DataTable dt = sqlHelper.ExecuteDataTable(sql);
+            DataTable dt = DbHelperSQL.ExecuteDataTable(sql);
             // Without a review row for this order round, nothing is written or logged.
             if (dt.Rows.Count == 0)
             {

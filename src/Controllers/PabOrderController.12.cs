@@ -54,7 +54,7 @@ namespace SPR.WebAPI.Controllers
                         {
                             if (dt.Rows[q]["MLFB"].ToString().Contains("Z"))
                             {
-                                dt.Rows[q]["MLFB"] = new WebApiClass().SortZOption(dt.Rows[q]["MLFB"].ToString());
+                                dt.Rows[q]["MLFB"] = new API.WebApiClass().SortZOption(dt.Rows[q]["MLFB"].ToString());
                             }
                             dt.Rows[q]["Sort_No"] = q;
                         }
@@ -164,7 +164,7 @@ namespace SPR.WebAPI.Controllers
             string Org2 = currentOrganization[0].Org2;
             if (Mlfb_Sort_Option.Contains("Z"))//是否含有“Z”，调用WEBAPI去除Z选项
             {
-                Mlfb_Sort_Option = new WebApiClass().SortZOption(Mlfb_Sort_Option);
+                Mlfb_Sort_Option = new API.WebApiClass().SortZOption(Mlfb_Sort_Option);
             }
             string strSql = @"select b.Mlfb_Sort_Option Mlfb,b.Description Description,b.Description_CN,b.PG0,b.PG1,b.PG2,b.PG3,PG6,PG7,b.List_Price,'1' Standard,b.Org1,b.Org2,b.Mlfb_Type,b.Pdt_Grt,b.Min_Qty,b.Active_Time,b.Inactive_Time,b.Material_Status
                 from V_MLFBInfo_Nocheck b  left join Base_PG3_Gross_Margin c on b.pg3=c.pg3 and c.Product_Source=b.country

@@ -47,7 +47,7 @@ namespace SPR.WebAPI.Controllers
             // A stable order by ID is needed before Skip and Take; pageNum starts at 1, so page 3
             // with pageSize 20 skips 40 rows.
             IQueryable<V_Pab_Product_Change_Log> localList = query.OrderBy(u => u.ID).Skip(pageinfo.pageSize * (pageinfo.pageNum - 1)).Take(pageinfo.pageSize);
-            datenew = new EMSPR.Model.ModelBSV.h<List<V_Pab_Product_Change_Log>, EMSPR.Model.PageInfo>(localList.ToList(), pageinfo);
+            datenew = new EMSPR.Model.h<List<V_Pab_Product_Change_Log>, EMSPR.Model.PageInfo>(localList.ToList(), pageinfo);
             return Models.APIResult.ResponseJson(true, message, status, datenew);
         }
     }

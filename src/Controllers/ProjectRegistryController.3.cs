@@ -74,7 +74,7 @@ namespace SPR.WebAPI.Controllers
                 v_Project_Registries = VProjectRegistryService.IQueryable();//管理员获取全部数据
             }
             //获取用户数据查看范围
-            List<Base_View_Management> view_Managements = dal.ExecuteList<Base_View_Management>($" select * from Base_View_Management  where  user_id= '{userInfo.Login_ID?.Replace("'", "''")}' ");
+            List<Base_View_Management> view_Managements = pc.ExecuteList<Base_View_Management>($" select * from Base_View_Management  where  user_id= '{userInfo.Login_ID?.Replace("'", "''")}' ");
             // View-management rows only widen the scope through Concat. Every filter below then
             // applies to the combined set.
             if (view_Managements.Count > 0)
@@ -274,7 +274,7 @@ namespace SPR.WebAPI.Controllers
 
             if (!string.IsNullOrEmpty(proids))
             {
-                dt = dal.ExecuteDataTable($@"select sum(Approved_Offer_Total_Net_Price) Approved_Offer_Total_Net_Price,
+                dt = pc.ExecuteDataTable($@"select sum(Approved_Offer_Total_Net_Price) Approved_Offer_Total_Net_Price,
 sum(Win_Offer_Total_Net_Price) Win_Offer_Total_Net_Price,sum(Approved_Order_Total_Net_Price) Approved_Order_Total_Net_Price
  from  Project_ETL_Summary   where Project_NO in ({proids})");
                 if (dt.Rows.Count > 0)

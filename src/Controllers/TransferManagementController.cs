@@ -114,7 +114,7 @@ namespace SPR.WebAPI.Controllers
                 {
                     // The count covers every statement in the batch; zero means no form row
                     // matched the given FormID.
-                    if (ProcHelper.ExecuteNonQuery(sbSql.ToString(), lstPara.ToArray()) > 0)
+                    if (DbHelperSQL.ExecuteNonQuery(sbSql.ToString(), lstPara.ToArray()) > 0)
                     {
                         message = Enum_Message.Transfer_Successful;
                     }

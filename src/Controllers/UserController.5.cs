@@ -1,4 +1,5 @@
 using EMSPR.Model;
+using Model = EMSPR.Model;
 using Newtonsoft.Json;
 using System;
 using System.Linq;

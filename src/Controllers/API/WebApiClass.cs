@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace SPR.WebAPI.Controllers.API
 {
-    public class WebApiClass
+    public partial class WebApiClass
     {
         public string SplitWhere(string name, object value)
         {
