@@ -1,6 +1,5 @@
 using EMSPR.DALFactory;
 using EMSPR.Model;
-using EMSPR.Share.Code;
 using System;
 using System.Collections.Generic;
 using System.Linq;

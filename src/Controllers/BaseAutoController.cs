@@ -2,7 +2,6 @@ using EMSPR.Common.OrderBy;
 using EMSPR.IBLL;
 using EMSPR.Model;
 using Newtonsoft.Json;
-using SPR.WebAPI.Filters;
 using SPR.WebAPI.Models;
 using System;
 using System.Linq;

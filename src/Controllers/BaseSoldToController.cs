@@ -12,7 +12,6 @@ using System.Transactions;
 using System.Data;
 using SPR.WebAPI.Models;
 using System.Web.Http;
-using SPR.WebAPI.Common;
 
 namespace SPR.WebAPI.Controllers
 {

@@ -1,7 +1,6 @@
 using EMSPR.DALFactory;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
-using EMSPR.Share.Code;
 using System.Web.Http;
 using SPR.WebAPI.Models;
 using Newtonsoft.Json;

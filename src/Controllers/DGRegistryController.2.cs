@@ -149,7 +149,7 @@ namespace SPR.WebAPI.Controllers
             // Every filter begins with " and ", which is why both base queries already end in a
             // where clause that the filters can extend.
             System.Data.DataTable var_datatable = pc.ExecuteSkipDataTable(str_sql + str_where, str_order, pageInfo, "", listSqlParmeter.ToArray());
-            datenew = new h<System.Data.DataTable, EMSPR.Model.PageInfo>(var_datatable, pageInfo);
+            datenew = new EMSPR.Model.h<System.Data.DataTable, EMSPR.Model.PageInfo>(var_datatable, pageInfo);
             return APIResult.ResponseJson(true, message, status, datenew);
         }
         #endregion

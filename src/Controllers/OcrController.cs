@@ -1,4 +1,3 @@
-using EMSPR.Common.Http;
 using EMSPR.Model.Enum;
 using Newtonsoft.Json;
 using SPR.WebAPI.Models;

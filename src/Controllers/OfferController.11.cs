@@ -3,7 +3,6 @@ using EMSPR.IBLL;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
 using Newtonsoft.Json;
-using SPR.WebAPI.Filters;
 using SPR.WebAPI.Models;
 using Spire.Xls;
 using System;

@@ -9,7 +9,6 @@ using System.Web;
 using System.Web.Http;
 using EMSPR.Common;
 using EMSPR.IBLL;
-using EMSPR.BLLFactory;
 using EMSPR.Model;
 using Newtonsoft.Json;
 using System.Collections.Generic;

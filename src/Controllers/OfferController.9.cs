@@ -4,7 +4,6 @@ using EMSPR.Model;
 using EMSPR.Model.Enum;
 using Newtonsoft.Json;
 using SPR.WebAPI.DOA;
-using SPR.WebAPI.Filters;
 using SPR.WebAPI.Logic;
 using SPR.WebAPI.Models;
 using System;

@@ -3,7 +3,6 @@ using EMSPR.IBLL;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
 using log4net;
-using SPR.WebAPI.Common;
 using SPR.WebAPI.Models;
 using System;
 using System.Data;

@@ -4,7 +4,6 @@ namespace SPR.WebAPI.Controllers
     using Ionic.Zip;
     using Newtonsoft.Json;
     using Spire.Xls;
-    using SPR.WebAPI.Common;
     using EMSPR.Common;
     using EMSPR.IBLL;
     using EMSPR.Model;

@@ -9,7 +9,6 @@ using EMSPR.Model;
 using EMSPR.Common;
 using System.Text;
 using System.Data.SqlClient;
-using SPR.WebAPI.Common;
 using System.Data;
 
 namespace SPR.WebAPI.Controllers

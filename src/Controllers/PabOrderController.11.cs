@@ -8,7 +8,6 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Web.Http;
 using System.Web.Http.Filters;
-using SPR.WebAPI.Filters;
 using System.Net.Http.Formatting;
 using Newtonsoft.Json;
 using EMSPR.Common;

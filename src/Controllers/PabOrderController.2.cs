@@ -11,7 +11,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Web.Mvc;
-using SPR.WebAPI.Common;
 using EMSPR.Common;
 
 namespace SPR.WebAPI.Controllers

@@ -1,5 +1,4 @@
 using EMSPR.IBLL;
-using EMSPR.BLLFactory;
 using EMSPR.Model;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using EMSPR.Common.Expand;
 using EMSPR.IBLL;
 using EMSPR.Model;
 using EMSPR.Model.Enum;

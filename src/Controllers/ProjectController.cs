@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.Http;
 using EMSPR.Model;
 using EMSPR.IBLL;
-using EMSPR.BLLFactory;
 using EMSPR.DALFactory;
 using EMSPR.Model.Enum;
 using SPR.WebAPI.Models;

@@ -10,7 +10,6 @@ namespace SPR.WebAPI.Controllers
     using System.Net.Http;
     using System.Web;
     using System.Web.Http;
-    using SPR.WebAPI.Filters;
     using EMSPR.Model;
     using EMSPR.IBLL;
     using EMSPR.Common;

@@ -2,7 +2,6 @@ using EMSPR.Common;
 using EMSPR.IBLL;
 using EMSPR.Model;
 using Newtonsoft.Json;
-using SPR.WebAPI.Code;
 using System.Net.Http;
 using System.Transactions;
 using System.Web.Http;

@@ -2,7 +2,6 @@ using EMSPR.Model;
 using EMSPR.IBLL;
 using EMSPR.Common;
 using SPR.WebAPI.Models;
-using SPR.WebAPI.Models.Filter;
 using System;
 using System.Data.SqlClient;
 using System.Linq.Expressions;

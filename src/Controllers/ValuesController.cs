@@ -1,6 +1,5 @@
 using EMSPR.Model;
 using EMSPR.IBLL;
-using SPR.WebAPI.Models.Filter;
 
 
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using EMSPR.Common;
 using EMSPR.DALFactory;
 using EMSPR.Model;
-using SPR.WebAPI.Code;
 using System;
 using System.Collections;
 using System.Collections.Generic;

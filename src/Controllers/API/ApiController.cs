@@ -1,10 +1,7 @@
-using EMSPR.BLLFactory;
 using EMSPR.DALFactory;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
-using EMSPR.Share.Code;
 using Newtonsoft.Json.Linq;
-using SPR.WebAPI.Code;
 using SPR.WebAPI.Logic;
 using SPR.WebAPI.Models;
 using System.Net.Http;

@@ -4,7 +4,6 @@ using System.Web.Http;
 using SPR.WebAPI.Controllers;
 using EMSPR.Model.Enum;
 using System.Web.Security;
-using EMSPR.Share.Code;
 
 namespace SPR.WebAPI.Controllers.API
 {

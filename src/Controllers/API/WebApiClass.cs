@@ -2,9 +2,7 @@ using EMSPR.Common.Json;
 using EMSPR.DALFactory;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
-using EMSPR.Share.Code;
 using Newtonsoft.Json;
-using SPR.WebAPI.Code;
 using System;
 using System.Linq;
 
