@@ -2,15 +2,13 @@ using EMSPR.Common.Json;
 using EMSPR.DALFactory;
 using EMSPR.Model;
 using EMSPR.Model.Enum;
-using EMSPR.Share.Code;
 using Newtonsoft.Json;
-using SPR.WebAPI.Code;
 using System;
 using System.Linq;
 
 namespace SPR.WebAPI.Controllers.API
 {
-    public class WebApiClass
+    public partial class WebApiClass
     {
         public string SplitWhere(string name, object value)
         {
