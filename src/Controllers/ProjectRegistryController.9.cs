@@ -25,9 +25,9 @@ namespace SPR.WebAPI.Controllers
         [HttpPost]
         public string Post_SubmitRegisteredProject(object obj)
         {
-            var projectRegistry = JsonConvert.DeserializeObject<EMSPR.Model.Proc_Project_Registry>(((dynamic)obj).projectInfo.ToString());
+            EMSPR.Model.Proc_Project_Registry projectRegistry = JsonConvert.DeserializeObject<EMSPR.Model.Proc_Project_Registry>(((dynamic)obj).projectInfo.ToString());
 
-            var dtInfo = JsonConvert.DeserializeObject<List<EMSPR.Model.Proc_Project_Registry_DT>>(((dynamic)obj).dtInfo.ToString());
+            List<EMSPR.Model.Proc_Project_Registry_DT> dtInfo = JsonConvert.DeserializeObject<List<EMSPR.Model.Proc_Project_Registry_DT>>(((dynamic)obj).dtInfo.ToString());
 
             string organization1 = ((dynamic)obj).projectInfo.org1;
 
@@ -70,7 +70,7 @@ namespace SPR.WebAPI.Controllers
                 return APIResult.ResponseJson(true, this.message, this.status, this.datenew);
             }
             EMSPR.Model.V_User_Info curUser = this.currentUserInfo.GetUserInfo();
-            string[] authRoleOrg = this.currentUserInfo.GetAuthRoleOrg();
+            var authRoleOrg = this.currentUserInfo.GetAuthRoleOrg();
             string processName = "ProjectRegistration";
             SaveDataOperation operation = SaveDataOperation.Insert;
             Guid formid = Guid.NewGuid();

@@ -25,10 +25,31 @@ namespace Spire.Xls
 
         public List<Worksheet> Worksheets { get; } = new List<Worksheet>();
 
+        // A new workbook holds one empty sheet.
+        public Workbook()
+        {
+            book = new XSSFWorkbook();
+            Worksheets.Add(new Worksheet(book.CreateSheet("Sheet1")));
+        }
+
+        public Worksheet CreateEmptySheet(string name)
+        {
+            var sheet = new Worksheet(book.CreateSheet(name));
+            Worksheets.Add(sheet);
+            return sheet;
+        }
+
         public void LoadFromFile(string fileName)
         {
             file = fileName;
-            book = WorkbookFactory.Create(new MemoryStream(File.ReadAllBytes(fileName)));
+            LoadFromStream(new MemoryStream(File.ReadAllBytes(fileName)));
+        }
+
+        public void LoadFromStream(Stream stream)
+        {
+            book = WorkbookFactory.Create(stream);
+            Worksheets.Clear();
+            vml.Clear();
             for (int i = 0; i < book.NumberOfSheets; i++)
             {
                 var sheet = new Worksheet(book.GetSheetAt(i));
@@ -70,6 +91,9 @@ namespace Spire.Xls
 
         byte[] Bytes()
         {
+            // Sheets taken out of Worksheets leave the file too.
+            for (int i = book.NumberOfSheets - 1; i >= 0; i--)
+                if (!Worksheets.Exists(w => w.Sheet == book.GetSheetAt(i))) book.RemoveSheetAt(i);
             var ms = new MemoryStream();
             book.Write(ms);
             if (vml.Count == 0) return ms.ToArray();

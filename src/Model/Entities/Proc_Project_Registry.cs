@@ -25,5 +25,13 @@ namespace EMSPR.Model
         public string RBD { get; set; }
         public int? Status { get; set; }
         public DateTime? Valid_Date { get; set; }
+        public string Delivery_Term { get; set; }
+        public bool? Is_Special { get; set; }
+        public string Main_Office_ID { get; set; }
+        public string OM { get; set; }
+        public string Province_Code { get; set; }
+        public string RGM { get; set; }
+        public string Region_ID { get; set; }
+        public int? WF_Definition_ID { get; set; }
     }
 }
