@@ -1,0 +1,1091 @@
+CREATE TABLE [dbo].[Auth_Authorization] (
+    [Object_ID] nvarchar(max) NULL,
+    [Object_Type] nvarchar(max) NULL,
+    [Resource_ID] nvarchar(max) NULL,
+    [Resource_Type] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Auth_Delegation] (
+    [Approver] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [Delegate_Person] nvarchar(max) NULL,
+    [Function] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL,
+    [Valid_End] nvarchar(max) NULL,
+    [Valid_Start] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Auth_External_User_Profile] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [Customer_NO] nvarchar(max) NULL,
+    [ExternalType] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Login_ID] nvarchar(max) NULL,
+    [Main_Office_ID] nvarchar(max) NULL,
+    [PAB_NO] nvarchar(max) NULL,
+    [Sub_Customer_Name] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Auth_Internal_User_Profile] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [Email] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Login_ID] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL,
+    [User_Name_CN] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Auth_Menu] (
+    [Is_Valid] bit NULL,
+    [Menu_ID] nvarchar(max) NULL,
+    [Menu_Key] nvarchar(max) NULL,
+    [Menu_Key_Parent] nvarchar(max) NULL,
+    [Sort] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Auth_Role] (
+    [Auth_User_Relation] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [Is_Valid] bit NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Role_ID] nvarchar(max) NULL,
+    [Role_Mark] nvarchar(max) NULL,
+    [Role_Name] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Auth_User] (
+    [Auth_User_Relation] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Is_Valid] bit NULL,
+    [Login_ID] nvarchar(max) NULL,
+    [Password] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL,
+    [User_Type] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Auth_User_Relation] (
+    [Role_ID] nvarchar(max) NULL,
+    [User_ID] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Agreement] (
+    [Agreement_NO] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Agreement_Detail] (
+    [Agreement_NO] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Branch] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Level_1] nvarchar(max) NULL,
+    [Level_2] nvarchar(max) NULL,
+    [Level_3] nvarchar(max) NULL,
+    [Level_4_CN] nvarchar(max) NULL,
+    [Level_4_Code] nvarchar(max) NULL,
+    [Level_4_EN] nvarchar(max) NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Branch_Code] (
+    [Customer_NO] nvarchar(max) NULL,
+    [End_Date] datetime NULL,
+    [FYear_Code] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [License_Region_Code] nvarchar(max) NULL,
+    [License_Zone_Code] nvarchar(max) NULL,
+    [Sign_BU_Code] nvarchar(max) NULL,
+    [Sign_Group_Code] nvarchar(max) NULL,
+    [Sign_Product_Code] nvarchar(max) NULL,
+    [Start_Date] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_City] (
+    [City_Code] nvarchar(max) NULL,
+    [Province_Code] nvarchar(max) NULL,
+    [City_Name] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_City_Main_Office] (
+    [City_Code] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Main_Office_ID] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_City_OM] (
+    [City_Code] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [OM] nvarchar(max) NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_DI_Basic_Info] (
+    [Di_Name_Cn] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Dictionary] (
+    [Code] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Is_Valid] bit NULL,
+    [Name] nvarchar(max) NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Sort] nvarchar(max) NULL,
+    [Type] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Division] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [PG0] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_End_User] (
+    [Company_Name_CN] nvarchar(max) NULL,
+    [Company_Name_EN] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [End_User_NO] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Holiday] (
+    [Holiday_Date] datetime NULL,
+    [Holiday_Type] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_KeyAccount] (
+    [CreateBy] nvarchar(max) NULL,
+    [CreateDate] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Is_Valid] bit NULL,
+    [KA_NameCN] nvarchar(max) NULL,
+    [KA_NameEN] nvarchar(max) NULL,
+    [KA_No] nvarchar(max) NULL,
+    [ModifyBy] nvarchar(max) NULL,
+    [ModifyDate] datetime NULL,
+    [OfferSales] nvarchar(max) NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_LoA] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_LoA_PG] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_MLFB] (
+    [Country] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [Description] nvarchar(max) NULL,
+    [GA_Currency] nvarchar(max) NULL,
+    [GA_Price] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [List_Price] nvarchar(max) NULL,
+    [List_Price_Currency] nvarchar(max) NULL,
+    [Mlfb_Sort_Option] nvarchar(max) NULL,
+    [Sales_Org] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_MLFB_MD] (
+    [Active_Time] datetime NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [HK_Cost] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Inactive_Time] datetime NULL,
+    [Is_Valid] bit NULL,
+    [MLFB_Sort_Option] nvarchar(max) NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [PG0] nvarchar(max) NULL,
+    [PG1] nvarchar(max) NULL,
+    [PG2] nvarchar(max) NULL,
+    [PG3] nvarchar(max) NULL,
+    [PG4] nvarchar(max) NULL,
+    [PG5] nvarchar(max) NULL,
+    [PG6] nvarchar(max) NULL,
+    [PG7] nvarchar(max) NULL,
+    [PK_Cost] nvarchar(max) NULL,
+    [SK_Cost] nvarchar(max) NULL,
+    [Standard_Discount_Off] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_MLFB_Vendor_Contact] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [Function] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL,
+    [Vendor_NO] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Mail] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Mail_Category] nvarchar(max) NULL,
+    [Mail_Sub_Category] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Main_Office_Region] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Main_Office_ID] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Region_ID] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Main_Office_Region_DG] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Main_Office_ID] nvarchar(max) NULL,
+    [Region_ID] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_OEM_Biz_Detail] (
+    [FYearCode] nvarchar(max) NULL,
+    [OEM_NO] nvarchar(max) NULL,
+    [OEM_PG] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_OEM_List] (
+    [Level_4_Code] nvarchar(max) NULL,
+    [NO] nvarchar(max) NULL,
+    [OEM_City] nvarchar(max) NULL,
+    [OEM_NO] nvarchar(max) NULL,
+    [OEM_Name_CN] nvarchar(max) NULL,
+    [OEM_Name_EN] nvarchar(max) NULL,
+    [OEM_Province] nvarchar(max) NULL,
+    [OEM_Type] nvarchar(max) NULL,
+    [Sales_Login_ID] nvarchar(max) NULL,
+    [Status] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_PAB_Basic_Info] (
+    [PAB_NO] nvarchar(max) NULL,
+    [PAB_Name_CN] nvarchar(max) NULL,
+    [PAB_Name_EN] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_PGList] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_Date] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Update_By] nvarchar(max) NULL,
+    [Update_Date] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Product_Group] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [PG3] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Province] (
+    [Province_Code] nvarchar(max) NULL,
+    [Province_Name] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Region_Code] (
+    [Customer_NO] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [License_NO] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_SGA_Quota_Record] (
+    [Buyer_NO] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [MLFB] nvarchar(max) NULL,
+    [SGA_NO] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Sold_To] (
+    [Company_Name_CN] nvarchar(max) NULL,
+    [Company_Name_EN] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [Cusomer_NO] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Is_Distributor] bit NULL,
+    [Is_Valid] bit NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Sold_To_Contact] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [Cusomer_NO] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Sold_To_Regional_BA] (
+    [BA_Login_ID] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [Cusomer_NO] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY
+)
+GO
+
+CREATE TABLE [dbo].[Base_Sold_To_Sales] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [Cusomer_NO] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Sold_To_Ship_To_Mapping] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [Cusomer_NO] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Org2] nvarchar(max) NULL,
+    [PAB_NO] nvarchar(max) NULL,
+    [Ship_To_Address_CN] nvarchar(max) NULL,
+    [Ship_To_Address_Code] nvarchar(max) NULL,
+    [Ship_To_Address_EN] nvarchar(max) NULL,
+    [Ship_To_Contact_Person] nvarchar(max) NULL,
+    [Ship_To_Name_CN] nvarchar(max) NULL,
+    [Ship_To_Name_EN] nvarchar(max) NULL,
+    [Ship_To_Tel] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL,
+    [flag] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_Sys_Parameter] (
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Para_Name] nvarchar(max) NULL,
+    [Para_Value] nvarchar(max) NULL,
+    [WF_Category] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_VBEZ] (
+    [Login_ID] nvarchar(max) NULL,
+    [VBEZ_Info] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Base_View_Management] (
+    [Branch] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Main_Office] nvarchar(max) NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Region] nvarchar(max) NULL,
+    [SPR_Type] nvarchar(max) NULL,
+    [Sold_To] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL,
+    [User_ID] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[COM_EmailNotice] (
+    [FORMID] uniqueidentifier NULL,
+    [Incident] nvarchar(max) NULL,
+    [IsSend] nvarchar(max) NULL,
+    [Mail_Body] nvarchar(max) NULL,
+    [Mail_Subject] nvarchar(max) NULL,
+    [Message] nvarchar(max) NULL,
+    [ProcessName] nvarchar(max) NULL,
+    [RemindUserCode] nvarchar(max) NULL,
+    [RetryCount] nvarchar(max) NULL,
+    [TableName] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[DG_PG1_PG2_Mapping] (
+    [PG0] nvarchar(max) NULL,
+    [PG1] nvarchar(max) NULL,
+    [PG2] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[DG_Project_Change_Log] (
+    [Modify_BY] nvarchar(max) NULL,
+    [Modify_Date] datetime NULL,
+    [Modify_Element] nvarchar(max) NULL,
+    [New_Data] nvarchar(max) NULL,
+    [Original_Data] nvarchar(max) NULL,
+    [Project_NO] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[FS_FileManager] (
+    [Created_By] nvarchar(max) NULL,
+    [Created_Name] nvarchar(max) NULL,
+    [Created_On] datetime NULL,
+    [File_Id] nvarchar(max) NULL,
+    [File_Name] nvarchar(max) NULL,
+    [File_Path] nvarchar(max) NULL,
+    [File_Size] nvarchar(max) NULL,
+    [File_Type] nvarchar(max) NULL,
+    [Is_Active] bit NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Comments] (
+    [Created_By] nvarchar(max) NULL,
+    [Created_On] datetime NULL,
+    [Created_Role] nvarchar(max) NULL,
+    [Formid] uniqueidentifier NULL,
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Invited] nvarchar(max) NULL,
+    [Remark] nvarchar(max) NULL,
+    [SPR_Type] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_DG_Project_CPInfo_DT] (
+    [FORMID] uniqueidentifier NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY
+)
+GO
+
+CREATE TABLE [dbo].[Proc_DG_Project_EPCInfo_DT] (
+    [City_Code] nvarchar(max) NULL,
+    [FORMID] uniqueidentifier NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY
+)
+GO
+
+CREATE TABLE [dbo].[Proc_DG_Project_PGInfo_DT] (
+    [FORMID] uniqueidentifier NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [PG2] nvarchar(max) NULL,
+    [Qty] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_DG_Project_Registry] (
+    [Applicant_Name] nvarchar(max) NULL,
+    [Bidding_Date] datetime NULL,
+    [City_Code] nvarchar(max) NULL,
+    [Created_By] nvarchar(max) NULL,
+    [Created_Date] datetime NULL,
+    [FORMID] uniqueidentifier NULL,
+    [IS_Self] nvarchar(max) NULL,
+    [Incident] nvarchar(max) NULL,
+    [Main_Office_ID] nvarchar(max) NULL,
+    [Modified_By] nvarchar(max) NULL,
+    [Modified_Date] datetime NULL,
+    [Office_Approver] nvarchar(max) NULL,
+    [ProcessName] nvarchar(max) NULL,
+    [Project_NO] nvarchar(max) NULL,
+    [Project_Name_CN] nvarchar(max) NULL,
+    [Project_Name_EN] nvarchar(max) NULL,
+    [RBD] nvarchar(max) NULL,
+    [Region_ID] nvarchar(max) NULL,
+    [Status] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_DG_Project_Registry_DT] (
+    [FORMID] uniqueidentifier NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Forecast] (
+    [Created_By] nvarchar(max) NULL,
+    [Created_On] datetime NULL,
+    [FORMID] uniqueidentifier NULL,
+    [Fiscal_Year] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Offer_NO] nvarchar(max) NULL,
+    [P1] nvarchar(max) NULL,
+    [P10] nvarchar(max) NULL,
+    [P11] nvarchar(max) NULL,
+    [P12] nvarchar(max) NULL,
+    [P13] nvarchar(max) NULL,
+    [P14] nvarchar(max) NULL,
+    [P15] nvarchar(max) NULL,
+    [P2] nvarchar(max) NULL,
+    [P3] nvarchar(max) NULL,
+    [P4] nvarchar(max) NULL,
+    [P5] nvarchar(max) NULL,
+    [P6] nvarchar(max) NULL,
+    [P7] nvarchar(max) NULL,
+    [P8] nvarchar(max) NULL,
+    [P9] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Forecast_Frozen] (
+    [Created_By] nvarchar(max) NULL,
+    [Created_On] datetime NULL,
+    [FORMID] uniqueidentifier NULL,
+    [Fiscal_Year] nvarchar(max) NULL,
+    [Month] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Offer] (
+    [Applicant] nvarchar(max) NULL,
+    [Application] nvarchar(max) NULL,
+    [BDM] nvarchar(max) NULL,
+    [BD_TL] nvarchar(max) NULL,
+    [Branch_Violation_Reason] nvarchar(max) NULL,
+    [Category] nvarchar(max) NULL,
+    [CoC] nvarchar(max) NULL,
+    [Coordinator] nvarchar(max) NULL,
+    [Created_By] nvarchar(max) NULL,
+    [Created_Date] datetime NULL,
+    [Customer_No] nvarchar(max) NULL,
+    [FORMID] uniqueidentifier NULL,
+    [Final_Discount_Off] nvarchar(max) NULL,
+    [GM] nvarchar(max) NULL,
+    [Gross_Margin] nvarchar(max) NULL,
+    [Incident] nvarchar(max) NULL,
+    [Key_Account_Name] nvarchar(max) NULL,
+    [Level_4_Code] nvarchar(max) NULL,
+    [Modified_By] nvarchar(max) NULL,
+    [Modified_Date] datetime NULL,
+    [Offer_NO] nvarchar(max) NULL,
+    [ProcessName] nvarchar(max) NULL,
+    [Project_Id] nvarchar(max) NULL,
+    [Round] nvarchar(max) NULL,
+    [SM] nvarchar(max) NULL,
+    [Sales_BA_Name] nvarchar(max) NULL,
+    [Special_Agreement_No] nvarchar(max) NULL,
+    [Status] nvarchar(max) NULL,
+    [Total_Price] nvarchar(max) NULL,
+    [Valid_Date] datetime NULL,
+    [WF_Definition_ID] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Offer_DT] (
+    [FORMID] uniqueidentifier NULL,
+    [Mlfb] nvarchar(max) NULL,
+    [PG0] nvarchar(max) NULL,
+    [PG1] nvarchar(max) NULL,
+    [PG2] nvarchar(max) NULL,
+    [PG3] nvarchar(max) NULL,
+    [Product_Source] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Offer_Win] (
+    [Bidding_File_Status] nvarchar(max) NULL,
+    [CoC] nvarchar(max) NULL,
+    [Created_By] nvarchar(max) NULL,
+    [Created_On] datetime NULL,
+    [Formid] uniqueidentifier NULL,
+    [Sales_Login_ID] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL,
+    [VBEZ1] nvarchar(max) NULL,
+    [VBEZ1_Name] nvarchar(max) NULL,
+    [VBEZ1_Ratio] nvarchar(max) NULL,
+    [VBEZ2] nvarchar(max) NULL,
+    [VBEZ2_Name] nvarchar(max) NULL,
+    [VBEZ2_Ratio] nvarchar(max) NULL,
+    [VBEZ3] nvarchar(max) NULL,
+    [VBEZ3_Name] nvarchar(max) NULL,
+    [VBEZ3_Ratio] nvarchar(max) NULL,
+    [Win_Status] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Order] (
+    [Applicant] nvarchar(max) NULL,
+    [ApplicantManager] nvarchar(max) NULL,
+    [ApplicantType] nvarchar(max) NULL,
+    [Application] nvarchar(max) NULL,
+    [BDM] nvarchar(max) NULL,
+    [BD_TL] nvarchar(max) NULL,
+    [Branch_Violation_Reason] nvarchar(max) NULL,
+    [Category] nvarchar(max) NULL,
+    [Cdd_Choice] nvarchar(max) NULL,
+    [CoC] nvarchar(max) NULL,
+    [Coordinator] nvarchar(max) NULL,
+    [Created_By] nvarchar(max) NULL,
+    [Created_Date] datetime NULL,
+    [Customer_No] nvarchar(max) NULL,
+    [FORMID] uniqueidentifier NULL,
+    [Final_Discount_Off] nvarchar(max) NULL,
+    [GM] nvarchar(max) NULL,
+    [Gross_Margin] nvarchar(max) NULL,
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Incident] nvarchar(max) NULL,
+    [Key_Account_Name] nvarchar(max) NULL,
+    [Level_4_Code] nvarchar(max) NULL,
+    [Modified_By] nvarchar(max) NULL,
+    [Modified_Date] datetime NULL,
+    [Offer_Form_ID] nvarchar(max) NULL,
+    [Order_NO] nvarchar(max) NULL,
+    [Pre_Order_No] nvarchar(max) NULL,
+    [ProcessName] nvarchar(max) NULL,
+    [Process_End_Date] datetime NULL,
+    [Project_Id] nvarchar(max) NULL,
+    [Project_Name] nvarchar(max) NULL,
+    [Round] nvarchar(max) NULL,
+    [SM] nvarchar(max) NULL,
+    [Sales_BA_Name] nvarchar(max) NULL,
+    [Sold_To_Name_CN] nvarchar(max) NULL,
+    [Special_Agreement_No] nvarchar(max) NULL,
+    [Status] nvarchar(max) NULL,
+    [Total_Price] nvarchar(max) NULL,
+    [VBEZ1] nvarchar(max) NULL,
+    [VBEZ1_Name] nvarchar(max) NULL,
+    [VBEZ1_Ratio] nvarchar(max) NULL,
+    [VBEZ2] nvarchar(max) NULL,
+    [VBEZ2_Name] nvarchar(max) NULL,
+    [VBEZ2_Ratio] nvarchar(max) NULL,
+    [VBEZ3] nvarchar(max) NULL,
+    [VBEZ3_Name] nvarchar(max) NULL,
+    [VBEZ3_Ratio] nvarchar(max) NULL,
+    [WF_Definition_ID] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Order_DT] (
+    [FORMID] uniqueidentifier NULL,
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Initial_Qty] nvarchar(max) NULL,
+    [Mlfb] nvarchar(max) NULL,
+    [Offer_Qty] nvarchar(max) NULL,
+    [Offer_Special_Discount_Off] nvarchar(max) NULL,
+    [PG0] nvarchar(max) NULL,
+    [PG1] nvarchar(max) NULL,
+    [PG2] nvarchar(max) NULL,
+    [PG3] nvarchar(max) NULL,
+    [Product_Source] nvarchar(max) NULL,
+    [Sort_No] nvarchar(max) NULL,
+    [Standard] nvarchar(max) NULL,
+    [Description] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Pab_BathOrder] (
+    [Create_By] nvarchar(max) NULL,
+    [Order_Date] datetime NULL,
+    [Order_NO] nvarchar(max) NULL,
+    [Order_Qty] nvarchar(max) NULL,
+    [PabOrder_DT_Id] nvarchar(max) NULL,
+    [Req_NO] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Pab_Order] (
+    [Created_By] nvarchar(max) NULL,
+    [Created_Date] datetime NULL,
+    [FORMID] uniqueidentifier NULL,
+    [Modified_By] nvarchar(max) NULL,
+    [Modified_Date] datetime NULL,
+    [PAB_NO] nvarchar(max) NULL,
+    [ReqID] nvarchar(max) NULL,
+    [Req_NO] nvarchar(max) NULL,
+    [Status] nvarchar(max) NULL,
+    [Staus0_Date] datetime NULL,
+    [Staus1_Date] datetime NULL,
+    [Staus2_Date] datetime NULL,
+    [Staus3_Date] datetime NULL,
+    [Staus4_Date] datetime NULL,
+    [Staus5_Date] datetime NULL,
+    [Staus6_Date] datetime NULL,
+    [Staus7_Date] datetime NULL,
+    [Staus9_Date] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Pab_Order_DT] (
+    [Can_Ship_Qty] nvarchar(max) NULL,
+    [Confirm_Delivery_Date] datetime NULL,
+    [FORMID] uniqueidentifier NULL,
+    [Feedback_Qty] nvarchar(max) NULL,
+    [HasNo_Receive_Qty] nvarchar(max) NULL,
+    [Has_Receive_Qty] nvarchar(max) NULL,
+    [Has_Ship_Qty] nvarchar(max) NULL,
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Mlfb] nvarchar(max) NULL,
+    [PG0] nvarchar(max) NULL,
+    [Requested_Elivery_Date] datetime NULL,
+    [Ship_Status] nvarchar(max) NULL,
+    [Siemens_Can_Qty] nvarchar(max) NULL,
+    [Siemens_Has_Qty] nvarchar(max) NULL,
+    [Sort_No] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Pab_Product_Change_Log] (
+    [Amendments] nvarchar(max) NULL,
+    [FORMID] uniqueidentifier NULL,
+    [Mlfb] nvarchar(max) NULL,
+    [Modify_BY] nvarchar(max) NULL,
+    [Modify_Date] datetime NULL,
+    [Operate] nvarchar(max) NULL,
+    [Sort_No] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Pab_Ship_Receive] (
+    [Is_Receive] bit NULL,
+    [Is_Ship] bit NULL,
+    [PabOrder_DT_Id] nvarchar(max) NULL,
+    [Receive_Date] datetime NULL,
+    [Req_NO] nvarchar(max) NULL,
+    [Ship_Batch] nvarchar(max) NULL,
+    [Ship_Date] datetime NULL,
+    [Ship_Qty] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Pre_Order] (
+    [Approve_On] datetime NULL,
+    [Approver_Login_ID] nvarchar(max) NULL,
+    [Created_By] nvarchar(max) NULL,
+    [Created_On] datetime NULL,
+    [Est_Delivery_Date] datetime NULL,
+    [Est_OI_Date] datetime NULL,
+    [FORMID] uniqueidentifier NULL,
+    [Offer_No] nvarchar(max) NULL,
+    [Pre_Order_NO] nvarchar(max) NULL,
+    [Status] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Pre_Order_DT] (
+    [Approval_Qty] nvarchar(max) NULL,
+    [Created_By] nvarchar(max) NULL,
+    [Created_On] datetime NULL,
+    [FORMID] uniqueidentifier NULL,
+    [Inventory_Amount] nvarchar(max) NULL,
+    [MLFB] nvarchar(max) NULL,
+    [MLFB_Type] nvarchar(max) NULL,
+    [Re_Order_Point] nvarchar(max) NULL,
+    [Request_Qty] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL,
+    [Vendor_NO] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Project_Change_Log] (
+    [Modify_BY] nvarchar(max) NULL,
+    [Modify_Date] datetime NULL,
+    [Modify_Element] nvarchar(max) NULL,
+    [New_Data] nvarchar(max) NULL,
+    [Original_Data] nvarchar(max) NULL,
+    [Project_NO] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Project_Registry] (
+    [Applicant] nvarchar(max) NULL,
+    [BDM] nvarchar(max) NULL,
+    [City_Code] nvarchar(max) NULL,
+    [Created_By] nvarchar(max) NULL,
+    [Created_Date] datetime NULL,
+    [FORMID] uniqueidentifier NULL,
+    [Incident] nvarchar(max) NULL,
+    [Level_4_Code] nvarchar(max) NULL,
+    [Modified_By] nvarchar(max) NULL,
+    [Modified_Date] datetime NULL,
+    [ProcessName] nvarchar(max) NULL,
+    [Project_NO] nvarchar(max) NULL,
+    [Project_Name_CN] nvarchar(max) NULL,
+    [Project_Name_EN] nvarchar(max) NULL,
+    [Project_Source] nvarchar(max) NULL,
+    [Project_Source_NO] nvarchar(max) NULL,
+    [Project_Status] nvarchar(max) NULL,
+    [RBD] nvarchar(max) NULL,
+    [Status] nvarchar(max) NULL,
+    [Valid_Date] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Project_Registry_DT] (
+    [Created_Date] datetime NULL,
+    [FORMID] uniqueidentifier NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_Project_Registry_Temp] (
+    [Project_Source_Number] nvarchar(max) NULL,
+    [Project_Status] nvarchar(max) NULL,
+    [Tip_Sales_Email] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[Proc_SO] (
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Order_NO] nvarchar(max) NULL,
+    [SO_NO] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[TASKSEND_TEMP] (
+    [actiontype] nvarchar(max) NULL,
+    [applicant] nvarchar(max) NULL,
+    [applicantaccout] nvarchar(max) NULL,
+    [comments] nvarchar(max) NULL,
+    [documentno] nvarchar(max) NULL,
+    [formid] nvarchar(max) NULL,
+    [incident] nvarchar(max) NULL,
+    [processname] nvarchar(max) NULL,
+    [retrytimes] nvarchar(max) NULL,
+    [status] nvarchar(max) NULL,
+    [stepname] nvarchar(max) NULL,
+    [summary] nvarchar(max) NULL,
+    [tablename] nvarchar(max) NULL,
+    [taskid] nvarchar(max) NULL,
+    [type] nvarchar(max) NULL,
+    [varstr] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[WF_Attachment] (
+    [Created_On] datetime NULL,
+    [FORMID] uniqueidentifier NULL,
+    [File_Id] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[WF_Definition] (
+    [Branch] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [Is_valid] bit NULL,
+    [OEM_Type] nvarchar(max) NULL,
+    [Office] nvarchar(max) NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Project_Type] nvarchar(max) NULL,
+    [Region] nvarchar(max) NULL,
+    [SPR_Type] nvarchar(max) NULL,
+    [Special_Agreement_NO] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL,
+    [WF_Definition_ID] nvarchar(max) NULL,
+    [WF_Definition_Name] nvarchar(max) NULL,
+    [WF_Type] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[WF_Predefined_Nodes] (
+    [Is_Valid] bit NULL,
+    [Sort] nvarchar(max) NULL,
+    [WF_Category] nvarchar(max) NULL,
+    [Node_ID] nvarchar(max) NULL,
+    [Node_Name] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[WF_Tech_Review] (
+    [COC_Reject_Draft_File] nvarchar(max) NULL,
+    [COC_Reject_Draft_File_Name] nvarchar(max) NULL,
+    [COC_Reject_Draft_Reason] nvarchar(max) NULL,
+    [Comment] nvarchar(max) NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [Customer_No] nvarchar(max) NULL,
+    [Customer_Reject_Diagram_File] nvarchar(max) NULL,
+    [Customer_Reject_Diagram_File_Name] nvarchar(max) NULL,
+    [Customer_Reject_Diagram_Reason] nvarchar(max) NULL,
+    [Customer_Reject_MLFB_File] nvarchar(max) NULL,
+    [Customer_Reject_MLFB_File_Name] nvarchar(max) NULL,
+    [Customer_Reject_MLFB_Reason] nvarchar(max) NULL,
+    [Diagram_No1_Name] nvarchar(max) NULL,
+    [Diagram_No1_Path] nvarchar(max) NULL,
+    [Diagram_No2_Name] nvarchar(max) NULL,
+    [Diagram_No2_Path] nvarchar(max) NULL,
+    [Draft_Name] nvarchar(max) NULL,
+    [Draft_Path] nvarchar(max) NULL,
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Illustrative_Diagram_Name] nvarchar(max) NULL,
+    [Illustrative_Diagram_Path] nvarchar(max) NULL,
+    [Is_Standard] bit NULL,
+    [Order_DT_Id] nvarchar(max) NULL,
+    [Order_NO] nvarchar(max) NULL,
+    [Product_Id] nvarchar(max) NULL,
+    [Product_Pdf_Location] nvarchar(max) NULL,
+    [Project_Id] nvarchar(max) NULL,
+    [Round] nvarchar(max) NULL,
+    [Sec_Diagram_NO] nvarchar(max) NULL,
+    [Special_Require_Desc] nvarchar(max) NULL,
+    [Status] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL,
+    [User_No1] nvarchar(max) NULL,
+    [User_No1_Name] nvarchar(max) NULL,
+    [User_No1_Time] datetime NULL,
+    [User_No2] nvarchar(max) NULL,
+    [User_No2_Name] nvarchar(max) NULL,
+    [User_No2_Time] datetime NULL,
+    [User_No3] nvarchar(max) NULL,
+    [User_No3_Name] nvarchar(max) NULL,
+    [User_No3_Time] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[WF_Tech_Review_His] (
+    [Action] nvarchar(max) NULL,
+    [Action_Time] datetime NULL,
+    [Create_By] nvarchar(max) NULL,
+    [Create_On] datetime NULL,
+    [Detail_Info] nvarchar(max) NULL,
+    [Order_NO] nvarchar(max) NULL,
+    [Product_Id] nvarchar(max) NULL,
+    [Project_Id] nvarchar(max) NULL,
+    [Status] nvarchar(max) NULL,
+    [Update_By] nvarchar(max) NULL,
+    [Update_On] datetime NULL,
+    [User_Login_ID] nvarchar(max) NULL,
+    [User_Role] nvarchar(max) NULL
+)
+GO
+
+CREATE TABLE [dbo].[dic_country] (
+    [cy_name] nvarchar(max) NULL
+)
+GO
+
