@@ -1,29 +1,30 @@
 CREATE TABLE [dbo].[Auth_Authorization] (
-    [Object_ID] nvarchar(max) NULL,
-    [Object_Type] nvarchar(max) NULL,
-    [Resource_ID] nvarchar(max) NULL,
-    [Resource_Type] nvarchar(max) NULL
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Object_ID] int NULL,
+    [Object_Type] int NULL,
+    [Resource_ID] int NULL,
+    [Resource_Type] int NULL
 )
 GO
 
 CREATE TABLE [dbo].[Auth_Delegation] (
     [Approver] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Delegate_Person] nvarchar(max) NULL,
     [Function] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Org1] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL,
-    [Valid_End] nvarchar(max) NULL,
-    [Valid_Start] nvarchar(max) NULL
+    [Valid_End] datetime NULL,
+    [Valid_Start] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Auth_External_User_Profile] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Customer_NO] nvarchar(max) NULL,
     [ExternalType] nvarchar(max) NULL,
@@ -32,18 +33,18 @@ CREATE TABLE [dbo].[Auth_External_User_Profile] (
     [Main_Office_ID] nvarchar(max) NULL,
     [PAB_NO] nvarchar(max) NULL,
     [Sub_Customer_Name] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Auth_Internal_User_Profile] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Email] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Login_ID] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL,
     [User_Name_CN] nvarchar(max) NULL
 )
@@ -51,69 +52,69 @@ GO
 
 CREATE TABLE [dbo].[Auth_Menu] (
     [Is_Valid] bit NULL,
-    [Menu_ID] nvarchar(max) NULL,
+    [Menu_ID] int NULL,
     [Menu_Key] nvarchar(max) NULL,
     [Menu_Key_Parent] nvarchar(max) NULL,
-    [Sort] nvarchar(max) NULL
+    [Sort] int NULL
 )
 GO
 
 CREATE TABLE [dbo].[Auth_Role] (
-    [Auth_User_Relation] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Is_Valid] bit NULL,
     [Org1] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
-    [Role_ID] nvarchar(max) NULL,
+    [Role_ID] int NULL,
     [Role_Mark] nvarchar(max) NULL,
     [Role_Name] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Auth_User] (
-    [Auth_User_Relation] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Is_Valid] bit NULL,
     [Login_ID] nvarchar(max) NULL,
     [Password] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL,
     [User_Type] nvarchar(max) NULL
 )
 GO
 
 CREATE TABLE [dbo].[Auth_User_Relation] (
-    [Role_ID] nvarchar(max) NULL,
-    [User_ID] nvarchar(max) NULL
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Role_ID] int NULL,
+    [User_ID] int NULL
 )
 GO
 
 CREATE TABLE [dbo].[Base_Agreement] (
     [Agreement_NO] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Base_Agreement_Detail] (
     [Agreement_NO] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
-    [Update_By] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Base_Branch] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Level_1] nvarchar(max) NULL,
@@ -124,7 +125,7 @@ CREATE TABLE [dbo].[Base_Branch] (
     [Level_4_EN] nvarchar(max) NULL,
     [Org1] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
@@ -152,25 +153,25 @@ GO
 
 CREATE TABLE [dbo].[Base_City_Main_Office] (
     [City_Code] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Main_Office_ID] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Base_City_OM] (
     [City_Code] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [OM] nvarchar(max) NULL,
     [Org1] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
@@ -182,28 +183,28 @@ GO
 
 CREATE TABLE [dbo].[Base_Dictionary] (
     [Code] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Is_Valid] bit NULL,
     [Name] nvarchar(max) NULL,
     [Org1] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
-    [Sort] nvarchar(max) NULL,
+    [Sort] int NULL,
     [Type] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Base_Division] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Org1] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
     [PG0] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
@@ -211,18 +212,18 @@ GO
 CREATE TABLE [dbo].[Base_End_User] (
     [Company_Name_CN] nvarchar(max) NULL,
     [Company_Name_EN] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [End_User_NO] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Base_Holiday] (
     [Holiday_Date] datetime NULL,
-    [Holiday_Type] nvarchar(max) NULL
+    [Holiday_Type] int NULL
 )
 GO
 
@@ -243,45 +244,45 @@ CREATE TABLE [dbo].[Base_KeyAccount] (
 GO
 
 CREATE TABLE [dbo].[Base_LoA] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Base_LoA_PG] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Base_MLFB] (
     [Country] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Description] nvarchar(max) NULL,
     [GA_Currency] nvarchar(max) NULL,
-    [GA_Price] nvarchar(max) NULL,
+    [GA_Price] decimal(18,4) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    [List_Price] nvarchar(max) NULL,
+    [List_Price] decimal(18,4) NULL,
     [List_Price_Currency] nvarchar(max) NULL,
     [Mlfb_Sort_Option] nvarchar(max) NULL,
     [Sales_Org] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Base_MLFB_MD] (
     [Active_Time] datetime NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
-    [HK_Cost] nvarchar(max) NULL,
+    [HK_Cost] decimal(18,4) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Inactive_Time] datetime NULL,
     [Is_Valid] bit NULL,
@@ -296,55 +297,67 @@ CREATE TABLE [dbo].[Base_MLFB_MD] (
     [PG5] nvarchar(max) NULL,
     [PG6] nvarchar(max) NULL,
     [PG7] nvarchar(max) NULL,
-    [PK_Cost] nvarchar(max) NULL,
-    [SK_Cost] nvarchar(max) NULL,
-    [Standard_Discount_Off] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [PK_Cost] decimal(18,4) NULL,
+    [SK_Cost] decimal(18,4) NULL,
+    [Standard_Discount_Off] decimal(18,4) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
+CREATE TABLE [dbo].[Base_MLFB_Price_History] (
+    [Create_By] int NULL,
+    [Create_On] datetime NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [List_Price] decimal(18,4) NULL,
+    [List_Price_Currency] nvarchar(max) NULL,
+    [Mlfb_Sort_Option] nvarchar(max) NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL
+)
+GO
+
 CREATE TABLE [dbo].[Base_MLFB_Vendor_Contact] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Function] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL,
     [Vendor_NO] nvarchar(max) NULL
 )
 GO
 
 CREATE TABLE [dbo].[Base_Mail] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Mail_Category] nvarchar(max) NULL,
     [Mail_Sub_Category] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Base_Main_Office_Region] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Main_Office_ID] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
     [Region_ID] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Base_Main_Office_Region_DG] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Main_Office_ID] nvarchar(max) NULL,
     [Region_ID] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
@@ -366,7 +379,7 @@ CREATE TABLE [dbo].[Base_OEM_List] (
     [OEM_Province] nvarchar(max) NULL,
     [OEM_Type] nvarchar(max) NULL,
     [Sales_Login_ID] nvarchar(max) NULL,
-    [Status] nvarchar(max) NULL
+    [Status] int NULL
 )
 GO
 
@@ -387,11 +400,11 @@ CREATE TABLE [dbo].[Base_PGList] (
 GO
 
 CREATE TABLE [dbo].[Base_Product_Group] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [PG3] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
@@ -411,12 +424,12 @@ GO
 
 CREATE TABLE [dbo].[Base_SGA_Quota_Record] (
     [Buyer_NO] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [MLFB] nvarchar(max) NULL,
     [SGA_NO] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
@@ -424,29 +437,30 @@ GO
 CREATE TABLE [dbo].[Base_Sold_To] (
     [Company_Name_CN] nvarchar(max) NULL,
     [Company_Name_EN] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Cusomer_NO] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Is_Distributor] bit NULL,
     [Is_Valid] bit NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Base_Sold_To_Contact] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Cusomer_NO] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Base_Sold_To_Regional_BA] (
     [BA_Login_ID] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Cusomer_NO] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY
@@ -454,16 +468,17 @@ CREATE TABLE [dbo].[Base_Sold_To_Regional_BA] (
 GO
 
 CREATE TABLE [dbo].[Base_Sold_To_Sales] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Cusomer_NO] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Base_Sold_To_Ship_To_Mapping] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Cusomer_NO] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
@@ -476,7 +491,7 @@ CREATE TABLE [dbo].[Base_Sold_To_Ship_To_Mapping] (
     [Ship_To_Name_CN] nvarchar(max) NULL,
     [Ship_To_Name_EN] nvarchar(max) NULL,
     [Ship_To_Tel] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL,
     [flag] nvarchar(max) NULL
 )
@@ -500,7 +515,7 @@ GO
 
 CREATE TABLE [dbo].[Base_View_Management] (
     [Branch] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Main_Office] nvarchar(max) NULL,
@@ -509,14 +524,14 @@ CREATE TABLE [dbo].[Base_View_Management] (
     [Region] nvarchar(max) NULL,
     [SPR_Type] nvarchar(max) NULL,
     [Sold_To] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL,
     [User_ID] nvarchar(max) NULL
 )
 GO
 
 CREATE TABLE [dbo].[COM_EmailNotice] (
-    [FORMID] uniqueidentifier NULL,
+    [FORMID] nvarchar(max) NULL,
     [Incident] nvarchar(max) NULL,
     [IsSend] nvarchar(max) NULL,
     [Mail_Body] nvarchar(max) NULL,
@@ -524,7 +539,7 @@ CREATE TABLE [dbo].[COM_EmailNotice] (
     [Message] nvarchar(max) NULL,
     [ProcessName] nvarchar(max) NULL,
     [RemindUserCode] nvarchar(max) NULL,
-    [RetryCount] nvarchar(max) NULL,
+    [RetryCount] int NULL,
     [TableName] nvarchar(max) NULL
 )
 GO
@@ -546,21 +561,32 @@ CREATE TABLE [dbo].[DG_Project_Change_Log] (
 )
 GO
 
+CREATE TABLE [dbo].[DG_Project_Product_Change_Log] (
+    [Modify_BY] nvarchar(max) NULL,
+    [Modify_Date] datetime NULL,
+    [New_Product] nvarchar(max) NULL,
+    [New_Qty] int NULL,
+    [Original_Product] nvarchar(max) NULL,
+    [Original_Qty] int NULL,
+    [Project_NO] nvarchar(max) NULL
+)
+GO
+
 CREATE TABLE [dbo].[FS_FileManager] (
-    [Created_By] nvarchar(max) NULL,
+    [Created_By] int NULL,
     [Created_Name] nvarchar(max) NULL,
     [Created_On] datetime NULL,
-    [File_Id] nvarchar(max) NULL,
+    [File_Id] uniqueidentifier NULL,
     [File_Name] nvarchar(max) NULL,
     [File_Path] nvarchar(max) NULL,
-    [File_Size] nvarchar(max) NULL,
+    [File_Size] int NULL,
     [File_Type] nvarchar(max) NULL,
-    [Is_Active] bit NULL
+    [Is_Active] int NULL
 )
 GO
 
 CREATE TABLE [dbo].[Proc_Comments] (
-    [Created_By] nvarchar(max) NULL,
+    [Created_By] int NULL,
     [Created_On] datetime NULL,
     [Created_Role] nvarchar(max) NULL,
     [Formid] uniqueidentifier NULL,
@@ -568,7 +594,7 @@ CREATE TABLE [dbo].[Proc_Comments] (
     [Invited] nvarchar(max) NULL,
     [Remark] nvarchar(max) NULL,
     [SPR_Type] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
@@ -590,7 +616,7 @@ CREATE TABLE [dbo].[Proc_DG_Project_PGInfo_DT] (
     [FORMID] uniqueidentifier NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [PG2] nvarchar(max) NULL,
-    [Qty] nvarchar(max) NULL
+    [Qty] int NULL
 )
 GO
 
@@ -601,8 +627,8 @@ CREATE TABLE [dbo].[Proc_DG_Project_Registry] (
     [Created_By] nvarchar(max) NULL,
     [Created_Date] datetime NULL,
     [FORMID] uniqueidentifier NULL,
-    [IS_Self] nvarchar(max) NULL,
-    [Incident] nvarchar(max) NULL,
+    [IS_Self] bit NULL,
+    [Incident] int NULL,
     [Main_Office_ID] nvarchar(max) NULL,
     [Modified_By] nvarchar(max) NULL,
     [Modified_Date] datetime NULL,
@@ -613,7 +639,7 @@ CREATE TABLE [dbo].[Proc_DG_Project_Registry] (
     [Project_Name_EN] nvarchar(max) NULL,
     [RBD] nvarchar(max) NULL,
     [Region_ID] nvarchar(max) NULL,
-    [Status] nvarchar(max) NULL
+    [Status] int NULL
 )
 GO
 
@@ -624,39 +650,44 @@ CREATE TABLE [dbo].[Proc_DG_Project_Registry_DT] (
 GO
 
 CREATE TABLE [dbo].[Proc_Forecast] (
-    [Created_By] nvarchar(max) NULL,
+    [Created_By] int NULL,
     [Created_On] datetime NULL,
     [FORMID] uniqueidentifier NULL,
     [Fiscal_Year] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Offer_NO] nvarchar(max) NULL,
-    [P1] nvarchar(max) NULL,
-    [P10] nvarchar(max) NULL,
-    [P11] nvarchar(max) NULL,
-    [P12] nvarchar(max) NULL,
-    [P13] nvarchar(max) NULL,
-    [P14] nvarchar(max) NULL,
-    [P15] nvarchar(max) NULL,
-    [P2] nvarchar(max) NULL,
-    [P3] nvarchar(max) NULL,
-    [P4] nvarchar(max) NULL,
-    [P5] nvarchar(max) NULL,
-    [P6] nvarchar(max) NULL,
-    [P7] nvarchar(max) NULL,
-    [P8] nvarchar(max) NULL,
-    [P9] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [P1] int NULL,
+    [P10] int NULL,
+    [P11] int NULL,
+    [P12] int NULL,
+    [P13] int NULL,
+    [P14] int NULL,
+    [P15] int NULL,
+    [P2] int NULL,
+    [P3] int NULL,
+    [P4] int NULL,
+    [P5] int NULL,
+    [P6] int NULL,
+    [P7] int NULL,
+    [P8] int NULL,
+    [P9] int NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Proc_Forecast_Frozen] (
-    [Created_By] nvarchar(max) NULL,
+    [Created_By] int NULL,
     [Created_On] datetime NULL,
     [FORMID] uniqueidentifier NULL,
     [Fiscal_Year] nvarchar(max) NULL,
-    [Month] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Forecast_ANM_Qty] int NULL,
+    [Forecast_CM_Qty] int NULL,
+    [Forecast_NM_Qty] int NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Month] int NULL,
+    [Offer_NO] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
@@ -670,34 +701,35 @@ CREATE TABLE [dbo].[Proc_Offer] (
     [Category] nvarchar(max) NULL,
     [CoC] nvarchar(max) NULL,
     [Coordinator] nvarchar(max) NULL,
-    [Created_By] nvarchar(max) NULL,
+    [Created_By] int NULL,
     [Created_Date] datetime NULL,
     [Customer_No] nvarchar(max) NULL,
     [FORMID] uniqueidentifier NULL,
-    [Final_Discount_Off] nvarchar(max) NULL,
+    [Final_Discount_Off] decimal(18,4) NULL,
     [GM] nvarchar(max) NULL,
-    [Gross_Margin] nvarchar(max) NULL,
-    [Incident] nvarchar(max) NULL,
+    [Gross_Margin] decimal(18,4) NULL,
+    [Incident] int NULL,
     [Key_Account_Name] nvarchar(max) NULL,
     [Level_4_Code] nvarchar(max) NULL,
-    [Modified_By] nvarchar(max) NULL,
+    [Modified_By] int NULL,
     [Modified_Date] datetime NULL,
     [Offer_NO] nvarchar(max) NULL,
     [ProcessName] nvarchar(max) NULL,
     [Project_Id] nvarchar(max) NULL,
-    [Round] nvarchar(max) NULL,
+    [Round] int NULL,
     [SM] nvarchar(max) NULL,
-    [Sales_BA_Name] nvarchar(max) NULL,
+    [Sales_BA_Name] int NULL,
     [Special_Agreement_No] nvarchar(max) NULL,
-    [Status] nvarchar(max) NULL,
-    [Total_Price] nvarchar(max) NULL,
+    [Status] int NULL,
+    [Total_Price] decimal(18,4) NULL,
     [Valid_Date] datetime NULL,
-    [WF_Definition_ID] nvarchar(max) NULL
+    [WF_Definition_ID] int NULL
 )
 GO
 
 CREATE TABLE [dbo].[Proc_Offer_DT] (
     [FORMID] uniqueidentifier NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Mlfb] nvarchar(max) NULL,
     [PG0] nvarchar(max) NULL,
     [PG1] nvarchar(max) NULL,
@@ -710,21 +742,21 @@ GO
 CREATE TABLE [dbo].[Proc_Offer_Win] (
     [Bidding_File_Status] nvarchar(max) NULL,
     [CoC] nvarchar(max) NULL,
-    [Created_By] nvarchar(max) NULL,
+    [Created_By] int NULL,
     [Created_On] datetime NULL,
     [Formid] uniqueidentifier NULL,
     [Sales_Login_ID] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL,
     [VBEZ1] nvarchar(max) NULL,
     [VBEZ1_Name] nvarchar(max) NULL,
-    [VBEZ1_Ratio] nvarchar(max) NULL,
+    [VBEZ1_Ratio] decimal(18,4) NULL,
     [VBEZ2] nvarchar(max) NULL,
     [VBEZ2_Name] nvarchar(max) NULL,
-    [VBEZ2_Ratio] nvarchar(max) NULL,
+    [VBEZ2_Ratio] decimal(18,4) NULL,
     [VBEZ3] nvarchar(max) NULL,
     [VBEZ3_Name] nvarchar(max) NULL,
-    [VBEZ3_Ratio] nvarchar(max) NULL,
+    [VBEZ3_Ratio] decimal(18,4) NULL,
     [Win_Status] nvarchar(max) NULL
 )
 GO
@@ -741,84 +773,85 @@ CREATE TABLE [dbo].[Proc_Order] (
     [Cdd_Choice] nvarchar(max) NULL,
     [CoC] nvarchar(max) NULL,
     [Coordinator] nvarchar(max) NULL,
-    [Created_By] nvarchar(max) NULL,
+    [Created_By] int NULL,
     [Created_Date] datetime NULL,
     [Customer_No] nvarchar(max) NULL,
     [FORMID] uniqueidentifier NULL,
-    [Final_Discount_Off] nvarchar(max) NULL,
+    [Final_Discount_Off] decimal(18,4) NULL,
     [GM] nvarchar(max) NULL,
-    [Gross_Margin] nvarchar(max) NULL,
+    [Gross_Margin] decimal(18,4) NULL,
     [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    [Incident] nvarchar(max) NULL,
+    [Incident] int NULL,
     [Key_Account_Name] nvarchar(max) NULL,
     [Level_4_Code] nvarchar(max) NULL,
-    [Modified_By] nvarchar(max) NULL,
+    [Modified_By] int NULL,
     [Modified_Date] datetime NULL,
-    [Offer_Form_ID] nvarchar(max) NULL,
+    [Offer_Form_ID] uniqueidentifier NULL,
     [Order_NO] nvarchar(max) NULL,
     [Pre_Order_No] nvarchar(max) NULL,
     [ProcessName] nvarchar(max) NULL,
     [Process_End_Date] datetime NULL,
     [Project_Id] nvarchar(max) NULL,
     [Project_Name] nvarchar(max) NULL,
-    [Round] nvarchar(max) NULL,
+    [Round] int NULL,
     [SM] nvarchar(max) NULL,
-    [Sales_BA_Name] nvarchar(max) NULL,
+    [Sales_BA_Name] int NULL,
     [Sold_To_Name_CN] nvarchar(max) NULL,
     [Special_Agreement_No] nvarchar(max) NULL,
-    [Status] nvarchar(max) NULL,
-    [Total_Price] nvarchar(max) NULL,
+    [Status] int NULL,
+    [Total_Price] decimal(18,4) NULL,
     [VBEZ1] nvarchar(max) NULL,
     [VBEZ1_Name] nvarchar(max) NULL,
-    [VBEZ1_Ratio] nvarchar(max) NULL,
+    [VBEZ1_Ratio] decimal(18,4) NULL,
     [VBEZ2] nvarchar(max) NULL,
     [VBEZ2_Name] nvarchar(max) NULL,
-    [VBEZ2_Ratio] nvarchar(max) NULL,
+    [VBEZ2_Ratio] decimal(18,4) NULL,
     [VBEZ3] nvarchar(max) NULL,
     [VBEZ3_Name] nvarchar(max) NULL,
-    [VBEZ3_Ratio] nvarchar(max) NULL,
-    [WF_Definition_ID] nvarchar(max) NULL
+    [VBEZ3_Ratio] decimal(18,4) NULL,
+    [WF_Definition_ID] int NULL
 )
 GO
 
 CREATE TABLE [dbo].[Proc_Order_DT] (
     [FORMID] uniqueidentifier NULL,
     [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    [Initial_Qty] nvarchar(max) NULL,
+    [Initial_Qty] int NULL,
     [Mlfb] nvarchar(max) NULL,
-    [Offer_Qty] nvarchar(max) NULL,
-    [Offer_Special_Discount_Off] nvarchar(max) NULL,
+    [Offer_Qty] int NULL,
+    [Offer_Special_Discount_Off] decimal(18,4) NULL,
     [PG0] nvarchar(max) NULL,
     [PG1] nvarchar(max) NULL,
     [PG2] nvarchar(max) NULL,
     [PG3] nvarchar(max) NULL,
     [Product_Source] nvarchar(max) NULL,
-    [Sort_No] nvarchar(max) NULL,
+    [Sort_No] int NULL,
     [Standard] nvarchar(max) NULL,
     [Description] nvarchar(max) NULL
 )
 GO
 
 CREATE TABLE [dbo].[Proc_Pab_BathOrder] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Order_Date] datetime NULL,
     [Order_NO] nvarchar(max) NULL,
-    [Order_Qty] nvarchar(max) NULL,
-    [PabOrder_DT_Id] nvarchar(max) NULL,
+    [Order_Qty] int NULL,
+    [PabOrder_DT_Id] int NULL,
     [Req_NO] nvarchar(max) NULL
 )
 GO
 
 CREATE TABLE [dbo].[Proc_Pab_Order] (
-    [Created_By] nvarchar(max) NULL,
+    [Created_By] int NULL,
     [Created_Date] datetime NULL,
     [FORMID] uniqueidentifier NULL,
-    [Modified_By] nvarchar(max) NULL,
+    [Modified_By] int NULL,
     [Modified_Date] datetime NULL,
     [PAB_NO] nvarchar(max) NULL,
     [ReqID] nvarchar(max) NULL,
     [Req_NO] nvarchar(max) NULL,
-    [Status] nvarchar(max) NULL,
+    [Status] int NULL,
     [Staus0_Date] datetime NULL,
     [Staus1_Date] datetime NULL,
     [Staus2_Date] datetime NULL,
@@ -832,21 +865,21 @@ CREATE TABLE [dbo].[Proc_Pab_Order] (
 GO
 
 CREATE TABLE [dbo].[Proc_Pab_Order_DT] (
-    [Can_Ship_Qty] nvarchar(max) NULL,
+    [Can_Ship_Qty] int NULL,
     [Confirm_Delivery_Date] datetime NULL,
     [FORMID] uniqueidentifier NULL,
-    [Feedback_Qty] nvarchar(max) NULL,
-    [HasNo_Receive_Qty] nvarchar(max) NULL,
-    [Has_Receive_Qty] nvarchar(max) NULL,
-    [Has_Ship_Qty] nvarchar(max) NULL,
+    [Feedback_Qty] int NULL,
+    [HasNo_Receive_Qty] int NULL,
+    [Has_Receive_Qty] int NULL,
+    [Has_Ship_Qty] int NULL,
     [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Mlfb] nvarchar(max) NULL,
     [PG0] nvarchar(max) NULL,
     [Requested_Elivery_Date] datetime NULL,
-    [Ship_Status] nvarchar(max) NULL,
-    [Siemens_Can_Qty] nvarchar(max) NULL,
-    [Siemens_Has_Qty] nvarchar(max) NULL,
-    [Sort_No] nvarchar(max) NULL
+    [Ship_Status] int NULL,
+    [Siemens_Can_Qty] int NULL,
+    [Siemens_Has_Qty] int NULL,
+    [Sort_No] int NULL
 )
 GO
 
@@ -857,61 +890,63 @@ CREATE TABLE [dbo].[Proc_Pab_Product_Change_Log] (
     [Modify_BY] nvarchar(max) NULL,
     [Modify_Date] datetime NULL,
     [Operate] nvarchar(max) NULL,
-    [Sort_No] nvarchar(max) NULL
+    [Sort_No] int NULL
 )
 GO
 
 CREATE TABLE [dbo].[Proc_Pab_Ship_Receive] (
+    [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Is_Receive] bit NULL,
     [Is_Ship] bit NULL,
-    [PabOrder_DT_Id] nvarchar(max) NULL,
+    [PabOrder_DT_Id] int NULL,
     [Receive_Date] datetime NULL,
     [Req_NO] nvarchar(max) NULL,
-    [Ship_Batch] nvarchar(max) NULL,
+    [Ship_Batch] int NULL,
     [Ship_Date] datetime NULL,
-    [Ship_Qty] nvarchar(max) NULL
+    [Ship_Qty] int NULL
 )
 GO
 
 CREATE TABLE [dbo].[Proc_Pre_Order] (
     [Approve_On] datetime NULL,
     [Approver_Login_ID] nvarchar(max) NULL,
-    [Created_By] nvarchar(max) NULL,
+    [Created_By] int NULL,
     [Created_On] datetime NULL,
     [Est_Delivery_Date] datetime NULL,
     [Est_OI_Date] datetime NULL,
     [FORMID] uniqueidentifier NULL,
     [Offer_No] nvarchar(max) NULL,
     [Pre_Order_NO] nvarchar(max) NULL,
-    [Status] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Status] int NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[Proc_Pre_Order_DT] (
-    [Approval_Qty] nvarchar(max) NULL,
-    [Created_By] nvarchar(max) NULL,
+    [Approval_Qty] int NULL,
+    [Created_By] int NULL,
     [Created_On] datetime NULL,
     [FORMID] uniqueidentifier NULL,
-    [Inventory_Amount] nvarchar(max) NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Inventory_Amount] int NULL,
     [MLFB] nvarchar(max) NULL,
     [MLFB_Type] nvarchar(max) NULL,
-    [Re_Order_Point] nvarchar(max) NULL,
-    [Request_Qty] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Re_Order_Point] int NULL,
+    [Request_Qty] int NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL,
     [Vendor_NO] nvarchar(max) NULL
 )
 GO
 
 CREATE TABLE [dbo].[Proc_Project_Change_Log] (
-    [Modify_BY] nvarchar(max) NULL,
+    [Modify_BY] int NULL,
     [Modify_Date] datetime NULL,
     [Modify_Element] nvarchar(max) NULL,
     [New_Data] nvarchar(max) NULL,
     [Original_Data] nvarchar(max) NULL,
-    [Project_NO] nvarchar(max) NULL
+    [Project_NO] int NULL
 )
 GO
 
@@ -919,22 +954,22 @@ CREATE TABLE [dbo].[Proc_Project_Registry] (
     [Applicant] nvarchar(max) NULL,
     [BDM] nvarchar(max) NULL,
     [City_Code] nvarchar(max) NULL,
-    [Created_By] nvarchar(max) NULL,
+    [Created_By] int NULL,
     [Created_Date] datetime NULL,
     [FORMID] uniqueidentifier NULL,
-    [Incident] nvarchar(max) NULL,
+    [Incident] int NULL,
     [Level_4_Code] nvarchar(max) NULL,
-    [Modified_By] nvarchar(max) NULL,
+    [Modified_By] int NULL,
     [Modified_Date] datetime NULL,
     [ProcessName] nvarchar(max) NULL,
-    [Project_NO] nvarchar(max) NULL,
+    [Project_NO] int NULL,
     [Project_Name_CN] nvarchar(max) NULL,
     [Project_Name_EN] nvarchar(max) NULL,
-    [Project_Source] nvarchar(max) NULL,
+    [Project_Source] int NULL,
     [Project_Source_NO] nvarchar(max) NULL,
     [Project_Status] nvarchar(max) NULL,
     [RBD] nvarchar(max) NULL,
-    [Status] nvarchar(max) NULL,
+    [Status] int NULL,
     [Valid_Date] datetime NULL
 )
 GO
@@ -953,12 +988,12 @@ CREATE TABLE [dbo].[Proc_Project_Registry_Temp] (
 GO
 
 CREATE TABLE [dbo].[Proc_SO] (
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Order_NO] nvarchar(max) NULL,
     [SO_NO] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL
 )
 GO
@@ -970,10 +1005,11 @@ CREATE TABLE [dbo].[TASKSEND_TEMP] (
     [comments] nvarchar(max) NULL,
     [documentno] nvarchar(max) NULL,
     [formid] nvarchar(max) NULL,
-    [incident] nvarchar(max) NULL,
+    [id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [incident] int NULL,
     [processname] nvarchar(max) NULL,
-    [retrytimes] nvarchar(max) NULL,
-    [status] nvarchar(max) NULL,
+    [retrytimes] int NULL,
+    [status] int NULL,
     [stepname] nvarchar(max) NULL,
     [summary] nvarchar(max) NULL,
     [tablename] nvarchar(max) NULL,
@@ -983,16 +1019,30 @@ CREATE TABLE [dbo].[TASKSEND_TEMP] (
 )
 GO
 
+CREATE TABLE [dbo].[WF_Approval_His] (
+    [Action] nvarchar(max) NULL,
+    [Approve_Date] datetime NULL,
+    [ApproveAccount] nvarchar(max) NULL,
+    [ApproveName] nvarchar(max) NULL,
+    [FormID] uniqueidentifier NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Incident] int NULL,
+    [ProcessName] nvarchar(max) NULL,
+    [StepName] nvarchar(max) NULL
+)
+GO
+
 CREATE TABLE [dbo].[WF_Attachment] (
     [Created_On] datetime NULL,
     [FORMID] uniqueidentifier NULL,
-    [File_Id] nvarchar(max) NULL
+    [File_Id] uniqueidentifier NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY
 )
 GO
 
 CREATE TABLE [dbo].[WF_Definition] (
     [Branch] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Is_valid] bit NULL,
     [OEM_Type] nvarchar(max) NULL,
@@ -1003,9 +1053,9 @@ CREATE TABLE [dbo].[WF_Definition] (
     [Region] nvarchar(max) NULL,
     [SPR_Type] nvarchar(max) NULL,
     [Special_Agreement_NO] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL,
-    [WF_Definition_ID] nvarchar(max) NULL,
+    [WF_Definition_ID] int NULL,
     [WF_Definition_Name] nvarchar(max) NULL,
     [WF_Type] nvarchar(max) NULL
 )
@@ -1013,7 +1063,7 @@ GO
 
 CREATE TABLE [dbo].[WF_Predefined_Nodes] (
     [Is_Valid] bit NULL,
-    [Sort] nvarchar(max) NULL,
+    [Sort] int NULL,
     [WF_Category] nvarchar(max) NULL,
     [Node_ID] nvarchar(max) NULL,
     [Node_Name] nvarchar(max) NULL
@@ -1025,7 +1075,7 @@ CREATE TABLE [dbo].[WF_Tech_Review] (
     [COC_Reject_Draft_File_Name] nvarchar(max) NULL,
     [COC_Reject_Draft_Reason] nvarchar(max) NULL,
     [Comment] nvarchar(max) NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Customer_No] nvarchar(max) NULL,
     [Customer_Reject_Diagram_File] nvarchar(max) NULL,
@@ -1043,44 +1093,44 @@ CREATE TABLE [dbo].[WF_Tech_Review] (
     [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Illustrative_Diagram_Name] nvarchar(max) NULL,
     [Illustrative_Diagram_Path] nvarchar(max) NULL,
-    [Is_Standard] bit NULL,
+    [Is_Standard] int NULL,
     [Order_DT_Id] nvarchar(max) NULL,
     [Order_NO] nvarchar(max) NULL,
     [Product_Id] nvarchar(max) NULL,
     [Product_Pdf_Location] nvarchar(max) NULL,
     [Project_Id] nvarchar(max) NULL,
-    [Round] nvarchar(max) NULL,
+    [Round] int NULL,
     [Sec_Diagram_NO] nvarchar(max) NULL,
     [Special_Require_Desc] nvarchar(max) NULL,
-    [Status] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Status] int NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL,
-    [User_No1] nvarchar(max) NULL,
+    [User_No1] int NULL,
     [User_No1_Name] nvarchar(max) NULL,
     [User_No1_Time] datetime NULL,
-    [User_No2] nvarchar(max) NULL,
+    [User_No2] int NULL,
     [User_No2_Name] nvarchar(max) NULL,
     [User_No2_Time] datetime NULL,
-    [User_No3] nvarchar(max) NULL,
+    [User_No3] int NULL,
     [User_No3_Name] nvarchar(max) NULL,
     [User_No3_Time] datetime NULL
 )
 GO
 
 CREATE TABLE [dbo].[WF_Tech_Review_His] (
-    [Action] nvarchar(max) NULL,
+    [Action] int NULL,
     [Action_Time] datetime NULL,
-    [Create_By] nvarchar(max) NULL,
+    [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Detail_Info] nvarchar(max) NULL,
     [Order_NO] nvarchar(max) NULL,
     [Product_Id] nvarchar(max) NULL,
     [Project_Id] nvarchar(max) NULL,
-    [Status] nvarchar(max) NULL,
-    [Update_By] nvarchar(max) NULL,
+    [Status] int NULL,
+    [Update_By] int NULL,
     [Update_On] datetime NULL,
     [User_Login_ID] nvarchar(max) NULL,
-    [User_Role] nvarchar(max) NULL
+    [User_Role] int NULL
 )
 GO
 

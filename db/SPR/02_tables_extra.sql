@@ -53,8 +53,6 @@ ALTER TABLE [dbo].[Base_Agreement] ADD [Multi_Sales_Type] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Base_Agreement] ADD [Multi_Sales_Sub_Type] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [ID] int NULL
-GO
 ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [PG0] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [PG1] nvarchar(200) NULL
@@ -479,8 +477,6 @@ ALTER TABLE [dbo].[Proc_Offer] ADD [SK_Profit] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Process_End_Date] datetime NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [ID] int NULL
-GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Sort_No] int NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Approval_Qty] int NULL
@@ -509,8 +505,6 @@ ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Description] nvarchar(max) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Qty] int NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Offer_Qty] int NULL
-GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Initial_Qty] int NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [List_Price] decimal(18,4) NULL
@@ -521,11 +515,7 @@ ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Initial_Special_Discount_Off] decimal(18,
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Approval_Special_Discount_Off] decimal(18,4) NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Offer_Approval_Special_Discount_Off] decimal(18,4) NULL
-GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Net_Price] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Offer_Net_Price] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Total_List_Price] decimal(18,4) NULL
 GO
@@ -729,11 +719,7 @@ ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Dis_Goods_Good] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Dis_Total_Score] decimal(18,4) NULL
 GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [Pre_Discount_Off] decimal(18,4) NULL
-GO
 ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [Total_List_Price] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [Total_Net_Price] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [Description] nvarchar(max) NULL
 GO
@@ -795,8 +781,6 @@ ALTER TABLE [dbo].[Proc_Project_Registry] ADD [RGM] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_SO] ADD [SO_Date] datetime NULL
 GO
-ALTER TABLE [dbo].[WF_Attachment] ADD [ID] int NULL
-GO
 ALTER TABLE [dbo].[WF_Definition] ADD [Node1] nvarchar(max) NULL
 GO
 ALTER TABLE [dbo].[WF_Definition] ADD [Node2] nvarchar(max) NULL
@@ -857,6 +841,8 @@ ALTER TABLE [dbo].[WF_Definition] ADD [WF_Category] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[WF_Tech_Review_His] ADD [ID] int NULL
 GO
+ALTER TABLE [dbo].[WF_Approval_His] ADD [Comments] nvarchar(max) NULL
+GO
 
 -- Tables the code's SQL names that have no entity class.
 CREATE TABLE [dbo].[WF_Instance_Audit] (
@@ -889,21 +875,6 @@ CREATE TABLE [dbo].[WF_Instance_Audit] (
     [Create_On] datetime NULL,
     [Update_By] nvarchar(200) NULL,
     [Update_On] datetime NULL
-)
-GO
-
--- Column order matters: the code inserts into it without a column list.
-CREATE TABLE [dbo].[WF_Approval_His] (
-    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
-    [FormID] uniqueidentifier NULL,
-    [ProcessName] nvarchar(200) NULL,
-    [StepName] nvarchar(200) NULL,
-    [Incident] int NULL,
-    [Approve_Date] datetime NULL,
-    [Action] nvarchar(200) NULL,
-    [Comments] nvarchar(max) NULL,
-    [ApproveAccount] nvarchar(200) NULL,
-    [ApproveName] nvarchar(200) NULL
 )
 GO
 
