@@ -77,7 +77,7 @@ ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [Step2_Discount] decimal(18,4) NUL
 GO
 ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [Step3_Discount] decimal(18,4) NULL
 GO
-ALTER TABLE [dbo].[Base_Branch] ADD [Project_Special_Label] nvarchar(max) NULL
+ALTER TABLE [dbo].[Base_Branch] ADD [Project_Special_Label] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Base_City_Main_Office] ADD [Org1] nvarchar(200) NULL
 GO
@@ -85,9 +85,9 @@ ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [ID] int NULL
 GO
 ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [Di_Name_En] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [Address_Cn] nvarchar(max) NULL
+ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [Address_Cn] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [Address_En] nvarchar(max) NULL
+ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [Address_En] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [CNOC_NO] nvarchar(200) NULL
 GO
@@ -159,7 +159,7 @@ ALTER TABLE [dbo].[Base_LoA_PG] ADD [Org2] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Base_Mail] ADD [Mail_Subject] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Base_Mail] ADD [Mail_Content] nvarchar(max) NULL
+ALTER TABLE [dbo].[Base_Mail] ADD [Mail_Content] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Base_Mail] ADD [Is_Enable] bit NULL
 GO
@@ -185,7 +185,7 @@ ALTER TABLE [dbo].[Base_MLFB] ADD [Mlfb_Sort] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Base_MLFB] ADD [Mlfb_Options] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Description_CN] nvarchar(max) NULL
+ALTER TABLE [dbo].[Base_MLFB] ADD [Description_CN] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Base_MLFB] ADD [Profit_Center] nvarchar(200) NULL
 GO
@@ -243,9 +243,9 @@ ALTER TABLE [dbo].[Base_MLFB_Vendor_Contact] ADD [Vendor_Contact_Mail] nvarchar(
 GO
 ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [ID] int NULL
 GO
-ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [Address] nvarchar(max) NULL
+ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [Address] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [EN_Address] nvarchar(max) NULL
+ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [EN_Address] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [CNOC_NO] nvarchar(200) NULL
 GO
@@ -293,11 +293,11 @@ ALTER TABLE [dbo].[Base_Sold_To] ADD [Province] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Base_Sold_To] ADD [City] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Base_Sold_To] ADD [Address_CN] nvarchar(max) NULL
+ALTER TABLE [dbo].[Base_Sold_To] ADD [Address_CN] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[Base_Sold_To] ADD [Address_EN] nvarchar(max) NULL
+ALTER TABLE [dbo].[Base_Sold_To] ADD [Address_EN] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[Base_Sold_To_Regional_BA] ADD [Description] nvarchar(max) NULL
+ALTER TABLE [dbo].[Base_Sold_To_Regional_BA] ADD [Description] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Base_Sold_To_Ship_To_Mapping] ADD [Org1] nvarchar(200) NULL
 GO
@@ -315,7 +315,7 @@ ALTER TABLE [dbo].[Base_Holiday] ADD [ID] int NULL
 GO
 ALTER TABLE [dbo].[Proc_Comments] ADD [Invited_By] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_Comments] ADD [View_List] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_Comments] ADD [View_List] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Comments] ADD [Sort] int NULL
 GO
@@ -327,7 +327,7 @@ ALTER TABLE [dbo].[Proc_DG_Project_EPCInfo_DT] ADD [EPCNameCN] nvarchar(200) NUL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_EPCInfo_DT] ADD [EPCNameEN] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_DG_Project_EPCInfo_DT] ADD [EPCAddress] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_DG_Project_EPCInfo_DT] ADD [EPCAddress] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_EPCInfo_DT] ADD [Province_Code] nvarchar(200) NULL
 GO
@@ -343,7 +343,7 @@ ALTER TABLE [dbo].[Proc_DG_Project_PGInfo_DT] ADD [Volume] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [ID] int NULL
 GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Project_Address] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Project_Address] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Province_Code] nvarchar(200) NULL
 GO
@@ -367,9 +367,9 @@ ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Cur_Project_Volume] decimal(18
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Init_Project_Volume] decimal(18,4) NULL
 GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Sales_Comments] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Sales_Comments] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [OA_Comments] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [OA_Comments] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Project_Status] nvarchar(200) NULL
 GO
@@ -419,9 +419,9 @@ ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Province] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_City] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Address_EN] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Address_EN] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Address_CN] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Address_CN] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Contact] nvarchar(200) NULL
 GO
@@ -435,7 +435,7 @@ ALTER TABLE [dbo].[Proc_Offer] ADD [Requested_Discount_Off] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Special_Discount_Off] decimal(18,4) NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Reason] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_Offer] ADD [Reason] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Currency] nvarchar(200) NULL
 GO
@@ -501,7 +501,7 @@ ALTER TABLE [dbo].[Proc_Offer_DT] ADD [PK_Cost] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [PK_Margin] decimal(18,4) NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Description] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Description] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Qty] int NULL
 GO
@@ -555,9 +555,9 @@ ALTER TABLE [dbo].[Proc_Order] ADD [Sold_To_Province] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Order] ADD [Sold_To_City] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_Order] ADD [Sold_To_Address_EN] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_Order] ADD [Sold_To_Address_EN] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[Proc_Order] ADD [Sold_To_Address_CN] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_Order] ADD [Sold_To_Address_CN] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Order] ADD [Sold_To_Contact] nvarchar(200) NULL
 GO
@@ -571,7 +571,7 @@ ALTER TABLE [dbo].[Proc_Order] ADD [Requested_Discount_Off] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Order] ADD [Special_Discount_Off] decimal(18,4) NULL
 GO
-ALTER TABLE [dbo].[Proc_Order] ADD [Reason] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_Order] ADD [Reason] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Order] ADD [Currency] nvarchar(200) NULL
 GO
@@ -623,9 +623,9 @@ ALTER TABLE [dbo].[Proc_Order] ADD [Ship_To_Province] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Order] ADD [Ship_To_City] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_Order] ADD [Ship_To_Address_EN] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_Order] ADD [Ship_To_Address_EN] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[Proc_Order] ADD [Ship_To_Address_CN] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_Order] ADD [Ship_To_Address_CN] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Order] ADD [Ship_To_Contact] nvarchar(200) NULL
 GO
@@ -691,9 +691,9 @@ ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Sold_To_Branch_Code] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Company_Name] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Comments] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Comments] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Comments_Closed] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Comments_Closed] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Is_Top_Pab] bit NULL
 GO
@@ -721,7 +721,7 @@ ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Dis_Total_Score] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [Total_List_Price] decimal(18,4) NULL
 GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [Description] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [Description] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [PG1] nvarchar(200) NULL
 GO
@@ -763,7 +763,7 @@ ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Main_Office_ID] nvarchar(200) NUL
 GO
 ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Region_ID] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Pab_List] nvarchar(max) NULL
+ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Pab_List] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Potential_Volume] decimal(18,4) NULL
 GO
@@ -781,45 +781,45 @@ ALTER TABLE [dbo].[Proc_Project_Registry] ADD [RGM] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_SO] ADD [SO_Date] datetime NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node1] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node1] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node2] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node2] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node3] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node3] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node4] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node4] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node5] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node5] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node6] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node6] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node7] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node7] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node8] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node8] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node9] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node9] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node10] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node10] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node11] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node11] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node12] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node12] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node13] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node13] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node14] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node14] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node15] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node15] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node16] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node16] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node17] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node17] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node18] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node18] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node19] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node19] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node20] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Definition] ADD [Node20] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[WF_Definition] ADD [Version] int NULL
 GO
@@ -841,7 +841,7 @@ ALTER TABLE [dbo].[WF_Definition] ADD [WF_Category] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[WF_Tech_Review_His] ADD [ID] int NULL
 GO
-ALTER TABLE [dbo].[WF_Approval_His] ADD [Comments] nvarchar(max) NULL
+ALTER TABLE [dbo].[WF_Approval_His] ADD [Comments] nvarchar(4000) NULL
 GO
 
 -- Tables the code's SQL names that have no entity class.
