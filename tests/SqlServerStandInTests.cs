@@ -110,10 +110,10 @@ GO";
             CONVERT(varchar(8), Born, 112) d112, right('000' + CONVERT(NVARCHAR(8), CONVERT(INT, SUBSTRING('KA0000041', 7, 3)) + 1), 3) ka,
             CAST(Age as nvarchar(max)) + N'y' s4, Age + 1 n3, Name + ' ' + Login_ID s5, file = Login_ID + cast(ID as nvarchar(10)),
             YEAR(Born) y, MONTH(Born) m, DAY(Born) d, CONVERT(varchar(10), dateadd(dd, -6, Born), 23) d1, dateadd(mm, 1, Born) d2,
-            case when Born < GETDATE() then 1 else 0 end past, dbo.FN_CheckRepeat(',a,b,', ',' + 'b' + ',') fn
+            case when Born < GETDATE() then 1 else 0 end past, dbo.FN_CheckRepeat(',a,b,', ',' + 'b' + ',') fn, Login_ID + Name s6
             from Person where Login_ID = @l", ("@l", "ann")).Rows[0];
         var expect = new object[] { 10.5m, 7, 5, "00Ann", "Ann", "Lee", "2020-05-06", "2020-05-06 07:08:09", "2020/05/06", "20200506", "042",
-            "30y", 31, "Ann Lee Ann", "Ann1", 2020, 5, 6, "2020-04-30", "2020-06-06 07:08:09", 1, 3 };
+            "30y", 31, "Ann Lee Ann", "Ann1", 2020, 5, 6, "2020-04-30", "2020-06-06 07:08:09", 1, 3, "AnnAnn Lee" };
         Assert.Equal(expect.Select(Convert.ToString), r.ItemArray.Select(Convert.ToString));
         Assert.Equal("file", r.Table.Columns[14].ColumnName);
     }

@@ -2,6 +2,7 @@
 // statements, runs DECLARE/SET/IF/BEGIN..END/EXEC itself, rewrites the rest into SQLite SQL, and
 // builds a database from its T-SQL scripts. It carries only the forms the project sends.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
@@ -100,6 +101,7 @@ namespace SPR.Stubs.SqlServer
         public SqliteConnection Conn; public SqliteTransaction Tx; public bool Ambient;
         public readonly Dictionary<string, Proc> Procs = new Dictionary<string, Proc>(StringComparer.OrdinalIgnoreCase);
         HashSet<string> text;
+        static readonly ConcurrentDictionary<string, Proc> Parsed = new ConcurrentDictionary<string, Proc>();
 
         static Db() => SqliteFunction.RegisterFunction(typeof(NewId));
 
@@ -124,7 +126,7 @@ namespace SPR.Stubs.SqlServer
             foreach (DataRow s in b.Query("select schema from pragma_table_list where name = '__standin'").Rows)
                 foreach (DataRow r in b.Query($"select kind, name, sql from \"{s[0]}\".__standin").Rows)
                     if ((string)r[0] == "V") b.Query((string)r[2]);
-                    else db.Procs[(string)r[1]] = Proc.Parse((string)r[2]);
+                    else db.Procs[(string)r[1]] = Parsed.GetOrAdd((string)r[2], Proc.Parse);
             return db;
         }
 
@@ -164,9 +166,13 @@ namespace SPR.Stubs.SqlServer
         public bool IsText(string col)
         {
             if (text == null)
-                text = new HashSet<string>(new Batch(this, null).Query("select i.name from pragma_table_list l, pragma_table_info(l.name, l.schema) i group by i.name collate nocase " +
-                    "having max(i.type like '%char%' or i.type like '%text%') = 1 and min(i.type like '%char%' or i.type like '%text%' or i.type = '') = 1")
-                    .Rows.Cast<DataRow>().Select(r => (string)r[0]), StringComparer.OrdinalIgnoreCase);
+                try
+                {
+                    text = new HashSet<string>(new Batch(this, null).Query("select i.name from pragma_table_list l, pragma_table_info(l.name, l.schema) i " +
+                        "group by i.name collate nocase having max(i.type like '%char%' or i.type like '%text%') = 1 " +
+                        "and min(i.type like '%char%' or i.type like '%text%' or i.type = '') = 1").Rows.Cast<DataRow>().Select(r => (string)r[0]), StringComparer.OrdinalIgnoreCase);
+                }
+                catch (SqliteException) { text = new HashSet<string>(); }   // a view over a missing table
             return text.Contains(col);
         }
     }
@@ -349,20 +355,18 @@ namespace SPR.Stubs.SqlServer
                 Sql(TSql.Lex($"create table {n} ({string.Join(",", cols.Select(c => $"[{c.ColumnName}] {(Types.TryGetValue(c.DataType, out var ty) ? ty : "")}"))})"));
                 s.InsertRange(0, TSql.Lex("insert into " + n));
             }
-            bool create = TSql.Is(s, 0, "create") && (TSql.Is(s, 1, "table") || TSql.Is(s, 1, "view"));
-            if (create && TSql.Is(s, 2, "dbo") && s[3].T == ".") s.RemoveRange(2, 2);
-            if (create && schema != null && s[3].T != ".") s.InsertRange(2, TSql.Lex($"[{schema}] ."));
-            var rw = new Rw(this) { Create = create && TSql.Is(s, 1, "table") };
+            bool create = TSql.Is(s, 0, "create") && TSql.Is(s, 1, "table"), view = TSql.Is(s, 0, "create") && TSql.Is(s, 1, "view");
+            if ((create || view) && TSql.Is(s, 2, "dbo") && s.At(3) == ".") s.RemoveRange(2, 2);
+            if (create && schema != null && s.At(3) != ".") s.InsertRange(2, TSql.Lex($"[{schema}] ."));
+            var rw = new Rw(this) { Create = create };
             string sql = rw.Expr(s, 0, s.Count, out _);
-            try
+            if (view)   // views are TEMP views, made on each open, so that they may join tables of any database
             {
-                var dt = Query(sql, rw.Used);
-                if (dt != null) Results.Add(dt);
+                sql = Regex.Replace(sql, @"^\s*create\s+view", "create temp view if not exists", RegexOptions.IgnoreCase);
+                if (schema == null) Query("insert into __standin values('V', null, '" + sql.Replace("'", "''") + "')");
             }
-            catch (SqliteException e) when (create && e.Message.Contains("cannot reference objects in database"))
-            {   // a view over another database can only be a TEMP view: kept and created on each open
-                Query("insert into __standin values('V', null, '" + Regex.Replace(sql, @"^\s*create\s+view", "create temp view if not exists", RegexOptions.IgnoreCase).Replace("'", "''") + "')");
-            }
+            var dt = Query(sql, rw.Used);
+            if (dt != null) Results.Add(dt);
         }
 
         /// <summary>The table that alias x names in the FROM list starting at a (x itself when it is no alias).</summary>
@@ -379,11 +383,11 @@ namespace SPR.Stubs.SqlServer
 
         public DataTable Query(string sql, IEnumerable<string> used = null)
         {
-            if (Environment.GetEnvironmentVariable("STANDIN_DEBUG") != null) Console.Error.WriteLine("SQL: " + sql);
             using (var c = new SqliteCommand(sql, Db.Conn, Db.Tx))
             {
                 foreach (var p in used ?? Enumerable.Empty<string>()) c.Parameters.AddWithValue(p, TSql.Val(Vars.TryGetValue(p, out var v) ? v : null));
-                using (var r = c.ExecuteReader()) return r.FieldCount == 0 ? null : Load(r);
+                try { using (var r = c.ExecuteReader()) return r.FieldCount == 0 ? null : Load(r); }
+                catch (SqliteException e) { throw new InvalidOperationException(e.Message.Replace("\r\n", ": ") + " in: " + sql, e); }
             }
         }
 
@@ -497,11 +501,11 @@ namespace SPR.Stubs.SqlServer
                         continue;
                 }
                 // words and [names]
+                if (id == "clustered" || id == "nonclustered") continue;
+                if ((id == "on" || id == "textimage_on") && TSql.Is(t, i + 1, "primary")) { i++; continue; }   // ON [PRIMARY]
                 if (Create)
                 {
                     bool col = i >= 2 && (t[i - 2].T == "(" || t[i - 2].T == ",") && TSql.Name(t[i - 1]);
-                    if (id == "clustered" || id == "nonclustered") continue;
-                    if ((id == "on" || id == "textimage_on") && TSql.Is(t, i + 1, "primary")) { i++; continue; }
                     if (dropPk && id == "primary") { i++; dropPk = false; continue; }
                     if (col && (id == "int" || id == "bigint") && TSql.Is(t, i + 1, "identity")) { Emit("integer primary key autoincrement"); i = TSql.Close(t, i + 2); dropPk = true; continue; }
                     if (col)   // a column's type: the size kept (but max), text compared case-insensitively
@@ -532,6 +536,7 @@ namespace SPR.Stubs.SqlServer
                     if (l == "select") { inSel = itemStart = true; if (forXml && sb.Length == 0) alias = "__v"; }
                     if (l == "distinct") itemStart = true;
                     Emit(k.T);
+                    seg = sb.Length;
                     continue;
                 }
                 if (start && inSel && t.At(i + 1) == "=" && t.At(i + 2) != "=") { alias = k.Id; i++; continue; }   // alias = expr
