@@ -344,6 +344,9 @@ namespace SPR.Stubs.SqlServer
                     $"(select {string.Join(",", sets.Select(p => TSql.Raw(s, p.c + 1, p.b)))} from {src} where ({cond}) and {s[1].T}.rowid = __t.rowid) " +
                     $"where rowid in (select {s[1].T}.rowid from {src} where {cond})");
             }
+            if (w == "insert" && TSql.Is(s, 3, "values"))   // INSERT INTO x VALUES (...): the identity column left out, as SQL Server does
+                s.InsertRange(3, TSql.Lex("(" + string.Join(",", Query($"select '[' || name || ']' from pragma_table_info('{s[2].Id}') where not (pk = 1 and type = 'integer')")
+                    .Rows.Cast<DataRow>().Select(r => r[0])) + ")"));
             if (w == "truncate") s = TSql.Lex("delete from " + TSql.Raw(s, 2, s.Count));
             int into = w == "select" ? TSql.Find(s, 1, from < 0 ? s.Count : from, j => TSql.Is(s, j, "into")) : -1;
             if (into > 0)   // SELECT ... INTO x: x made with the result's column types, then filled
@@ -566,6 +569,11 @@ namespace SPR.Stubs.SqlServer
             {
                 int at = TSql.Find(t, args[0].a, args[0].b, j => TSql.Is(t, j, "as"));
                 sql = Conv(TSql.Raw(t, at + 1, args[0].b), Expr(t, args[0].a, at, out _), null, out text);
+            }
+            else if (name == "concat")   // NULL arguments count as ''
+            {
+                sql = "(" + string.Join(" || ", args.Select((_, n) => "ifnull(" + A(n) + ",'')")) + ")";
+                text = true;
             }
             else if (name == "dateadd")
                 sql = $"datetime({A(2)}, ({A(1)}) || ' {Units[t[args[0].a].L]}')";

@@ -9,6 +9,7 @@ namespace EMSPR.Model
         public string Customer_NO { get; set; }
         public string ExternalType { get; set; }
         public int ID { get; set; }
+        public bool? IsGroup { get; set; }
         public string Login_ID { get; set; }
         public string Main_Office_ID { get; set; }
         public string PAB_NO { get; set; }

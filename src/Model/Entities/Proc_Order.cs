@@ -30,6 +30,9 @@ namespace EMSPR.Model
         public DateTime? Modified_Date { get; set; }
         public Guid Offer_Form_ID { get; set; }
         public string Order_NO { get; set; }
+        public string Offer_No { get; set; }
+        public string Org1 { get; set; }
+        public string Org2 { get; set; }
         public string Pre_Order_No { get; set; }
         public string ProcessName { get; set; }
         public DateTime? Process_End_Date { get; set; }

@@ -7,6 +7,7 @@ namespace EMSPR.Model
         public Guid FORMID { get; set; }
         public int Id { get; set; }
         public int? Initial_Qty { get; set; }
+        public decimal? List_Price { get; set; }
         public string Mlfb { get; set; }
         public int? Offer_Qty { get; set; }
         public decimal? Offer_Special_Discount_Off { get; set; }
