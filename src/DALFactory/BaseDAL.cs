@@ -111,9 +111,13 @@ namespace EMSPR.DALFactory
             return entities.Sum(e => Insert(e));
         }
 
+        /// <summary>
+        /// Properties left null keep their column's value: callers update a row from an entity that
+        /// carries only what they change (OrderVCBController's reviews).
+        /// </summary>
         public int Update(T entity)
         {
-            var cols = Columns.Where(p => p != Key).ToList();
+            var cols = Columns.Where(p => p != Key && p.GetValue(entity) != null).ToList();
             string sql = "update [" + Table + "] set " + string.Join(",", cols.Select(p => "[" + p.Name + "]=@" + p.Name))
                 + " where [" + Key.Name + "]=@" + Key.Name;
             return pc.ExecuteNonQuery(sql, Columns.Select(p => Param(p, entity)).ToArray());

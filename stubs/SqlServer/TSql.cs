@@ -345,7 +345,7 @@ namespace SPR.Stubs.SqlServer
                     $"where rowid in (select {s[1].T}.rowid from {src} where {cond})");
             }
             if (w == "insert" && TSql.Is(s, 3, "values"))   // INSERT INTO x VALUES (...): the identity column left out, as SQL Server does
-                s.InsertRange(3, TSql.Lex("(" + string.Join(",", Query($"select '[' || name || ']' from pragma_table_info('{s[2].Id}') where not (pk = 1 and type = 'integer')")
+                s.InsertRange(3, TSql.Lex("(" + string.Join(",", Query($"select '[' || name || ']' from pragma_table_info('{s[2].Id}') where not (pk = 1 and type = 'integer' collate nocase)")
                     .Rows.Cast<DataRow>().Select(r => r[0])) + ")"));
             if (w == "truncate") s = TSql.Lex("delete from " + TSql.Raw(s, 2, s.Count));
             int into = w == "select" ? TSql.Find(s, 1, from < 0 ? s.Count : from, j => TSql.Is(s, j, "into")) : -1;
