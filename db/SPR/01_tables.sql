@@ -99,7 +99,19 @@ CREATE TABLE [dbo].[Base_Agreement] (
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Factory_ID] nvarchar(max) NULL,
+    [Dis_NO] nvarchar(max) NULL,
+    [Sold_To_Branch_Code] nvarchar(max) NULL,
+    [Request_Type_Code] nvarchar(max) NULL,
+    [Sales_ID] nvarchar(max) NULL,
+    [FYear_Code] nvarchar(max) NULL,
+    [Start_Date] datetime NULL,
+    [End_Date] datetime NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Multi_Sales_Type] nvarchar(max) NULL,
+    [Multi_Sales_Sub_Type] nvarchar(max) NULL
 )
 GO
 
@@ -109,7 +121,19 @@ CREATE TABLE [dbo].[Base_Agreement_Detail] (
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [PG0] nvarchar(max) NULL,
+    [PG1] nvarchar(max) NULL,
+    [PG2] nvarchar(max) NULL,
+    [PG3] nvarchar(max) NULL,
+    [PG4] nvarchar(max) NULL,
+    [Exclude_Rule] nvarchar(max) NULL,
+    [Step1] decimal(18,4) NULL,
+    [Step2] decimal(18,4) NULL,
+    [Step3] decimal(18,4) NULL,
+    [Step1_Discount] decimal(18,4) NULL,
+    [Step2_Discount] decimal(18,4) NULL,
+    [Step3_Discount] decimal(18,4) NULL
 )
 GO
 
@@ -239,7 +263,13 @@ CREATE TABLE [dbo].[Base_KeyAccount] (
     [ModifyDate] datetime NULL,
     [OfferSales] nvarchar(max) NULL,
     [Org1] nvarchar(max) NULL,
-    [Org2] nvarchar(max) NULL
+    [Org2] nvarchar(max) NULL,
+    [Aliases] nvarchar(max) NULL,
+    [KA_Type] nvarchar(max) NULL,
+    [OrderSales] nvarchar(max) NULL,
+    [City_Code] nvarchar(max) NULL,
+    [Province_Code] nvarchar(max) NULL,
+    [Level_4_Code] nvarchar(max) NULL
 )
 GO
 
@@ -248,7 +278,17 @@ CREATE TABLE [dbo].[Base_LoA] (
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [User_Login_ID] nvarchar(max) NULL,
+    [LoA_Discount_Off] decimal(18,4) NULL,
+    [LoA_Margin] decimal(18,4) NULL,
+    [LoA_Volume] decimal(18,4) NULL,
+    [OC_ID] nvarchar(max) NULL,
+    [SLC_ID] nvarchar(max) NULL,
+    [Active_Time] datetime NULL,
+    [Inactive_Time] datetime NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL
 )
 GO
 
@@ -257,7 +297,19 @@ CREATE TABLE [dbo].[Base_LoA_PG] (
     [Create_On] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [User_Login_ID] nvarchar(max) NULL,
+    [PG0] nvarchar(max) NULL,
+    [PG1] nvarchar(max) NULL,
+    [PG2] nvarchar(max) NULL,
+    [PG3] nvarchar(max) NULL,
+    [LoA_Discount_Off] decimal(18,4) NULL,
+    [LoA_Margin] decimal(18,4) NULL,
+    [LoA_Volume] decimal(18,4) NULL,
+    [Active_Time] datetime NULL,
+    [Inactive_Time] datetime NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL
 )
 GO
 
@@ -274,7 +326,36 @@ CREATE TABLE [dbo].[Base_MLFB] (
     [Mlfb_Sort_Option] nvarchar(max) NULL,
     [Sales_Org] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Mlfb_Sort] nvarchar(max) NULL,
+    [Mlfb_Options] nvarchar(max) NULL,
+    [Description_CN] nvarchar(max) NULL,
+    [Profit_Center] nvarchar(max) NULL,
+    [Min_Qty] int NULL,
+    [Material_Status] nvarchar(max) NULL,
+    [Dist_Channel] nvarchar(max) NULL,
+    [Mlfb_Print] nvarchar(max) NULL,
+    [Material_Group] nvarchar(max) NULL,
+    [Item_Category] nvarchar(max) NULL,
+    [GBK] nvarchar(max) NULL,
+    [Product_Hierarchy] nvarchar(max) NULL,
+    [Vendor_Name] nvarchar(max) NULL,
+    [Vendor_NO] nvarchar(max) NULL,
+    [Price_Group] nvarchar(max) NULL,
+    [Price_Unit] nvarchar(max) NULL,
+    [Order_Price_Unit] nvarchar(max) NULL,
+    [Material_Pricing_Group] nvarchar(max) NULL,
+    [X] nvarchar(max) NULL,
+    [Aun] nvarchar(max) NULL,
+    [Y] nvarchar(max) NULL,
+    [Bun] nvarchar(max) NULL,
+    [Measurement_Unit_Text_A] nvarchar(max) NULL,
+    [Measurement_Unit_Text_B] nvarchar(max) NULL,
+    [Material_Source] nvarchar(max) NULL,
+    [Mlfb_Type] nvarchar(max) NULL,
+    [Pdt_Grt] nvarchar(max) NULL,
+    [PID] nvarchar(max) NULL,
+    [ProductNamePGR] nvarchar(max) NULL
 )
 GO
 
@@ -324,7 +405,8 @@ CREATE TABLE [dbo].[Base_MLFB_Vendor_Contact] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Update_By] int NULL,
     [Update_On] datetime NULL,
-    [Vendor_NO] nvarchar(max) NULL
+    [Vendor_NO] nvarchar(max) NULL,
+    [Vendor_Contact_Mail] nvarchar(max) NULL
 )
 GO
 
@@ -395,7 +477,18 @@ CREATE TABLE [dbo].[Base_PGList] (
     [Create_Date] datetime NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Update_By] nvarchar(max) NULL,
-    [Update_Date] datetime NULL
+    [Update_Date] datetime NULL,
+    [PG0] nvarchar(max) NULL,
+    [PG1] nvarchar(max) NULL,
+    [PG2] nvarchar(max) NULL,
+    [PG3] nvarchar(max) NULL,
+    [PG4] nvarchar(max) NULL,
+    [PG5] nvarchar(max) NULL,
+    [PG6] nvarchar(max) NULL,
+    [PG7] nvarchar(max) NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Status] nvarchar(max) NULL
 )
 GO
 
@@ -430,7 +523,11 @@ CREATE TABLE [dbo].[Base_SGA_Quota_Record] (
     [MLFB] nvarchar(max) NULL,
     [SGA_NO] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Valid_Till] datetime NULL,
+    [Special_Purchase] nvarchar(max) NULL,
+    [Amount] decimal(18,4) NULL,
+    [Description] nvarchar(max) NULL
 )
 GO
 
@@ -444,7 +541,14 @@ CREATE TABLE [dbo].[Base_Sold_To] (
     [Is_Distributor] bit NULL,
     [Is_Valid] bit NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Sold_To_Branch_Code] nvarchar(max) NULL,
+    [Province] nvarchar(max) NULL,
+    [City] nvarchar(max) NULL,
+    [Address_CN] nvarchar(max) NULL,
+    [Address_EN] nvarchar(max) NULL
 )
 GO
 
@@ -463,7 +567,8 @@ CREATE TABLE [dbo].[Base_Sold_To_Regional_BA] (
     [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Cusomer_NO] nvarchar(max) NULL,
-    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Description] nvarchar(max) NULL
 )
 GO
 
@@ -493,7 +598,10 @@ CREATE TABLE [dbo].[Base_Sold_To_Ship_To_Mapping] (
     [Ship_To_Tel] nvarchar(max) NULL,
     [Update_By] int NULL,
     [Update_On] datetime NULL,
-    [flag] nvarchar(max) NULL
+    [flag] nvarchar(max) NULL,
+    [Org1] nvarchar(max) NULL,
+    [Ship_To_Province] nvarchar(max) NULL,
+    [Ship_To_City] nvarchar(max) NULL
 )
 GO
 

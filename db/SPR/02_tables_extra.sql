@@ -29,54 +29,6 @@ ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [User_Name_CN] nvarchar(200) 
 GO
 ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Tel] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [Factory_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [Dis_NO] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [Sold_To_Branch_Code] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [Request_Type_Code] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [Sales_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [FYear_Code] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [Start_Date] datetime NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [End_Date] datetime NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [Org2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [Multi_Sales_Type] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [Multi_Sales_Sub_Type] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [PG0] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [PG1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [PG2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [PG3] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [PG4] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [Exclude_Rule] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [Step1] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [Step2] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [Step3] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [Step1_Discount] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [Step2_Discount] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [Step3_Discount] decimal(18,4) NULL
-GO
 ALTER TABLE [dbo].[Base_Branch] ADD [Project_Special_Label] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Base_City_Main_Office] ADD [Org1] nvarchar(200) NULL
@@ -100,62 +52,6 @@ GO
 ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [Status] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [Tip_Di_Number] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_KeyAccount] ADD [Aliases] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_KeyAccount] ADD [KA_Type] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_KeyAccount] ADD [OrderSales] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_KeyAccount] ADD [City_Code] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_KeyAccount] ADD [Province_Code] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_KeyAccount] ADD [Level_4_Code] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA] ADD [User_Login_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA] ADD [LoA_Discount_Off] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA] ADD [LoA_Margin] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA] ADD [LoA_Volume] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA] ADD [OC_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA] ADD [SLC_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA] ADD [Active_Time] datetime NULL
-GO
-ALTER TABLE [dbo].[Base_LoA] ADD [Inactive_Time] datetime NULL
-GO
-ALTER TABLE [dbo].[Base_LoA] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA] ADD [Org2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA_PG] ADD [User_Login_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA_PG] ADD [PG0] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA_PG] ADD [PG1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA_PG] ADD [PG2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA_PG] ADD [PG3] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA_PG] ADD [LoA_Discount_Off] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA_PG] ADD [LoA_Margin] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA_PG] ADD [LoA_Volume] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA_PG] ADD [Active_Time] datetime NULL
-GO
-ALTER TABLE [dbo].[Base_LoA_PG] ADD [Inactive_Time] datetime NULL
-GO
-ALTER TABLE [dbo].[Base_LoA_PG] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_LoA_PG] ADD [Org2] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Base_Mail] ADD [Mail_Subject] nvarchar(200) NULL
 GO
@@ -181,66 +77,6 @@ ALTER TABLE [dbo].[Base_Main_Office_Region_DG] ADD [RBD] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Base_Main_Office_Region_DG] ADD [Office_Approver] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Mlfb_Sort] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Mlfb_Options] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Description_CN] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Profit_Center] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Min_Qty] int NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Material_Status] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Dist_Channel] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Mlfb_Print] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Material_Group] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Item_Category] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [GBK] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Product_Hierarchy] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Vendor_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Vendor_NO] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Price_Group] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Price_Unit] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Order_Price_Unit] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Material_Pricing_Group] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [X] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Aun] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Y] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Bun] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Measurement_Unit_Text_A] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Measurement_Unit_Text_B] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Material_Source] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Mlfb_Type] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [Pdt_Grt] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [PID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB] ADD [ProductNamePGR] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_MLFB_Vendor_Contact] ADD [Vendor_Contact_Mail] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [ID] int NULL
 GO
 ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [Address] nvarchar(4000) NULL
@@ -260,50 +96,6 @@ GO
 ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [SAP_NO] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [Status] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_PGList] ADD [PG0] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_PGList] ADD [PG1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_PGList] ADD [PG2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_PGList] ADD [PG3] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_PGList] ADD [PG4] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_PGList] ADD [PG5] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_PGList] ADD [PG6] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_PGList] ADD [PG7] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_PGList] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_PGList] ADD [Org2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_PGList] ADD [Status] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Sold_To] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Sold_To] ADD [Org2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Sold_To] ADD [Sold_To_Branch_Code] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Sold_To] ADD [Province] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Sold_To] ADD [City] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Sold_To] ADD [Address_CN] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Base_Sold_To] ADD [Address_EN] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Base_Sold_To_Regional_BA] ADD [Description] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Base_Sold_To_Ship_To_Mapping] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Sold_To_Ship_To_Mapping] ADD [Ship_To_Province] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Sold_To_Ship_To_Mapping] ADD [Ship_To_City] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[COM_EmailNotice] ADD [ID] int NULL
 GO

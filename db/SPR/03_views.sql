@@ -113,8 +113,10 @@ FROM Base_PAB_Basic_Info p
 LEFT JOIN Auth_Internal_User_Profile i ON i.Login_ID = p.Duty_Sales_ID
 GO
 
+-- Get_BaseKeyAccount_Info reads the offer sales' login ids as column 13.
 CREATE VIEW [dbo].[V_Base_KeyAccount] AS
-SELECT k.*, c.City_Name, p.Province_Name, b.Level_4_CN
+SELECT k.ID, k.KA_No, k.KA_NameCN, k.KA_NameEN, k.Aliases, k.KA_Type, k.Org1, k.Org2, k.Is_Valid, k.CreateBy, k.CreateDate,
+       k.ModifyBy, k.ModifyDate, k.OfferSales, k.OrderSales, k.City_Code, k.Province_Code, k.Level_4_Code, c.City_Name, p.Province_Name, b.Level_4_CN
 FROM Base_KeyAccount k
 LEFT JOIN Base_City c ON c.City_Code = k.City_Code
 LEFT JOIN Base_Province p ON p.Province_Code = k.Province_Code

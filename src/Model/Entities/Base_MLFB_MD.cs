@@ -6,7 +6,7 @@ namespace EMSPR.Model
     {
         public DateTime? Active_Time { get; set; }
         public int? Create_By { get; set; }
-        public DateTime? Create_On { get; set; }
+        public DateTime Create_On { get; set; }
         public decimal? HK_Cost { get; set; }
         public int ID { get; set; }
         public DateTime? Inactive_Time { get; set; }

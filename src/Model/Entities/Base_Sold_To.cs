@@ -14,5 +14,12 @@ namespace EMSPR.Model
         public bool? Is_Valid { get; set; }
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
+        public string Org1 { get; set; }
+        public string Org2 { get; set; }
+        public string Sold_To_Branch_Code { get; set; }
+        public string Province { get; set; }
+        public string City { get; set; }
+        public string Address_CN { get; set; }
+        public string Address_EN { get; set; }
     }
 }

@@ -9,5 +9,6 @@ namespace EMSPR.Model
         public DateTime? Create_On { get; set; }
         public string Cusomer_NO { get; set; }
         public int ID { get; set; }
+        public string Description { get; set; }
     }
 }

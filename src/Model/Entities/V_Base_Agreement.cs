@@ -2,9 +2,10 @@ using System;
 
 namespace EMSPR.Model
 {
-    public class V_Base_Agreement
+    public class V_Base_Agreement : Base_Agreement
     {
-        public string Agreement_NO { get; set; }
-        public int ID { get; set; }
+        public string Factory_Name { get; set; }
+        public string Dis_Name { get; set; }
+        public string Request_Type_Name { get; set; }
     }
 }

@@ -8,5 +8,6 @@ namespace EMSPR.Model
         public int ID { get; set; }
         public string Vendor_Contact_Mail { get; set; }
         public string Vendor_NO { get; set; }
+        public string Function_Name { get; set; }
     }
 }
