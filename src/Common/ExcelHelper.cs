@@ -14,15 +14,14 @@ namespace EMSPR.Common
     public class ExcelHelper
     {
         /// <summary>
-        /// The sheet at sheetIndex of the uploaded file; sheetName is set to its name.
+        /// The sheet at sheetIndex of the uploaded file; sheetName is the callers' message of what
+        /// went wrong while reading, which the uploads reject or report: a read that succeeds leaves it.
         /// </summary>
         public DataTable GetExcelData(HttpPostedFile file, int sheetIndex, ref string sheetName)
         {
             Workbook book = new Workbook();
             book.LoadFromStream(file.InputStream);
-            Worksheet sheet = book.Worksheets[sheetIndex];
-            sheetName = sheet.Name;
-            return sheet.ExportDataTable();
+            return book.Worksheets[sheetIndex].ExportDataTable();
         }
 
         public DataTable GetExcelDataShiptoUpload(HttpPostedFile file, int sheetIndex, out string sheetName)
