@@ -126,7 +126,8 @@ CREATE TABLE [dbo].[Base_Branch] (
     [Org1] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Project_Special_Label] nvarchar(max) NULL
 )
 GO
 
@@ -159,7 +160,8 @@ CREATE TABLE [dbo].[Base_City_Main_Office] (
     [Main_Office_ID] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Org1] nvarchar(max) NULL
 )
 GO
 
@@ -205,7 +207,8 @@ CREATE TABLE [dbo].[Base_Division] (
     [Org2] nvarchar(max) NULL,
     [PG0] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [PG3] nvarchar(max) NULL
 )
 GO
 
@@ -335,7 +338,12 @@ CREATE TABLE [dbo].[Base_Mail] (
     [Mail_Category] nvarchar(max) NULL,
     [Mail_Sub_Category] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Mail_Subject] nvarchar(max) NULL,
+    [Mail_Content] nvarchar(max) NULL,
+    [Is_Enable] bit NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL
 )
 GO
 
@@ -347,7 +355,10 @@ CREATE TABLE [dbo].[Base_Main_Office_Region] (
     [Org2] nvarchar(max) NULL,
     [Region_ID] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Org1] nvarchar(max) NULL,
+    [RBD] nvarchar(max) NULL,
+    [RGM] nvarchar(max) NULL
 )
 GO
 
@@ -358,7 +369,11 @@ CREATE TABLE [dbo].[Base_Main_Office_Region_DG] (
     [Main_Office_ID] nvarchar(max) NULL,
     [Region_ID] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [RBD] nvarchar(max) NULL,
+    [Office_Approver] nvarchar(max) NULL
 )
 GO
 

@@ -77,10 +77,6 @@ ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [Step2_Discount] decimal(18,4) NUL
 GO
 ALTER TABLE [dbo].[Base_Agreement_Detail] ADD [Step3_Discount] decimal(18,4) NULL
 GO
-ALTER TABLE [dbo].[Base_Branch] ADD [Project_Special_Label] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Base_City_Main_Office] ADD [Org1] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [ID] int NULL
 GO
 ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [Di_Name_En] nvarchar(200) NULL
@@ -156,30 +152,6 @@ GO
 ALTER TABLE [dbo].[Base_LoA_PG] ADD [Org1] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Base_LoA_PG] ADD [Org2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Mail] ADD [Mail_Subject] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Mail] ADD [Mail_Content] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Base_Mail] ADD [Is_Enable] bit NULL
-GO
-ALTER TABLE [dbo].[Base_Mail] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Mail] ADD [Org2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Main_Office_Region] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Main_Office_Region] ADD [RBD] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Main_Office_Region] ADD [RGM] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Main_Office_Region_DG] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Main_Office_Region_DG] ADD [Org2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Main_Office_Region_DG] ADD [RBD] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Main_Office_Region_DG] ADD [Office_Approver] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Base_MLFB] ADD [Mlfb_Sort] nvarchar(200) NULL
 GO

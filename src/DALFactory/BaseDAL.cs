@@ -30,7 +30,7 @@ namespace EMSPR.DALFactory
 
         public IQueryable<T> IQueryable(Expression<Func<T, bool>> predicate = null)
         {
-            IQueryable<T> all = Load("select * from [" + Table + "]").AsQueryable();
+            IQueryable<T> all = new NullSafeQuery<T>(Load("select * from [" + Table + "]").AsQueryable());
             return predicate == null ? all : all.Where(predicate);
         }
 

@@ -5,7 +5,7 @@ namespace EMSPR.Model
     public class Base_Branch
     {
         public int? Create_By { get; set; }
-        public DateTime? Create_On { get; set; }
+        public DateTime Create_On { get; set; }
         public int ID { get; set; }
         public string Level_1 { get; set; }
         public string Level_2 { get; set; }
@@ -17,5 +17,6 @@ namespace EMSPR.Model
         public string Org2 { get; set; }
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
+        public string Project_Special_Label { get; set; }
     }
 }

@@ -6,11 +6,12 @@ namespace EMSPR.Model
     {
         public string City_Code { get; set; }
         public int? Create_By { get; set; }
-        public DateTime? Create_On { get; set; }
+        public DateTime Create_On { get; set; }
         public int ID { get; set; }
         public string Main_Office_ID { get; set; }
         public string Org2 { get; set; }
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
+        public string Org1 { get; set; }
     }
 }

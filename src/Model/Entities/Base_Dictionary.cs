@@ -6,7 +6,7 @@ namespace EMSPR.Model
     {
         public string Code { get; set; }
         public int? Create_By { get; set; }
-        public DateTime? Create_On { get; set; }
+        public DateTime Create_On { get; set; }
         public int ID { get; set; }
         public bool? Is_Valid { get; set; }
         public string Name { get; set; }

@@ -12,5 +12,6 @@ namespace EMSPR.Model
         public string PG0 { get; set; }
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
+        public string PG3 { get; set; }
     }
 }

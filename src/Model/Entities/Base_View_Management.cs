@@ -6,7 +6,7 @@ namespace EMSPR.Model
     {
         public string Branch { get; set; }
         public int? Create_By { get; set; }
-        public DateTime? Create_On { get; set; }
+        public DateTime Create_On { get; set; }
         public int ID { get; set; }
         public string Main_Office { get; set; }
         public string Org1 { get; set; }

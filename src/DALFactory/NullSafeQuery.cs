@@ -1,0 +1,44 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+
+namespace EMSPR.DALFactory
+{
+    /// <summary>
+    /// A query over rows in memory that reads a string method on a NULL column as SQL does:
+    /// u.Name.Contains(x) on a row whose Name is NULL is false, not a NullReferenceException.
+    /// </summary>
+    public class NullSafeQuery<T> : IOrderedQueryable<T>, IQueryProvider
+    {
+        private readonly IQueryProvider inner;
+
+        public NullSafeQuery(IQueryable<T> rows) : this(rows.Provider, rows.Expression) { }
+
+        private NullSafeQuery(IQueryProvider inner, Expression expression) { this.inner = inner; Expression = expression; }
+
+        public Expression Expression { get; }
+        public Type ElementType { get { return typeof(T); } }
+        public IQueryProvider Provider { get { return this; } }
+
+        public IEnumerator<T> GetEnumerator() { return inner.CreateQuery<T>(new Coalesce().Visit(Expression)).GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+
+        public IQueryable<TElement> CreateQuery<TElement>(Expression expression) { return new NullSafeQuery<TElement>(inner, expression); }
+        public IQueryable CreateQuery(Expression expression) { return inner.CreateQuery(new Coalesce().Visit(expression)); }
+        public TResult Execute<TResult>(Expression expression) { return inner.Execute<TResult>(new Coalesce().Visit(expression)); }
+        public object Execute(Expression expression) { return inner.Execute(new Coalesce().Visit(expression)); }
+
+        /// <summary>A string property that a method is called on becomes (property ?? "").</summary>
+        private class Coalesce : ExpressionVisitor
+        {
+            protected override Expression VisitMethodCall(MethodCallExpression node)
+            {
+                node = (MethodCallExpression)base.VisitMethodCall(node);
+                return node.Object is MemberExpression && node.Object.Type == typeof(string)
+                    ? node.Update(Expression.Coalesce(node.Object, Expression.Constant("")), node.Arguments) : node;
+            }
+        }
+    }
+}
