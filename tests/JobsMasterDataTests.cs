@@ -47,7 +47,7 @@ namespace SPR.WebAPI.Tests
             var info = server.Get("Dictionary/Get_BaseDictionary_Info?ID=" + alpha["ID"])["data"]["data"][0];
             Assert.Equal("Alpha2", (string)info["Name"]);
             Assert.Equal("0001", (string)info["Org1"]);
-            Assert.NotNull((DateTime?)info["Create_On"]);
+            Assert.True(((DateTime)info["Create_On"]).Year > 2000);
             Assert.Contains(type, server.Get("Dictionary/Get_DictionaryType")["data"]["data"].Select(t => (string)t));
             Assert.Equal("Alpha2", (string)server.Get("Dictionary/Get_DictionaryByType?Type=" + type + "&Code=A")["data"].Single()["Name"]);
             Assert.Equal(new[] { "Beta", "Alpha2" }, server.Get("Dictionary/Get_DictionaryNameByType?Type=" + type)["data"].Select(t => (string)t));
@@ -119,7 +119,7 @@ insert into Base_Branch_Code(Customer_NO, FYear_Code, Start_Date, End_Date) valu
             Assert.Equal("mes_dataOperate_true", Msg(server.Post("BaseCity/Post_BaseCityOMSave", new { ID = (int)list[1]["ID"], City_Code = "C" + u, Org1 = "0001", Org2 = "00010001", OM = "admin" })));
             var row = server.Get("BaseCity/Get_BaseCityOM_Info?ID=" + list[1]["ID"])["data"]["Record"].Single();
             Assert.Equal("C" + u, (string)row["City_Code"]);
-            Assert.NotNull((DateTime?)row["Create_On"]);
+            Assert.True(((DateTime)row["Create_On"]).Year > 2000);
             Assert.Equal(2, (int)Del("BaseCity/Post_BaseCityOM_Del", list[0]["ID"], list[1]["ID"])["data"]["Record"]);
         }
 
@@ -264,7 +264,7 @@ insert into Base_Branch_Code(Customer_NO, FYear_Code, Start_Date, End_Date) valu
             Assert.Equal("InsertSuccess", Msg(server.Post("BaseViewManagement/Post_BaseViewManagementSave", new { ID = (int)a["ID"], User_ID = "A" + u, Org1 = "0001", Org2 = "00010001", Region = "R2" })));
             var row = server.Get("BaseViewManagement/Get_BaseViewManagement_Info?ID=" + a["ID"])["data"]["Base_View_Management"].Single();
             Assert.Equal("R2", (string)row["Region"]);
-            Assert.NotNull((DateTime?)row["Create_On"]);
+            Assert.True(((DateTime)row["Create_On"]).Year > 2000);
             Assert.Equal(2, (int)Del("BaseViewManagement/Post_BaseViewManagement_Del", a["ID"], b["ID"])["data"]["obj"]);
         }
 
@@ -279,7 +279,7 @@ insert into Base_Branch_Code(Customer_NO, FYear_Code, Start_Date, End_Date) valu
             Assert.Equal("Tip12", Msg(server.Post("BaseMail/Post_BaseMailSave", new { ID = (int)list[0]["ID"], Mail_Category = "M" + u, Mail_Sub_Category = "1", Mail_Subject = "Hi", Is_Enable = true, Org1 = "0001", Org2 = "00010001" })));
             var row = server.Get("BaseMail/Get_BaseMail_Info?ID=" + list[0]["ID"])["data"]["Info"].Single();
             Assert.Equal("Hi", (string)row["Mail_Subject"]);
-            Assert.NotNull((DateTime?)row["Create_On"]);
+            Assert.True(((DateTime)row["Create_On"]).Year > 2000);
             Assert.Equal(2, (int)Del("BaseMail/Post_BaseMail_Del", list[0]["ID"], list[1]["ID"])["data"]["ig"]);
         }
 
