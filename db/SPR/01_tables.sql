@@ -150,7 +150,8 @@ CREATE TABLE [dbo].[Base_Branch] (
     [Org1] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Project_Special_Label] nvarchar(max) NULL
 )
 GO
 
@@ -183,7 +184,8 @@ CREATE TABLE [dbo].[Base_City_Main_Office] (
     [Main_Office_ID] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Org1] nvarchar(max) NULL
 )
 GO
 
@@ -229,7 +231,8 @@ CREATE TABLE [dbo].[Base_Division] (
     [Org2] nvarchar(max) NULL,
     [PG0] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [PG3] nvarchar(max) NULL
 )
 GO
 
@@ -417,7 +420,12 @@ CREATE TABLE [dbo].[Base_Mail] (
     [Mail_Category] nvarchar(max) NULL,
     [Mail_Sub_Category] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Mail_Subject] nvarchar(max) NULL,
+    [Mail_Content] nvarchar(max) NULL,
+    [Is_Enable] bit NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL
 )
 GO
 
@@ -429,7 +437,10 @@ CREATE TABLE [dbo].[Base_Main_Office_Region] (
     [Org2] nvarchar(max) NULL,
     [Region_ID] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Org1] nvarchar(max) NULL,
+    [RBD] nvarchar(max) NULL,
+    [RGM] nvarchar(max) NULL
 )
 GO
 
@@ -440,7 +451,11 @@ CREATE TABLE [dbo].[Base_Main_Office_Region_DG] (
     [Main_Office_ID] nvarchar(max) NULL,
     [Region_ID] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [RBD] nvarchar(max) NULL,
+    [Office_Approver] nvarchar(max) NULL
 )
 GO
 
