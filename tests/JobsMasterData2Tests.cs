@@ -25,7 +25,7 @@ namespace SPR.WebAPI.Tests
         static string Msg(JObject r) => (string)r["mate"]["message"];
         static JObject Json(HttpResponseMessage r) { var t = JToken.Parse(r.Content.ReadAsStringAsync().Result); return JObject.Parse((string)t); }
 
-        static byte[] Xlsx(params string[] rows)
+        internal static byte[] Xlsx(params string[] rows)
         {
             var book = new XSSFWorkbook();
             var sheet = book.CreateSheet("Sheet1");
@@ -39,10 +39,10 @@ namespace SPR.WebAPI.Tests
             return ms.ToArray();
         }
 
-        /// <summary>The first sheet's rows, each as its cells' text joined by commas.</summary>
-        static List<string> Rows(byte[] xlsx)
+        /// <summary>The first sheet's rows (.xlsx or .xls), each as its cells' text joined by commas.</summary>
+        internal static List<string> Rows(byte[] xlsx)
         {
-            var sheet = new XSSFWorkbook(new MemoryStream(xlsx)).GetSheetAt(0);
+            var sheet = NPOI.SS.UserModel.WorkbookFactory.Create(new MemoryStream(xlsx)).GetSheetAt(0);
             return Enumerable.Range(0, sheet.LastRowNum + 1).Select(i => string.Join(",", sheet.GetRow(i).Cells.Select(c => c.ToString()))).ToList();
         }
 
