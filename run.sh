@@ -43,7 +43,7 @@ stop() { trap - EXIT INT TERM; kill "${pids[@]}" 2>/dev/null || true; wait || tr
 trap stop EXIT
 trap 'stop; exit 0' INT TERM
 
-# Stand-in HTTP services (stubs/Program.cs); it returns at once while it has none.
+# Stand-in HTTP services (stubs/Program.cs) on the 127.0.0.1 URLs of Web.config.
 mono bin/SPR.Stubs.exe & pids+=($!)
 fastcgi-mono-server4 --applications=/:"$root" --socket=tcp:$fcgi --printlog --loglevels=Standard & pids+=($!)
 fcgi_pid=$!

@@ -194,7 +194,7 @@ and Offer_Form_ID='" + formOfferId + "'");
                 string _returnToken = GetSOTokenFromETE();
 
                 HttpClient _client = new HttpClient();
-                string _url = "https://e2e.example/api/v4/order/SOInquiry";
+                string _url = System.Configuration.ConfigurationManager.AppSettings["ETEServiceUrl"] + "api/v4/order/SOInquiry";
                 _client.DefaultRequestHeaders.Add("Token", _returnToken);
                 _client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 JObject _jsonContent = JObject.Parse("{\"F_TYPE\": \"SOInquiry\",\"F_Customer_NO\": \"" + CustomerNO + "\",\"F_PO_Number\": \"\",\"F_SPR_Number\": \"" + OrderNO + "\",\"F_Org\": \"1001\"}");
@@ -224,7 +224,7 @@ and Offer_Form_ID='" + formOfferId + "'");
                 string _returnToken = GetSOTokenFromETE();
 
                 HttpClient _client = new HttpClient();
-                string _url = "https://e2e.example/api/v4/order/SPRSecondarySubmission";
+                string _url = System.Configuration.ConfigurationManager.AppSettings["ETEServiceUrl"] + "api/v4/order/SPRSecondarySubmission";
                 _client.DefaultRequestHeaders.Add("Token", _returnToken);
                 _client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 JObject _jsonContent = JObject.Parse("{\"F_TYPE\": \"SPRSecondarySubmission\",\"F_SPR_NO\": \"" + OrderNO + "\",\"F_Description\": \"" + Status + "\"}");
@@ -255,7 +255,7 @@ and Offer_Form_ID='" + formOfferId + "'");
             HttpClient client = new HttpClient();
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
-            string uri = @"https://e2e.example/api/v2/MembershipAuth/Login";
+            string uri = System.Configuration.ConfigurationManager.AppSettings["ETEServiceUrl"] + @"api/v2/MembershipAuth/Login";
             JObject jsonContent = JObject.Parse("{ \"account\": \"<account>\",\"password\": \"<password>\",\"appsecret\": \"<appsecret>\"}");
             HttpResponseMessage response = client.PostAsJsonAsync(uri, jsonContent).Result;
             if (response.IsSuccessStatusCode)

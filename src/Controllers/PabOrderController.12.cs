@@ -203,12 +203,12 @@ namespace SPR.WebAPI.Controllers
         public JObject Get_MLFB_LP_Des_Src(string OrderNumber)
         {
             LPMlfb LP = new LPMlfb("renratix", OrderNumber, "<APP_KEY>");
-            string KeyValue = PostJson("https://lpc.siemens.example/Selection/Get_MLFB_LP_Des", JsonConvert.SerializeObject(LP));
+            string KeyValue = PostJson(System.Configuration.ConfigurationManager.AppSettings["LPServiceUrl"] + "Selection/Get_MLFB_LP_Des", JsonConvert.SerializeObject(LP));
             for (int i = 0; i < 3; i++)
             {
                 if (KeyValue == null)
                 {
-                    KeyValue = PostJson("https://lpc.siemens.example/Selection/Get_MLFB_LP_Des", JsonConvert.SerializeObject(LP));
+                    KeyValue = PostJson(System.Configuration.ConfigurationManager.AppSettings["LPServiceUrl"] + "Selection/Get_MLFB_LP_Des", JsonConvert.SerializeObject(LP));
                 }
             }
             if (KeyValue == null)
