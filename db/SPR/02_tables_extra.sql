@@ -781,64 +781,6 @@ ALTER TABLE [dbo].[Proc_Project_Registry] ADD [RGM] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_SO] ADD [SO_Date] datetime NULL
 GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node1] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node2] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node3] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node4] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node5] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node6] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node7] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node8] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node9] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node10] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node11] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node12] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node13] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node14] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node15] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node16] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node17] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node18] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node19] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node20] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Version] int NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Sold_To] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Sales_Login_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Key_Account] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [PG0] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [PG1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [PG2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [PG3] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [WF_Category] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[WF_Tech_Review_His] ADD [ID] int NULL
 GO
 ALTER TABLE [dbo].[WF_Approval_His] ADD [Comments] nvarchar(4000) NULL

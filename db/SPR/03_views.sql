@@ -648,7 +648,8 @@ FROM Proc_Forecast f
 JOIN Proc_Offer_DT d ON d.FORMID = f.FORMID
 GO
 
--- Reports (ShowReportController): rows filtered by Org1/Org2, Created_Date and PG0..PG3.
+-- Reports (ShowReportController): rows filtered by Org1/Org2, Created_Date (the summaries' [提交时间])
+-- and PG0..PG3.
 CREATE VIEW [dbo].[V_ProjectSummaryList] AS
 SELECT * FROM V_Project_Registry
 GO
@@ -680,21 +681,21 @@ JOIN Proc_Order_DT d ON d.FORMID = o.FORMID
 GO
 
 CREATE VIEW [dbo].[V_SummaryOfferByPG] AS
-SELECT Org1, Org2, Created_Date, PG0, PG1, PG2, PG3, Approval_Qty, Total_Net_Price FROM V_SummaryByMLFBOffer
+SELECT Org1, Org2, Created_Date, Created_Date [提交时间], PG0, PG1, PG2, PG3, Approval_Qty, Total_Net_Price FROM V_SummaryByMLFBOffer
 GO
 
 CREATE VIEW [dbo].[V_SummaryOrderByPG] AS
-SELECT Org1, Org2, Created_Date, PG0, PG1, PG2, PG3, Approval_Qty, Total_Net_Price FROM V_SummaryByMLFBOrder
+SELECT Org1, Org2, Created_Date, Created_Date [提交时间], PG0, PG1, PG2, PG3, Approval_Qty, Total_Net_Price FROM V_SummaryByMLFBOrder
 GO
 
 CREATE VIEW [dbo].[V_SummaryForecastByQty] AS
-SELECT q.*, o.Org1, o.Org2, o.Created_Date
+SELECT q.*, o.Org1, o.Org2, o.Created_Date, o.Created_Date [提交时间]
 FROM V_Proc_Forecast_Qty q
 JOIN Proc_Offer o ON o.FORMID = q.FORMID
 GO
 
 CREATE VIEW [dbo].[V_SummaryForecastByVol] AS
-SELECT v.*, o.Org1, o.Org2, o.Created_Date
+SELECT v.*, o.Org1, o.Org2, o.Created_Date, o.Created_Date [提交时间]
 FROM V_Proc_Forecast_Vol v
 JOIN Proc_Offer o ON o.FORMID = v.FORMID
 GO

@@ -67,13 +67,13 @@ INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Creat
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('MAIN_OFFICE', '0004001', N'Chengdu', 4, 1, '0001', '00010001', GETDATE())
 GO
-INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('WF_CATEGORY', '0002', N'Offer', 1, 1, '0001', '00010001', GETDATE())
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('WF_CATEGORY', '0001', N'Offer', 1, 1, '0001', '00010001', GETDATE())
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('WF_CATEGORY', '0003', N'Pre_Order', 2, 1, '0001', '00010001', GETDATE())
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('WF_CATEGORY', '0004', N'ProjectRegistration', 3, 1, '0001', '00010001', GETDATE())
 GO
-INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('WF_CATEGORY', '0005', N'Order', 4, 1, '0001', '00010001', GETDATE())
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('WF_CATEGORY', '0002', N'Order', 4, 1, '0001', '00010001', GETDATE())
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('WF_CATEGORY', '0006', N'DGRegistry', 5, 1, '0001', '00010001', GETDATE())
 GO
@@ -164,3 +164,21 @@ GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '9', N'已完成 Completed', 11, 1, '0001', '00010001', GETDATE())
 GO
 
+-- The approval nodes that workflow definitions of offers (0001) and orders (0002) choose from, in
+-- approval order; ProcessNextStep fills the form's approvers by these names.
+INSERT INTO WF_Predefined_Nodes (WF_Category, Node_ID, Node_Name, Sort, Is_Valid) VALUES
+('0001', '01', N'SM', 1, 1),
+('0001', '02', N'BDM', 2, 1),
+('0001', '03', N'BD TL', 3, 1),
+('0001', '04', N'Coordinator', 4, 1),
+('0001', '05', N'COC', 5, 1),
+('0001', '06', N'DGM', 6, 1),
+('0001', '07', N'GM', 7, 1),
+('0002', '01', N'SM', 1, 1),
+('0002', '02', N'BDM', 2, 1),
+('0002', '03', N'BD TL', 3, 1),
+('0002', '04', N'Coordinator', 4, 1),
+('0002', '05', N'COC', 5, 1),
+('0002', '06', N'DGM', 6, 1),
+('0002', '07', N'GM', 7, 1)
+GO

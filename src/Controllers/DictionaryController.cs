@@ -538,7 +538,7 @@ where a.PROCESSNAME=@PROCESSNAME and ASSIGNEDTOUSER=@ASSIGNEDTOUSER and a.status
                 //如果是admin则显示所有
                 if (roleinfo.Role_Mark.ToLower() == "admin" || user.ID < 0)//user.ID<0 为admin登陆
                 {
-                    Sql = " select * from V_Pre_Order_Task  where 1=1 ";
+                    Sql = " select count(1) from V_Pre_Order_Task  where 1=1 ";
                 }
                 else
                 {
@@ -568,7 +568,7 @@ where a.PROCESSNAME=@PROCESSNAME and ASSIGNEDTOUSER=@ASSIGNEDTOUSER and a.status
             //如果是admin则显示所有
             if (roleinfo.Count > 0 || user.ID < 0)
             {
-                Sql = " select * from V_Pre_Order_Task  where 1=1 ";
+                Sql = " select count(1) from V_Pre_Order_Task  where 1=1 ";
             }
             else
             {

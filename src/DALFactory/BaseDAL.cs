@@ -61,6 +61,18 @@ namespace EMSPR.DALFactory
                     nav.SetValue(item, target);
                 }
             }
+            // A reference to another entity by that entity's key (Auth_User_Relation.Role_ID ->
+            // Auth_Role); the referenced rows' own collections are left unfilled.
+            foreach (PropertyInfo nav in typeof(T).GetProperties().Where(p => p.CanWrite && p.PropertyType.IsClass && p.PropertyType.Namespace == typeof(T).Namespace))
+            {
+                var key = (PropertyInfo)typeof(BaseDAL<>).MakeGenericType(nav.PropertyType).GetField("Key", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                PropertyInfo fk = key == null ? null : typeof(T).GetProperty(key.Name);
+                if (fk == null) continue;
+                var rows = ((IEnumerable)typeof(PublicClass).GetMethod("ExecuteList").MakeGenericMethod(nav.PropertyType)
+                    .Invoke(new PublicClass(), new object[] { "select * from [" + nav.PropertyType.Name + "]", new SqlParameter[0] }))
+                    .Cast<object>().ToLookup(r => Convert.ToString(key.GetValue(r)));
+                foreach (T item in list) nav.SetValue(item, rows[Convert.ToString(fk.GetValue(item))].FirstOrDefault());
+            }
         }
 
         public T FindEntity(object keyValue)

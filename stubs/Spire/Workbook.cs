@@ -34,6 +34,9 @@ namespace Spire.Xls
 
         public Worksheet CreateEmptySheet(string name)
         {
+            // Sheets taken out of Worksheets (Worksheets.Clear()) leave the workbook here.
+            for (int i = book.NumberOfSheets - 1; i >= 0; i--)
+                if (!Worksheets.Exists(w => w.Sheet == book.GetSheetAt(i))) book.RemoveSheetAt(i);
             var sheet = new Worksheet(book.CreateSheet(name));
             Worksheets.Add(sheet);
             return sheet;

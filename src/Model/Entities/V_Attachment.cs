@@ -6,5 +6,10 @@ namespace EMSPR.Model
     {
         public DateTime? Created_On { get; set; }
         public Guid FORMID { get; set; }
+        public Guid File_Id { get; set; }
+        public string File_Name { get; set; }
+        public string File_Type { get; set; }
+        public int? File_Size { get; set; }
+        public string Created_Name { get; set; }
     }
 }
