@@ -52,7 +52,7 @@ GO
 
 CREATE TABLE [dbo].[Auth_Menu] (
     [Is_Valid] bit NULL,
-    [Menu_ID] int NULL,
+    [Menu_ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Menu_Key] nvarchar(max) NULL,
     [Menu_Key_Parent] nvarchar(max) NULL,
     [Sort] int NULL
@@ -65,7 +65,7 @@ CREATE TABLE [dbo].[Auth_Role] (
     [Is_Valid] bit NULL,
     [Org1] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
-    [Role_ID] int NULL,
+    [Role_ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Role_Mark] nvarchar(max) NULL,
     [Role_Name] nvarchar(max) NULL,
     [Update_By] int NULL,
@@ -631,6 +631,7 @@ CREATE TABLE [dbo].[Base_Sys_Parameter] (
 GO
 
 CREATE TABLE [dbo].[Base_VBEZ] (
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Login_ID] nvarchar(max) NULL,
     [VBEZ_Info] nvarchar(max) NULL
 )
@@ -699,7 +700,7 @@ CREATE TABLE [dbo].[FS_FileManager] (
     [Created_By] int NULL,
     [Created_Name] nvarchar(max) NULL,
     [Created_On] datetime NULL,
-    [File_Id] uniqueidentifier NULL,
+    [File_Id] uniqueidentifier NOT NULL PRIMARY KEY,
     [File_Name] nvarchar(max) NULL,
     [File_Path] nvarchar(max) NULL,
     [File_Size] int NULL,
@@ -749,7 +750,7 @@ CREATE TABLE [dbo].[Proc_DG_Project_Registry] (
     [City_Code] nvarchar(max) NULL,
     [Created_By] nvarchar(max) NULL,
     [Created_Date] datetime NULL,
-    [FORMID] uniqueidentifier NULL,
+    [FORMID] uniqueidentifier NOT NULL PRIMARY KEY,
     [IS_Self] bit NULL,
     [Incident] int NULL,
     [Main_Office_ID] nvarchar(max) NULL,
@@ -827,7 +828,7 @@ CREATE TABLE [dbo].[Proc_Offer] (
     [Created_By] int NULL,
     [Created_Date] datetime NULL,
     [Customer_No] nvarchar(max) NULL,
-    [FORMID] uniqueidentifier NULL,
+    [FORMID] uniqueidentifier NOT NULL PRIMARY KEY,
     [Final_Discount_Off] decimal(18,4) NULL,
     [GM] nvarchar(max) NULL,
     [Gross_Margin] decimal(18,4) NULL,
@@ -867,7 +868,7 @@ CREATE TABLE [dbo].[Proc_Offer_Win] (
     [CoC] nvarchar(max) NULL,
     [Created_By] int NULL,
     [Created_On] datetime NULL,
-    [Formid] uniqueidentifier NULL,
+    [Formid] uniqueidentifier NOT NULL PRIMARY KEY,
     [Sales_Login_ID] nvarchar(max) NULL,
     [Update_By] int NULL,
     [Update_On] datetime NULL,
@@ -968,7 +969,7 @@ GO
 CREATE TABLE [dbo].[Proc_Pab_Order] (
     [Created_By] int NULL,
     [Created_Date] datetime NULL,
-    [FORMID] uniqueidentifier NULL,
+    [FORMID] uniqueidentifier NOT NULL PRIMARY KEY,
     [Modified_By] int NULL,
     [Modified_Date] datetime NULL,
     [PAB_NO] nvarchar(max) NULL,
@@ -1037,7 +1038,7 @@ CREATE TABLE [dbo].[Proc_Pre_Order] (
     [Created_On] datetime NULL,
     [Est_Delivery_Date] datetime NULL,
     [Est_OI_Date] datetime NULL,
-    [FORMID] uniqueidentifier NULL,
+    [FORMID] uniqueidentifier NOT NULL PRIMARY KEY,
     [Offer_No] nvarchar(max) NULL,
     [Pre_Order_NO] nvarchar(max) NULL,
     [Status] int NULL,
@@ -1104,7 +1105,7 @@ CREATE TABLE [dbo].[Proc_Project_Registry_DT] (
 GO
 
 CREATE TABLE [dbo].[Proc_Project_Registry_Temp] (
-    [Project_Source_Number] nvarchar(max) NULL,
+    [Project_Source_Number] nvarchar(max) NOT NULL PRIMARY KEY,
     [Project_Status] nvarchar(max) NULL,
     [Tip_Sales_Email] nvarchar(max) NULL
 )

@@ -4,7 +4,7 @@ namespace EMSPR.Model
 {
     public class Base_VBEZ
     {
-        [System.ComponentModel.DataAnnotations.Key]
+        public int ID { get; set; }
         public string Login_ID { get; set; }
         public string VBEZ_Info { get; set; }
     }
