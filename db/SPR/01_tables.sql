@@ -24,14 +24,17 @@ CREATE TABLE [dbo].[Auth_Delegation] (
 GO
 
 CREATE TABLE [dbo].[Auth_External_User_Profile] (
+    [Company_Name] nvarchar(max) NULL,
     [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Customer_NO] nvarchar(max) NULL,
     [ExternalType] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [IsGroup] bit NULL,
     [Login_ID] nvarchar(max) NULL,
     [Main_Office_ID] nvarchar(max) NULL,
     [PAB_NO] nvarchar(max) NULL,
+    [Sold_To_Branch_Code] nvarchar(max) NULL,
     [Sub_Customer_Name] nvarchar(max) NULL,
     [Update_By] int NULL,
     [Update_On] datetime NULL
@@ -65,7 +68,7 @@ CREATE TABLE [dbo].[Auth_Role] (
     [Is_Valid] bit NULL,
     [Org1] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
-    [Role_ID] int NULL,
+    [Role_ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Role_Mark] nvarchar(max) NULL,
     [Role_Name] nvarchar(max) NULL,
     [Update_By] int NULL,
@@ -97,7 +100,14 @@ CREATE TABLE [dbo].[Base_Agreement] (
     [Agreement_NO] nvarchar(max) NULL,
     [Create_By] int NULL,
     [Create_On] datetime NULL,
+    [Dis_NO] nvarchar(max) NULL,
+    [End_Date] datetime NULL,
+    [FYear_Code] nvarchar(max) NULL,
+    [Factory_ID] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [Request_Type_Code] nvarchar(max) NULL,
+    [Sold_To_Branch_Code] nvarchar(max) NULL,
+    [Start_Date] datetime NULL,
     [Update_By] int NULL,
     [Update_On] datetime NULL
 )
@@ -843,14 +853,23 @@ CREATE TABLE [dbo].[Proc_Pab_BathOrder] (
 GO
 
 CREATE TABLE [dbo].[Proc_Pab_Order] (
+    [Company_Name] nvarchar(max) NULL,
     [Created_By] int NULL,
     [Created_Date] datetime NULL,
+    [Dis_Delivery_Speed] decimal(18,4) NULL,
+    [Dis_Goods_Good] decimal(18,4) NULL,
+    [Dis_NO] nvarchar(max) NULL,
+    [Dis_Rechnology_Level] decimal(18,4) NULL,
+    [Dis_Service_Attitude] decimal(18,4) NULL,
+    [Dis_Total_Score] decimal(18,4) NULL,
     [FORMID] uniqueidentifier NULL,
     [Modified_By] int NULL,
     [Modified_Date] datetime NULL,
     [PAB_NO] nvarchar(max) NULL,
+    [Project_Name] nvarchar(max) NULL,
     [ReqID] nvarchar(max) NULL,
     [Req_NO] nvarchar(max) NULL,
+    [Sold_To_Branch_Code] nvarchar(max) NULL,
     [Status] int NULL,
     [Staus0_Date] datetime NULL,
     [Staus1_Date] datetime NULL,
@@ -867,25 +886,34 @@ GO
 CREATE TABLE [dbo].[Proc_Pab_Order_DT] (
     [Can_Ship_Qty] int NULL,
     [Confirm_Delivery_Date] datetime NULL,
+    [Description] nvarchar(max) NULL,
+    [Discount_Factor] decimal(18,4) NULL,
     [FORMID] uniqueidentifier NULL,
     [Feedback_Qty] int NULL,
     [HasNo_Receive_Qty] int NULL,
     [Has_Receive_Qty] int NULL,
     [Has_Ship_Qty] int NULL,
     [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [List_Price] decimal(18,4) NULL,
     [Mlfb] nvarchar(max) NULL,
     [PG0] nvarchar(max) NULL,
+    [PG1] nvarchar(max) NULL,
+    [PG2] nvarchar(max) NULL,
+    [PG3] nvarchar(max) NULL,
     [Requested_Elivery_Date] datetime NULL,
     [Ship_Status] int NULL,
     [Siemens_Can_Qty] int NULL,
     [Siemens_Has_Qty] int NULL,
-    [Sort_No] int NULL
+    [Siemens_Qty] int NULL,
+    [Sort_No] int NULL,
+    [Total_List_Price] decimal(18,4) NULL
 )
 GO
 
 CREATE TABLE [dbo].[Proc_Pab_Product_Change_Log] (
     [Amendments] nvarchar(max) NULL,
     [FORMID] uniqueidentifier NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Mlfb] nvarchar(max) NULL,
     [Modify_BY] nvarchar(max) NULL,
     [Modify_Date] datetime NULL,
@@ -915,8 +943,11 @@ CREATE TABLE [dbo].[Proc_Pre_Order] (
     [Est_Delivery_Date] datetime NULL,
     [Est_OI_Date] datetime NULL,
     [FORMID] uniqueidentifier NULL,
+    [Offer_Form_Id] uniqueidentifier NULL,
+    [Offer_Name] nvarchar(max) NULL,
     [Offer_No] nvarchar(max) NULL,
     [Pre_Order_NO] nvarchar(max) NULL,
+    [Sales_Name] nvarchar(max) NULL,
     [Status] int NULL,
     [Update_By] int NULL,
     [Update_On] datetime NULL

@@ -17,33 +17,13 @@ ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Tel] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Department] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Company_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Sold_To_Branch_Code] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [IsGroup] bit NULL
-GO
 ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Email] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [User_Name_CN] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Tel] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [Factory_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [Dis_NO] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [Sold_To_Branch_Code] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [Request_Type_Code] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Base_Agreement] ADD [Sales_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [FYear_Code] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [Start_Date] datetime NULL
-GO
-ALTER TABLE [dbo].[Base_Agreement] ADD [End_Date] datetime NULL
 GO
 ALTER TABLE [dbo].[Base_Agreement] ADD [Org1] nvarchar(200) NULL
 GO
@@ -683,14 +663,6 @@ ALTER TABLE [dbo].[Proc_Order_DT] ADD [Gross_Margin] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Id] int NULL
 GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Project_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Dis_NO] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Sold_To_Branch_Code] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Company_Name] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Comments] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Comments_Closed] nvarchar(4000) NULL
@@ -709,41 +681,7 @@ ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Status8_UserName] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Status8_RoleName] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Dis_Service_Attitude] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Dis_Rechnology_Level] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Dis_Delivery_Speed] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Dis_Goods_Good] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Dis_Total_Score] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [Total_List_Price] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [Description] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [PG1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [PG2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [PG3] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [List_Price] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [Discount_Factor] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [Siemens_Qty] int NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Product_Change_Log] ADD [ID] int NULL
-GO
 ALTER TABLE [dbo].[Proc_Pre_Order] ADD [ID] int NULL
-GO
-ALTER TABLE [dbo].[Proc_Pre_Order] ADD [Offer_Form_Id] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pre_Order] ADD [Offer_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pre_Order] ADD [Sales_Name] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pre_Order] ADD [Sales_BA_Name] nvarchar(200) NULL
 GO

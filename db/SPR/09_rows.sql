@@ -149,18 +149,21 @@ INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Creat
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '2', N'分销商已确认 Confirmed', 4, 1, '0001', '00010001', GETDATE())
 GO
-INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '3', N'已退回 Returned', 5, 1, '0001', '00010001', GETDATE())
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '3', N'盘厂已确认 PAB confirmed', 5, 1, '0001', '00010001', GETDATE())
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '4', N'已报价 Quoted', 6, 1, '0001', '00010001', GETDATE())
 GO
-INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '5', N'已下单 Ordered', 7, 1, '0001', '00010001', GETDATE())
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '5', N'已发货 Shipped', 7, 1, '0001', '00010001', GETDATE())
 GO
-INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '6', N'部分发运 Partly shipped', 8, 1, '0001', '00010001', GETDATE())
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '6', N'已收货 Received', 8, 1, '0001', '00010001', GETDATE())
 GO
-INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '7', N'已收货 Received', 9, 1, '0001', '00010001', GETDATE())
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '7', N'已评价 Rated', 9, 1, '0001', '00010001', GETDATE())
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '8', N'已关闭 Closed', 10, 1, '0001', '00010001', GETDATE())
 GO
-INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '9', N'已完成 Completed', 11, 1, '0001', '00010001', GETDATE())
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '9', N'已退回 Returned', 11, 1, '0001', '00010001', GETDATE())
 GO
 
+-- Who approves pre-orders (PreOrder/Post_SubmitPre_Order): the first administrator until set otherwise.
+INSERT INTO Base_Sys_Parameter (Para_Name, Para_Value) VALUES ('Pre_Order_Approver', 'admin')
+GO

@@ -27,7 +27,7 @@ namespace EMSPR.BLL
         /// Each key names an entity, optionally followed by ":Update" or ":Insert"; its value is one
         /// row or a list of rows. Without a suffix an inserting operation inserts the rows; an
         /// updating one updates a single row (inserting it when its key is new) and replaces the
-        /// form's rows of a list (those with FORMID = formid).
+        /// form's rows of a list (those with FORMID = formid); rows of a change log (*_Log) are added.
         /// </summary>
         public string SaveData(SaveDataOperation operation, Dictionary<string, object> tables, string formid)
         {
@@ -73,7 +73,7 @@ namespace EMSPR.BLL
             }
             else
             {
-                dal.DeleteForm(formid);
+                if (!type.Name.EndsWith("_Log")) dal.DeleteForm(formid);
                 dal.Insert(rows.Cast<TRow>());
             }
         }

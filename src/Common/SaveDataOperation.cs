@@ -5,7 +5,7 @@ namespace EMSPR.Common
     /// </summary>
     public enum SaveDataOperation
     {
-        Create, Insert, Add, add, AddNew, Save,
-        Update, Edit, edit, Modify
+        Create, Insert, Add, add, Save,
+        Update, AddNew, Edit, edit, Modify
     }
 }

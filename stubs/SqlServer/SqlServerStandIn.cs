@@ -152,17 +152,16 @@ namespace SPR.Stubs.SqlServer
             var b = new Batch(c.Db ?? throw new InvalidOperationException("The connection is not open."), c.Name);
             foreach (DbParameter p in Parameters) b.Vars[Batch.Norm(p.ParameterName)] = p.Value;
             long before = b.Changes();
+            var vars = b.Vars;
             if (CommandType == CommandType.StoredProcedure)
-            {
-                var vars = b.Call(b.Proc(CommandText), k => b.Vars.TryGetValue(k, out var v) ? (true, v) : (false, null));
-                foreach (DbParameter p in Parameters)
-                    if (p.Direction != ParameterDirection.Input && vars.TryGetValue(Batch.Norm(p.ParameterName), out var v)) p.Value = v ?? DBNull.Value;
-            }
+                vars = b.Call(b.Proc(CommandText), k => b.Vars.TryGetValue(k, out var v) ? (true, v) : (false, null));
             else
             {
                 var t = TSql.Lex(CommandText);
                 b.Run(t, 0, t.Count);
             }
+            foreach (DbParameter p in Parameters)   // output parameters of the procedure or of the batch's EXEC ... OUTPUT
+                if (p.Direction != ParameterDirection.Input && vars.TryGetValue(Batch.Norm(p.ParameterName), out var v)) p.Value = v ?? DBNull.Value;
             n = (int)(b.Changes() - before);
             return b.Results;
         }

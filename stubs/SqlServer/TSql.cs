@@ -358,6 +358,7 @@ namespace SPR.Stubs.SqlServer
             bool create = TSql.Is(s, 0, "create") && TSql.Is(s, 1, "table"), view = TSql.Is(s, 0, "create") && TSql.Is(s, 1, "view");
             if ((create || view) && TSql.Is(s, 2, "dbo") && s.At(3) == ".") s.RemoveRange(2, 2);
             if (create && schema != null && s.At(3) != ".") s.InsertRange(2, TSql.Lex($"[{schema}] ."));
+            if (create && s.At(s.Count - 1) == ")" && s.At(s.Count - 2) == ",") s.RemoveAt(s.Count - 2);   // SQL Server takes a comma after the last column
             var rw = new Rw(this) { Create = create };
             string sql = rw.Expr(s, 0, s.Count, out _);
             if (view)   // views are TEMP views, made on each open, so that they may join tables of any database

@@ -4,15 +4,24 @@ namespace EMSPR.Model
 {
     public class Proc_Pab_Order
     {
+        public string Company_Name { get; set; }
         public int? Created_By { get; set; }
-        public DateTime? Created_Date { get; set; }
+        public DateTime Created_Date { get; set; }
+        public decimal? Dis_Delivery_Speed { get; set; }
+        public decimal? Dis_Goods_Good { get; set; }
+        public string Dis_NO { get; set; }
+        public decimal? Dis_Rechnology_Level { get; set; }
+        public decimal? Dis_Service_Attitude { get; set; }
+        public decimal? Dis_Total_Score { get; set; }
         [System.ComponentModel.DataAnnotations.Key]
         public Guid FORMID { get; set; }
         public int? Modified_By { get; set; }
         public DateTime? Modified_Date { get; set; }
         public string PAB_NO { get; set; }
+        public string Project_Name { get; set; }
         public string ReqID { get; set; }
         public string Req_NO { get; set; }
+        public string Sold_To_Branch_Code { get; set; }
         public int? Status { get; set; }
         public DateTime? Staus0_Date { get; set; }
         public DateTime? Staus1_Date { get; set; }

@@ -6,6 +6,7 @@ namespace EMSPR.Model
     {
         public string Amendments { get; set; }
         public Guid FORMID { get; set; }
+        public int ID { get; set; }
         public string Mlfb { get; set; }
         public string Modify_BY { get; set; }
         public DateTime? Modify_Date { get; set; }

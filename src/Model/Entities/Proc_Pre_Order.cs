@@ -12,8 +12,11 @@ namespace EMSPR.Model
         public DateTime? Est_OI_Date { get; set; }
         [System.ComponentModel.DataAnnotations.Key]
         public Guid FORMID { get; set; }
+        public Guid? Offer_Form_Id { get; set; }
+        public string Offer_Name { get; set; }
         public string Offer_No { get; set; }
         public string Pre_Order_NO { get; set; }
+        public string Sales_Name { get; set; }
         public int? Status { get; set; }
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }

@@ -31,7 +31,7 @@ namespace SPR.WebAPI.Controllers
             try
             {
                
-                pabOrder = JsonConvert.DeserializeObject<Proc_Pab_Order>(JsonConvert.ToString(((dynamic)obj).orderInfo));
+                pabOrder = JsonConvert.DeserializeObject<Proc_Pab_Order>(Convert.ToString(((dynamic)obj).orderInfo));
                 if (pabOrder != null)
                 {
                     List<Proc_Pab_Ship_Receive> shipReceiveList = ProcPabShipReceiveService.FindList(u => u.Req_NO == pabOrder.Req_NO && (u.Is_Receive == false || u.Is_Receive == null)).ToList();
@@ -115,7 +115,7 @@ namespace SPR.WebAPI.Controllers
             {
                 try
                 {
-                    pabOrder = JsonConvert.DeserializeObject<Proc_Pab_Order>(JsonConvert.ToString(((dynamic)obj).orderInfo));
+                    pabOrder = JsonConvert.DeserializeObject<Proc_Pab_Order>(Convert.ToString(((dynamic)obj).orderInfo));
                     if (pabOrder != null)
                     {
                         pabOrder.Staus7_Date = DateTime.Now;
