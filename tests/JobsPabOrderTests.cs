@@ -183,7 +183,7 @@ namespace SPR.WebAPI.Tests
             string project = "Project " + Uid();
             var draft = Guid.NewGuid();
             Assert.Equal("MSG_SAVE_SUCCESS", Message(Post(S.PabUser, "PabOrder/Post_SavePabOrder", new { orderInfo = new { FORMID = draft, Project_Name = project }, dtInfo = Lines() })));
-            Assert.Equal(0, Status(draft));
+            Assert.Equal("0|" + Today, Order(draft)["Status"] + "|" + Order(draft)["Created_Date"]);
             var distributors = (JArray)Get(S.PabUser, "PabOrder/Get_DistributorByPab?pabNo=" + S.Pab)["data"]["rows"];
             Assert.Equal(new[] { S.D1, S.D2 }, distributors.Select(d => (string)d["Dis_NO"]).OrderBy(d => d));
             Assert.All(distributors, d => Assert.Equal("PAB Agreement", (string)d["Agree_Name"]));
@@ -194,6 +194,7 @@ namespace SPR.WebAPI.Tests
             Guid a = orders[0].FORMID, b = orders[1].FORMID;
             Assert.Equal(1, Status(a));
             Assert.Equal((string)Order(a)["ReqID"], (string)Order(b)["ReqID"]);
+            Assert.Equal(new[] { 400, 300 }, Detail(b)["dt1"].Select(l => (int)l["Total_List_Price"]));
 
             // The distributor changes a quantity and gives delivery dates, then confirms.
             Assert.Equal("edit_succ", Message(Post(S.Dis, "PabOrder/Post_SaveReqOrder", Form(a, (o, l) => { l[0]["Feedback_Qty"] = 5; l[0]["Confirm_Delivery_Date"] = "2030-01-10"; }))));
@@ -419,9 +420,10 @@ namespace SPR.WebAPI.Tests
         [Fact]
         public void Returned_request_is_resubmitted_and_each_distributor_step_counts_once()
         {
-            var f = Submit("Project " + Uid(), S.D1)[0];
+            string project = "Project " + Uid();
+            var f = Submit(project, S.D1)[0];
             Assert.Equal("message_0101", Message(Post(S.Dis, "PabOrder/Post_DisGoBack", Form(f))));
-            Assert.Equal(9, Status(f));
+            Assert.Single(Post(S.PabUser, "PabOrder/Post_Pab_SearchMyAssignment", Page(new { Project_Name = project, Status = "已退回 Returned" }))["data"]["data"]);
             Assert.Equal("message_0108", Message(Post(S.Dis, "PabOrder/Post_DisGoBack", Form(f))));
             Assert.Equal("message_0031", Message(Post(S.PabUser, "PabOrder/Post_PabSubmitAgain", Form(f, (o, l) => l[1]["Feedback_Qty"] = 6))));
             Assert.Equal(1, Status(f));
