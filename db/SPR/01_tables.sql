@@ -24,6 +24,7 @@ CREATE TABLE [dbo].[Auth_Delegation] (
 GO
 
 CREATE TABLE [dbo].[Auth_External_User_Profile] (
+    [Company_Name] nvarchar(max) NULL,
     [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Customer_NO] nvarchar(max) NULL,
@@ -33,6 +34,7 @@ CREATE TABLE [dbo].[Auth_External_User_Profile] (
     [Login_ID] nvarchar(max) NULL,
     [Main_Office_ID] nvarchar(max) NULL,
     [PAB_NO] nvarchar(max) NULL,
+    [Sold_To_Branch_Code] nvarchar(max) NULL,
     [Sub_Customer_Name] nvarchar(max) NULL,
     [Update_By] int NULL,
     [Update_On] datetime NULL
@@ -53,7 +55,7 @@ GO
 
 CREATE TABLE [dbo].[Auth_Menu] (
     [Is_Valid] bit NULL,
-    [Menu_ID] int NULL,
+    [Menu_ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Menu_Key] nvarchar(max) NULL,
     [Menu_Key_Parent] nvarchar(max) NULL,
     [Sort] int NULL
@@ -632,6 +634,7 @@ CREATE TABLE [dbo].[Base_Sys_Parameter] (
 GO
 
 CREATE TABLE [dbo].[Base_VBEZ] (
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Login_ID] nvarchar(max) NULL,
     [VBEZ_Info] nvarchar(max) NULL
 )
@@ -700,7 +703,7 @@ CREATE TABLE [dbo].[FS_FileManager] (
     [Created_By] int NULL,
     [Created_Name] nvarchar(max) NULL,
     [Created_On] datetime NULL,
-    [File_Id] uniqueidentifier NULL,
+    [File_Id] uniqueidentifier NOT NULL PRIMARY KEY,
     [File_Name] nvarchar(max) NULL,
     [File_Path] nvarchar(max) NULL,
     [File_Size] int NULL,
@@ -750,7 +753,7 @@ CREATE TABLE [dbo].[Proc_DG_Project_Registry] (
     [City_Code] nvarchar(max) NULL,
     [Created_By] nvarchar(max) NULL,
     [Created_Date] datetime NULL,
-    [FORMID] uniqueidentifier NULL,
+    [FORMID] uniqueidentifier NOT NULL PRIMARY KEY,
     [IS_Self] bit NULL,
     [Incident] int NULL,
     [Main_Office_ID] nvarchar(max) NULL,
@@ -828,7 +831,7 @@ CREATE TABLE [dbo].[Proc_Offer] (
     [Created_By] int NULL,
     [Created_Date] datetime NULL,
     [Customer_No] nvarchar(max) NULL,
-    [FORMID] uniqueidentifier NULL,
+    [FORMID] uniqueidentifier NOT NULL PRIMARY KEY,
     [Final_Discount_Off] decimal(18,4) NULL,
     [GM] nvarchar(max) NULL,
     [Gross_Margin] decimal(18,4) NULL,
@@ -868,7 +871,7 @@ CREATE TABLE [dbo].[Proc_Offer_Win] (
     [CoC] nvarchar(max) NULL,
     [Created_By] int NULL,
     [Created_On] datetime NULL,
-    [Formid] uniqueidentifier NULL,
+    [Formid] uniqueidentifier NOT NULL PRIMARY KEY,
     [Sales_Login_ID] nvarchar(max) NULL,
     [Update_By] int NULL,
     [Update_On] datetime NULL,
@@ -971,14 +974,23 @@ CREATE TABLE [dbo].[Proc_Pab_BathOrder] (
 GO
 
 CREATE TABLE [dbo].[Proc_Pab_Order] (
+    [Company_Name] nvarchar(max) NULL,
     [Created_By] int NULL,
     [Created_Date] datetime NULL,
-    [FORMID] uniqueidentifier NULL,
+    [Dis_Delivery_Speed] decimal(18,4) NULL,
+    [Dis_Goods_Good] decimal(18,4) NULL,
+    [Dis_NO] nvarchar(max) NULL,
+    [Dis_Rechnology_Level] decimal(18,4) NULL,
+    [Dis_Service_Attitude] decimal(18,4) NULL,
+    [Dis_Total_Score] decimal(18,4) NULL,
+    [FORMID] uniqueidentifier NOT NULL PRIMARY KEY,
     [Modified_By] int NULL,
     [Modified_Date] datetime NULL,
     [PAB_NO] nvarchar(max) NULL,
+    [Project_Name] nvarchar(max) NULL,
     [ReqID] nvarchar(max) NULL,
     [Req_NO] nvarchar(max) NULL,
+    [Sold_To_Branch_Code] nvarchar(max) NULL,
     [Status] int NULL,
     [Staus0_Date] datetime NULL,
     [Staus1_Date] datetime NULL,
@@ -995,25 +1007,34 @@ GO
 CREATE TABLE [dbo].[Proc_Pab_Order_DT] (
     [Can_Ship_Qty] int NULL,
     [Confirm_Delivery_Date] datetime NULL,
+    [Description] nvarchar(max) NULL,
+    [Discount_Factor] decimal(18,4) NULL,
     [FORMID] uniqueidentifier NULL,
     [Feedback_Qty] int NULL,
     [HasNo_Receive_Qty] int NULL,
     [Has_Receive_Qty] int NULL,
     [Has_Ship_Qty] int NULL,
     [Id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [List_Price] decimal(18,4) NULL,
     [Mlfb] nvarchar(max) NULL,
     [PG0] nvarchar(max) NULL,
+    [PG1] nvarchar(max) NULL,
+    [PG2] nvarchar(max) NULL,
+    [PG3] nvarchar(max) NULL,
     [Requested_Elivery_Date] datetime NULL,
     [Ship_Status] int NULL,
     [Siemens_Can_Qty] int NULL,
     [Siemens_Has_Qty] int NULL,
-    [Sort_No] int NULL
+    [Siemens_Qty] int NULL,
+    [Sort_No] int NULL,
+    [Total_List_Price] decimal(18,4) NULL
 )
 GO
 
 CREATE TABLE [dbo].[Proc_Pab_Product_Change_Log] (
     [Amendments] nvarchar(max) NULL,
     [FORMID] uniqueidentifier NULL,
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Mlfb] nvarchar(max) NULL,
     [Modify_BY] nvarchar(max) NULL,
     [Modify_Date] datetime NULL,
@@ -1042,9 +1063,12 @@ CREATE TABLE [dbo].[Proc_Pre_Order] (
     [Created_On] datetime NULL,
     [Est_Delivery_Date] datetime NULL,
     [Est_OI_Date] datetime NULL,
-    [FORMID] uniqueidentifier NULL,
+    [FORMID] uniqueidentifier NOT NULL PRIMARY KEY,
+    [Offer_Form_Id] uniqueidentifier NULL,
+    [Offer_Name] nvarchar(max) NULL,
     [Offer_No] nvarchar(max) NULL,
     [Pre_Order_NO] nvarchar(max) NULL,
+    [Sales_Name] nvarchar(max) NULL,
     [Status] int NULL,
     [Update_By] int NULL,
     [Update_On] datetime NULL
@@ -1084,7 +1108,7 @@ CREATE TABLE [dbo].[Proc_Project_Registry] (
     [City_Code] nvarchar(max) NULL,
     [Created_By] int NULL,
     [Created_Date] datetime NULL,
-    [FORMID] uniqueidentifier NULL,
+    [FORMID] uniqueidentifier NOT NULL PRIMARY KEY,
     [Incident] int NULL,
     [Level_4_Code] nvarchar(max) NULL,
     [Modified_By] int NULL,
@@ -1098,7 +1122,15 @@ CREATE TABLE [dbo].[Proc_Project_Registry] (
     [Project_Status] nvarchar(max) NULL,
     [RBD] nvarchar(max) NULL,
     [Status] int NULL,
-    [Valid_Date] datetime NULL
+    [Valid_Date] datetime NULL,
+    [Delivery_Term] nvarchar(max) NULL,
+    [Is_Special] bit NULL,
+    [Main_Office_ID] nvarchar(max) NULL,
+    [OM] nvarchar(max) NULL,
+    [Province_Code] nvarchar(max) NULL,
+    [RGM] nvarchar(max) NULL,
+    [Region_ID] nvarchar(max) NULL,
+    [WF_Definition_ID] int NULL
 )
 GO
 
@@ -1109,7 +1141,7 @@ CREATE TABLE [dbo].[Proc_Project_Registry_DT] (
 GO
 
 CREATE TABLE [dbo].[Proc_Project_Registry_Temp] (
-    [Project_Source_Number] nvarchar(max) NULL,
+    [Project_Source_Number] nvarchar(max) NOT NULL PRIMARY KEY,
     [Project_Status] nvarchar(max) NULL,
     [Tip_Sales_Email] nvarchar(max) NULL
 )

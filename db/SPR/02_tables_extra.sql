@@ -17,10 +17,6 @@ ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Tel] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Department] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Company_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Sold_To_Branch_Code] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Email] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [User_Name_CN] nvarchar(200) NULL
@@ -437,14 +433,6 @@ ALTER TABLE [dbo].[Proc_Order_DT] ADD [Gross_Margin] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Id] int NULL
 GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Project_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Dis_NO] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Sold_To_Branch_Code] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Company_Name] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Comments] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Comments_Closed] nvarchar(4000) NULL
@@ -463,41 +451,7 @@ ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Status8_UserName] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Status8_RoleName] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Dis_Service_Attitude] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Dis_Rechnology_Level] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Dis_Delivery_Speed] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Dis_Goods_Good] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Dis_Total_Score] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [Total_List_Price] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [Description] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [PG1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [PG2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [PG3] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [List_Price] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [Discount_Factor] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Order_DT] ADD [Siemens_Qty] int NULL
-GO
-ALTER TABLE [dbo].[Proc_Pab_Product_Change_Log] ADD [ID] int NULL
-GO
 ALTER TABLE [dbo].[Proc_Pre_Order] ADD [ID] int NULL
-GO
-ALTER TABLE [dbo].[Proc_Pre_Order] ADD [Offer_Form_Id] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pre_Order] ADD [Offer_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Pre_Order] ADD [Sales_Name] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pre_Order] ADD [Sales_BA_Name] nvarchar(200) NULL
 GO
@@ -513,10 +467,6 @@ ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Cusomer_NO] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Project_Registry] ADD [End_User_Name_CN] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Main_Office_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Region_ID] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Pab_List] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Potential_Volume] decimal(18,4) NULL
@@ -529,15 +479,10 @@ ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Bidding_Date] datetime NULL
 GO
 ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Approved_Date] datetime NULL
 GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [OM] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [RGM] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Proc_SO] ADD [SO_Date] datetime NULL
 GO
 ALTER TABLE [dbo].[WF_Tech_Review_His] ADD [ID] int NULL
 GO
-
 -- Tables the code's SQL names that have no entity class.
 CREATE TABLE [dbo].[WF_Instance_Audit] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
@@ -571,7 +516,6 @@ CREATE TABLE [dbo].[WF_Instance_Audit] (
     [Update_On] datetime NULL
 )
 GO
-
 CREATE TABLE [dbo].[ReportTemplate] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [RptType] nvarchar(100) NULL,
@@ -580,7 +524,6 @@ CREATE TABLE [dbo].[ReportTemplate] (
     [OrderBy] int NULL
 )
 GO
-
 CREATE TABLE [dbo].[ReportTemplateByUser] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [RptType] nvarchar(100) NULL,
@@ -589,35 +532,30 @@ CREATE TABLE [dbo].[ReportTemplateByUser] (
     [iShow] int NULL
 )
 GO
-
 CREATE TABLE [dbo].[Base_Serial_No] (
     [Type] nvarchar(100) NOT NULL,
     [Head] nvarchar(200) NOT NULL,
     [Serial_No] int NULL
 )
 GO
-
 CREATE TABLE [dbo].[Base_Accessories] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [PG0] nvarchar(200) NULL, [PG1] nvarchar(200) NULL, [PG2] nvarchar(200) NULL, [PG3] nvarchar(200) NULL,
     [PG4] nvarchar(200) NULL, [PG5] nvarchar(200) NULL, [PG6] nvarchar(200) NULL, [PG7] nvarchar(200) NULL
 )
 GO
-
 CREATE TABLE [dbo].[Base_Branch_Code_TrustCustomer] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [CustomerNo] nvarchar(200) NULL,
     [IsValid] bit NULL
 )
 GO
-
 CREATE TABLE [dbo].[Base_Gross_Margin] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Gross_Margin] decimal(18,4) NULL,
     [SGA] decimal(18,4) NULL
 )
 GO
-
 CREATE TABLE [dbo].[Base_PG3_Gross_Margin] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [PG3] nvarchar(200) NULL,
@@ -625,7 +563,6 @@ CREATE TABLE [dbo].[Base_PG3_Gross_Margin] (
     [Gross_Margin_ID] int NULL
 )
 GO
-
 CREATE TABLE [dbo].[Base_MLFB_Change_Log] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [MLFB_NO] nvarchar(200) NULL,
@@ -639,7 +576,6 @@ CREATE TABLE [dbo].[Base_MLFB_Change_Log] (
     [Org2] nvarchar(200) NULL
 )
 GO
-
 CREATE TABLE [dbo].[Base_Sold_To_Branch_Code] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Customer_NO] nvarchar(200) NULL,
@@ -647,7 +583,6 @@ CREATE TABLE [dbo].[Base_Sold_To_Branch_Code] (
     [Branch_Name] nvarchar(200) NULL
 )
 GO
-
 CREATE TABLE [dbo].[Base_Transfer_History] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Entity_NO] nvarchar(200) NULL,
@@ -660,7 +595,6 @@ CREATE TABLE [dbo].[Base_Transfer_History] (
     [Update_On] datetime NULL
 )
 GO
-
 CREATE TABLE [dbo].[TruestedCustomer] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [DamexE_ID] nvarchar(200) NULL,
@@ -672,7 +606,6 @@ CREATE TABLE [dbo].[TruestedCustomer] (
     [Is_Valid] bit NULL
 )
 GO
-
 CREATE TABLE [dbo].[Proc_Pab_Distributor] (
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [PAB_NO] nvarchar(200) NULL,

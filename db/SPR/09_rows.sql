@@ -67,13 +67,13 @@ INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Creat
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('MAIN_OFFICE', '0004001', N'Chengdu', 4, 1, '0001', '00010001', GETDATE())
 GO
-INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('WF_CATEGORY', '0002', N'Offer', 1, 1, '0001', '00010001', GETDATE())
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('WF_CATEGORY', '0001', N'Offer', 1, 1, '0001', '00010001', GETDATE())
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('WF_CATEGORY', '0003', N'Pre_Order', 2, 1, '0001', '00010001', GETDATE())
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('WF_CATEGORY', '0004', N'ProjectRegistration', 3, 1, '0001', '00010001', GETDATE())
 GO
-INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('WF_CATEGORY', '0005', N'Order', 4, 1, '0001', '00010001', GETDATE())
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('WF_CATEGORY', '0002', N'Order', 4, 1, '0001', '00010001', GETDATE())
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('WF_CATEGORY', '0006', N'DGRegistry', 5, 1, '0001', '00010001', GETDATE())
 GO
@@ -149,18 +149,40 @@ INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Creat
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '2', N'分销商已确认 Confirmed', 4, 1, '0001', '00010001', GETDATE())
 GO
-INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '3', N'已退回 Returned', 5, 1, '0001', '00010001', GETDATE())
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '3', N'盘厂已确认 PAB confirmed', 5, 1, '0001', '00010001', GETDATE())
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '4', N'已报价 Quoted', 6, 1, '0001', '00010001', GETDATE())
 GO
-INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '5', N'已下单 Ordered', 7, 1, '0001', '00010001', GETDATE())
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '5', N'已发货 Shipped', 7, 1, '0001', '00010001', GETDATE())
 GO
-INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '6', N'部分发运 Partly shipped', 8, 1, '0001', '00010001', GETDATE())
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '6', N'已收货 Received', 8, 1, '0001', '00010001', GETDATE())
 GO
-INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '7', N'已收货 Received', 9, 1, '0001', '00010001', GETDATE())
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '7', N'已评价 Rated', 9, 1, '0001', '00010001', GETDATE())
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '8', N'已关闭 Closed', 10, 1, '0001', '00010001', GETDATE())
 GO
-INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '9', N'已完成 Completed', 11, 1, '0001', '00010001', GETDATE())
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '9', N'已退回 Returned', 11, 1, '0001', '00010001', GETDATE())
 GO
 
+-- The approval nodes that workflow definitions of offers (0001) and orders (0002) choose from, in
+-- approval order; ProcessNextStep fills the form's approvers by these names.
+INSERT INTO WF_Predefined_Nodes (WF_Category, Node_ID, Node_Name, Sort, Is_Valid) VALUES
+('0001', '01', N'SM', 1, 1),
+('0001', '02', N'BDM', 2, 1),
+('0001', '03', N'BD TL', 3, 1),
+('0001', '04', N'Coordinator', 4, 1),
+('0001', '05', N'COC', 5, 1),
+('0001', '06', N'DGM', 6, 1),
+('0001', '07', N'GM', 7, 1),
+('0002', '01', N'SM', 1, 1),
+('0002', '02', N'BDM', 2, 1),
+('0002', '03', N'BD TL', 3, 1),
+('0002', '04', N'Coordinator', 4, 1),
+('0002', '05', N'COC', 5, 1),
+('0002', '06', N'DGM', 6, 1),
+('0002', '07', N'GM', 7, 1)
+GO
+
+-- Who approves pre-orders (PreOrder/Post_SubmitPre_Order): the first administrator until set otherwise.
+INSERT INTO Base_Sys_Parameter (Para_Name, Para_Value) VALUES ('Pre_Order_Approver', 'admin')
+GO

@@ -5,7 +5,7 @@ namespace EMSPR.Common
     /// </summary>
     public enum SaveDataOperation
     {
-        Create, Insert, Add, add, AddNew,
-        Update, Edit, edit, Modify, Save
+        Create, Insert, Add, add,
+        Update, AddNew, Edit, edit, Modify, Save
     }
 }
