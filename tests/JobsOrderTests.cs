@@ -107,7 +107,7 @@ namespace SPR.WebAPI.Tests
             string id = Guid.NewGuid().ToString();
             var lines = new[] { Line(M1, 1, 2), Line(M2, 2, 3) };
             Assert.Equal("Submitsuccessfully", Msg(server.Post("Offer/Post_SubmitOffer", new { offerInfo = new { FORMID = id, Category = "0002", Application = application, Project_Id = "P" + N, Customer_No = Cust, Sales_BA_Name = 1, Branch_Violation_Reason = "-", Gross_Margin = 20, org1 = "0001", org2 = "00010001" }, dtInfo = lines })));
-            var offer = With(Detail(id, "Offer"), new { Status = 2, TaskID = "T-" + N, StepName = "BDM", ActionType = "1", Comments = "ok" });
+            var offer = With(Offer(id), new { Status = 2, TaskID = "T-" + N, StepName = "BDM", ActionType = "1", Comments = "ok" });
             Assert.Equal("处理成功", Msg(server.Post("Offer/Post_ApprovalOffer", new { offerInfo = offer, dtInfo = lines })));
             return id;
         }
@@ -118,14 +118,13 @@ namespace SPR.WebAPI.Tests
         string SaveOrder(string offer, params object[] lines)
         {
             string id = Guid.NewGuid().ToString();
-            var order = new { FORMID = id, Round = 1, Offer_Form_ID = offer, Offer_No = (string)Detail(offer, "Offer")["Offer_NO"], Category = "0002", Application = "A1", Project_Id = "P" + N, Project_Name = "Plant " + N, Customer_No = Cust, Sales_BA_Name = 1, Gross_Margin = 20, Org1 = "0001", Org2 = "00010001" };
+            var order = new { FORMID = id, Round = 1, Offer_Form_ID = offer, Offer_No = (string)Offer(offer)["Offer_NO"], Category = "0002", Application = "A1", Project_Id = "P" + N, Project_Name = "Plant " + N, Customer_No = Cust, Sales_BA_Name = 1, Gross_Margin = 20, Org1 = "0001", Org2 = "00010001" };
             Assert.Equal("Success", Msg(server.Post("Order/Post_SaveOrder", new { orderInfo = order, dtInfo = lines })));
             return id;
         }
 
-        JObject Detail(string id, string kind = "Order") => kind == "Offer"
-            ? (JObject)server.Get("Offer/Get_GetOfferDetils?Formid=" + id)["data"]["dt"]["dt_first"][0]
-            : (JObject)server.Get("Order/Get_GetOrderDetils?formid=" + id)["data"]["data"];
+        JObject Offer(string id) => (JObject)server.Get("Offer/Get_GetOfferDetils?Formid=" + id)["data"]["dt"]["dt_first"][0];
+        JObject Detail(string id) => (JObject)server.Get("Order/Get_GetOrderDetils?formid=" + id)["data"]["data"];
 
         /// <summary>The order as read back, with the fields the submit and approval forms add.</summary>
         JObject Form(string id, object extra) => With(With(Detail(id)["order"][0], new { org1 = "0001", org2 = "00010001", Branch_Violation_Reason = "-" }), extra);
@@ -135,7 +134,8 @@ namespace SPR.WebAPI.Tests
         [Fact]
         public void Order_from_an_approved_offer_is_saved_read_submitted_approved_listed_exported_and_deleted()
         {
-            string offer = ApprovedOffer("A2"), id = SaveOrder(offer, Line(M1, 1, 2, "0", 90), Line(M2, 2, 3));
+            string offer = ApprovedOffer("A2"), id = SaveOrder(offer, Line(M1, 1, 2, "0", 90));
+            Assert.Equal("Success", Msg(server.Post("Order/Post_SaveOrder", new { orderInfo = Form(id, new { }), dtInfo = new[] { Line(M1, 1, 2, "0", 90), Line(M2, 2, 3) } })));
             var detail = Detail(id);
             string no = (string)detail["order"][0]["Order_NO"];
             Assert.StartsWith("SPREM", no);
