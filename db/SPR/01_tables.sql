@@ -65,7 +65,7 @@ CREATE TABLE [dbo].[Auth_Role] (
     [Is_Valid] bit NULL,
     [Org1] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
-    [Role_ID] int NULL,
+    [Role_ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Role_Mark] nvarchar(max) NULL,
     [Role_Name] nvarchar(max) NULL,
     [Update_By] int NULL,
@@ -639,7 +639,10 @@ CREATE TABLE [dbo].[Proc_DG_Project_Registry] (
     [Project_Name_EN] nvarchar(max) NULL,
     [RBD] nvarchar(max) NULL,
     [Region_ID] nvarchar(max) NULL,
-    [Status] int NULL
+    [Status] int NULL,
+    [OI_Date] datetime NULL,
+    [OI_Volume] decimal(18,4) NULL,
+    [Project_Status] nvarchar(max) NULL
 )
 GO
 
@@ -970,7 +973,15 @@ CREATE TABLE [dbo].[Proc_Project_Registry] (
     [Project_Status] nvarchar(max) NULL,
     [RBD] nvarchar(max) NULL,
     [Status] int NULL,
-    [Valid_Date] datetime NULL
+    [Valid_Date] datetime NULL,
+    [Delivery_Term] nvarchar(max) NULL,
+    [Is_Special] bit NULL,
+    [Main_Office_ID] nvarchar(max) NULL,
+    [OM] nvarchar(max) NULL,
+    [Province_Code] nvarchar(max) NULL,
+    [RGM] nvarchar(max) NULL,
+    [Region_ID] nvarchar(max) NULL,
+    [WF_Definition_ID] int NULL
 )
 GO
 
@@ -1055,9 +1066,38 @@ CREATE TABLE [dbo].[WF_Definition] (
     [Special_Agreement_NO] nvarchar(max) NULL,
     [Update_By] int NULL,
     [Update_On] datetime NULL,
-    [WF_Definition_ID] int NULL,
+    [WF_Definition_ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [WF_Definition_Name] nvarchar(max) NULL,
-    [WF_Type] nvarchar(max) NULL
+    [WF_Type] nvarchar(max) NULL,
+    [Node1] nvarchar(max) NULL,
+    [Node2] nvarchar(max) NULL,
+    [Node3] nvarchar(max) NULL,
+    [Node4] nvarchar(max) NULL,
+    [Node5] nvarchar(max) NULL,
+    [Node6] nvarchar(max) NULL,
+    [Node7] nvarchar(max) NULL,
+    [Node8] nvarchar(max) NULL,
+    [Node9] nvarchar(max) NULL,
+    [Node10] nvarchar(max) NULL,
+    [Node11] nvarchar(max) NULL,
+    [Node12] nvarchar(max) NULL,
+    [Node13] nvarchar(max) NULL,
+    [Node14] nvarchar(max) NULL,
+    [Node15] nvarchar(max) NULL,
+    [Node16] nvarchar(max) NULL,
+    [Node17] nvarchar(max) NULL,
+    [Node18] nvarchar(max) NULL,
+    [Node19] nvarchar(max) NULL,
+    [Node20] nvarchar(max) NULL,
+    [Version] int NULL,
+    [Sold_To] nvarchar(max) NULL,
+    [Sales_Login_ID] nvarchar(max) NULL,
+    [Key_Account] nvarchar(max) NULL,
+    [PG0] nvarchar(max) NULL,
+    [PG1] nvarchar(max) NULL,
+    [PG2] nvarchar(max) NULL,
+    [PG3] nvarchar(max) NULL,
+    [WF_Category] nvarchar(max) NULL
 )
 GO
 

@@ -359,10 +359,6 @@ ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [SI_Name] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Win_Rate] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [OI_Date] datetime NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [OI_Volume] decimal(18,4) NULL
-GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Cur_Project_Volume] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Init_Project_Volume] decimal(18,4) NULL
@@ -370,8 +366,6 @@ GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Sales_Comments] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [OA_Comments] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Project_Status] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Project_Nation] nvarchar(200) NULL
 GO
@@ -749,95 +743,53 @@ ALTER TABLE [dbo].[Proc_Pre_Order] ADD [Sales_BA_Name] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pre_Order] ADD [BDM_Name] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [ID] int NULL
+-- Project_NO is numbered by the database when a project is first saved (the code reads it right after
+-- the insert); the generated table cannot say so, so the table is made again here with its extra columns.
+DROP TABLE [dbo].[Proc_Project_Registry]
 GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Org2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Cusomer_NO] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [End_User_Name_CN] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Main_Office_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Region_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Pab_List] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Potential_Volume] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Product_Line] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Win_Rate] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Bidding_Date] datetime NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Approved_Date] datetime NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [OM] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [RGM] nvarchar(200) NULL
+CREATE TABLE [dbo].[Proc_Project_Registry] (
+    [Applicant] nvarchar(max) NULL,
+    [BDM] nvarchar(max) NULL,
+    [City_Code] nvarchar(max) NULL,
+    [Created_By] int NULL,
+    [Created_Date] datetime NULL,
+    [FORMID] uniqueidentifier NULL,
+    [Incident] int NULL,
+    [Level_4_Code] nvarchar(max) NULL,
+    [Modified_By] int NULL,
+    [Modified_Date] datetime NULL,
+    [ProcessName] nvarchar(max) NULL,
+    [Project_NO] int IDENTITY(1,1) NOT NULL,
+    [Project_Name_CN] nvarchar(max) NULL,
+    [Project_Name_EN] nvarchar(max) NULL,
+    [Project_Source] int NULL,
+    [Project_Source_NO] nvarchar(max) NULL,
+    [Project_Status] nvarchar(max) NULL,
+    [RBD] nvarchar(max) NULL,
+    [Status] int NULL,
+    [Valid_Date] datetime NULL,
+    [Delivery_Term] nvarchar(max) NULL,
+    [Is_Special] bit NULL,
+    [Main_Office_ID] nvarchar(max) NULL,
+    [OM] nvarchar(max) NULL,
+    [Province_Code] nvarchar(max) NULL,
+    [RGM] nvarchar(max) NULL,
+    [Region_ID] nvarchar(max) NULL,
+    [WF_Definition_ID] int NULL,
+    [ID] int NULL,
+    [Org1] nvarchar(200) NULL,
+    [Org2] nvarchar(200) NULL,
+    [Cusomer_NO] nvarchar(200) NULL,
+    [End_User_Name_CN] nvarchar(200) NULL,
+    [Pab_List] nvarchar(4000) NULL,
+    [Potential_Volume] decimal(18,4) NULL,
+    [Product_Line] nvarchar(200) NULL,
+    [Win_Rate] nvarchar(200) NULL,
+    [Bidding_Date] datetime NULL,
+    [Approved_Date] datetime NULL
+)
 GO
 ALTER TABLE [dbo].[Proc_SO] ADD [SO_Date] datetime NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node1] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node2] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node3] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node4] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node5] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node6] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node7] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node8] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node9] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node10] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node11] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node12] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node13] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node14] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node15] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node16] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node17] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node18] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node19] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node20] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Version] int NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Sold_To] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Sales_Login_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Key_Account] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [PG0] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [PG1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [PG2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [PG3] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [WF_Category] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[WF_Tech_Review_His] ADD [ID] int NULL
 GO

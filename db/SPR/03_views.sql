@@ -575,7 +575,8 @@ GO
 CREATE VIEW [dbo].[V_Project_Change_Log] AS
 SELECT l.*, u.User_Name_CN
 FROM Proc_Project_Change_Log l
-LEFT JOIN Auth_Internal_User_Profile u ON u.Login_ID = l.Modify_BY
+LEFT JOIN Auth_User a ON a.ID = l.Modify_BY
+LEFT JOIN Auth_Internal_User_Profile u ON u.Login_ID = a.Login_ID
 GO
 
 -- What the offers and orders of each registered project come to (last rounds only).
@@ -623,10 +624,11 @@ FROM DG_Project_Change_Log l
 LEFT JOIN Auth_Internal_User_Profile u ON u.Login_ID = l.Modify_BY
 GO
 
--- The changes to a DG project's product lines (the PG fields).
+-- The changes to a DG project's product lines (PG2 and quantity).
 CREATE VIEW [dbo].[V_DG_Product_Change_Log] AS
-SELECT * FROM V_DG_Change_Log
-WHERE Modify_Element LIKE 'PG%' OR Modify_Element LIKE '%Qty%' OR Modify_Element LIKE '%Volume%'
+SELECT l.*, u.User_Name_CN
+FROM DG_Project_Product_Change_Log l
+LEFT JOIN Auth_Internal_User_Profile u ON u.Login_ID = l.Modify_BY
 GO
 
 -- Forecasts: per offer line, the quantity per period (Qty) and its value (Vol).

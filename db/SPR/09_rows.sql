@@ -164,3 +164,14 @@ GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PABORDER_STATUS', '9', N'已完成 Completed', 11, 1, '0001', '00010001', GETDATE())
 GO
 
+
+-- Reference lists no screen maintains: provinces and cities, countries, the DG product groups.
+INSERT INTO Base_Province (Province_Code, Province_Name) VALUES ('11', N'北京'), ('31', N'上海'), ('44', N'广东')
+GO
+INSERT INTO Base_City (City_Code, Province_Code, City_Name) VALUES ('1101', '11', N'北京'), ('3101', '31', N'上海'), ('4401', '44', N'广州'), ('4403', '44', N'深圳')
+GO
+INSERT INTO dic_country (cy_name) VALUES (N'中国'), (N'德国'), (N'新加坡'), (N'印度尼西亚')
+GO
+INSERT INTO DG_PG1_PG2_Mapping (PG0, PG1, PG2) VALUES ('DG', 'Protection', '7SJ686'), ('DG', 'Protection', '7SJ58'), ('DG', 'Protection', '7SJ682'),
+    ('DG', 'Protection', '7SJ683'), ('DG', 'Metering', 'SICAM P1'), ('DG', 'Metering', 'SICAM P2'), ('DG', 'Metering', 'SICAM P3')
+GO

@@ -24,7 +24,7 @@ namespace SPR.WebAPI.Controllers
         public string Post_AllView(dynamic obj)
         {
 
-            PageInfo d = JsonConvert.DeserializeObject<PageInfo>(JsonConvert.ToString(obj.PageParam));
+            PageInfo d = JsonConvert.DeserializeObject<PageInfo>(Convert.ToString(obj.PageParam));
 
             string _regionId = obj.ItemParam.Region_ID;
             string _mainOfficeId = obj.ItemParam.Main_Office_ID;

@@ -34,6 +34,7 @@ namespace Spire.Xls
 
         public Worksheet CreateEmptySheet(string name)
         {
+            Prune();   // a cleared sheet's name is free again
             var sheet = new Worksheet(book.CreateSheet(name));
             Worksheets.Add(sheet);
             return sheet;
@@ -89,11 +90,16 @@ namespace Spire.Xls
             finally { Directory.Delete(dir, true); }
         }
 
-        byte[] Bytes()
+        // Sheets taken out of Worksheets leave the book too.
+        void Prune()
         {
-            // Sheets taken out of Worksheets leave the file too.
             for (int i = book.NumberOfSheets - 1; i >= 0; i--)
                 if (!Worksheets.Exists(w => w.Sheet == book.GetSheetAt(i))) book.RemoveSheetAt(i);
+        }
+
+        byte[] Bytes()
+        {
+            Prune();
             var ms = new MemoryStream();
             book.Write(ms);
             if (vml.Count == 0) return ms.ToArray();

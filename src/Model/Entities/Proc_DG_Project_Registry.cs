@@ -24,5 +24,8 @@ namespace EMSPR.Model
         public string RBD { get; set; }
         public string Region_ID { get; set; }
         public int? Status { get; set; }
+        public DateTime? OI_Date { get; set; }
+        public decimal? OI_Volume { get; set; }
+        public string Project_Status { get; set; }
     }
 }
