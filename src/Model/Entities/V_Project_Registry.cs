@@ -42,5 +42,16 @@ namespace EMSPR.Model
         public string User_Name_EN { get; set; }
         public DateTime? Valid_Date { get; set; }
         public string Win_Rate { get; set; }
+        public string Applicant { get; set; }
+        public string City_Code { get; set; }
+        public string Province_Code { get; set; }
+        public string Delivery_Term { get; set; }
+        public bool? Is_Special { get; set; }
+        public int? Incident { get; set; }
+        public string ProcessName { get; set; }
+        public int? Modified_By { get; set; }
+        public int? Status { get; set; }
+        public int? WF_Definition_ID { get; set; }
+        public string Project_Source_NO { get; set; }
     }
 }

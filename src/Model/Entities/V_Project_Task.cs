@@ -32,5 +32,8 @@ namespace EMSPR.Model
         public int? UltimusStatus { get; set; }
         public string User_Name_CN { get; set; }
         public string User_Name_EN { get; set; }
+        public Guid FORMID { get; set; }
+        public string TASKID { get; set; }
+        public string STEPLABEL { get; set; }
     }
 }
