@@ -267,6 +267,22 @@ namespace SPR.WebAPI.Tests
         }
 
         [Fact]
+        public void Search_lists_count_all_matches_and_return_the_sorted_page_asked_for()
+        {
+            string name = Unique("分页");
+            var nos = new[] { "a", "b" }.Select(x => (int)Submitted(name + x)["dataInfo"][0]["Project_NO"]).ToList();
+            var page = server.Post("ProjectRegistry/Post_SearchView", new { PageParam = new { pageNum = 2, pageSize = 1, sortItem = "Project_NO", sortType = "asc" }, ItemParam = Items("Project_Name_CN", name) })["data"];
+            Assert.Equal((2, nos.Max()), ((int)page["page"]["totalnum"], (int)page["data"].Single()["Project_NO"]));
+
+            string dg = Unique("DG分页");
+            var dgNames = new[] { "a", "b" }.Select(x => { server.Post("DGRegistry/Post_SubmitProject", DG(Guid.NewGuid(), dg + x)); return dg + x; }).ToList();
+            var search = DGSearch(dg);
+            search["PageParam"] = JObject.FromObject(new { pageNum = 1, pageSize = 1, sortItem = "Project_Name_CN", sortType = "desc" });
+            var dgPage = server.Post("DGRegistry/Post_SearchView", search)["data"];
+            Assert.Equal((2, dgNames.Max()), ((int)dgPage["datenew"]["totalnum"], (string)dgPage["table"].Single()["Project_Name_CN"]));
+        }
+
+        [Fact]
         public void Process_information_of_a_request_is_edited_and_mailed()
         {
             string formid = (string)Submitted(Unique("流程"))["dataInfo"][0]["FORMID"];
