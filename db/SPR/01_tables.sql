@@ -766,7 +766,10 @@ CREATE TABLE [dbo].[Proc_DG_Project_Registry] (
     [Project_Name_EN] nvarchar(max) NULL,
     [RBD] nvarchar(max) NULL,
     [Region_ID] nvarchar(max) NULL,
-    [Status] int NULL
+    [Status] int NULL,
+    [OI_Date] datetime NULL,
+    [OI_Volume] decimal(18,4) NULL,
+    [Project_Status] nvarchar(max) NULL
 )
 GO
 
