@@ -24,9 +24,11 @@ CREATE TABLE [dbo].[Auth_Delegation] (
 GO
 
 CREATE TABLE [dbo].[Auth_External_User_Profile] (
+    [Company_Name] nvarchar(max) NULL,
     [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Customer_NO] nvarchar(max) NULL,
+    [Email] nvarchar(max) NULL,
     [ExternalType] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Login_ID] nvarchar(max) NULL,
@@ -34,7 +36,8 @@ CREATE TABLE [dbo].[Auth_External_User_Profile] (
     [PAB_NO] nvarchar(max) NULL,
     [Sub_Customer_Name] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [User_Name_CN] nvarchar(max) NULL
 )
 GO
 
@@ -42,11 +45,16 @@ CREATE TABLE [dbo].[Auth_Internal_User_Profile] (
     [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Email] nvarchar(max) NULL,
+    [GID] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Login_ID] nvarchar(max) NULL,
+    [Main_Office_ID] nvarchar(max) NULL,
+    [Sales_Sub_Type] nvarchar(max) NULL,
+    [Sales_Type] nvarchar(max) NULL,
     [Update_By] int NULL,
     [Update_On] datetime NULL,
-    [User_Name_CN] nvarchar(max) NULL
+    [User_Name_CN] nvarchar(max) NULL,
+    [User_Name_EN] nvarchar(max) NULL
 )
 GO
 
@@ -65,7 +73,7 @@ CREATE TABLE [dbo].[Auth_Role] (
     [Is_Valid] bit NULL,
     [Org1] nvarchar(max) NULL,
     [Org2] nvarchar(max) NULL,
-    [Role_ID] int NULL,
+    [Role_ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Role_Mark] nvarchar(max) NULL,
     [Role_Name] nvarchar(max) NULL,
     [Update_By] int NULL,

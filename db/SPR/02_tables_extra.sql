@@ -1,31 +1,15 @@
 -- Columns the code's SQL names on entity tables that the entity classes do not carry.
 ALTER TABLE [dbo].[Auth_Delegation] ADD [Delegate Person] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [User_Name_EN] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Main_Office_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Sales_Type] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Sales_Sub_Type] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Is_Valid] bit NULL
-GO
-ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [GID] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Tel] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Department] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Company_Name] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Sold_To_Branch_Code] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [IsGroup] bit NULL
-GO
-ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Email] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [User_Name_CN] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Tel] nvarchar(200) NULL
 GO

@@ -4,9 +4,11 @@ namespace EMSPR.Model
 {
     public class Auth_External_User_Profile
     {
+        public string Company_Name { get; set; }
         public int? Create_By { get; set; }
         public DateTime? Create_On { get; set; }
         public string Customer_NO { get; set; }
+        public string Email { get; set; }
         public string ExternalType { get; set; }
         public int ID { get; set; }
         public string Login_ID { get; set; }
@@ -15,5 +17,6 @@ namespace EMSPR.Model
         public string Sub_Customer_Name { get; set; }
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
+        public string User_Name_CN { get; set; }
     }
 }

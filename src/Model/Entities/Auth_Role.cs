@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
 
 namespace EMSPR.Model
 {
@@ -11,7 +12,7 @@ namespace EMSPR.Model
         public bool Is_Valid { get; set; }
         public string Org1 { get; set; }
         public string Org2 { get; set; }
-        [System.ComponentModel.DataAnnotations.Key]
+        [Key]
         public int Role_ID { get; set; }
         public string Role_Mark { get; set; }
         public string Role_Name { get; set; }
