@@ -28,6 +28,7 @@ CREATE TABLE [dbo].[Auth_External_User_Profile] (
     [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Customer_NO] nvarchar(max) NULL,
+    [Email] nvarchar(max) NULL,
     [ExternalType] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [IsGroup] bit NULL,
@@ -37,7 +38,8 @@ CREATE TABLE [dbo].[Auth_External_User_Profile] (
     [Sold_To_Branch_Code] nvarchar(max) NULL,
     [Sub_Customer_Name] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [User_Name_CN] nvarchar(max) NULL
 )
 GO
 
@@ -45,11 +47,16 @@ CREATE TABLE [dbo].[Auth_Internal_User_Profile] (
     [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Email] nvarchar(max) NULL,
+    [GID] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Login_ID] nvarchar(max) NULL,
+    [Main_Office_ID] nvarchar(max) NULL,
+    [Sales_Sub_Type] nvarchar(max) NULL,
+    [Sales_Type] nvarchar(max) NULL,
     [Update_By] int NULL,
     [Update_On] datetime NULL,
-    [User_Name_CN] nvarchar(max) NULL
+    [User_Name_CN] nvarchar(max) NULL,
+    [User_Name_EN] nvarchar(max) NULL
 )
 GO
 
