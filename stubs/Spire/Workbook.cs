@@ -34,6 +34,9 @@ namespace Spire.Xls
 
         public Worksheet CreateEmptySheet(string name)
         {
+            // A sheet taken out of Worksheets (Worksheets.Clear()) gives its name up.
+            int old = book.GetSheetIndex(name);
+            if (old >= 0 && !Worksheets.Exists(w => w.Sheet == book.GetSheetAt(old))) book.RemoveSheetAt(old);
             var sheet = new Worksheet(book.CreateSheet(name));
             Worksheets.Add(sheet);
             return sheet;
