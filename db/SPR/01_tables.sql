@@ -335,7 +335,12 @@ CREATE TABLE [dbo].[Base_Mail] (
     [Mail_Category] nvarchar(max) NULL,
     [Mail_Sub_Category] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Mail_Subject] nvarchar(max) NULL,
+    [Mail_Content] nvarchar(max) NULL,
+    [Is_Enable] bit NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL
 )
 GO
 
@@ -672,7 +677,8 @@ CREATE TABLE [dbo].[Proc_Forecast] (
     [P8] int NULL,
     [P9] int NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [MLFB] nvarchar(max) NULL
 )
 GO
 
@@ -735,7 +741,12 @@ CREATE TABLE [dbo].[Proc_Offer_DT] (
     [PG1] nvarchar(max) NULL,
     [PG2] nvarchar(max) NULL,
     [PG3] nvarchar(max) NULL,
-    [Product_Source] nvarchar(max) NULL
+    [Product_Source] nvarchar(max) NULL,
+    [Sort_No] int NULL,
+    [Initial_Qty] int NULL,
+    [Approval_Qty] int NULL,
+    [List_Price] decimal(18,4) NULL,
+    [Net_Price] decimal(18,4) NULL
 )
 GO
 
@@ -1055,9 +1066,38 @@ CREATE TABLE [dbo].[WF_Definition] (
     [Special_Agreement_NO] nvarchar(max) NULL,
     [Update_By] int NULL,
     [Update_On] datetime NULL,
-    [WF_Definition_ID] int NULL,
+    [WF_Definition_ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [WF_Definition_Name] nvarchar(max) NULL,
-    [WF_Type] nvarchar(max) NULL
+    [WF_Type] nvarchar(max) NULL,
+    [Key_Account] nvarchar(max) NULL,
+    [Node1] nvarchar(max) NULL,
+    [Node2] nvarchar(max) NULL,
+    [Node3] nvarchar(max) NULL,
+    [Node4] nvarchar(max) NULL,
+    [Node5] nvarchar(max) NULL,
+    [Node6] nvarchar(max) NULL,
+    [Node7] nvarchar(max) NULL,
+    [Node8] nvarchar(max) NULL,
+    [Node9] nvarchar(max) NULL,
+    [Node10] nvarchar(max) NULL,
+    [Node11] nvarchar(max) NULL,
+    [Node12] nvarchar(max) NULL,
+    [Node13] nvarchar(max) NULL,
+    [Node14] nvarchar(max) NULL,
+    [Node15] nvarchar(max) NULL,
+    [Node16] nvarchar(max) NULL,
+    [Node17] nvarchar(max) NULL,
+    [Node18] nvarchar(max) NULL,
+    [Node19] nvarchar(max) NULL,
+    [Node20] nvarchar(max) NULL,
+    [PG0] nvarchar(max) NULL,
+    [PG1] nvarchar(max) NULL,
+    [PG2] nvarchar(max) NULL,
+    [PG3] nvarchar(max) NULL,
+    [Sales_Login_ID] nvarchar(max) NULL,
+    [Sold_To] nvarchar(max) NULL,
+    [Version] int NULL,
+    [WF_Category] nvarchar(max) NULL
 )
 GO
 

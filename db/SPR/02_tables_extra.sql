@@ -157,16 +157,6 @@ ALTER TABLE [dbo].[Base_LoA_PG] ADD [Org1] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Base_LoA_PG] ADD [Org2] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Base_Mail] ADD [Mail_Subject] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Mail] ADD [Mail_Content] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Base_Mail] ADD [Is_Enable] bit NULL
-GO
-ALTER TABLE [dbo].[Base_Mail] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Base_Mail] ADD [Org2] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Base_Main_Office_Region] ADD [Org1] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Base_Main_Office_Region] ADD [RBD] nvarchar(200) NULL
@@ -318,6 +308,8 @@ GO
 ALTER TABLE [dbo].[Proc_Comments] ADD [View_List] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Comments] ADD [Sort] int NULL
+GO
+ALTER TABLE [dbo].[Proc_Comments] ADD [Content] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_CPInfo_DT] ADD [CPNameCN] nvarchar(200) NULL
 GO
@@ -477,10 +469,6 @@ ALTER TABLE [dbo].[Proc_Offer] ADD [SK_Profit] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Process_End_Date] datetime NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Sort_No] int NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Approval_Qty] int NULL
-GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [A_Grade] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [GA_Price] decimal(18,4) NULL
@@ -505,17 +493,11 @@ ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Description] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Qty] int NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Initial_Qty] int NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [List_Price] decimal(18,4) NULL
-GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Standard_Discount_Off] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Initial_Special_Discount_Off] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Approval_Special_Discount_Off] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Net_Price] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Total_List_Price] decimal(18,4) NULL
 GO
@@ -780,64 +762,6 @@ GO
 ALTER TABLE [dbo].[Proc_Project_Registry] ADD [RGM] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_SO] ADD [SO_Date] datetime NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node1] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node2] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node3] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node4] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node5] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node6] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node7] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node8] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node9] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node10] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node11] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node12] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node13] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node14] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node15] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node16] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node17] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node18] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node19] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Node20] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Version] int NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Sold_To] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Sales_Login_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [Key_Account] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [PG0] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [PG1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [PG2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [PG3] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[WF_Definition] ADD [WF_Category] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[WF_Tech_Review_His] ADD [ID] int NULL
 GO

@@ -631,21 +631,27 @@ GO
 
 -- Forecasts: per offer line, the quantity per period (Qty) and its value (Vol).
 CREATE VIEW [dbo].[V_Proc_Forecast_Qty] AS
-SELECT f.ID, f.FORMID, f.Offer_NO, f.Fiscal_Year, d.Mlfb MLFB, d.PG0, d.PG1, d.PG2, d.PG3, d.Approval_Qty Qty, N'Qty' OrderQtyBy,
+SELECT f.ID, f.FORMID, f.Offer_NO, f.Fiscal_Year, f.MLFB, d.PG0, d.PG1, d.PG2, d.PG3, d.Approval_Qty Qty,
+       ISNULL((SELECT SUM(od.Initial_Qty) FROM Proc_Order o JOIN Proc_Order_DT od ON od.FORMID = o.FORMID
+               WHERE o.Offer_Form_ID = f.FORMID AND od.Mlfb = f.MLFB AND o.Status <> '4'
+                 AND o.Round = (SELECT MAX(x.Round) FROM Proc_Order x WHERE x.Order_NO = o.Order_NO)), 0) OrderQtyBy,
        f.P1, f.P2, f.P3, f.P4, f.P5, f.P6, f.P7, f.P8, f.P9, f.P10, f.P11, f.P12, f.P13, f.P14, f.P15
 FROM Proc_Forecast f
-JOIN Proc_Offer_DT d ON d.FORMID = f.FORMID
+JOIN Proc_Offer_DT d ON d.FORMID = f.FORMID AND d.Mlfb = f.MLFB
 GO
 
 CREATE VIEW [dbo].[V_Proc_Forecast_Vol] AS
-SELECT f.ID, f.FORMID, f.Offer_NO, f.Fiscal_Year, d.Mlfb MLFB, d.PG0, d.PG1, d.PG2, d.PG3, d.Approval_Qty Qty, N'Vol' OrderQtyBy,
+SELECT f.ID, f.FORMID, f.Offer_NO, f.Fiscal_Year, f.MLFB, d.PG0, d.PG1, d.PG2, d.PG3, d.Approval_Qty * d.Net_Price Qty,
+       ISNULL((SELECT SUM(od.Initial_Qty) FROM Proc_Order o JOIN Proc_Order_DT od ON od.FORMID = o.FORMID
+               WHERE o.Offer_Form_ID = f.FORMID AND od.Mlfb = f.MLFB AND o.Status <> '4'
+                 AND o.Round = (SELECT MAX(x.Round) FROM Proc_Order x WHERE x.Order_NO = o.Order_NO)), 0) * d.Net_Price OrderQtyBy,
        f.P1 QtyP1, f.P2 QtyP2, f.P3 QtyP3, f.P4 QtyP4, f.P5 QtyP5, f.P6 QtyP6, f.P7 QtyP7, f.P8 QtyP8,
        f.P9 QtyP9, f.P10 QtyP10, f.P11 QtyP11, f.P12 QtyP12, f.P13 QtyP13, f.P14 QtyP14, f.P15 QtyP15,
        f.P1 * d.Net_Price P1, f.P2 * d.Net_Price P2, f.P3 * d.Net_Price P3, f.P4 * d.Net_Price P4, f.P5 * d.Net_Price P5,
        f.P6 * d.Net_Price P6, f.P7 * d.Net_Price P7, f.P8 * d.Net_Price P8, f.P9 * d.Net_Price P9, f.P10 * d.Net_Price P10,
        f.P11 * d.Net_Price P11, f.P12 * d.Net_Price P12, f.P13 * d.Net_Price P13, f.P14 * d.Net_Price P14, f.P15 * d.Net_Price P15
 FROM Proc_Forecast f
-JOIN Proc_Offer_DT d ON d.FORMID = f.FORMID
+JOIN Proc_Offer_DT d ON d.FORMID = f.FORMID AND d.Mlfb = f.MLFB
 GO
 
 -- Reports (ShowReportController): rows filtered by Org1/Org2, Created_Date and PG0..PG3.

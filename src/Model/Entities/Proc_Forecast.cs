@@ -27,5 +27,6 @@ namespace EMSPR.Model
         public int? P9 { get; set; }
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
+        public string MLFB { get; set; }
     }
 }

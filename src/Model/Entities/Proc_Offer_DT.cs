@@ -12,5 +12,10 @@ namespace EMSPR.Model
         public string PG2 { get; set; }
         public string PG3 { get; set; }
         public string Product_Source { get; set; }
+        public int? Sort_No { get; set; }
+        public int? Initial_Qty { get; set; }
+        public int? Approval_Qty { get; set; }
+        public decimal? List_Price { get; set; }
+        public decimal? Net_Price { get; set; }
     }
 }

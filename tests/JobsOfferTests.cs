@@ -1,0 +1,201 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
+using SPR.Stubs.SqlServer;
+using Xunit;
+
+namespace SPR.WebAPI.Tests
+{
+    // Offers and forecasts (issue 15). Master data, the mail template and the approval definition are
+    // made through their screens' endpoints; the workflow engine is not rebuilt, so its task rows are
+    // written into UltimusDB.dbo.Tasks here, and the rows the program queues for it (TASKSEND_TEMP,
+    // COM_EmailNotice), which no endpoint lists, are read from the database.
+    [Collection("Server")]
+    public class JobsOfferTests
+    {
+        readonly ServerFixture server;
+        readonly string u = new Random().Next(100000, 999999).ToString();
+        public JobsOfferTests(ServerFixture server) { this.server = server; }
+
+        static JObject Page(string sortItem = "", string sortType = "", int size = 10) => JObject.FromObject(new { pageNum = 1, pageSize = size, sortItem, sortType });
+
+        JArray List(string action, object item, JObject page = null)
+        {
+            var data = server.Post("Offer/" + action, new { PageParam = page ?? Page(), ItemParam = item })["data"];
+            return (JArray)(data["data"] ?? data["oldData"]);
+        }
+
+        static DataTable Db(string db, string sql, params object[] args)
+        {
+            using (var c = SqlServerStandInFactory.Instance.CreateConnection())
+            {
+                c.ConnectionString = "Data Source=" + Path.Combine(ServerFixture.Root, "App_Data", db + ".db");
+                c.Open();
+                var cmd = c.CreateCommand();
+                cmd.CommandText = sql;
+                for (int i = 0; i < args.Length; i++) { var p = cmd.CreateParameter(); p.ParameterName = "@p" + i; p.Value = args[i]; cmd.Parameters.Add(p); }
+                var t = new DataTable();
+                using (var r = cmd.ExecuteReader()) t.Load(r);
+                return t;
+            }
+        }
+
+        static byte[] Xlsx(params string[] rows)
+        {
+            var book = new XSSFWorkbook();
+            var sheet = book.CreateSheet("S");
+            for (int r = 0; r < rows.Length; r++)
+            {
+                var cells = rows[r].Split(',');
+                var row = sheet.CreateRow(r);
+                for (int c = 0; c < cells.Length; c++) row.CreateCell(c).SetCellValue(cells[c]);
+            }
+            var ms = new MemoryStream();
+            book.Write(ms);
+            return ms.ToArray();
+        }
+
+        /// <summary>The answer of an upload: the JSON string the action returns, parsed.</summary>
+        static JObject Json(HttpResponseMessage response) => JObject.Parse((string)JToken.Parse(response.Content.ReadAsStringAsync().Result));
+
+        /// <summary>The first sheet of a downloaded .xlsx, as text rows.</summary>
+        string[][] Download(HttpResponseMessage response)
+        {
+            Assert.True(response.IsSuccessStatusCode, response.Content.ReadAsStringAsync().Result);
+            var sheet = new XSSFWorkbook(new MemoryStream(response.Content.ReadAsByteArrayAsync().Result)).GetSheetAt(0);
+            var f = new DataFormatter();
+            return Enumerable.Range(0, sheet.LastRowNum + 1).Select(r => sheet.GetRow(r))
+                .Select(row => Enumerable.Range(0, row.LastCellNum).Select(c => f.FormatCellValue(row.GetCell(c))).ToArray()).ToArray();
+        }
+
+        HttpResponseMessage PostFile(string url, object body)
+        {
+            var r = new HttpRequestMessage(HttpMethod.Post, url) { Content = new StringContent(JsonConvert.SerializeObject(body), System.Text.Encoding.UTF8, "application/json") };
+            r.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", server.Ticket);
+            r.Headers.Add("CurrentRoleID", "1");
+            r.Headers.Add("CurrentLoginID", "admin");
+            return server.Client.SendAsync(r).Result;
+        }
+
+        /// <summary>Two products of product group pg0 in the master data: list prices 100 and 200.</summary>
+        string[] Products(string pg0)
+        {
+            var m = new[] { "1TA" + u, "2TA" + u };
+            for (int i = 0; i < 2; i++)
+                Assert.Equal("Save_Success", (string)server.Post("BaseMLFB/Post_BaseMLFBSave", new
+                {
+                    BaseMLFBInfo = new { Mlfb_Sort_Option = m[i], Description = "breaker " + m[i], List_Price = 100 * (i + 1), List_Price_Currency = "CNY", GA_Price = 40, GA_Currency = "EUR", Country = "Local", Sales_Org = "CN01" },
+                    BaseMLFBMDInfo = new { PG0 = pg0, PG1 = pg0 + "1", PG2 = pg0 + "12", Standard_Discount_Off = 10, Is_Valid = true }
+                })["mate"]["message"]);
+            return m;
+        }
+
+        static JObject Offer(string formid, string customer, string pg0, string project) => JObject.FromObject(new
+        {
+            FORMID = formid, Round = 1, Status = 0, Category = "0002", Application = "0001", Project_Id = project, Customer_No = customer,
+            Sales_BA_Name = 1, Gross_Margin = 30, Total_Price = 1000, Branch_Violation_Reason = "new customer", org1 = "0001", org2 = "00010001", Is_Special = ""
+        });
+
+        static JArray Lines(string[] m, string pg0) => JArray.FromObject(m.Select((x, i) => new
+        {
+            Mlfb = x, PG0 = pg0, PG1 = pg0 + "1", PG2 = pg0 + "12", Sort_No = i + 1, Initial_Qty = 2 + i, Approval_Qty = 2 + i, List_Price = 100 * (i + 1), Net_Price = 70 * (i + 1)
+        }));
+
+        JToken Detail(string formid) => server.Get("Offer/Get_GetOfferDetils?view_only=false&Formid=" + formid)["data"]["dt"];
+
+        static void Task(string id, string step, int status) => Db("UltimusDB",
+            "INSERT INTO Tasks (TASKID, PROCESSNAME, INCIDENT, STEPLABEL, ASSIGNEDTOUSER, STATUS, STARTTIME) VALUES (@p0, 'Offer', 0, @p1, 'ULTIMUS/admin', @p2, GETDATE())", id, step, status);
+
+        [Fact]
+        public void Offer_job_saves_prices_uploads_submits_approves_lists_exports_comments_closes_and_deletes()
+        {
+            string pg0 = "Q" + u, customer = "C" + u, formid = Guid.NewGuid().ToString();
+            var m = Products(pg0);
+            server.Post("BaseMail/Post_BaseMailSave", new { Mail_Category = "0002", Mail_Sub_Category = "00020001", Mail_Subject = "Offer [Offer_No]", Mail_Content = "Please approve [Offer_No]", Is_Enable = true });
+            Func<string, string, string> node = (n, user) => JsonConvert.SerializeObject(new { Node_Name = n, Users = new[] { new { Login_ID = user } } });
+            Assert.Equal("batchinsert_msg_12", (string)server.Post("WorkFlow/Post_Save_WorkFlow", new
+            {
+                WF_Definition_Name = "Offer " + u, WF_Type = "2", WF_Category = "0001", Org1 = "0001", Org2 = "00010001", Is_valid = true,
+                Sold_To = customer, PG0 = pg0, PG1 = "All", PG2 = "All", Node20 = "0", Node1 = node("BDM", "admin"), Node2 = node("SM", "sm" + u)
+            })["mate"]["message"]);
+
+            // Save with two lines and read it back.
+            var offer = Offer(formid, customer, pg0, "PRJ" + u);
+            var lines = Lines(m, pg0);
+            Assert.Equal("msg12", (string)server.Post("Offer/Post_SaveOffer", new { offerInfo = offer, dtInfo = lines })["mate"]["message"]);
+            var dt = Detail(formid);
+            string no = (string)dt["dt_first"][0]["Offer_NO"];
+            Assert.StartsWith("OFFER" + DateTime.Now.ToString("yyyyMMdd"), no);
+            Assert.Equal(new[] { m[0] + ":2:70", m[1] + ":3:140" }, dt["dt_second"].Select(x => x["Mlfb"] + ":" + x["Initial_Qty"] + ":" + x["Net_Price"]));
+
+            // Price its products; an unknown one is left out.
+            var prices = server.Post("Offer/Post_MLFBPrice", new { mlfbs = new[] { m[0], m[1], "NONE" + u } })["data"]["data"];
+            Assert.Equal(new[] { m[0] + ":100", m[1] + ":200" }, prices.Select(x => x["MLFB_Sort_Option"] + ":" + x["List_Price"]));
+            var one = server.Get("Offer/Get_MLFB_Info?Mlfb_Sort_Option=" + m[1])["data"]["dt"]["dt"][0];
+            Assert.Equal(new object[] { 200m, "1", pg0 + "12" }, new object[] { (decimal)one["List_Price"], (string)one["Standard"], (string)one["PG2"] });
+
+            // Lines from .xlsx: a known product comes with the offer's approved quantity, an unknown one as typed.
+            var up = server.Upload("Offer/Post_Upload_MLFB_Data?formid=" + formid, "lines.xlsx", Xlsx(
+                "MLFB,Description,PG0,PG1,PG2,PG3,Catalog,List price,Qty,Std,Special,Net",
+                m[1] + ",x,,,,,c,1,4,10,20,70", "NEW" + u + ",new one,X,X1,X12,,c,50,3,0,5,47"));
+            var upRows = Json(up)["data"]["dt"];
+            Assert.Equal(new[] { m[1] + ":1:3:200", "NEW" + u + ":0:0:50" }, upRows.Select(x => x["MLFB_Sort_Option"] + ":" + x["Standard"] + ":" + x["Offer_Qty"] + ":" + (int)(decimal)x["List_Price"]));
+
+            // Submit: approval definition found, workflow request and mail queued, approvers set on the offer.
+            offer["Offer_NO"] = no;
+            Assert.Equal("Submitsuccessfully", (string)server.Post("Offer/Post_SubmitOffer", new { offerInfo = offer, dtInfo = lines })["mate"]["message"]);
+            var request = Db("SPR", "select type, stepname, varstr from TASKSEND_TEMP where formid = @p0", formid).Rows[0];
+            Assert.Equal(new object[] { "NewRequest", "Sales", "RETURNSTEP|0$CONTINUE|$DOANEXTSTEP|BDM$A_BDM|admin$A_SM|sm" + u }, request.ItemArray);
+            Assert.Equal("Please approve " + no, Db("SPR", "select Mail_Body from COM_EmailNotice where FORMID = @p0 and Message = N'提交申请'", formid).Rows[0][0]);
+            var head = Detail(formid)["dt_first"][0];
+            Assert.Equal("1|admin|sm" + u, head["Status"] + "|" + head["BDM"] + "|" + head["SM"]);
+            var other = Offer(Guid.NewGuid().ToString(), customer, pg0, "PRJ" + u);
+            Assert.Equal("OfferExist", (string)server.Post("Offer/Post_SubmitOffer", new { offerInfo = other, dtInfo = lines })["mate"]["message"]);
+
+            // The engine's tasks: the start step done, the BDM step open for admin.
+            Task("S" + formid, "Sales", 3);
+            Task("B" + formid, "BDM", 1);
+            var item = new { Offer_No = no };
+            Assert.Equal("BDM", (string)List("Post_SearchMyAssignment", item).Single()["STEPLABEL"]);
+            Assert.Equal(no, (string)List("Post_MyWorkflow", item).Single()["Offer_NO"]);
+            foreach (var list in new[] { "Post_SearchView", "Post_AllView", "Post_SearchView_His" })
+                Assert.Equal("Submitted(提交流程)", (string)List(list, item).Single()["OfferStatus"]);
+
+            // Approve as the BDM: the request for the next step is queued.
+            dt = Detail(formid);
+            var info = (JObject)dt["dt_first"][0];
+            info["TaskID"] = "B" + formid; info["StepName"] = "BDM"; info["ActionType"] = "1"; info["Comments"] = "fine";
+            Assert.Equal("处理成功", (string)server.Post("Offer/Post_ApprovalOffer", new { offerInfo = info, dtInfo = dt["dt_second"] })["mate"]["message"]);
+            var approval = Db("SPR", "select taskid, varstr from TASKSEND_TEMP where formid = @p0 and type = 'Approval'", formid).Rows[0];
+            Assert.Equal("B" + formid, approval[0]);
+            Assert.StartsWith("RETURNSTEP|0$CONTINUE|$DOANEXTSTEP|SM$", (string)approval[1]);
+
+            // Exports: the offers list and the offer's lines.
+            var all = Download(PostFile("Offer/Post_OfferExcelOutput", new { ItemParam = item }));
+            Assert.Equal("offer_no", all[0][3].ToLower());
+            Assert.Equal(new[] { no }, all.Skip(1).Select(r => r[3]));
+            var dtx = Download(PostFile("Offer/Post_OfferDTOutput", new { formid, roleName = "Sales", Offer_NO = no }));
+            Assert.Equal(new[] { "No.", "产品型号" }, dtx[0].Take(2));
+            Assert.Equal(new[] { "1:" + m[0], "2:" + m[1] }, dtx.Skip(1).Select(r => r[0] + ":" + r[1]));
+            Assert.Equal(pg0 + "12", (string)server.Get($"Offer/GetOfferReference?formid={formid}&start_date=2000-01-01&type=")["data"]["data"].Single()["pg2"]);
+
+            // Comments: saved and read back.
+            Assert.Equal("Tip__success", (string)server.Post("Offer/Post_CommentsSave", new { Formid = formid, Remark = "check price " + u, SPR_Type = "Offer" })["mate"]["message"]);
+            Assert.Equal("check price " + u, (string)server.Get($"Offer/Get_Comments?formid={formid}&processName=Offer")["data"]["data"].Single()["Remark"]);
+
+            // Close, then delete with its lines.
+            server.Get("Offer/Get_OfferColse?formid=" + formid);
+            Assert.Equal("Close(关闭）", (string)List("Post_SearchView", item).Single()["OfferStatus"]);
+            Assert.Equal(1, (int)server.Get("Offer/Get_Offer_Delete?formid=" + formid)["data"]["id"]);
+            dt = Detail(formid);
+            Assert.Empty(dt["dt_first"]);
+            Assert.Empty(dt["dt_second"]);
+        }
+    }
+}
