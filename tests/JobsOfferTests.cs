@@ -46,6 +46,8 @@ namespace SPR.WebAPI.Tests
             }
         }
 
+        const string Head = "MLFB,Description,PG0,PG1,PG2,PG3,Catalog,List price,Qty,Std,Special,Net";
+
         static byte[] Xlsx(params string[] rows)
         {
             var book = new XSSFWorkbook();
@@ -96,7 +98,20 @@ namespace SPR.WebAPI.Tests
             return m;
         }
 
-        static JObject Offer(string formid, string customer, string pg0, string project) => JObject.FromObject(new
+        /// <summary>An offer approval definition for the customer and product group: BDM admin, then SM.</summary>
+        void Definition(string pg0, string customer)
+        {
+            Func<string, string, string> node = (n, user) => JsonConvert.SerializeObject(new { Node_Name = n, Users = new[] { new { Login_ID = user } } });
+            Assert.Equal("batchinsert_msg_12", (string)server.Post("WorkFlow/Post_Save_WorkFlow", new
+            {
+                WF_Definition_Name = "Offer " + pg0, WF_Type = "2", WF_Category = "0001", Org1 = "0001", Org2 = "00010001", Is_valid = true,
+                Sold_To = customer, PG0 = pg0, PG1 = "All", PG2 = "All", Node20 = "0", Node1 = node("BDM", "admin"), Node2 = node("SM", "sm" + u)
+            })["mate"]["message"]);
+        }
+
+        void Mail(string sub, string subject) => server.Post("BaseMail/Post_BaseMailSave", new { Mail_Category = "0002", Mail_Sub_Category = sub, Mail_Subject = subject, Mail_Content = subject + " [Offer_No]", Is_Enable = true });
+
+        static JObject Offer(string formid, string customer, string project) => JObject.FromObject(new
         {
             FORMID = formid, Round = 1, Status = 0, Category = "0002", Application = "0001", Project_Id = project, Customer_No = customer,
             Sales_BA_Name = 1, Gross_Margin = 30, Total_Price = 1000, Branch_Violation_Reason = "new customer", org1 = "0001", org2 = "00010001", Is_Special = ""
@@ -117,16 +132,11 @@ namespace SPR.WebAPI.Tests
         {
             string pg0 = "Q" + u, customer = "C" + u, formid = Guid.NewGuid().ToString();
             var m = Products(pg0);
-            server.Post("BaseMail/Post_BaseMailSave", new { Mail_Category = "0002", Mail_Sub_Category = "00020001", Mail_Subject = "Offer [Offer_No]", Mail_Content = "Please approve [Offer_No]", Is_Enable = true });
-            Func<string, string, string> node = (n, user) => JsonConvert.SerializeObject(new { Node_Name = n, Users = new[] { new { Login_ID = user } } });
-            Assert.Equal("batchinsert_msg_12", (string)server.Post("WorkFlow/Post_Save_WorkFlow", new
-            {
-                WF_Definition_Name = "Offer " + u, WF_Type = "2", WF_Category = "0001", Org1 = "0001", Org2 = "00010001", Is_valid = true,
-                Sold_To = customer, PG0 = pg0, PG1 = "All", PG2 = "All", Node20 = "0", Node1 = node("BDM", "admin"), Node2 = node("SM", "sm" + u)
-            })["mate"]["message"]);
+            Mail("00020001", "Please approve");
+            Definition(pg0, customer);
 
             // Save with two lines and read it back.
-            var offer = Offer(formid, customer, pg0, "PRJ" + u);
+            var offer = Offer(formid, customer, "PRJ" + u);
             var lines = Lines(m, pg0);
             Assert.Equal("msg12", (string)server.Post("Offer/Post_SaveOffer", new { offerInfo = offer, dtInfo = lines })["mate"]["message"]);
             var dt = Detail(formid);
@@ -141,8 +151,7 @@ namespace SPR.WebAPI.Tests
             Assert.Equal(new object[] { 200m, "1", pg0 + "12" }, new object[] { (decimal)one["List_Price"], (string)one["Standard"], (string)one["PG2"] });
 
             // Lines from .xlsx: a known product comes with the offer's approved quantity, an unknown one as typed.
-            var up = server.Upload("Offer/Post_Upload_MLFB_Data?formid=" + formid, "lines.xlsx", Xlsx(
-                "MLFB,Description,PG0,PG1,PG2,PG3,Catalog,List price,Qty,Std,Special,Net",
+            var up = server.Upload("Offer/Post_Upload_MLFB_Data?formid=" + formid, "lines.xlsx", Xlsx(Head,
                 m[1] + ",x,,,,,c,1,4,10,20,70", "NEW" + u + ",new one,X,X1,X12,,c,50,3,0,5,47"));
             var upRows = Json(up)["data"]["dt"];
             Assert.Equal(new[] { m[1] + ":1:3:200", "NEW" + u + ":0:0:50" }, upRows.Select(x => x["MLFB_Sort_Option"] + ":" + x["Standard"] + ":" + x["Offer_Qty"] + ":" + (int)(decimal)x["List_Price"]));
@@ -155,7 +164,7 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("Please approve " + no, Db("SPR", "select Mail_Body from COM_EmailNotice where FORMID = @p0 and Message = N'提交申请'", formid).Rows[0][0]);
             var head = Detail(formid)["dt_first"][0];
             Assert.Equal("1|admin|sm" + u, head["Status"] + "|" + head["BDM"] + "|" + head["SM"]);
-            var other = Offer(Guid.NewGuid().ToString(), customer, pg0, "PRJ" + u);
+            var other = Offer(Guid.NewGuid().ToString(), customer, "PRJ" + u);
             Assert.Equal("OfferExist", (string)server.Post("Offer/Post_SubmitOffer", new { offerInfo = other, dtInfo = lines })["mate"]["message"]);
 
             // The engine's tasks: the start step done, the BDM step open for admin.
@@ -185,6 +194,10 @@ namespace SPR.WebAPI.Tests
             Assert.Equal(new[] { "1:" + m[0], "2:" + m[1] }, dtx.Skip(1).Select(r => r[0] + ":" + r[1]));
             Assert.Equal(pg0 + "12", (string)server.Get($"Offer/GetOfferReference?formid={formid}&start_date=2000-01-01&type=")["data"]["data"].Single()["pg2"]);
 
+            // Attachments of the offer number.
+            server.Upload("FileOpt/Post_Upload_Attachment?formid=" + formid, "terms.txt", new byte[] { 65 });
+            Assert.Equal("terms", (string)server.Post("Offer/Post_OfferAllAttachment", new { Offer_No = no })["data"]["data"].Single()["File_Name"]);
+
             // Comments: saved and read back.
             Assert.Equal("Tip__success", (string)server.Post("Offer/Post_CommentsSave", new { Formid = formid, Remark = "check price " + u, SPR_Type = "Offer" })["mate"]["message"]);
             Assert.Equal("check price " + u, (string)server.Get($"Offer/Get_Comments?formid={formid}&processName=Offer")["data"]["data"].Single()["Remark"]);
@@ -196,6 +209,135 @@ namespace SPR.WebAPI.Tests
             dt = Detail(formid);
             Assert.Empty(dt["dt_first"]);
             Assert.Empty(dt["dt_second"]);
+        }
+            [Fact]
+        public void Forecast_job_saves_and_shows_quantities_and_volumes_per_line_and_exports_them()
+        {
+            string formid = Guid.NewGuid().ToString();
+            var m = new[] { "1FC" + u, "2FC" + u };
+            server.Post("Offer/Post_SaveOffer", new { offerInfo = Offer(formid, "C" + u, "F" + u), dtInfo = Lines(m, "F" + u) });
+            string no = (string)Detail(formid)["dt_first"][0]["Offer_NO"];
+            string fy = (DateTime.Now.Month >= 10 ? DateTime.Now.Year + 1 : DateTime.Now.Year).ToString();
+            var rows = m.Select((x, i) => new { FORMID = formid, Offer_NO = no, Fiscal_Year = fy, MLFB = x, P1 = i + 1, P2 = 2 });
+            Assert.Equal("保存成功", (string)server.Post("Forecast/Post_SaveForecast", new { Forecast = rows })["mate"]["message"]);
+            var qty = server.Get($"Forecast/Post_ShowQty?Offer_NO={no}&formid=")["data"]["data"];
+            Assert.Equal(new[] { m[0] + ":2:1:2", m[1] + ":3:2:2" }, qty.Select(x => x["MLFB"] + ":" + x["Qty"] + ":" + x["P1"] + ":" + x["P2"]));
+
+            var first = (JObject)qty[0];
+            first["P1"] = 5;
+            Assert.Equal("保存成功", (string)server.Post("Forecast/Post_SaveForecast", new { Forecast = new[] { first } })["mate"]["message"]);
+            var vol = server.Get($"Forecast/Post_ShowVol?Offer_NO=&formid={formid}")["data"]["data"];
+            Assert.Equal(new[] { m[0] + ":140:5:350", m[1] + ":420:2:280" }, vol.Select(x => x["MLFB"] + ":" + (int)x["Qty"] + ":" + x["QtyP1"] + ":" + (int)x["P1"]));
+
+            // Each export: a grand total row summing the offer's lines, then the lines.
+            foreach (var kind in new[] { "Qty", "Vol" })
+            {
+                var sheet = Download(server.Raw(HttpMethod.Get, $"Forecast/Get_Forecast{kind}ExcelOutput?Formid={formid}"));
+                Assert.Equal(new[] { "Offer_NO", "MLFB", kind == "Qty" ? "Offer Qty" : "Offer Volume" }, sheet[0].Take(3));
+                Assert.Equal("Qty Grand Total", sheet[1][1]);
+                var lines = sheet.Skip(2).Where(r => r[0] == no).ToList();
+                Assert.Equal(m, lines.Select(r => r[1]).Take(2));
+                Assert.Equal(lines.Sum(r => decimal.Parse(r[2])), decimal.Parse(sheet[1][2]));
+                Assert.Equal(kind == "Qty" ? "5" : "350", lines[0][4]);
+            }
+        }
+
+        [Fact]
+        public void Submit_is_refused_without_customer_body_assignment_branch_reason_key_account_right_OEM_group_or_definition()
+        {
+            var lines = Lines(new[] { "1SR" + u }, "R" + u);
+            Func<Action<JObject>, JArray, string> submit = (change, dt) =>
+            {
+                var offer = Offer(Guid.NewGuid().ToString(), "C" + u, "PRJS" + u);
+                change(offer);
+                return (string)server.Post("Offer/Post_SubmitOffer", new { offerInfo = offer, dtInfo = dt ?? lines })["mate"]["message"];
+            };
+            Assert.Equal("CustomerNoIsNull", submit(o => o["Customer_No"] = "", null));
+            Assert.Equal("SalesBodyAssIsNull", submit(o => o["Sales_BA_Name"] = 0, null));
+            Assert.Equal("OfferMVCnotMorePg", submit(o => { }, JArray.FromObject(new[] { new { Mlfb = "A", PG0 = "MVC" }, new { Mlfb = "B", PG0 = "CP" } })));
+            Assert.Equal("OfferbranchisNotMoreStdBranchInfo", submit(o => o["Branch_Violation_Reason"] = "", null));
+            Assert.Equal("OfferInRight", submit(o => { o["Category"] = "0005"; o["Key_Account_Name"] = "KA" + u; }, null));
+            Assert.Equal("Offerbranchisno1", submit(o => { o["Category"] = "0001"; o["Branch_Violation_Reason"] = ""; o["org2"] = "00010003"; }, null));
+            Assert.Equal("CanTFindDefine", submit(o => { }, null));
+        }
+
+        [Fact]
+        public void Save_and_uploads_refuse_bad_input_and_COC_lines_match_the_products()
+        {
+            Assert.Equal("msg13", (string)server.Post("Offer/Post_SaveOffer", new { offerInfo = new { Category = "0005", Key_Account_Name = "KA" + u }, dtInfo = new object[0] })["mate"]["message"]);
+            Assert.Equal("msg18", (string)server.Post("Offer/Post_SaveOffer", new { offerInfo = (object)null, dtInfo = new object[0] })["mate"]["message"]);
+            Assert.Equal("message_35", (string)server.Post("Offer/Post_Upload_MLFB_Data", new { })["mate"]["message"]);
+            Assert.Equal("message_36", (string)Json(server.Upload("Offer/Post_Upload_MLFB_Data", "l.xlsx", Xlsx(Head, "1AB,d,CP,,,,,1,,10,20,70")))["mate"]["message"]);
+            Assert.Equal("Tip__file", (string)server.Post("Offer/Post_Upload_MLFB_COC", new { })["mate"]["message"]);
+            Assert.Equal("COC_000011", (string)Json(server.Upload("Offer/Post_Upload_MLFB_COC", "c.xlsx", Xlsx("MLFB,Qty", "1AB,")))["mate"]["message"]);
+            var m = Products("U" + u);
+            Assert.Equal("tip_mlfx_notMatch", (string)Json(server.Upload("Offer/Post_Upload_MLFB_COC", "c.xlsx", Xlsx("MLFB,Qty", m[0] + ",1", "NONE" + u + ",2")))["mate"]["message"]);
+            var coc = Json(server.Upload("Offer/Post_Upload_MLFB_COC", "c.xlsx", Xlsx("MLFB,Qty", m[0] + ",1", m[1] + ",2")))["data"]["data"];
+            Assert.Equal(new[] { m[0] + ":1:U" + u + "12", m[1] + ":2:U" + u + "12" }, coc.Select(x => x["MLFB_Sort_Option"] + ":" + x["Qty"] + ":" + x["PG2"]));
+        }
+
+        [Fact]
+        public void Lookups_need_their_key_and_the_regional_BA_of_a_customer_is_found()
+        {
+            Assert.Equal("msg18", (string)server.Get("Offer/Get_OEMInfo")["mate"]["message"]);
+            Assert.Empty(server.Get("Offer/Get_OEMInfo?OEMCode=OEM" + u)["data"]["data"]["oem"]);
+            Assert.Equal("msg18", (string)server.Post("Offer/Get_OEMList", new { OEMName = "", recordNo = 5 })["mate"]["message"]);
+            Assert.Empty(server.Post("Offer/Get_OEMList", new { OEMName = "OEM" + u, recordNo = 5 })["data"]["data"]["oems"]);
+            Assert.Equal("showfail_message_parameterr", (string)server.Get("Offer/Get_ShipTo")["mate"]["message"]);
+            Assert.Equal("showfail_message_parameterr", (string)server.Get("Offer/Get_VendorBranchCode?customerNo=")["mate"]["message"]);
+            Assert.Empty(server.Get("Offer/Get_VendorBranchCode?customerNo=C" + u)["data"]["data"]);
+            Assert.Equal("showfail_message_parameterr", (string)server.Get("Offer/Get_SalesRegionBA?Cusomer_NO=")["mate"]["message"]);
+            server.Post("BaseSoldTo/Post_BaseSoldToBASave", new { BaseSoldToRegionalBAInfo = new { Cusomer_NO = "B" + u, BA_Login_ID = "admin" } });
+            var ba = server.Get("Offer/Get_SalesRegionBA?Cusomer_NO=B" + u)["data"]["data"].Single();
+            Assert.StartsWith("管理员 | ", (string)ba["Name"]);
+        }
+
+        [Fact]
+        public void Search_lists_filter_sort_and_page_and_leave_drafts_out_of_all_view_and_history()
+        {
+            var ids = new[] { Guid.NewGuid().ToString(), Guid.NewGuid().ToString() };
+            foreach (var id in ids)
+                Assert.Equal("msg12", (string)server.Post("Offer/Post_SaveOffer", new { offerInfo = Offer(id, "C" + u, "PRJL" + u), dtInfo = Lines(new[] { "1LS" + u }, "L" + u) })["mate"]["message"]);
+            var nos = ids.Select(id => (string)Detail(id)["dt_first"][0]["Offer_NO"]).OrderBy(x => x).ToArray();
+            var item = new { Project_No = "PRJL" + u };
+            foreach (var sort in new[] { "asc", "desc" })
+            {
+                var data = server.Post("Offer/Post_SearchView", new { PageParam = Page("Offer_NO", sort, 1), ItemParam = item })["data"];
+                Assert.Equal(2, (int)data["pageInfo"]["totalnum"]);
+                Assert.Equal(sort == "asc" ? nos[0] : nos[1], (string)data["oldData"].Single()["Offer_NO"]);
+            }
+            Assert.Equal(nos, List("Post_SearchMyAssignment", item).Select(x => (string)x["Offer_NO"]).Distinct().OrderBy(x => x));
+            foreach (var list in new[] { "Post_AllView", "Post_SearchView_His", "Post_SalesWinLossList" })
+                Assert.Empty(List(list, item));
+        }
+
+        [Fact]
+        public void Revoking_after_an_invitation_rejects_the_offer_and_tells_the_invited_it_lapsed()
+        {
+            string pg0 = "V" + u, customer = "CV" + u, formid = Guid.NewGuid().ToString();
+            Definition(pg0, customer);
+            Mail("00020005", "Invited");
+            Mail("00020006", "Invitation lapsed");
+            var offer = Offer(formid, customer, "PRJV" + u);
+            Assert.Equal("Submitsuccessfully", (string)server.Post("Offer/Post_SubmitOffer", new { offerInfo = offer, dtInfo = Lines(new[] { "1RV" + u }, pg0) })["mate"]["message"]);
+            Assert.Equal("Tip__success", (string)server.Post("Offer/Post_CommentsSave", new { Formid = formid, Remark = "your view?", SPR_Type = "Offer", Invited = "in" + u })["mate"]["message"]);
+
+            var dt = Detail(formid);
+            var info = (JObject)dt["dt_first"][0];
+            info["TaskID"] = "T" + u; info["StepName"] = "BDM"; info["ActionType"] = "2"; info["Comments"] = "no";
+            Assert.Equal("撤销Offer成功", (string)server.Post("Offer/Post_ApprovalOffer", new { offerInfo = info, dtInfo = dt["dt_second"] })["mate"]["message"]);
+            Assert.Equal("4", (string)Detail(formid)["dt_first"][0]["Status"]);
+            Assert.Equal("2", Db("SPR", "select actiontype from TASKSEND_TEMP where formid = @p0 and type = 'Approval'", formid).Rows[0][0]);
+            var mails = Db("SPR", "select Message from COM_EmailNotice where FORMID = @p0 and RemindUserCode = @p1 order by Message", formid, "in" + u).Rows.Cast<DataRow>().Select(r => r[0]);
+            Assert.Equal(new[] { "your view?", "邀请失效" }, mails);
+        }
+
+        [Fact]
+        public void Withdrawing_a_finished_process_is_refused()
+        {
+            int incident = new Random().Next(100000, 999999);
+            Db("UltimusDB", "INSERT INTO Tasks (TASKID, PROCESSNAME, INCIDENT, STEPLABEL, ASSIGNEDTOUSER, STATUS) VALUES (@p0, 'Offer', @p1, 'Finish', 'ULTIMUS/admin', 3)", "F" + incident, incident);
+            Assert.Equal("流程已经终止", (string)server.Get($"Offer/Get_ProcessBack?processname=Offer&incident={incident}")["mate"]["message"]);
         }
     }
 }
