@@ -20,7 +20,7 @@ namespace SPR.WebAPI.Tests
     public class JobsOfferTests
     {
         readonly ServerFixture server;
-        readonly string u = new Random().Next(100000, 999999).ToString();
+        readonly string u = Guid.NewGuid().ToString("N").Substring(0, 8);
         public JobsOfferTests(ServerFixture server) { this.server = server; }
 
         static JObject Page(string sortItem = "", string sortType = "", int size = 10) => JObject.FromObject(new { pageNum = 1, pageSize = size, sortItem, sortType });
@@ -113,7 +113,7 @@ namespace SPR.WebAPI.Tests
 
         static JObject Offer(string formid, string customer, string project) => JObject.FromObject(new
         {
-            FORMID = formid, Round = 1, Status = 0, Category = "0002", Application = "0001", Project_Id = project, Customer_No = customer,
+            FORMID = formid, Round = 1, Status = 0, Category = "0002", Application = "0001", Project_Id = project, Project_Name = "Tower " + project, Customer_No = customer, Sold_To_Name_CN = "Buyer " + customer,
             Sales_BA_Name = 1, Gross_Margin = 30, Total_Price = 1000, Branch_Violation_Reason = "new customer", org1 = "0001", org2 = "00010001", Is_Special = ""
         });
 
@@ -124,6 +124,7 @@ namespace SPR.WebAPI.Tests
 
         JToken Detail(string formid) => server.Get("Offer/Get_GetOfferDetils?view_only=false&Formid=" + formid)["data"]["dt"];
 
+        // Without the engine an offer keeps Incident 0, the number its tasks are then filed under.
         static void Task(string id, string step, int status) => Db("UltimusDB",
             "INSERT INTO Tasks (TASKID, PROCESSNAME, INCIDENT, STEPLABEL, ASSIGNEDTOUSER, STATUS, STARTTIME) VALUES (@p0, 'Offer', 0, @p1, 'ULTIMUS/admin', @p2, GETDATE())", id, step, status);
 
@@ -141,8 +142,9 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("msg12", (string)server.Post("Offer/Post_SaveOffer", new { offerInfo = offer, dtInfo = lines })["mate"]["message"]);
             var dt = Detail(formid);
             string no = (string)dt["dt_first"][0]["Offer_NO"];
-            Assert.StartsWith("OFFER" + DateTime.Now.ToString("yyyyMMdd"), no);
+            Assert.Matches("^OFFER.*" + DateTime.Now.ToString("yyyyMMdd") + @"\d{4}$", no);
             Assert.Equal(new[] { m[0] + ":2:70", m[1] + ":3:140" }, dt["dt_second"].Select(x => x["Mlfb"] + ":" + x["Initial_Qty"] + ":" + x["Net_Price"]));
+            Assert.Equal("Tower PRJ" + u, (string)dt["dt_first"][0]["Project_Name"]);
 
             // Price its products; an unknown one is left out.
             var prices = server.Post("Offer/Post_MLFBPrice", new { mlfbs = new[] { m[0], m[1], "NONE" + u } })["data"]["data"];
@@ -164,6 +166,8 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("Please approve " + no, Db("SPR", "select Mail_Body from COM_EmailNotice where FORMID = @p0 and Message = N'提交申请'", formid).Rows[0][0]);
             var head = Detail(formid)["dt_first"][0];
             Assert.Equal("1|admin|sm" + u, head["Status"] + "|" + head["BDM"] + "|" + head["SM"]);
+            var his = server.Get("Offer/Get_GetOfferDetilsHis?Formid=" + formid)["data"]["data"];
+            Assert.Equal(no + ":2", his["dt_offer"][0]["Offer_NO"] + ":" + his["dt_offerDT"].Count());
             var other = Offer(Guid.NewGuid().ToString(), customer, "PRJ" + u);
             Assert.Equal("OfferExist", (string)server.Post("Offer/Post_SubmitOffer", new { offerInfo = other, dtInfo = lines })["mate"]["message"]);
 
@@ -193,6 +197,7 @@ namespace SPR.WebAPI.Tests
             Assert.Equal(new[] { "No.", "产品型号" }, dtx[0].Take(2));
             Assert.Equal(new[] { "1:" + m[0], "2:" + m[1] }, dtx.Skip(1).Select(r => r[0] + ":" + r[1]));
             Assert.Equal(pg0 + "12", (string)server.Get($"Offer/GetOfferReference?formid={formid}&start_date=2000-01-01&type=")["data"]["data"].Single()["pg2"]);
+            Assert.Equal("pg2", Download(server.Raw(HttpMethod.Get, $"Offer/GetOfferReferenceExport?formid={formid}&start_date=2000-01-01&type="))[0][0]);
 
             // Attachments of the offer number.
             server.Upload("FileOpt/Post_Upload_Attachment?formid=" + formid, "terms.txt", new byte[] { 65 });
@@ -299,7 +304,7 @@ namespace SPR.WebAPI.Tests
             foreach (var id in ids)
                 Assert.Equal("msg12", (string)server.Post("Offer/Post_SaveOffer", new { offerInfo = Offer(id, "C" + u, "PRJL" + u), dtInfo = Lines(new[] { "1LS" + u }, "L" + u) })["mate"]["message"]);
             var nos = ids.Select(id => (string)Detail(id)["dt_first"][0]["Offer_NO"]).OrderBy(x => x).ToArray();
-            var item = new { Project_No = "PRJL" + u };
+            var item = new { Project_Name = "PRJL" + u, Sold_To_Name_CN = "Buyer" };
             foreach (var sort in new[] { "asc", "desc" })
             {
                 var data = server.Post("Offer/Post_SearchView", new { PageParam = Page("Offer_NO", sort, 1), ItemParam = item })["data"];

@@ -729,7 +729,12 @@ CREATE TABLE [dbo].[Proc_Offer] (
     [Status] int NULL,
     [Total_Price] decimal(18,4) NULL,
     [Valid_Date] datetime NULL,
-    [WF_Definition_ID] int NULL
+    [WF_Definition_ID] int NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Project_Name] nvarchar(max) NULL,
+    [Sold_To_Name_CN] nvarchar(max) NULL,
+    [Order_Requet_Type] nvarchar(max) NULL
 )
 GO
 

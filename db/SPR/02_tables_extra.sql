@@ -383,12 +383,6 @@ ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Org2] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [ID] int NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Org2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Project_Name] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [End_User_No] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [End_User_Name_EN] nvarchar(200) NULL
@@ -400,8 +394,6 @@ GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Pab_Name] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Di_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Name_CN] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Name_EN] nvarchar(200) NULL
 GO
@@ -420,8 +412,6 @@ GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Tel] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [EPC_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Order_Requet_Type] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Requested_Discount_Off] decimal(18,4) NULL
 GO

@@ -36,5 +36,10 @@ namespace EMSPR.Model
         public decimal? Total_Price { get; set; }
         public DateTime? Valid_Date { get; set; }
         public int? WF_Definition_ID { get; set; }
+        public string Org1 { get; set; }
+        public string Org2 { get; set; }
+        public string Project_Name { get; set; }
+        public string Sold_To_Name_CN { get; set; }
+        public string Order_Requet_Type { get; set; }
     }
 }
