@@ -113,8 +113,10 @@ FROM Base_PAB_Basic_Info p
 LEFT JOIN Auth_Internal_User_Profile i ON i.Login_ID = p.Duty_Sales_ID
 GO
 
+-- Get_BaseKeyAccount_Info reads the offer sales' login ids as column 13.
 CREATE VIEW [dbo].[V_Base_KeyAccount] AS
-SELECT k.*, c.City_Name, p.Province_Name, b.Level_4_CN
+SELECT k.ID, k.KA_No, k.KA_NameCN, k.KA_NameEN, k.Aliases, k.KA_Type, k.Org1, k.Org2, k.Is_Valid, k.CreateBy, k.CreateDate,
+       k.ModifyBy, k.ModifyDate, k.OfferSales, k.OrderSales, k.City_Code, k.Province_Code, k.Level_4_Code, c.City_Name, p.Province_Name, b.Level_4_CN
 FROM Base_KeyAccount k
 LEFT JOIN Base_City c ON c.City_Code = k.City_Code
 LEFT JOIN Base_Province p ON p.Province_Code = k.Province_Code
@@ -654,7 +656,8 @@ FROM Proc_Forecast f
 JOIN Proc_Offer_DT d ON d.FORMID = f.FORMID AND d.Mlfb = f.MLFB
 GO
 
--- Reports (ShowReportController): rows filtered by Org1/Org2, Created_Date and PG0..PG3.
+-- Reports (ShowReportController): rows filtered by Org1/Org2, Created_Date (the summaries' [提交时间])
+-- and PG0..PG3.
 CREATE VIEW [dbo].[V_ProjectSummaryList] AS
 SELECT * FROM V_Project_Registry
 GO
@@ -686,21 +689,21 @@ JOIN Proc_Order_DT d ON d.FORMID = o.FORMID
 GO
 
 CREATE VIEW [dbo].[V_SummaryOfferByPG] AS
-SELECT Org1, Org2, Created_Date, PG0, PG1, PG2, PG3, Approval_Qty, Total_Net_Price FROM V_SummaryByMLFBOffer
+SELECT Org1, Org2, Created_Date, Created_Date [提交时间], PG0, PG1, PG2, PG3, Approval_Qty, Total_Net_Price FROM V_SummaryByMLFBOffer
 GO
 
 CREATE VIEW [dbo].[V_SummaryOrderByPG] AS
-SELECT Org1, Org2, Created_Date, PG0, PG1, PG2, PG3, Approval_Qty, Total_Net_Price FROM V_SummaryByMLFBOrder
+SELECT Org1, Org2, Created_Date, Created_Date [提交时间], PG0, PG1, PG2, PG3, Approval_Qty, Total_Net_Price FROM V_SummaryByMLFBOrder
 GO
 
 CREATE VIEW [dbo].[V_SummaryForecastByQty] AS
-SELECT q.*, o.Org1, o.Org2, o.Created_Date
+SELECT q.*, o.Org1, o.Org2, o.Created_Date, o.Created_Date [提交时间]
 FROM V_Proc_Forecast_Qty q
 JOIN Proc_Offer o ON o.FORMID = q.FORMID
 GO
 
 CREATE VIEW [dbo].[V_SummaryForecastByVol] AS
-SELECT v.*, o.Org1, o.Org2, o.Created_Date
+SELECT v.*, o.Org1, o.Org2, o.Created_Date, o.Created_Date [提交时间]
 FROM V_Proc_Forecast_Vol v
 JOIN Proc_Offer o ON o.FORMID = v.FORMID
 GO
