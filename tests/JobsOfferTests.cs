@@ -124,6 +124,15 @@ namespace SPR.WebAPI.Tests
 
         JToken Detail(string formid) => server.Get("Offer/Get_GetOfferDetils?view_only=false&Formid=" + formid)["data"]["dt"];
 
+        /// <summary>The BDM step's action (1 approve, 2 revoke) on the offer as the screen sends it: the offer read back with the task.</summary>
+        string Approve(string formid, string taskId, string action)
+        {
+            var dt = Detail(formid);
+            var info = (JObject)dt["dt_first"][0];
+            info["TaskID"] = taskId; info["StepName"] = "BDM"; info["ActionType"] = action; info["Comments"] = "seen";
+            return (string)server.Post("Offer/Post_ApprovalOffer", new { offerInfo = info, dtInfo = dt["dt_second"] })["mate"]["message"];
+        }
+
         // Without the engine an offer keeps Incident 0, the number its tasks are then filed under.
         static void Task(string id, string step, int status) => Db("UltimusDB",
             "INSERT INTO Tasks (TASKID, PROCESSNAME, INCIDENT, STEPLABEL, ASSIGNEDTOUSER, STATUS, STARTTIME) VALUES (@p0, 'Offer', 0, @p1, 'ULTIMUS/admin', @p2, GETDATE())", id, step, status);
@@ -181,10 +190,7 @@ namespace SPR.WebAPI.Tests
                 Assert.Equal("Submitted(提交流程)", (string)List(list, item).Single()["OfferStatus"]);
 
             // Approve as the BDM: the request for the next step is queued.
-            dt = Detail(formid);
-            var info = (JObject)dt["dt_first"][0];
-            info["TaskID"] = "B" + formid; info["StepName"] = "BDM"; info["ActionType"] = "1"; info["Comments"] = "fine";
-            Assert.Equal("处理成功", (string)server.Post("Offer/Post_ApprovalOffer", new { offerInfo = info, dtInfo = dt["dt_second"] })["mate"]["message"]);
+            Assert.Equal("处理成功", Approve(formid, "B" + formid, "1"));
             var approval = Db("SPR", "select taskid, varstr from TASKSEND_TEMP where formid = @p0 and type = 'Approval'", formid).Rows[0];
             Assert.Equal("B" + formid, approval[0]);
             Assert.StartsWith("RETURNSTEP|0$CONTINUE|$DOANEXTSTEP|SM$", (string)approval[1]);
@@ -282,13 +288,16 @@ namespace SPR.WebAPI.Tests
         }
 
         [Fact]
-        public void Lookups_need_their_key_and_the_regional_BA_of_a_customer_is_found()
+        public void Lookups_need_their_key_and_find_a_customers_ship_to_addresses_and_regional_BA()
         {
             Assert.Equal("msg18", (string)server.Get("Offer/Get_OEMInfo")["mate"]["message"]);
             Assert.Empty(server.Get("Offer/Get_OEMInfo?OEMCode=OEM" + u)["data"]["data"]["oem"]);
             Assert.Equal("msg18", (string)server.Post("Offer/Get_OEMList", new { OEMName = "", recordNo = 5 })["mate"]["message"]);
             Assert.Empty(server.Post("Offer/Get_OEMList", new { OEMName = "OEM" + u, recordNo = 5 })["data"]["data"]["oems"]);
             Assert.Equal("showfail_message_parameterr", (string)server.Get("Offer/Get_ShipTo")["mate"]["message"]);
+            foreach (var code in new[] { "S2" + u, "S1" + u })
+                server.Post("BaseSoldToShipToMapping/Post_BaseSoldToShipToMappingSave?Is_Extend=0", new { Cusomer_NO = "B" + u, Ship_To_Address_Code = code, Org1 = "0001", Org2 = "00010001" });
+            Assert.Equal(new[] { "S1" + u, "S2" + u }, server.Get("Offer/Get_ShipTo?Cusomer_NO=B" + u)["data"]["data"].Select(x => (string)x["Ship_To_Address_Code"]));
             Assert.Equal("showfail_message_parameterr", (string)server.Get("Offer/Get_VendorBranchCode?customerNo=")["mate"]["message"]);
             Assert.Empty(server.Get("Offer/Get_VendorBranchCode?customerNo=C" + u)["data"]["data"]);
             Assert.Equal("showfail_message_parameterr", (string)server.Get("Offer/Get_SalesRegionBA?Cusomer_NO=")["mate"]["message"]);
@@ -327,14 +336,25 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("Submitsuccessfully", (string)server.Post("Offer/Post_SubmitOffer", new { offerInfo = offer, dtInfo = Lines(new[] { "1RV" + u }, pg0) })["mate"]["message"]);
             Assert.Equal("Tip__success", (string)server.Post("Offer/Post_CommentsSave", new { Formid = formid, Remark = "your view?", SPR_Type = "Offer", Invited = "in" + u })["mate"]["message"]);
 
-            var dt = Detail(formid);
-            var info = (JObject)dt["dt_first"][0];
-            info["TaskID"] = "T" + u; info["StepName"] = "BDM"; info["ActionType"] = "2"; info["Comments"] = "no";
-            Assert.Equal("撤销Offer成功", (string)server.Post("Offer/Post_ApprovalOffer", new { offerInfo = info, dtInfo = dt["dt_second"] })["mate"]["message"]);
+            Assert.Equal("撤销Offer成功", Approve(formid, "T" + u, "2"));
             Assert.Equal("4", (string)Detail(formid)["dt_first"][0]["Status"]);
             Assert.Equal("2", Db("SPR", "select actiontype from TASKSEND_TEMP where formid = @p0 and type = 'Approval'", formid).Rows[0][0]);
             var mails = Db("SPR", "select Message from COM_EmailNotice where FORMID = @p0 and RemindUserCode = @p1 order by Message", formid, "in" + u).Rows.Cast<DataRow>().Select(r => r[0]);
             Assert.Equal(new[] { "your view?", "邀请失效" }, mails);
+        }
+
+        [Fact]
+        public void An_approver_whose_LoA_covers_the_offer_finishes_the_flow()
+        {
+            string pg0 = "A" + u, customer = "CA" + u, formid = Guid.NewGuid().ToString();
+            Definition(pg0, customer);
+            Assert.Equal("Success_Save", (string)server.Post("BaseLoA/Post_BaseLoASave", new { User_Login_ID = "admin", LoA_Volume = 500, LoA_Margin = 99, Org1 = "0001", Org2 = "00010001", Active_Time = "2000-01-01", Inactive_Time = "2100-01-01" })["mate"]["message"]);
+            var offer = Offer(formid, customer, "PRJA" + u);
+            offer["Total_Price"] = 400;
+            offer["Gross_Margin"] = 99.5;
+            Assert.Equal("Submitsuccessfully", (string)server.Post("Offer/Post_SubmitOffer", new { offerInfo = offer, dtInfo = Lines(new[] { "1AL" + u }, pg0) })["mate"]["message"]);
+            Assert.Equal("处理成功", Approve(formid, "L" + u, "1"));
+            Assert.Equal("RETURNSTEP|0$CONTINUE|$DOANEXTSTEP|Finish", Db("SPR", "select varstr from TASKSEND_TEMP where formid = @p0 and type = 'Approval'", formid).Rows[0][0]);
         }
 
         [Fact]
