@@ -809,7 +809,8 @@ CREATE TABLE [dbo].[Proc_Forecast] (
     [P8] int NULL,
     [P9] int NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [MLFB] nvarchar(max) NULL
 )
 GO
 
@@ -860,7 +861,12 @@ CREATE TABLE [dbo].[Proc_Offer] (
     [Status] int NULL,
     [Total_Price] decimal(18,4) NULL,
     [Valid_Date] datetime NULL,
-    [WF_Definition_ID] int NULL
+    [WF_Definition_ID] int NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Project_Name] nvarchar(max) NULL,
+    [Sold_To_Name_CN] nvarchar(max) NULL,
+    [Order_Requet_Type] nvarchar(max) NULL
 )
 GO
 
@@ -872,7 +878,12 @@ CREATE TABLE [dbo].[Proc_Offer_DT] (
     [PG1] nvarchar(max) NULL,
     [PG2] nvarchar(max) NULL,
     [PG3] nvarchar(max) NULL,
-    [Product_Source] nvarchar(max) NULL
+    [Product_Source] nvarchar(max) NULL,
+    [Sort_No] int NULL,
+    [Initial_Qty] int NULL,
+    [Approval_Qty] int NULL,
+    [List_Price] decimal(18,4) NULL,
+    [Net_Price] decimal(18,4) NULL
 )
 GO
 

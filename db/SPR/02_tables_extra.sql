@@ -63,6 +63,8 @@ ALTER TABLE [dbo].[Proc_Comments] ADD [View_List] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Comments] ADD [Sort] int NULL
 GO
+ALTER TABLE [dbo].[Proc_Comments] ADD [Content] nvarchar(4000) NULL
+GO
 ALTER TABLE [dbo].[Proc_DG_Project_CPInfo_DT] ADD [CPNameCN] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_CPInfo_DT] ADD [CPNameEN] nvarchar(200) NULL
@@ -129,12 +131,6 @@ ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Org2] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [ID] int NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Org2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Project_Name] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [End_User_No] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [End_User_Name_EN] nvarchar(200) NULL
@@ -146,8 +142,6 @@ GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Pab_Name] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Di_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Name_CN] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Name_EN] nvarchar(200) NULL
 GO
@@ -166,8 +160,6 @@ GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Tel] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [EPC_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Order_Requet_Type] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Requested_Discount_Off] decimal(18,4) NULL
 GO
@@ -215,10 +207,6 @@ ALTER TABLE [dbo].[Proc_Offer] ADD [SK_Profit] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Process_End_Date] datetime NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Sort_No] int NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Approval_Qty] int NULL
-GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [A_Grade] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [GA_Price] decimal(18,4) NULL
@@ -243,17 +231,11 @@ ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Description] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Qty] int NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Initial_Qty] int NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [List_Price] decimal(18,4) NULL
-GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Standard_Discount_Off] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Initial_Special_Discount_Off] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Approval_Special_Discount_Off] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Net_Price] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Total_List_Price] decimal(18,4) NULL
 GO
