@@ -28,6 +28,7 @@ CREATE TABLE [dbo].[Auth_External_User_Profile] (
     [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Customer_NO] nvarchar(max) NULL,
+    [Email] nvarchar(max) NULL,
     [ExternalType] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [IsGroup] bit NULL,
@@ -37,7 +38,8 @@ CREATE TABLE [dbo].[Auth_External_User_Profile] (
     [Sold_To_Branch_Code] nvarchar(max) NULL,
     [Sub_Customer_Name] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [User_Name_CN] nvarchar(max) NULL
 )
 GO
 
@@ -45,11 +47,16 @@ CREATE TABLE [dbo].[Auth_Internal_User_Profile] (
     [Create_By] int NULL,
     [Create_On] datetime NULL,
     [Email] nvarchar(max) NULL,
+    [GID] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Login_ID] nvarchar(max) NULL,
+    [Main_Office_ID] nvarchar(max) NULL,
+    [Sales_Sub_Type] nvarchar(max) NULL,
+    [Sales_Type] nvarchar(max) NULL,
     [Update_By] int NULL,
     [Update_On] datetime NULL,
-    [User_Name_CN] nvarchar(max) NULL
+    [User_Name_CN] nvarchar(max) NULL,
+    [User_Name_EN] nvarchar(max) NULL
 )
 GO
 
@@ -766,7 +773,10 @@ CREATE TABLE [dbo].[Proc_DG_Project_Registry] (
     [Project_Name_EN] nvarchar(max) NULL,
     [RBD] nvarchar(max) NULL,
     [Region_ID] nvarchar(max) NULL,
-    [Status] int NULL
+    [Status] int NULL,
+    [OI_Date] datetime NULL,
+    [OI_Volume] decimal(18,4) NULL,
+    [Project_Status] nvarchar(max) NULL
 )
 GO
 
@@ -799,7 +809,8 @@ CREATE TABLE [dbo].[Proc_Forecast] (
     [P8] int NULL,
     [P9] int NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [MLFB] nvarchar(max) NULL
 )
 GO
 
@@ -850,7 +861,12 @@ CREATE TABLE [dbo].[Proc_Offer] (
     [Status] int NULL,
     [Total_Price] decimal(18,4) NULL,
     [Valid_Date] datetime NULL,
-    [WF_Definition_ID] int NULL
+    [WF_Definition_ID] int NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Project_Name] nvarchar(max) NULL,
+    [Sold_To_Name_CN] nvarchar(max) NULL,
+    [Order_Requet_Type] nvarchar(max) NULL
 )
 GO
 
@@ -862,7 +878,12 @@ CREATE TABLE [dbo].[Proc_Offer_DT] (
     [PG1] nvarchar(max) NULL,
     [PG2] nvarchar(max) NULL,
     [PG3] nvarchar(max) NULL,
-    [Product_Source] nvarchar(max) NULL
+    [Product_Source] nvarchar(max) NULL,
+    [Sort_No] int NULL,
+    [Initial_Qty] int NULL,
+    [Approval_Qty] int NULL,
+    [List_Price] decimal(18,4) NULL,
+    [Net_Price] decimal(18,4) NULL
 )
 GO
 

@@ -1,25 +1,11 @@
 -- Columns the code's SQL names on entity tables that the entity classes do not carry.
 ALTER TABLE [dbo].[Auth_Delegation] ADD [Delegate Person] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [User_Name_EN] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Main_Office_ID] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Sales_Type] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Sales_Sub_Type] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Is_Valid] bit NULL
-GO
-ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [GID] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Tel] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Department] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Email] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [User_Name_CN] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Tel] nvarchar(200) NULL
 GO
@@ -77,6 +63,8 @@ ALTER TABLE [dbo].[Proc_Comments] ADD [View_List] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Comments] ADD [Sort] int NULL
 GO
+ALTER TABLE [dbo].[Proc_Comments] ADD [Content] nvarchar(4000) NULL
+GO
 ALTER TABLE [dbo].[Proc_DG_Project_CPInfo_DT] ADD [CPNameCN] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_CPInfo_DT] ADD [CPNameEN] nvarchar(200) NULL
@@ -117,10 +105,6 @@ ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [SI_Name] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Win_Rate] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [OI_Date] datetime NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [OI_Volume] decimal(18,4) NULL
-GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Cur_Project_Volume] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Init_Project_Volume] decimal(18,4) NULL
@@ -128,8 +112,6 @@ GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Sales_Comments] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [OA_Comments] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Project_Status] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Project_Nation] nvarchar(200) NULL
 GO
@@ -149,12 +131,6 @@ ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Org2] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [ID] int NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Org2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Project_Name] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [End_User_No] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [End_User_Name_EN] nvarchar(200) NULL
@@ -166,8 +142,6 @@ GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Pab_Name] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Di_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Name_CN] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Name_EN] nvarchar(200) NULL
 GO
@@ -186,8 +160,6 @@ GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Tel] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [EPC_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Order_Requet_Type] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Requested_Discount_Off] decimal(18,4) NULL
 GO
@@ -235,10 +207,6 @@ ALTER TABLE [dbo].[Proc_Offer] ADD [SK_Profit] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [Process_End_Date] datetime NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Sort_No] int NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Approval_Qty] int NULL
-GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [A_Grade] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [GA_Price] decimal(18,4) NULL
@@ -263,17 +231,11 @@ ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Description] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Qty] int NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Initial_Qty] int NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [List_Price] decimal(18,4) NULL
-GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Standard_Discount_Off] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Initial_Special_Discount_Off] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Approval_Special_Discount_Off] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Net_Price] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Total_List_Price] decimal(18,4) NULL
 GO
@@ -457,27 +419,51 @@ ALTER TABLE [dbo].[Proc_Pre_Order] ADD [Sales_BA_Name] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pre_Order] ADD [BDM_Name] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [ID] int NULL
+-- Project_NO is numbered by the database when a project is first saved (the code reads it right after
+-- the insert); the generated table cannot say so, so the table is made again here with its extra columns.
+DROP TABLE [dbo].[Proc_Project_Registry]
 GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Org2] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Cusomer_NO] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [End_User_Name_CN] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Pab_List] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Potential_Volume] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Product_Line] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Win_Rate] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Bidding_Date] datetime NULL
-GO
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [Approved_Date] datetime NULL
+CREATE TABLE [dbo].[Proc_Project_Registry] (
+    [Applicant] nvarchar(max) NULL,
+    [BDM] nvarchar(max) NULL,
+    [City_Code] nvarchar(max) NULL,
+    [Created_By] int NULL,
+    [Created_Date] datetime NULL,
+    [FORMID] uniqueidentifier NULL,
+    [Incident] int NULL,
+    [Level_4_Code] nvarchar(max) NULL,
+    [Modified_By] int NULL,
+    [Modified_Date] datetime NULL,
+    [ProcessName] nvarchar(max) NULL,
+    [Project_NO] int IDENTITY(1,1) NOT NULL,
+    [Project_Name_CN] nvarchar(max) NULL,
+    [Project_Name_EN] nvarchar(max) NULL,
+    [Project_Source] int NULL,
+    [Project_Source_NO] nvarchar(max) NULL,
+    [Project_Status] nvarchar(max) NULL,
+    [RBD] nvarchar(max) NULL,
+    [Status] int NULL,
+    [Valid_Date] datetime NULL,
+    [Delivery_Term] nvarchar(max) NULL,
+    [Is_Special] bit NULL,
+    [Main_Office_ID] nvarchar(max) NULL,
+    [OM] nvarchar(max) NULL,
+    [Province_Code] nvarchar(max) NULL,
+    [RGM] nvarchar(max) NULL,
+    [Region_ID] nvarchar(max) NULL,
+    [WF_Definition_ID] int NULL,
+    [ID] int NULL,
+    [Org1] nvarchar(200) NULL,
+    [Org2] nvarchar(200) NULL,
+    [Cusomer_NO] nvarchar(200) NULL,
+    [End_User_Name_CN] nvarchar(200) NULL,
+    [Pab_List] nvarchar(4000) NULL,
+    [Potential_Volume] decimal(18,4) NULL,
+    [Product_Line] nvarchar(200) NULL,
+    [Win_Rate] nvarchar(200) NULL,
+    [Bidding_Date] datetime NULL,
+    [Approved_Date] datetime NULL
+)
 GO
 ALTER TABLE [dbo].[Proc_SO] ADD [SO_Date] datetime NULL
 GO

@@ -8,6 +8,7 @@ namespace EMSPR.Model
         public int? Create_By { get; set; }
         public DateTime? Create_On { get; set; }
         public string Customer_NO { get; set; }
+        public string Email { get; set; }
         public string ExternalType { get; set; }
         public int ID { get; set; }
         public bool? IsGroup { get; set; }
@@ -18,5 +19,6 @@ namespace EMSPR.Model
         public string Sub_Customer_Name { get; set; }
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
+        public string User_Name_CN { get; set; }
     }
 }
