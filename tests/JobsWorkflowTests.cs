@@ -42,6 +42,9 @@ namespace SPR.WebAPI.Tests
         static string[] Values(JToken list, string name) => list.Select(t => (string)t[name]).OrderBy(v => v).ToArray();
 
         // A task of the workflow engine, written into its database (no endpoint writes them).
+        // Incidents of their own, so that no form of another test joins these tasks.
+        static int incident = 900000;
+
         static void AddTask(string process, string login, int status, string summary = "")
         {
             using (var c = SqlServerStandInFactory.Instance.CreateConnection())
@@ -49,8 +52,8 @@ namespace SPR.WebAPI.Tests
                 c.ConnectionString = "Data Source=" + Path.Combine(ServerFixture.Root, "App_Data", "UltimusDB.db") + ";Scripts=" + Path.Combine(ServerFixture.Root, "db");
                 c.Open();
                 var cmd = c.CreateCommand();
-                cmd.CommandText = "insert into Tasks (TASKID, PROCESSNAME, INCIDENT, STEPLABEL, ASSIGNEDTOUSER, STATUS, STARTTIME, SUMMARY) values (@id, @p, 0, 'SM', @u, @s, GETDATE(), @m)";
-                foreach (var (n, v) in new (string, object)[] { ("@id", Guid.NewGuid().ToString()), ("@p", process), ("@u", "ULTIMUS/" + login), ("@s", status), ("@m", summary) })
+                cmd.CommandText = "insert into Tasks (TASKID, PROCESSNAME, INCIDENT, STEPLABEL, ASSIGNEDTOUSER, STATUS, STARTTIME, SUMMARY) values (@id, @p, @i, 'SM', @u, @s, GETDATE(), @m)";
+                foreach (var (n, v) in new (string, object)[] { ("@id", Guid.NewGuid().ToString()), ("@p", process), ("@i", ++incident), ("@u", "ULTIMUS/" + login), ("@s", status), ("@m", summary) })
                 {
                     var p = cmd.CreateParameter(); p.ParameterName = n; p.Value = v; cmd.Parameters.Add(p);
                 }
