@@ -9,7 +9,7 @@ ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Department] nvarchar(200) NU
 GO
 ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Tel] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [ID] int NULL
+ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
 ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [Di_Name_En] nvarchar(200) NULL
 GO
@@ -29,7 +29,7 @@ ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [Status] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [Tip_Di_Number] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [ID] int NULL
+ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
 ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [Address] nvarchar(4000) NULL
 GO
@@ -49,13 +49,13 @@ ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [SAP_NO] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [Status] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[COM_EmailNotice] ADD [ID] int NULL
+ALTER TABLE [dbo].[COM_EmailNotice] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
 ALTER TABLE [dbo].[COM_EmailNotice] ADD [CC_UserCode] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[COM_EmailNotice] ADD [Create_On] datetime NULL
 GO
-ALTER TABLE [dbo].[Base_Holiday] ADD [ID] int NULL
+ALTER TABLE [dbo].[Base_Holiday] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
 ALTER TABLE [dbo].[Proc_Comments] ADD [Invited_By] nvarchar(200) NULL
 GO
@@ -87,7 +87,7 @@ ALTER TABLE [dbo].[Proc_DG_Project_PGInfo_DT] ADD [PG1] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_PGInfo_DT] ADD [Volume] decimal(18,4) NULL
 GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [ID] int NULL
+ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Project_Address] nvarchar(4000) NULL
 GO
@@ -129,7 +129,7 @@ ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Org1] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Org2] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [ID] int NULL
+ALTER TABLE [dbo].[Proc_Offer] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [End_User_No] nvarchar(200) NULL
 GO
@@ -245,7 +245,7 @@ ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Gross_Margin] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Standard] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer_Win] ADD [ID] int NULL
+ALTER TABLE [dbo].[Proc_Offer_Win] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_Win] ADD [WinLossUpdatedOn] datetime NULL
 GO
@@ -401,7 +401,7 @@ ALTER TABLE [dbo].[Proc_Order_DT] ADD [Total_Net_Price] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Order_DT] ADD [Gross_Margin] decimal(18,4) NULL
 GO
-ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Id] int NULL
+ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Id] int IDENTITY(1,1) NOT NULL
 GO
 ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Comments] nvarchar(4000) NULL
 GO
@@ -421,7 +421,7 @@ ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Status8_UserName] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Status8_RoleName] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_Pre_Order] ADD [ID] int NULL
+ALTER TABLE [dbo].[Proc_Pre_Order] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
 ALTER TABLE [dbo].[Proc_Pre_Order] ADD [Sales_BA_Name] nvarchar(200) NULL
 GO
@@ -475,7 +475,7 @@ CREATE TABLE [dbo].[Proc_Project_Registry] (
 GO
 ALTER TABLE [dbo].[Proc_SO] ADD [SO_Date] datetime NULL
 GO
-ALTER TABLE [dbo].[WF_Tech_Review_His] ADD [ID] int NULL
+ALTER TABLE [dbo].[WF_Tech_Review_His] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
 ALTER TABLE [dbo].[WF_Approval_His] ADD [Comments] nvarchar(4000) NULL
 GO

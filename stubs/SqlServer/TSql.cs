@@ -332,6 +332,15 @@ namespace SPR.Stubs.SqlServer
         void Sql(List<Tok> s)
         {
             string w = s[0].L;
+            // ALTER TABLE x ADD c int IDENTITY: an identity column beside the key, numbered by a trigger.
+            var idc = Regex.Match(TSql.Raw(s, 0, s.Count), @"^alter\s+table\s+(?:\[?dbo\]?\s*\.\s*)?\[?(\w+)\]?\s+add\s+\[?(\w+)\]?\s+int\s+identity", RegexOptions.IgnoreCase);
+            if (idc.Success)
+            {
+                string x = idc.Groups[1].Value, c = idc.Groups[2].Value;
+                Query($"alter table [{x}] add [{c}] integer");
+                Query($"create trigger [{x}_{c}_identity] after insert on [{x}] when new.[{c}] is null begin update [{x}] set [{c}] = (select ifnull(max([{c}]), 0) + 1 from [{x}]) where rowid = new.rowid; end");
+                return;
+            }
             int from = TSql.Find(s, 1, s.Count, j => TSql.Is(s, j, "from"));
             if (w == "delete" && from == 2)   // DELETE x FROM x JOIN ... WHERE ...
                 s = TSql.Lex($"delete from {Table(s, 3, s[1].Id)} where rowid in (select {s[1].T}.rowid from {TSql.Raw(s, 3, s.Count)})");
