@@ -448,9 +448,9 @@ UNION ALL
 SELECT h.*, p.Project_NO FROM WF_Approval_His h JOIN Proc_DG_Project_Registry p ON p.FORMID = h.FormID
 GO
 
--- Open tasks per process, assignee and organisation of the form.
+-- Open tasks per process, assignee (login, as the callers pass it) and organisation of the form.
 CREATE VIEW [dbo].[V_DraftNumber] AS
-SELECT t.PROCESSNAME, t.INCIDENT, t.ASSIGNEDTOUSER, f.Org1, f.Org2
+SELECT t.PROCESSNAME, t.INCIDENT, REPLACE(t.ASSIGNEDTOUSER, 'ULTIMUS/', '') AS ASSIGNEDTOUSER, f.Org1, f.Org2
 FROM UltimusDB.dbo.Tasks t
 JOIN (SELECT ProcessName, Incident, Org1, Org2 FROM Proc_Offer
       UNION ALL SELECT ProcessName, Incident, Org1, Org2 FROM Proc_Order
