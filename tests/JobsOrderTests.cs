@@ -33,7 +33,7 @@ namespace SPR.WebAPI.Tests
         static object Page(object item, string sort = null) => new { PageParam = new { pageNum = 1, pageSize = 10, sortItem = sort, sortType = "asc" }, ItemParam = item };
         static object Line(string mlfb, int sort, int qty, string standard = "1", decimal price = 100) => new
         {
-            Mlfb = mlfb, PG0 = mlfb.StartsWith("3AH") ? "MVC" : "CP", PG1 = "P1", PG2 = "P2", Sort_No = sort, Initial_Qty = qty, Offer_Qty = qty,
+            Mlfb = mlfb, PG0 = mlfb.StartsWith("3AH") ? "MVC" : "CP", PG1 = "P1", PG2 = "P2", Sort_No = sort, Initial_Qty = qty, Offer_Qty = qty, Approval_Qty = qty,
             Standard = standard, Offer_Special_Discount_Off = 5m, List_Price = price
         };
 
@@ -135,13 +135,14 @@ namespace SPR.WebAPI.Tests
         public void Order_from_an_approved_offer_is_saved_read_submitted_approved_listed_exported_and_deleted()
         {
             string offer = ApprovedOffer("A2"), id = SaveOrder(offer, Line(M1, 1, 2, "0", 90));
-            Assert.Equal("Success", Msg(server.Post("Order/Post_SaveOrder", new { orderInfo = Form(id, new { }), dtInfo = new[] { Line(M1, 1, 2, "0", 90), Line(M2, 2, 3) } })));
+            Assert.Equal("Success", Msg(server.Post("Order/Post_SaveOrder", new { orderInfo = Form(id, new { }), dtInfo = new[] { Line(M1, 1, 2, "0", 90), Line(M2, 2, 1) } })));
             var detail = Detail(id);
             string no = (string)detail["order"][0]["Order_NO"];
             Assert.StartsWith("SPREM", no);
             Assert.Equal(new[] { M1, M2 }, detail["orderdetil"].Select(l => (string)l["Mlfb"]));
             Assert.Equal(offer, (string)detail["offerFormId"]);
-            Assert.Equal(new[] { 2, 3 }, detail["orderToOfferQtyDt"].Select(l => (int)l["Order_Qty"]));
+            Assert.Equal(new[] { 2, 1 }, detail["orderToOfferQtyDt"].Select(l => (int)l["Order_Qty"]));
+            Assert.Equal(new[] { 0, 2 }, detail["orderToOfferRemainingDt"].Select(l => (int)l["Remaining_Qty"]));
             Assert.Equal("debite价格不变", (string)detail["checkPurchaseMsg"]);
 
             Assert.Equal("order_Message9", Msg(server.Post("Order/Post_SubmitOrder", new { orderInfo = Form(id, new { VBEZ1 = "admin", VBEZ1_Ratio = 100 }), dtInfo = Lines(id) })));
@@ -158,7 +159,7 @@ namespace SPR.WebAPI.Tests
             foreach (var (url, rows) in new[] { ("Post_SearchView", "data"), ("Post_AllView", "dt"), ("Post_SearchViewHis", "data") })
                 Assert.Equal("Submitted(提交流程)", (string)server.Post("Order/" + url, Page(new { Offer_No = no, Customer_No = Cust }, "Order_NO"))["data"][rows].Single()["OrderStatus"]);
             var his = (JObject)server.Get("Order/Get_GetOrderDetilsHis?formid=" + id)["data"]["data"];
-            Assert.Equal(new[] { 2, 3 }, his["dt5"].Select(l => (int)l["Order_Qty"]));
+            Assert.Equal(new[] { 2, 1 }, his["dt5"].Select(l => (int)l["Order_Qty"]));
 
             var list = JobsMasterData2Tests.Rows(Bytes("Order/Post_OrderExcelOutput", Page(new { Offer_No = no })));
             Assert.Contains(no, list[1]);
