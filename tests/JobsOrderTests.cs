@@ -60,6 +60,7 @@ namespace SPR.WebAPI.Tests
             return o;
         }
 
+        static JObject Answer(HttpResponseMessage r) => JObject.Parse((string)JToken.Parse(r.Content.ReadAsStringAsync().Result));
         static StringContent Json(object body) => new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
         static MultipartFormDataContent File(byte[] data, string name) => new MultipartFormDataContent { { new ByteArrayContent(data), "file", name } };
         byte[] Bytes(string url, object body = null) => Send("admin", 1, url, body == null ? null : Json(body)).Content.ReadAsByteArrayAsync().Result;
@@ -214,13 +215,12 @@ namespace SPR.WebAPI.Tests
         public void Frame_order_lines_come_from_an_upload_priced_by_agreement_then_submitted_by_the_distributor_and_approved()
         {
             byte[] sheet = JobsMasterData2Tests.Xlsx("MLFB,Brief,PG0,PG1,PG2,PG3,Catalog,LPrice,Qty,StdDisc,SpecDisc,Net", M3 + ",a,,,,,,,2,,5%,", M4 + ",b,,,,,,,1,,6,");
-            var rows = server.Upload("Order/Post_Upload_MLFB_Data_Frame", "lines.xlsx", sheet);
-            var lines = JObject.Parse(JToken.Parse(rows.Content.ReadAsStringAsync().Result).ToString())["data"]["data"];
+            var lines = Answer(server.Upload("Order/Post_Upload_MLFB_Data_Frame", "lines.xlsx", sheet))["data"]["data"];
             Assert.Equal(new[] { M3 + ":2:5", M4 + ":1:6" }, lines.Select(l => l["MLFB_Sort_Option"] + ":" + l["Initial_Qty"] + ":" + l["Initial_Special_Discount_Off"]));
 
             Assert.Equal("save_Msg", Msg(server.Post("BaseAgreement/Post_BaseAgreementSave", new { BaseAgreementInfo = new { ID = 0, Agreement_NO = "AG" + N, Dis_NO = Cust, Request_Type_Code = "0003", Org1 = "0001", Org2 = "00010001", Start_Date = "2020-01-01", End_Date = "2099-01-01" }, BaseAgreementDetailInfo = new[] { new { PG0 = "CP", PG1 = "P1", Step1 = 0, Step1_Discount = 30 } }, Type = "New" })));
             Assert.Equal("AG" + N, (string)server.Get("Order/Get_AgreeMentNo?type=0003&venderNo=" + Cust)["data"]["data"].Single()["Agreement_NO"]);
-            var priced = JObject.Parse((string)JToken.Parse(server.Upload("Order/Post_Upload_MLFB_Data_FrameNew?agreementNo=AG" + N, "lines.xlsx", sheet, new { Org1 = "0001", Org2 = "00010001" }).Content.ReadAsStringAsync().Result));
+            var priced = Answer(server.Upload("Order/Post_Upload_MLFB_Data_FrameNew?agreementNo=AG" + N, "lines.xlsx", sheet, new { Org1 = "0001", Org2 = "00010001" }));
             Assert.Equal(new[] { 30m, 30m }, priced["data"]["data"].Select(l => (decimal)l["Initial_Special_Discount_Off"]));
 
             string id = Guid.NewGuid().ToString();
@@ -244,7 +244,7 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("ERR59", Save("00010003", Line(M1, 1, 1), Line(M3, 2, 1)));
             Assert.Equal("ERR60", Save("00010001", Line(M3, 1, 1)));
             var missing = server.Upload("Order/Post_Upload_MLFB_Data_Frame", "lines.xlsx", JobsMasterData2Tests.Xlsx("MLFB,Brief,PG0,PG1,PG2,PG3,Catalog,LPrice,Qty,StdDisc,SpecDisc,Net", M3 + ",a,,,,,,,,,5,"));
-            Assert.Equal("REQUIRE_INFO_MIS", Msg(JObject.Parse((string)JToken.Parse(missing.Content.ReadAsStringAsync().Result))));
+            Assert.Equal("REQUIRE_INFO_MIS", Msg(Answer(missing)));
             Assert.Equal("NO_FILE_UPLOAD", Msg(server.Post("Order/Post_Upload_MLFB_Data_Frame", new { })));
         }
 
