@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using Mono.Data.Sqlite;
 using Newtonsoft.Json.Linq;
 using NPOI.XSSF.UserModel;
 using Xunit;
@@ -23,14 +22,7 @@ namespace SPR.WebAPI.Tests
         JObject Del(string url, params JToken[] ids) => server.Post(url + "?Ids=" + string.Join(",", ids.Select(i => (string)i)), "");
 
         // Rows that other systems sync into the database (no screen writes them).
-        static void Sync(string sql)
-        {
-            using (var c = new SqliteConnection("Data Source=" + Path.Combine(ServerFixture.Root, "App_Data", "SPR.db") + ";DefaultTimeout=30"))
-            {
-                c.Open();
-                using (var cmd = c.CreateCommand()) { cmd.CommandText = sql; cmd.ExecuteNonQuery(); }
-            }
-        }
+        static void Sync(string sql) => ServerFixture.Sql("SPR", sql);
 
         [Fact]
         public void Dictionary_screen_saves_searches_reads_and_deletes()

@@ -6,7 +6,6 @@ using System.Net.Http.Headers;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SPR.Stubs.SqlServer;
 using Xunit;
 
 namespace SPR.WebAPI.Tests
@@ -68,14 +67,7 @@ namespace SPR.WebAPI.Tests
         /// <summary>A task of the workflow engine, which is not rebuilt: its row is written as the engine would.</summary>
         static void AddTask(string id, int status, string step)
         {
-            using (var c = SqlServerStandInFactory.Instance.CreateConnection())
-            {
-                c.ConnectionString = "Data Source=" + Path.Combine(ServerFixture.Root, "App_Data", "UltimusDB.db");
-                c.Open();
-                var cmd = c.CreateCommand();
-                cmd.CommandText = $"insert into Tasks (TASKID, PROCESSNAME, INCIDENT, STEPLABEL, ASSIGNEDTOUSER, STATUS) values ('{id}', 'Order', 0, '{step}', 'ULTIMUS/admin', {status})";
-                cmd.ExecuteNonQuery();
-            }
+            ServerFixture.Sql("UltimusDB", "insert into Tasks (TASKID, PROCESSNAME, INCIDENT, STEPLABEL, ASSIGNEDTOUSER, STATUS) values (@p0, 'Order', 0, @p1, 'ULTIMUS/admin', @p2)", id, step, status);
         }
 
         int Role(string name, string mark)

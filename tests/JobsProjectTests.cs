@@ -7,7 +7,6 @@ using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Spire.Xls;
-using SPR.Stubs.SqlServer;
 using Xunit;
 
 namespace SPR.WebAPI.Tests
@@ -39,20 +38,7 @@ namespace SPR.WebAPI.Tests
         static string Msg(JObject r) => (string)r["mate"]["message"];
         static string Unique(string s) => s + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        static DataTable Sql(string db, string sql, params object[] args)
-        {
-            using (var c = SqlServerStandInFactory.Instance.CreateConnection())
-            {
-                c.ConnectionString = "Data Source=" + Path.Combine(ServerFixture.Root, "App_Data", db + ".db");
-                c.Open();
-                var cmd = c.CreateCommand();
-                cmd.CommandText = sql;
-                for (int i = 0; i < args.Length; i++) { var p = cmd.CreateParameter(); p.ParameterName = "@p" + i; p.Value = args[i]; cmd.Parameters.Add(p); }
-                var t = new DataTable();
-                t.Load(cmd.ExecuteReader());
-                return t;
-            }
-        }
+        static DataTable Sql(string db, string sql, params object[] args) => ServerFixture.Sql(db, sql, args);
 
         // The task the engine gives the next approver (admin) of a request (incident 0, as the program stores it).
         static string Task(string process, string step)

@@ -7,7 +7,6 @@ using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Spire.Xls;
-using SPR.Stubs.SqlServer;
 using Xunit;
 
 namespace SPR.WebAPI.Tests
@@ -47,18 +46,8 @@ namespace SPR.WebAPI.Tests
 
         static void AddTask(string process, string login, int status, string summary = "")
         {
-            using (var c = SqlServerStandInFactory.Instance.CreateConnection())
-            {
-                c.ConnectionString = "Data Source=" + Path.Combine(ServerFixture.Root, "App_Data", "UltimusDB.db") + ";Scripts=" + Path.Combine(ServerFixture.Root, "db");
-                c.Open();
-                var cmd = c.CreateCommand();
-                cmd.CommandText = "insert into Tasks (TASKID, PROCESSNAME, INCIDENT, STEPLABEL, ASSIGNEDTOUSER, STATUS, STARTTIME, SUMMARY) values (@id, @p, @i, 'SM', @u, @s, GETDATE(), @m)";
-                foreach (var (n, v) in new (string, object)[] { ("@id", Guid.NewGuid().ToString()), ("@p", process), ("@i", ++incident), ("@u", "ULTIMUS/" + login), ("@s", status), ("@m", summary) })
-                {
-                    var p = cmd.CreateParameter(); p.ParameterName = n; p.Value = v; cmd.Parameters.Add(p);
-                }
-                cmd.ExecuteNonQuery();
-            }
+            ServerFixture.Sql("UltimusDB", "insert into Tasks (TASKID, PROCESSNAME, INCIDENT, STEPLABEL, ASSIGNEDTOUSER, STATUS, STARTTIME, SUMMARY) values (@p0, @p1, @p2, 'SM', @p3, @p4, GETDATE(), @p5)",
+                Guid.NewGuid().ToString(), process, ++incident, "ULTIMUS/" + login, status, summary);
         }
 
         object Definition(string name, string type, string node) => new

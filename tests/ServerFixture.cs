@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -45,6 +46,26 @@ namespace SPR.WebAPI.Tests
             JObject code = Get("Login/Get_VerifyCode");
             JObject login = Post("Login/Post_Authenticate", new { userName = "admin", password = "admin", verifyCode = (string)code["data"]["CheckCode"], backendKey = (string)code["data"]["CheckKey"] });
             Ticket = (string)login["data"]["ticket"];
+        }
+
+        /// <summary>
+        /// Runs SQL on the server's database db (SPR or UltimusDB) through the SQL Server stand-in,
+        /// with the values args as @p0, @p1, ...: only for rows that the workflow engine or an outside
+        /// system writes, and for reading what the program queues for them.
+        /// </summary>
+        public static DataTable Sql(string db, string sql, params object[] args)
+        {
+            using (var c = SPR.Stubs.SqlServer.SqlServerStandInFactory.Instance.CreateConnection())
+            {
+                c.ConnectionString = "Data Source=" + Path.Combine(Root, "App_Data", db + ".db");
+                c.Open();
+                var cmd = c.CreateCommand();
+                cmd.CommandText = sql;
+                for (int i = 0; i < args.Length; i++) { var p = cmd.CreateParameter(); p.ParameterName = "@p" + i; p.Value = args[i]; cmd.Parameters.Add(p); }
+                var t = new DataTable();
+                using (var r = cmd.ExecuteReader()) t.Load(r);
+                return t;
+            }
         }
 
         static string FindRoot()
