@@ -13,9 +13,10 @@ using Xunit;
 namespace SPR.WebAPI.Tests
 {
     // Offers and forecasts (issue 15). Master data, the mail template and the approval definition are
-    // made through their screens' endpoints; the workflow engine is not rebuilt, so its task rows are
-    // written into UltimusDB.dbo.Tasks here, and the rows the program queues for it (TASKSEND_TEMP,
-    // COM_EmailNotice), which no endpoint lists, are read from the database.
+    // made through their screens' endpoints; the workflow engine is not rebuilt, so the rows it writes
+    // (UltimusDB.dbo.Tasks, WF_Approval_His, an offer's approval and its Proc_Offer_Win row) and the rows
+    // synced from outside systems (OEMs, customers' branch codes) are written into the database here, and
+    // the rows the program queues for it (TASKSEND_TEMP, COM_EmailNotice), which no endpoint lists, are read from it.
     [Collection("Server")]
     public class JobsOfferTests
     {
@@ -138,7 +139,7 @@ namespace SPR.WebAPI.Tests
             "INSERT INTO Tasks (TASKID, PROCESSNAME, INCIDENT, STEPLABEL, ASSIGNEDTOUSER, STATUS, STARTTIME) VALUES (@p0, 'Offer', 0, @p1, 'ULTIMUS/admin', @p2, GETDATE())", id, step, status);
 
         [Fact]
-        public void Offer_job_saves_prices_uploads_submits_approves_lists_exports_comments_closes_and_deletes()
+        public void Offer_job_saves_prices_uploads_submits_approves_records_the_win_lists_exports_comments_closes_and_deletes()
         {
             string pg0 = "Q" + u, customer = "C" + u, formid = Guid.NewGuid().ToString();
             var m = Products(pg0);
@@ -195,6 +196,34 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("B" + formid, approval[0]);
             Assert.StartsWith("RETURNSTEP|0$CONTINUE|$DOANEXTSTEP|SM$", (string)approval[1]);
 
+            // Reference prices of a new offer for the same products count only approved offers: none until the engine
+            // ends the flow (here 100 days ago), approving the offer and opening its win row for the sales and the CoC.
+            Assert.Equal("msg12", (string)server.Post("Offer/Post_SaveOffer", new { offerInfo = other, dtInfo = lines })["mate"]["message"]);
+            Func<JToken> reference = () => server.Get($"Offer/GetOfferReference?formid={other["FORMID"]}&start_date=2000-01-01&type=")["data"]["data"].Single();
+            Assert.Equal(0, (int)reference()["Offer_Count"]);
+            Db("SPR", "update Proc_Offer set Status = 2, Process_End_Date = DATEADD(dd, -100, GETDATE()) where FORMID = @p0", formid);
+            Db("SPR", "insert into Proc_Offer_Win (Formid, Sales_Login_ID, CoC, VBEZ1) values (@p0, 'admin', @p1, 'admin')", formid, "coc" + u);
+            var refer = reference();
+            Assert.Equal(pg0 + "12:1:" + no + ":" + no, refer["pg2"] + ":" + refer["Offer_Count"] + ":" + refer["first_agrade"] + ":" + refer["last_agrade"]);
+            var referx = Download(server.Raw(HttpMethod.Get, $"Offer/GetOfferReferenceExport?formid={other["FORMID"]}&start_date=2000-01-01&type="));
+            Assert.Equal(new[] { "pg2", "offer_no" }, referx[0].Take(2));
+            Assert.Equal(new[] { m[0] + ":" + no, m[1] + ":" + no }, referx.Skip(1).Select(r => r[6] + ":" + r[1]).OrderBy(x => x));
+
+            // Win or loss: the approved offer is overdue until a win is recorded, which tells the CoC; then the sales split.
+            Assert.Equal("保存成功", (string)server.Post("BaseSysParameter/Post_BaseSysParameterSave", new { Para_Name = "Offer_Win_Period", Para_Value = "30" })["mate"]["message"]);
+            Assert.Equal("Approved(审批通过)", (string)List("Post_SalesWinLossList", item).Single()["OfferStatus"]);
+            Mail("00020009", "Won");
+            var win = (JObject)server.Get("Offer/Get_FigureBookingDetail?formid=" + formid)["data"]["data"];
+            Assert.Equal("coc" + u, (string)win["CoC"]);
+            win["Type"] = "WinLoss"; win["Win_Status"] = "Win";
+            Assert.Equal("Tip__success", (string)server.Post("Offer/Post_FigureBookingSave", win)["mate"]["message"]);
+            Assert.Equal("Won " + no, Db("SPR", "select Mail_Body from COM_EmailNotice where FORMID = @p0 and RemindUserCode = @p1", formid, "coc" + u).Rows[0][0]);
+            Assert.Empty(List("Post_SalesWinLossList", item));
+            var split = new { Formid = formid, VBEZ1 = "admin", VBEZ1_Ratio = 60, VBEZ2 = "sm" + u, VBEZ2_Ratio = 40 };
+            Assert.Equal("Tip__success", (string)server.Post("Offer/Post_FigureBookingSave", split)["mate"]["message"]);
+            win = (JObject)server.Get("Offer/Get_FigureBookingDetail?formid=" + formid)["data"]["data"];
+            Assert.Equal("Win:admin:60:sm" + u + ":40:", string.Join(":", new[] { "Win_Status", "VBEZ1", "VBEZ1_Ratio", "VBEZ2", "VBEZ2_Ratio", "VBEZ3" }.Select(k => (string)win[k])));
+
             // Exports: the offers list and the offer's lines.
             var all = Download(PostFile("Offer/Post_OfferExcelOutput", new { ItemParam = item }));
             Assert.Equal("offer_no", all[0][3].ToLower());
@@ -202,8 +231,6 @@ namespace SPR.WebAPI.Tests
             var dtx = Download(PostFile("Offer/Post_OfferDTOutput", new { formid, roleName = "Sales", Offer_NO = no }));
             Assert.Equal(new[] { "No.", "产品型号" }, dtx[0].Take(2));
             Assert.Equal(new[] { "1:" + m[0], "2:" + m[1] }, dtx.Skip(1).Select(r => r[0] + ":" + r[1]));
-            Assert.Equal(pg0 + "12", (string)server.Get($"Offer/GetOfferReference?formid={formid}&start_date=2000-01-01&type=")["data"]["data"].Single()["pg2"]);
-            Assert.Equal("pg2", Download(server.Raw(HttpMethod.Get, $"Offer/GetOfferReferenceExport?formid={formid}&start_date=2000-01-01&type="))[0][0]);
 
             // Attachments of the offer number.
             server.Upload("FileOpt/Post_Upload_Attachment?formid=" + formid, "terms.txt", new byte[] { 65 });
@@ -288,18 +315,31 @@ namespace SPR.WebAPI.Tests
         }
 
         [Fact]
-        public void Lookups_need_their_key_and_find_a_customers_ship_to_addresses_and_regional_BA()
+        public void Lookups_need_their_key_and_find_OEMs_and_a_customers_ship_to_addresses_branch_codes_and_regional_BA()
         {
             Assert.Equal("msg18", (string)server.Get("Offer/Get_OEMInfo")["mate"]["message"]);
-            Assert.Empty(server.Get("Offer/Get_OEMInfo?OEMCode=OEM" + u)["data"]["data"]["oem"]);
             Assert.Equal("msg18", (string)server.Post("Offer/Get_OEMList", new { OEMName = "", recordNo = 5 })["mate"]["message"]);
-            Assert.Empty(server.Post("Offer/Get_OEMList", new { OEMName = "OEM" + u, recordNo = 5 })["data"]["data"]["oems"]);
+            // OEMs and their product groups as the sync leaves them: two of admin's in a branch of the screen's, one of another sales.
+            server.Post("BaseBranch/Post_BaseBranchSave", new { Org1 = "0001", Org2 = "00010001", Level_1 = "O" + u, Level_4_Code = "L4" + u, Level_4_CN = "East" + u, Level_4_EN = "East" });
+            Db("SPR", "insert into Base_OEM_List (OEM_NO, OEM_Name_CN, OEM_Name_EN, OEM_Type, OEM_City, OEM_Province, Level_4_Code, Sales_Login_ID, Status) values " +
+                "(@p0, @p1, 'A', 'OEM', '3101', '31', @p6, 'admin', 1), (@p2, @p3, 'B', 'OEM', '4401', '44', @p6, 'admin', 1), (@p4, @p5, 'C', 'OEM', '4403', '44', @p6, 'other', 1)",
+                "OA" + u, "A" + u, "OB" + u, "B" + u, "OC" + u, "C" + u, "L4" + u);
+            Db("SPR", "insert into Base_OEM_Biz_Detail (OEM_NO, OEM_PG, FYearCode) values (@p0, 'CP', 'FY24'), (@p0, 'PD', 'FY24')", "OA" + u);
+            var oem = server.Get("Offer/Get_OEMInfo?OEMCode=OA" + u)["data"]["data"];
+            Assert.Equal("A" + u + ":上海:上海:East" + u, string.Join(":", new[] { "Name", "City_Name", "Province_Name", "Level_4_CN" }.Select(k => (string)oem["oem"].Single()[k])));
+            Assert.Equal(new[] { "CP", "PD" }, oem["bizdetail"].Select(x => (string)x["OEM_PG"]).OrderBy(x => x));
+            Assert.Equal("OB" + u, (string)server.Get("Offer/Get_OEMInfo?OEMName=B" + u)["data"]["data"]["oem"].Single()["Code"]);
+            Assert.Equal(new[] { "OA" + u, "OB" + u }, server.Post("Offer/Get_OEMList", new { OEMName = u, recordNo = 5 })["data"]["data"]["oems"].Select(x => (string)x["Code"]).OrderBy(x => x));
             Assert.Equal("showfail_message_parameterr", (string)server.Get("Offer/Get_ShipTo")["mate"]["message"]);
             foreach (var code in new[] { "S2" + u, "S1" + u })
                 server.Post("BaseSoldToShipToMapping/Post_BaseSoldToShipToMappingSave?Is_Extend=0", new { Cusomer_NO = "B" + u, Ship_To_Address_Code = code, Org1 = "0001", Org2 = "00010001" });
             Assert.Equal(new[] { "S1" + u, "S2" + u }, server.Get("Offer/Get_ShipTo?Cusomer_NO=B" + u)["data"]["data"].Select(x => (string)x["Ship_To_Address_Code"]));
             Assert.Equal("showfail_message_parameterr", (string)server.Get("Offer/Get_VendorBranchCode?customerNo=")["mate"]["message"]);
-            Assert.Empty(server.Get("Offer/Get_VendorBranchCode?customerNo=C" + u)["data"]["data"]);
+            // A customer's branch codes as the sync leaves them: customer-office, the office named by its code's last three digits.
+            Db("SPR", "insert into Base_Sold_To_Branch_Code (Customer_NO, Branch_Code_NO, Branch_Name) values (@p0, @p1, 'N'), (@p0, @p2, 'X')", "V" + u, "V" + u + "-001", "V" + u + "-999");
+            var codes = server.Get("Offer/Get_VendorBranchCode?customerNo=V" + u)["data"]["data"];
+            Assert.Contains("Beijing办事处", codes.Where(x => (string)x["Branch_Code_NO"] == "V" + u + "-001").Select(x => (string)x["OfficeName"]));
+            Assert.Equal("办事处", (string)codes.Single(x => (string)x["Branch_Code_NO"] == "V" + u + "-999")["OfficeName"]);
             Assert.Equal("showfail_message_parameterr", (string)server.Get("Offer/Get_SalesRegionBA?Cusomer_NO=")["mate"]["message"]);
             server.Post("BaseSoldTo/Post_BaseSoldToBASave", new { BaseSoldToRegionalBAInfo = new { Cusomer_NO = "B" + u, BA_Login_ID = "admin" } });
             var ba = server.Get("Offer/Get_SalesRegionBA?Cusomer_NO=B" + u)["data"]["data"].Single();
@@ -321,7 +361,7 @@ namespace SPR.WebAPI.Tests
                 Assert.Equal(sort == "asc" ? nos[0] : nos[1], (string)data["oldData"].Single()["Offer_NO"]);
             }
             Assert.Equal(nos, List("Post_SearchMyAssignment", item).Select(x => (string)x["Offer_NO"]).Distinct().OrderBy(x => x));
-            foreach (var list in new[] { "Post_AllView", "Post_SearchView_His", "Post_SalesWinLossList" })
+            foreach (var list in new[] { "Post_AllView", "Post_SearchView_His" })
                 Assert.Empty(List(list, item));
         }
 
@@ -358,11 +398,21 @@ namespace SPR.WebAPI.Tests
         }
 
         [Fact]
-        public void Withdrawing_a_finished_process_is_refused()
+        public void Withdrawing_reopens_the_approvers_step_and_tells_the_next_approvers_but_not_once_the_flow_finished()
         {
             int incident = new Random().Next(100000, 999999);
+            string formid = Guid.NewGuid().ToString(), back = $"Offer/Get_ProcessBack?processname=Offer&incident={incident}";
+            Mail("00020007", "Withdrawn");
+            // The engine after the BDM (admin) approved: its task done, the SM's open, the approval in the history.
+            Db("UltimusDB", "INSERT INTO Tasks (TASKID, PROCESSNAME, INCIDENT, STEPLABEL, ASSIGNEDTOUSER, STATUS) VALUES (@p0, 'Offer', @p1, 'BDM', 'ULTIMUS/admin', 3), (@p2, 'Offer', @p1, 'SM', @p3, 1)", "B" + incident, incident, "M" + incident, "ULTIMUS/sm" + u);
+            Db("SPR", "INSERT INTO WF_Approval_His (FormID, ProcessName, StepName, Incident, Approve_Date, Action, ApproveAccount, ApproveName) VALUES (@p0, 'Offer', 'BDM', @p1, GETDATE(), 'Approve', 'ULTIMUS/admin', N'管理员')", formid, incident);
+            Assert.Equal("撤回成功", (string)server.Get(back)["mate"]["message"]);
+            Assert.Equal(new[] { "BDM:1", "SM:4" }, Db("UltimusDB", "select STEPLABEL, STATUS from Tasks where INCIDENT = @p0 order by STEPLABEL", incident).Rows.Cast<DataRow>().Select(r => r[0] + ":" + r[1]));
+            Assert.Equal(0, Db("SPR", "select ID from WF_Approval_His where Incident = @p0", incident).Rows.Count);
+            Assert.Equal("sm" + u, Db("SPR", "select RemindUserCode from COM_EmailNotice where FORMID = @p0 and Message = N'撤回Offer审批'", formid).Rows[0][0]);
+
             Db("UltimusDB", "INSERT INTO Tasks (TASKID, PROCESSNAME, INCIDENT, STEPLABEL, ASSIGNEDTOUSER, STATUS) VALUES (@p0, 'Offer', @p1, 'Finish', 'ULTIMUS/admin', 3)", "F" + incident, incident);
-            Assert.Equal("流程已经终止", (string)server.Get($"Offer/Get_ProcessBack?processname=Offer&incident={incident}")["mate"]["message"]);
+            Assert.Equal("流程已经终止", (string)server.Get(back)["mate"]["message"]);
         }
     }
 }
