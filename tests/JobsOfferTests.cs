@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
-using SPR.Stubs.SqlServer;
 using Xunit;
 
 namespace SPR.WebAPI.Tests
@@ -32,20 +31,7 @@ namespace SPR.WebAPI.Tests
             return (JArray)(data["data"] ?? data["oldData"]);
         }
 
-        static DataTable Db(string db, string sql, params object[] args)
-        {
-            using (var c = SqlServerStandInFactory.Instance.CreateConnection())
-            {
-                c.ConnectionString = "Data Source=" + Path.Combine(ServerFixture.Root, "App_Data", db + ".db");
-                c.Open();
-                var cmd = c.CreateCommand();
-                cmd.CommandText = sql;
-                for (int i = 0; i < args.Length; i++) { var p = cmd.CreateParameter(); p.ParameterName = "@p" + i; p.Value = args[i]; cmd.Parameters.Add(p); }
-                var t = new DataTable();
-                using (var r = cmd.ExecuteReader()) t.Load(r);
-                return t;
-            }
-        }
+        static DataTable Db(string db, string sql, params object[] args) => ServerFixture.Sql(db, sql, args);
 
         const string Head = "MLFB,Description,PG0,PG1,PG2,PG3,Catalog,List price,Qty,Std,Special,Net";
 
