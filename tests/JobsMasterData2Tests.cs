@@ -25,26 +25,6 @@ namespace SPR.WebAPI.Tests
         static string Msg(JObject r) => (string)r["mate"]["message"];
         static JObject Json(HttpResponseMessage r) { var t = JToken.Parse(r.Content.ReadAsStringAsync().Result); return JObject.Parse((string)t); }
 
-        internal static byte[] Xlsx(params string[] rows)
-        {
-            var book = new XSSFWorkbook();
-            var sheet = book.CreateSheet("Sheet1");
-            for (int r = 0; r < rows.Length; r++)
-            {
-                var cells = rows[r].Split(',');
-                for (int c = 0; c < cells.Length; c++) (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(cells[c]);
-            }
-            var ms = new MemoryStream();
-            book.Write(ms);
-            return ms.ToArray();
-        }
-
-        /// <summary>The first sheet's rows (.xlsx or .xls), each as its cells' text joined by commas.</summary>
-        internal static List<string> Rows(byte[] xlsx)
-        {
-            var sheet = NPOI.SS.UserModel.WorkbookFactory.Create(new MemoryStream(xlsx)).GetSheetAt(0);
-            return Enumerable.Range(0, sheet.LastRowNum + 1).Select(i => string.Join(",", sheet.GetRow(i).Cells.Select(c => c.ToString()))).ToList();
-        }
 
         byte[] PostFile(string url, object body)
         {
@@ -148,7 +128,7 @@ namespace SPR.WebAPI.Tests
 
             Assert.Equal("Success_Save", Msg(server.Post("BaseLoA/Post_BaseLoASave", new { ID = id, User_Login_ID = "admin", SLC_ID = "0001", LoA_Discount_Off = 0.5, Org1 = "0001", Org2 = org2 })));
             Assert.Equal(0.5m, (decimal)server.Get("BaseLoA/Get_BaseLoA_Info?ID=" + id)["data"]["data"].Single()["LoA_Discount_Off"]);
-            var rows = Rows(server.Raw(HttpMethod.Get, "BaseLoA/Get_BaseLoA_Download").Content.ReadAsByteArrayAsync().Result);
+            var rows = ServerFixture.Rows(server.Raw(HttpMethod.Get, "BaseLoA/Get_BaseLoA_Download").Content.ReadAsByteArrayAsync().Result);
             Assert.StartsWith("User_Name_CN,LoA_Discount_Off", rows[0]);
             Assert.Contains(rows, r => r.StartsWith("管理员,0.5") && r.Contains("OEM"));
             Assert.Contains(rows, r => r.StartsWith("管理员,0.2") && r.Contains("Channel Policy"));
@@ -162,7 +142,7 @@ namespace SPR.WebAPI.Tests
         {
             Assert.Equal("保存成功", Msg(server.Post("BaseLoAPG/Post_BaseLoAPGSave", new { User_Login_ID = "admin", PG0 = "LV", LoA_Discount_Off = 0.1, Org1 = "0001", Org2 = "P" + N })));
             var up = server.Upload("BaseLoAPG/Post_BaseLoAPG_Upload", "loa.xlsx",
-                Xlsx("User,PG0,PG1,PG2,PG3,SLC,OC,Discount,Active,Inactive", "admin,UP0,U1,,,0001,,0.4,2024-01-01,2030-01-01", "admin,UP1,,,,,,0.5,,"), new { Org1 = "0001", Org2 = "P" + N });
+                ServerFixture.Xlsx("User,PG0,PG1,PG2,PG3,SLC,OC,Discount,Active,Inactive", "admin,UP0,U1,,,0001,,0.4,2024-01-01,2030-01-01", "admin,UP1,,,,,,0.5,,"), new { Org1 = "0001", Org2 = "P" + N });
             Assert.True(up.IsSuccessStatusCode);
 
             var list = server.Post("BaseLoAPG/Post_SearchBaseLoAPGManagementList", Page(new { Org2 = "P" + N, User_Name = "Admin" }, 10, "PG0", "asc"))["data"]["PageResult"];
@@ -221,7 +201,7 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("Save_Success", Msg(server.Post("BaseMLFB/Post_BaseMLFBSave", Save(id, "3RT" + N, 70))));
             Assert.Equal(70m, (decimal)server.Get("BaseMLFB/Get_BaseMLFB_Info?Mlfb_Sort_Option=3RT" + N)["data"]["MLFBInfo"]["List_Price"]);
 
-            var sheet = Rows(PostFile("BaseMLFB/Post_BaseMLFBOutput", Page(new { PG0 = "G" + N })));
+            var sheet = ServerFixture.Rows(PostFile("BaseMLFB/Post_BaseMLFBOutput", Page(new { PG0 = "G" + N })));
             Assert.StartsWith("MLFB,Mlfb Sort,Mlfb Options,标准折扣", sheet[0]);
             Assert.Equal(new[] { "3RT" + N, zCode }, sheet.Skip(1).Select(r => r.Split(',')[0]).OrderBy(s => s));
 
@@ -238,7 +218,7 @@ namespace SPR.WebAPI.Tests
         public void MLFB_master_data_is_uploaded_listed_read_and_deleted()
         {
             var up = Json(server.Upload("BaseMLFB/Post_BaseMLFB_Upload", "mlfb.xlsx",
-                Xlsx(MlfbHead, "U1-" + N + ",one,10,CNY,5,EUR,1001,LV,,,PC,ST,1", "U2-" + N + ",two,20,CNY,6,EUR,1001,MVC,1,0,PC,ST,0")));
+                ServerFixture.Xlsx(MlfbHead, "U1-" + N + ",one,10,CNY,5,EUR,1001,LV,,,PC,ST,1", "U2-" + N + ",two,20,CNY,6,EUR,1001,MVC,1,0,PC,ST,0")));
             Assert.Equal("", (string)up["data"]["ErrorMsg"]);
 
             var md = server.Post("BaseMLFB/Post_SearchBaseMLFBMDManagementList", Page(new { Mlfb_Sort_Option = N }, 10, "MLFB_Sort_Option", "asc"))["data"]["HeadCount"];
@@ -259,7 +239,7 @@ namespace SPR.WebAPI.Tests
         public void MLFB_upload_with_a_missing_price_or_a_bad_MVC_flag_is_rejected_whole()
         {
             var up = Json(server.Upload("BaseMLFB/Post_BaseMLFB_Upload", "mlfb.xlsx",
-                Xlsx(MlfbHead, "B1" + N + ",x,,CNY,5,EUR,1001,LV,,,PC,ST,1", "B2" + N + ",y,20,CNY,6,EUR,1001,mvc,2,0,PC,ST,1")));
+                ServerFixture.Xlsx(MlfbHead, "B1" + N + ",x,,CNY,5,EUR,1001,LV,,,PC,ST,1", "B2" + N + ",y,20,CNY,6,EUR,1001,mvc,2,0,PC,ST,1")));
             Assert.Equal("Invliad Input Row:1,mlfb:B1" + N + ";Invalid PG6,PG7 for MVC products, please check and try again.Row:2", (string)up["data"]["ErrorMsg"]);
             Assert.Equal(0, (int)server.Post("BaseMLFB/Post_SearchBaseMLFBMDManagementList", Page(new { Mlfb_Sort_Option = "B1" + N }))["data"]["PageParam"]["totalnum"]);
         }
@@ -301,7 +281,7 @@ namespace SPR.WebAPI.Tests
             Assert.Equal(12m, (decimal)info["MLFBInfo"]["List_Price"]);
             Assert.Equal("1001", (string)info["MLFBInfo"]["Sales_Org"]);
             Assert.Equal("MV", (string)info["MLFBMDInfo"]["PG0"]);
-            Assert.Equal("物料编号,MLFB,字段名,SPR值,SAP值,比较时间", Rows(PostFile("BaseMLFB/Post_BaseMLFBMaterialChange", new { Org1 = "0001", Org2 = "C" + N }))[0]);
+            Assert.Equal("物料编号,MLFB,字段名,SPR值,SAP值,比较时间", ServerFixture.Rows(PostFile("BaseMLFB/Post_BaseMLFBMaterialChange", new { Org1 = "0001", Org2 = "C" + N }))[0]);
         }
 
         [Fact]
@@ -310,8 +290,8 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("Msg_Save_Success", Msg(server.Post("BaseSGAQuotaRecord/Post_BaseSGAQuotaRecordSave", new { SGA_NO = "S1" + N, Buyer_NO = "B", MLFB = "M", Valid_Till = "2030-01-01", Description = "d" })));
             Assert.Equal("Msg_QuotaRecord_Exist", Msg(server.Post("BaseSGAQuotaRecord/Post_BaseSGAQuotaRecordSave", new { SGA_NO = "S1" + N, Buyer_NO = "B", MLFB = "M" })));
             string sheet = "SGA,Buyer,MLFB,Valid,Special,Description";
-            Assert.Equal("Msg_New", Msg(Json(server.Upload("BaseSGAQuotaRecord/Post_BaseSGAQuotaRecord_Upload", "sga.xlsx", Xlsx(sheet, "S2" + N + ",B,M2,2031-01-01,Y,up2", "S3" + N + ",B,M3,,,up3")))));
-            Assert.Equal("Msg_QuotaRecord_Exist", Msg(Json(server.Upload("BaseSGAQuotaRecord/Post_BaseSGAQuotaRecord_Upload", "sga.xlsx", Xlsx(sheet, "S4" + N + ",B,M,,,new", "S2" + N + ",B,M2,,,again")))));
+            Assert.Equal("Msg_New", Msg(Json(server.Upload("BaseSGAQuotaRecord/Post_BaseSGAQuotaRecord_Upload", "sga.xlsx", ServerFixture.Xlsx(sheet, "S2" + N + ",B,M2,2031-01-01,Y,up2", "S3" + N + ",B,M3,,,up3")))));
+            Assert.Equal("Msg_QuotaRecord_Exist", Msg(Json(server.Upload("BaseSGAQuotaRecord/Post_BaseSGAQuotaRecord_Upload", "sga.xlsx", ServerFixture.Xlsx(sheet, "S4" + N + ",B,M,,,new", "S2" + N + ",B,M2,,,again")))));
 
             var rows = server.Post("BaseSGAQuotaRecord/Post_SearchBaseSGAQuotaRecordManagementList", Page(new { SGA_NO = N }, 10, "SGA_NO", "asc"))["data"]["data"];
             Assert.Equal(new[] { "d", "up2", "up3" }, rows.Select(r => (string)r["Description"]));
@@ -358,7 +338,7 @@ namespace SPR.WebAPI.Tests
         {
             string c1 = N.Substring(0, 5), c2 = N.Substring(1, 5);
             Assert.Equal("操作成功", Msg(server.Post("BaseSoldTo/Post_BaseSoldToBASave", new { BaseSoldToRegionalBAInfo = new { Cusomer_NO = c1, BA_Login_ID = "ba" + N, Description = "saved" } })));
-            var up = Json(server.Upload("BaseSoldTo/Post_UplaodBaseSoldToBA", "ba.xlsx", Xlsx("Cusomer_NO,BA_Login_ID,Description", c1 + ",ba" + N + ",uploaded", c2 + ",ba" + N + ",second")));
+            var up = Json(server.Upload("BaseSoldTo/Post_UplaodBaseSoldToBA", "ba.xlsx", ServerFixture.Xlsx("Cusomer_NO,BA_Login_ID,Description", c1 + ",ba" + N + ",uploaded", c2 + ",ba" + N + ",second")));
             Assert.Equal("", (string)up["data"]["exinfo"]);
 
             var list = server.Post("BaseSoldTo/Post_SearchBaseSoldToRegionalBAList", Page(new { Login_ID = "ba" + N }))["data"]["list"];
@@ -385,7 +365,7 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("Save_Success", Msg(server.Post("BaseSoldToShipToMapping/Post_BaseSoldToShipToMappingSave?Is_Extend=0", ShipTo(0, "S" + N, "A1" + N, "00010002", "1"))));
             Assert.Equal("Save_Success", Msg(server.Post("BaseSoldToShipToMapping/Post_BaseSoldToShipToMappingSave?Is_Extend=1", ShipTo(0, "S" + N, "A2" + N, "00010001", "2"))));
             var up = Json(server.Upload("BaseSoldToShipToMapping/Post_BaseSoldToShipToMapping_Upload", "ship.xlsx",
-                Xlsx("客户,盘厂,名CN,名EN,代码,地址CN,地址EN,联系人,电话,有效", "S" + N + ",,收,S,U1" + N + ",地,Ad,P,3,是", "S" + N + ",,收,S,U2" + N + ",地,Ad,P,4,否"), new { Org1 = "0001", Org2 = "00010001" }));
+                ServerFixture.Xlsx("客户,盘厂,名CN,名EN,代码,地址CN,地址EN,联系人,电话,有效", "S" + N + ",,收,S,U1" + N + ",地,Ad,P,3,是", "S" + N + ",,收,S,U2" + N + ",地,Ad,P,4,否"), new { Org1 = "0001", Org2 = "00010001" }));
             Assert.True((bool)up["mate"]["success"]);
 
             var rows = server.Post("BaseSoldToShipToMapping/Post_SearchBaseSoldToShipToMappingManagementList", Page(new { Cusomer_NO = "S" + N }, 10, "ID", "asc"))["data"]["data"];
@@ -405,7 +385,7 @@ namespace SPR.WebAPI.Tests
         public void Ship_to_upload_refuses_rows_without_customer_or_fields_and_codes_already_mapped()
         {
             const string head = "客户,盘厂,名CN,名EN,代码,地址CN,地址EN,联系人,电话,有效";
-            string Upload(params string[] rows) => Msg(Json(server.Upload("BaseSoldToShipToMapping/Post_BaseSoldToShipToMapping_Upload", "ship.xlsx", Xlsx(new[] { head }.Concat(rows).ToArray()), new { Org1 = "0001", Org2 = "R" + N })));
+            string Upload(params string[] rows) => Msg(Json(server.Upload("BaseSoldToShipToMapping/Post_BaseSoldToShipToMapping_Upload", "ship.xlsx", ServerFixture.Xlsx(new[] { head }.Concat(rows).ToArray()), new { Org1 = "0001", Org2 = "R" + N })));
             Assert.Equal("失败", Upload("R" + N + ",,收,S,V1" + N + ",地,Ad,P,1,是", "R" + N + ",,收,S,V2" + N + ",地,Ad,P,1,否"));
             Assert.Equal("ODA_SCODE2", Upload(",,收,S,V3" + N + ",地,Ad,P,1,是"));
             Assert.Equal("Save_Fail", Upload("R" + N + ",,收,S,V3" + N + ",,Ad,P,1,是"));

@@ -35,20 +35,6 @@ namespace SPR.WebAPI.Tests
 
         const string Head = "MLFB,Description,PG0,PG1,PG2,PG3,Catalog,List price,Qty,Std,Special,Net";
 
-        static byte[] Xlsx(params string[] rows)
-        {
-            var book = new XSSFWorkbook();
-            var sheet = book.CreateSheet("S");
-            for (int r = 0; r < rows.Length; r++)
-            {
-                var cells = rows[r].Split(',');
-                var row = sheet.CreateRow(r);
-                for (int c = 0; c < cells.Length; c++) row.CreateCell(c).SetCellValue(cells[c]);
-            }
-            var ms = new MemoryStream();
-            book.Write(ms);
-            return ms.ToArray();
-        }
 
         /// <summary>The answer of an upload: the JSON string the action returns, parsed.</summary>
         static JObject Json(HttpResponseMessage response) => JObject.Parse((string)JToken.Parse(response.Content.ReadAsStringAsync().Result));
@@ -149,7 +135,7 @@ namespace SPR.WebAPI.Tests
             Assert.Equal(new object[] { 200m, "1", pg0 + "12" }, new object[] { (decimal)one["List_Price"], (string)one["Standard"], (string)one["PG2"] });
 
             // Lines from .xlsx: a known product comes with the offer's approved quantity, an unknown one as typed.
-            var up = server.Upload("Offer/Post_Upload_MLFB_Data?formid=" + formid, "lines.xlsx", Xlsx(Head,
+            var up = server.Upload("Offer/Post_Upload_MLFB_Data?formid=" + formid, "lines.xlsx", ServerFixture.Xlsx(Head,
                 m[1] + ",x,,,,,c,1,4,10,20,70", "NEW" + u + ",new one,X,X1,X12,,c,50,3,0,5,47"));
             var upRows = Json(up)["data"]["dt"];
             Assert.Equal(new[] { m[1] + ":1:3:200", "NEW" + u + ":0:0:50" }, upRows.Select(x => x["MLFB_Sort_Option"] + ":" + x["Standard"] + ":" + x["Offer_Qty"] + ":" + (int)(decimal)x["List_Price"]));
@@ -291,12 +277,12 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("msg13", (string)server.Post("Offer/Post_SaveOffer", new { offerInfo = new { Category = "0005", Key_Account_Name = "KA" + u }, dtInfo = new object[0] })["mate"]["message"]);
             Assert.Equal("msg18", (string)server.Post("Offer/Post_SaveOffer", new { offerInfo = (object)null, dtInfo = new object[0] })["mate"]["message"]);
             Assert.Equal("message_35", (string)server.Post("Offer/Post_Upload_MLFB_Data", new { })["mate"]["message"]);
-            Assert.Equal("message_36", (string)Json(server.Upload("Offer/Post_Upload_MLFB_Data", "l.xlsx", Xlsx(Head, "1AB,d,CP,,,,,1,,10,20,70")))["mate"]["message"]);
+            Assert.Equal("message_36", (string)Json(server.Upload("Offer/Post_Upload_MLFB_Data", "l.xlsx", ServerFixture.Xlsx(Head, "1AB,d,CP,,,,,1,,10,20,70")))["mate"]["message"]);
             Assert.Equal("Tip__file", (string)server.Post("Offer/Post_Upload_MLFB_COC", new { })["mate"]["message"]);
-            Assert.Equal("COC_000011", (string)Json(server.Upload("Offer/Post_Upload_MLFB_COC", "c.xlsx", Xlsx("MLFB,Qty", "1AB,")))["mate"]["message"]);
+            Assert.Equal("COC_000011", (string)Json(server.Upload("Offer/Post_Upload_MLFB_COC", "c.xlsx", ServerFixture.Xlsx("MLFB,Qty", "1AB,")))["mate"]["message"]);
             var m = Products("U" + u);
-            Assert.Equal("tip_mlfx_notMatch", (string)Json(server.Upload("Offer/Post_Upload_MLFB_COC", "c.xlsx", Xlsx("MLFB,Qty", m[0] + ",1", "NONE" + u + ",2")))["mate"]["message"]);
-            var coc = Json(server.Upload("Offer/Post_Upload_MLFB_COC", "c.xlsx", Xlsx("MLFB,Qty", m[0] + ",1", m[1] + ",2")))["data"]["data"];
+            Assert.Equal("tip_mlfx_notMatch", (string)Json(server.Upload("Offer/Post_Upload_MLFB_COC", "c.xlsx", ServerFixture.Xlsx("MLFB,Qty", m[0] + ",1", "NONE" + u + ",2")))["mate"]["message"]);
+            var coc = Json(server.Upload("Offer/Post_Upload_MLFB_COC", "c.xlsx", ServerFixture.Xlsx("MLFB,Qty", m[0] + ",1", m[1] + ",2")))["data"]["data"];
             Assert.Equal(new[] { m[0] + ":1:U" + u + "12", m[1] + ":2:U" + u + "12" }, coc.Select(x => x["MLFB_Sort_Option"] + ":" + x["Qty"] + ":" + x["PG2"]));
         }
 

@@ -154,9 +154,9 @@ namespace SPR.WebAPI.Tests
             var his = (JObject)server.Get("Order/Get_GetOrderDetilsHis?formid=" + id)["data"]["data"];
             Assert.Equal(new[] { 2, 1 }, his["dt5"].Select(l => (int)l["Order_Qty"]));
 
-            var list = JobsMasterData2Tests.Rows(Bytes("Order/Post_OrderExcelOutput", Page(new { Offer_No = no })));
+            var list = ServerFixture.Rows(Bytes("Order/Post_OrderExcelOutput", Page(new { Offer_No = no })));
             Assert.Contains(no, list[1]);
-            var sheet = JobsMasterData2Tests.Rows(Bytes("Order/Post_OrderDTOutput", new { formid = id, roleName = "Sales", Order_NO = no }));
+            var sheet = ServerFixture.Rows(Bytes("Order/Post_OrderDTOutput", new { formid = id, roleName = "Sales", Order_NO = no }));
             Assert.StartsWith("No.,产品型号", sheet[0]);
             Assert.Equal(new[] { M1, M2 }, sheet.Skip(1).Select(r => r.Split(',')[1]));
 
@@ -206,7 +206,7 @@ namespace SPR.WebAPI.Tests
         [Fact]
         public void Frame_order_lines_come_from_an_upload_priced_by_agreement_then_submitted_by_the_distributor_and_approved()
         {
-            byte[] sheet = JobsMasterData2Tests.Xlsx("MLFB,Brief,PG0,PG1,PG2,PG3,Catalog,LPrice,Qty,StdDisc,SpecDisc,Net", M3 + ",a,,,,,,,2,,5%,", M4 + ",b,,,,,,,1,,6,");
+            byte[] sheet = ServerFixture.Xlsx("MLFB,Brief,PG0,PG1,PG2,PG3,Catalog,LPrice,Qty,StdDisc,SpecDisc,Net", M3 + ",a,,,,,,,2,,5%,", M4 + ",b,,,,,,,1,,6,");
             var lines = Answer(server.Upload("Order/Post_Upload_MLFB_Data_Frame", "lines.xlsx", sheet))["data"]["data"];
             Assert.Equal(new[] { M3 + ":2:5", M4 + ":1:6" }, lines.Select(l => l["MLFB_Sort_Option"] + ":" + l["Initial_Qty"] + ":" + l["Initial_Special_Discount_Off"]));
 
@@ -235,7 +235,7 @@ namespace SPR.WebAPI.Tests
             object Save(string org2, params object[] lines) => Msg(server.Post("Order/Post_SaveFrameOrder", new { orderInfo = new { FORMID = Guid.NewGuid(), Status = 1, Customer_No = Cust, org2 }, dtInfo = lines }));
             Assert.Equal("ERR59", Save("00010003", Line(M1, 1, 1), Line(M3, 2, 1)));
             Assert.Equal("ERR60", Save("00010001", Line(M3, 1, 1)));
-            var missing = server.Upload("Order/Post_Upload_MLFB_Data_Frame", "lines.xlsx", JobsMasterData2Tests.Xlsx("MLFB,Brief,PG0,PG1,PG2,PG3,Catalog,LPrice,Qty,StdDisc,SpecDisc,Net", M3 + ",a,,,,,,,,,5,"));
+            var missing = server.Upload("Order/Post_Upload_MLFB_Data_Frame", "lines.xlsx", ServerFixture.Xlsx("MLFB,Brief,PG0,PG1,PG2,PG3,Catalog,LPrice,Qty,StdDisc,SpecDisc,Net", M3 + ",a,,,,,,,,,5,"));
             Assert.Equal("REQUIRE_INFO_MIS", Msg(Answer(missing)));
             Assert.Equal("NO_FILE_UPLOAD", Msg(server.Post("Order/Post_Upload_MLFB_Data_Frame", new { })));
         }
@@ -295,9 +295,9 @@ namespace SPR.WebAPI.Tests
             var tip = server.Post("OrderVCB/Post_UpdateDrawingTip", new { Project_Id = "P" + N, Order_No = no, Product_Id = M1, Round = 1, Is_Review = true, Diagram_No1_Name = "D2" });
             Assert.Equal(new[] { "DRAWINGCHINESECHANGE", "D1" }, new[] { Msg(tip), (string)tip["data"]["DBDrawingNo"] });
 
-            var export = JobsMasterData2Tests.Rows(Bytes("OrderVCB/Download?path=" + server.Get("OrderVCB/Get_VCBExportMLFBList" + q)["data"]["url"]));
+            var export = ServerFixture.Rows(Bytes("OrderVCB/Download?path=" + server.Get("OrderVCB/Get_VCBExportMLFBList" + q)["data"]["url"]));
             Assert.Equal(new[] { "技术确认完成", "待客户上传需求" }, export.Skip(1).Select(r => r.Split(',')[0]));
-            var orders = JobsMasterData2Tests.Rows(Bytes("OrderVCB/Download?path=" + As(Coc, cocRole, "OrderVCB/Post_VCBExportOrderList", new { ItemParam = new { Order_No = no } })["data"]["url"]));
+            var orders = ServerFixture.Rows(Bytes("OrderVCB/Download?path=" + As(Coc, cocRole, "OrderVCB/Post_VCBExportOrderList", new { ItemParam = new { Order_No = no } })["data"]["url"]));
             Assert.Equal("进行中," + no, string.Join(",", orders[1].Split(',').Take(2)));
             Assert.Equal("\"VCB training is required before the first review.\"", server.Raw(HttpMethod.Get, "OrderVCB/Get_VCBTraining").Content.ReadAsStringAsync().Result);
 

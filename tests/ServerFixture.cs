@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -66,6 +68,28 @@ namespace SPR.WebAPI.Tests
                 using (var r = cmd.ExecuteReader()) t.Load(r);
                 return t;
             }
+        }
+
+        /// <summary>An .xlsx whose first sheet holds the rows, cells separated by commas.</summary>
+        public static byte[] Xlsx(params string[] rows)
+        {
+            var book = new NPOI.XSSF.UserModel.XSSFWorkbook();
+            var sheet = book.CreateSheet("Sheet1");
+            for (int r = 0; r < rows.Length; r++)
+            {
+                var cells = rows[r].Split(',');
+                for (int c = 0; c < cells.Length; c++) (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(cells[c]);
+            }
+            var ms = new MemoryStream();
+            book.Write(ms);
+            return ms.ToArray();
+        }
+
+        /// <summary>The first sheet's rows (.xlsx or .xls), each as its cells' text joined by commas.</summary>
+        public static List<string> Rows(byte[] xlsx)
+        {
+            var sheet = NPOI.SS.UserModel.WorkbookFactory.Create(new MemoryStream(xlsx)).GetSheetAt(0);
+            return Enumerable.Range(0, sheet.LastRowNum + 1).Select(i => string.Join(",", sheet.GetRow(i).Cells.Select(c => c.ToString()))).ToList();
         }
 
         static string FindRoot()
