@@ -62,7 +62,8 @@ namespace SPR.WebAPI.Tests
         {
             Assert.False(string.IsNullOrEmpty(server.Ticket));
             var code = server.Get("Login/Get_VerifyCode")["data"];
-            var ok = server.Post("Login/Post_Authenticate", new { userName = "admin", password = "admin", verifyCode = (string)code["CheckCode"], backendKey = (string)code["CheckKey"] })["data"];
+            // The login is found whatever its case, as SQL Server's default collation compares.
+            var ok = server.Post("Login/Post_Authenticate", new { userName = "ADMIN", password = "admin", verifyCode = (string)code["CheckCode"], backendKey = (string)code["CheckKey"] })["data"];
             Assert.Equal("admin", (string)ok["userinfo"]["Login_ID"]);
             Assert.Equal("00010001", (string)ok["org2"]);
             var wrongPassword = server.Post("Login/Post_Authenticate", new { userName = "admin", password = "x", verifyCode = (string)code["CheckCode"], backendKey = (string)code["CheckKey"] });

@@ -8,7 +8,8 @@ namespace EMSPR.DALFactory
 {
     /// <summary>
     /// A query over rows in memory that reads a string method on a NULL column as SQL does:
-    /// u.Name.Contains(x) on a row whose Name is NULL is false, not a NullReferenceException.
+    /// u.Name.Contains(x) on a row whose Name is NULL is false, not a NullReferenceException; and
+    /// compares text with == and != regardless of case, as SQL Server's default collation does.
     /// </summary>
     public class NullSafeQuery<T> : IOrderedQueryable<T>, IQueryProvider
     {
@@ -33,6 +34,16 @@ namespace EMSPR.DALFactory
         /// <summary>A string property that a method is called on becomes (property ?? "").</summary>
         private class Coalesce : ExpressionVisitor
         {
+            private static readonly System.Reflection.MethodInfo TextEquals = typeof(string).GetMethod("Equals", new[] { typeof(string), typeof(string), typeof(StringComparison) });
+
+            protected override Expression VisitBinary(BinaryExpression node)
+            {
+                node = (BinaryExpression)base.VisitBinary(node);
+                if (node.Left.Type != typeof(string) || node.Right.Type != typeof(string) || (node.NodeType != ExpressionType.Equal && node.NodeType != ExpressionType.NotEqual)) return node;
+                Expression same = Expression.Call(TextEquals, node.Left, node.Right, Expression.Constant(StringComparison.OrdinalIgnoreCase));
+                return node.NodeType == ExpressionType.Equal ? same : Expression.Not(same);
+            }
+
             protected override Expression VisitMethodCall(MethodCallExpression node)
             {
                 node = (MethodCallExpression)base.VisitMethodCall(node);
