@@ -132,6 +132,7 @@ namespace SPR.WebAPI.Tests
             var detail = Detail(id);
             string no = (string)detail["order"][0]["Order_NO"];
             Assert.StartsWith("SPREM", no);
+            Assert.Equal(DateTime.Today, ((DateTime)detail["order"][0]["Created_Date"]).Date);
             Assert.Equal(new[] { M1, M2 }, detail["orderdetil"].Select(l => (string)l["Mlfb"]));
             Assert.Equal(offer, (string)detail["offerFormId"]);
             Assert.Equal(new[] { 2, 1 }, detail["orderToOfferQtyDt"].Select(l => (int)l["Order_Qty"]));

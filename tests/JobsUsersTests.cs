@@ -275,6 +275,7 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("Auth_DelegationManagement_Save_OperationSuccessful", Msg(server.Post("Delegation/Post_AuthDelegationSave", Row(id1, "p3" + u, "0002", "2030-02-01"))));
             var info = server.Get("Delegation/Get_AuthDelegation_Info?ID=" + id1)["data"]["query"].Single();
             Assert.Equal(new[] { "p3" + u, "0002" }, new[] { (string)info["Approver"], (string)info["Function"] });
+            Assert.Equal(DateTime.Today, ((DateTime)info["Create_On"]).Date);
             Assert.Equal(2, (int)server.Post("Delegation/Post_AuthDelegation_Del?Ids=" + id1 + "," + second["id"], "")["data"]["Row"]);
             Assert.Empty(server.Get("Delegation/Get_AuthDelegation_Info?ID=" + id1)["data"]["query"]);
         }

@@ -5,7 +5,7 @@ namespace EMSPR.Model
     public class Proc_Forecast
     {
         public int? Created_By { get; set; }
-        public DateTime? Created_On { get; set; }
+        public DateTime Created_On { get; set; }
         public Guid FORMID { get; set; }
         public string Fiscal_Year { get; set; }
         public int ID { get; set; }

@@ -16,7 +16,7 @@ namespace EMSPR.Model
         public string CoC { get; set; }
         public string Coordinator { get; set; }
         public int? Created_By { get; set; }
-        public DateTime? Created_Date { get; set; }
+        public DateTime Created_Date { get; set; }
         public string Customer_No { get; set; }
         public Guid FORMID { get; set; }
         public decimal? Final_Discount_Off { get; set; }

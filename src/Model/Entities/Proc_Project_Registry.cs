@@ -8,7 +8,7 @@ namespace EMSPR.Model
         public string BDM { get; set; }
         public string City_Code { get; set; }
         public int? Created_By { get; set; }
-        public DateTime? Created_Date { get; set; }
+        public DateTime Created_Date { get; set; }
         [System.ComponentModel.DataAnnotations.Key]
         public Guid FORMID { get; set; }
         public int? Incident { get; set; }
