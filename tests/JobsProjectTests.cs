@@ -147,7 +147,9 @@ namespace SPR.WebAPI.Tests
             Assert.Equal((name + " EN", name + " v2", "管理员"), ((string)en["Original_Data"], (string)en["New_Data"], (string)en["User_Name_CN"]));
             var logSheet = Sheet(server.Raw(HttpMethod.Get, "ProjectRegistry/Get_ChangeLogExcelOutput?Project_NO=" + no + "&Modify_Element=Project_Status"));
             Assert.Equal("0004", (string)logSheet.Rows.Cast<DataRow>().Single()["New_Data"]);
-            Assert.Empty(server.Get("ProcessInfo/Get_ApprovalHistory?processName=ProjectRegistration&incident=0&orderNo=" + no)["data"]["data"]["data"]);
+            // The engine writes the approval history; the row is written as it leaves it.
+            Sql("SPR", "insert into WF_Approval_His (FormID, ProcessName, StepName, Incident, Approve_Date, Action, ApproveAccount, ApproveName) values (@p0, 'ProjectRegistration', 'BDM', 0, GETDATE(), 'Approve', 'admin', N'管理员')", formid);
+            Assert.Equal("BDM", (string)server.Get("ProcessInfo/Get_ApprovalHistory?processName=ProjectRegistration&incident=0&orderNo=" + no)["data"]["data"]["data"].Single()["StepName"]);
 
             Assert.Equal(1, (int)server.Get("ProjectRegistry/Get_RegisteredProject_Delete?Formid=" + formid)["data"]["Num"]);
             Assert.Empty(server.Post("ProjectRegistry/Post_GetProjectData", new { Project_Name_CN = name, recordNo = 0 })["data"]["dataInfo"]);
@@ -343,7 +345,8 @@ namespace SPR.WebAPI.Tests
             Assert.Contains(products["pageinof"], p => (string)p["Original_Product"] == "SICAM P1" && p["New_Product"].Type == JTokenType.Null);
 
             Assert.Equal(new[] { "办事处审批人", "区域业务拓展经理" }, server.Get("ProcessInfo/Get_DGWorkFlow?formid=" + formid)["data"]["data"]["data"].Select(n => (string)n["Node_Name"]));
-            Assert.Empty(server.Get("ProcessInfo/Get_DGApprovalHistory?processName=DGRegistry&incident=0")["data"]["data"]["data"]);
+            Sql("SPR", "insert into WF_Approval_His (FormID, ProcessName, StepName, Incident, Approve_Date, Action, ApproveAccount) values (@p0, 'DGRegistry', 'DG' + @p1, 0, GETDATE(), 'Approve', 'admin')", formid, no);
+            Assert.Contains(server.Get("ProcessInfo/Get_DGApprovalHistory?processName=DGRegistry&incident=0")["data"]["data"]["data"], h => (string)h["StepName"] == "DG" + no);
             Assert.Equal(1, (int)server.Get("DGRegistry/Get_DGProject_Delete?Formid=" + formid)["data"]["i"]);
             Assert.Empty(DGDetail(formid)["list1"]);
         }

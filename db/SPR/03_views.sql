@@ -443,7 +443,7 @@ SELECT h.*, o.Offer_NO orderNo FROM WF_Approval_His h JOIN Proc_Offer o ON o.FOR
 UNION ALL
 SELECT h.*, o.Order_NO FROM WF_Approval_His h JOIN Proc_Order o ON o.FORMID = h.FormID
 UNION ALL
-SELECT h.*, p.Project_NO FROM WF_Approval_His h JOIN Proc_Project_Registry p ON p.FORMID = h.FormID
+SELECT h.*, CAST(p.Project_NO AS nvarchar(50)) FROM WF_Approval_His h JOIN Proc_Project_Registry p ON p.FORMID = h.FormID
 UNION ALL
 SELECT h.*, p.Project_NO FROM WF_Approval_His h JOIN Proc_DG_Project_Registry p ON p.FORMID = h.FormID
 GO
