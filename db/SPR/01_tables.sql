@@ -11,7 +11,7 @@ CREATE TABLE [dbo].[Auth_Delegation] (
     [Approver] nvarchar(max) NULL,
     [Create_By] int NULL,
     [Create_On] datetime NULL,
-    [Delegate_Person] nvarchar(max) NULL,
+    [Delegate Person] nvarchar(max) NULL,
     [Function] nvarchar(max) NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [Org1] nvarchar(max) NULL,

@@ -1,6 +1,4 @@
 -- Columns the code's SQL names on entity tables that the entity classes do not carry.
-ALTER TABLE [dbo].[Auth_Delegation] ADD [Delegate Person] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Is_Valid] bit NULL
 GO
 ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Tel] nvarchar(200) NULL

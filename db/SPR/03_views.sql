@@ -257,7 +257,7 @@ GO
 
 -- Open tasks of the workflow engine on offers, with the delegate of the assignee, and the drafts.
 CREATE VIEW [dbo].[V_Offer_Task] AS
-SELECT v.*, t.ASSIGNEDTOUSER, t.STEPLABEL, t.TASKID, t.STARTTIME, 'ULTIMUS/' + d.Delegate_Person DelegatePerson,
+SELECT v.*, t.ASSIGNEDTOUSER, t.STEPLABEL, t.TASKID, t.STARTTIME, 'ULTIMUS/' + d.[Delegate Person] DelegatePerson,
        CAST(NULL AS nvarchar(200)) Invited, 0 invitedid
 FROM V_Offer_Info_His v
 JOIN UltimusDB.dbo.Tasks t ON t.PROCESSNAME = v.ProcessName AND t.INCIDENT = v.Incident AND t.STATUS = 1
@@ -369,7 +369,7 @@ LEFT JOIN V_Base_Main_Office_Region r3 ON r3.Main_Office_ID = p3.Main_Office_ID 
 GO
 
 CREATE VIEW [dbo].[V_Order_Task] AS
-SELECT v.*, t.ASSIGNEDTOUSER, t.STEPLABEL, t.TASKID, t.STARTTIME, 'ULTIMUS/' + d.Delegate_Person DelegatePerson,
+SELECT v.*, t.ASSIGNEDTOUSER, t.STEPLABEL, t.TASKID, t.STARTTIME, 'ULTIMUS/' + d.[Delegate Person] DelegatePerson,
        CAST(NULL AS nvarchar(200)) Invited, 0 invitedid
 FROM V_Order_Info_His v
 JOIN UltimusDB.dbo.Tasks t ON t.PROCESSNAME = v.ProcessName AND t.INCIDENT = v.Incident AND t.STATUS = 1

@@ -26,7 +26,7 @@ namespace EMSPR.BLL
         /// Saves every table of the form in one transaction and answers "ok", else the error.
         /// Each key names an entity, optionally followed by ":Update" or ":Insert"; its value is one
         /// row or a list of rows. Without a suffix an inserting operation inserts the rows; an
-        /// updating one updates a single row (inserting it when its key is new) and replaces the
+        /// updating one updates the form's single row (inserting it when the form has none) and replaces the
         /// form's rows of a list (those with FORMID = formid); rows of a change log (*_Log) are added.
         /// </summary>
         public string SaveData(SaveDataOperation operation, Dictionary<string, object> tables, string formid)
@@ -69,7 +69,7 @@ namespace EMSPR.BLL
             }
             else if (single)
             {
-                if (dal.Update((TRow)rows[0]) == 0) dal.Insert((TRow)rows[0]);
+                if (type.Name.EndsWith("_Log") || dal.UpdateForm((TRow)rows[0], formid) == 0) dal.Insert((TRow)rows[0]);
             }
             else
             {

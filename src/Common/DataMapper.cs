@@ -21,12 +21,19 @@ namespace EMSPR.Common
                 var item = new T();
                 foreach (var p in props)
                 {
-                    if (table.Columns.Contains(p.Name))
-                        p.SetValue(item, ConvertTo(row[p.Name], p.PropertyType));
+                    if (table.Columns.Contains(ColumnName(p)))
+                        p.SetValue(item, ConvertTo(row[ColumnName(p)], p.PropertyType));
                 }
                 list.Add(item);
             }
             return list;
+        }
+
+        /// <summary>The column of a property: its [Column] name, else its own name.</summary>
+        public static string ColumnName(PropertyInfo p)
+        {
+            var column = (System.ComponentModel.DataAnnotations.Schema.ColumnAttribute)Attribute.GetCustomAttribute(p, typeof(System.ComponentModel.DataAnnotations.Schema.ColumnAttribute));
+            return column != null && column.Name != null ? column.Name : p.Name;
         }
 
         public static bool IsColumnType(Type t)

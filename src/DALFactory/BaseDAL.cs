@@ -16,6 +16,7 @@ namespace EMSPR.DALFactory
     /// Table = class name, columns = the properties of simple types, key = the property marked
     /// [Key], else ID/Id; an int key is an identity column. Collections of other entities whose
     /// rows carry this entity's key (as Xxx_ID, Xxx being the last part of the class name) are filled.
+    /// A property marked [Column] names its column; one marked [DatabaseGenerated] is never written.
     /// </summary>
     public class BaseDAL<T> : IBaseDAL<T> where T : class, new()
     {
@@ -25,6 +26,8 @@ namespace EMSPR.DALFactory
         protected static readonly PropertyInfo Key = Columns.FirstOrDefault(p => p.IsDefined(typeof(KeyAttribute)))
             ?? Columns.FirstOrDefault(p => p.Name.Equals("ID", StringComparison.OrdinalIgnoreCase));
         private static bool Identity { get { return Key != null && (Key.PropertyType == typeof(int) || Key.PropertyType == typeof(long)); } }
+        private static readonly PropertyInfo[] Written = Columns.Where(p => !p.IsDefined(typeof(System.ComponentModel.DataAnnotations.Schema.DatabaseGeneratedAttribute))).ToArray();
+        private static readonly PropertyInfo Form = Columns.FirstOrDefault(c => c.Name.Equals("FORMID", StringComparison.OrdinalIgnoreCase));
 
         private readonly PublicClass pc = new PublicClass();
 
@@ -77,7 +80,7 @@ namespace EMSPR.DALFactory
 
         public T FindEntity(object keyValue)
         {
-            return Load("select * from [" + Table + "] where [" + Key.Name + "]=@key", new SqlParameter("@key", DataMapper.ConvertTo(keyValue, Key.PropertyType))).FirstOrDefault();
+            return Load("select * from [" + Table + "] where [" + Col(Key) + "]=@key", new SqlParameter("@key", DataMapper.ConvertTo(keyValue, Key.PropertyType))).FirstOrDefault();
         }
 
         public T FindEntity(Expression<Func<T, bool>> predicate)
@@ -100,6 +103,11 @@ namespace EMSPR.DALFactory
             return Load(sql, parameters);
         }
 
+        private static string Col(PropertyInfo p)
+        {
+            return DataMapper.ColumnName(p);
+        }
+
         private static SqlParameter Param(PropertyInfo p, T entity)
         {
             object value = p.GetValue(entity);
@@ -109,8 +117,8 @@ namespace EMSPR.DALFactory
 
         public int Insert(T entity)
         {
-            var cols = Columns.Where(p => !(Identity && p == Key)).ToList();
-            string sql = "insert into [" + Table + "] (" + string.Join(",", cols.Select(p => "[" + p.Name + "]")) + ") values ("
+            var cols = Written.Where(p => !(Identity && p == Key)).ToList();
+            string sql = "insert into [" + Table + "] (" + string.Join(",", cols.Select(p => "[" + Col(p) + "]")) + ") values ("
                 + string.Join(",", cols.Select(p => "@" + p.Name)) + ")";
             if (!Identity) return pc.ExecuteNonQuery(sql, cols.Select(p => Param(p, entity)).ToArray());
             string id = pc.ExecuteScalar(sql + "; select SCOPE_IDENTITY()", cols.Select(p => Param(p, entity)).ToArray());
@@ -129,9 +137,9 @@ namespace EMSPR.DALFactory
         /// </summary>
         public int Update(T entity)
         {
-            var cols = Columns.Where(p => p != Key && p.GetValue(entity) != null).ToList();
-            string sql = "update [" + Table + "] set " + string.Join(",", cols.Select(p => "[" + p.Name + "]=@" + p.Name))
-                + " where [" + Key.Name + "]=@" + Key.Name;
+            var cols = Written.Where(p => p != Key && p.GetValue(entity) != null).ToList();
+            string sql = "update [" + Table + "] set " + string.Join(",", cols.Select(p => "[" + Col(p) + "]=@" + p.Name))
+                + " where [" + Col(Key) + "]=@" + Key.Name;
             return pc.ExecuteNonQuery(sql, Columns.Select(p => Param(p, entity)).ToArray());
         }
 
@@ -142,7 +150,7 @@ namespace EMSPR.DALFactory
 
         public int Delete(T entity)
         {
-            return pc.ExecuteNonQuery("delete from [" + Table + "] where [" + Key.Name + "]=@" + Key.Name, Param(Key, entity));
+            return pc.ExecuteNonQuery("delete from [" + Table + "] where [" + Col(Key) + "]=@" + Key.Name, Param(Key, entity));
         }
 
         /// <summary>
@@ -150,8 +158,20 @@ namespace EMSPR.DALFactory
         /// </summary>
         public int DeleteForm(string formid)
         {
-            PropertyInfo p = Columns.FirstOrDefault(c => c.Name.Equals("FORMID", StringComparison.OrdinalIgnoreCase));
-            return p == null ? 0 : pc.ExecuteNonQuery("delete from [" + Table + "] where [" + p.Name + "]=@formid", new SqlParameter("@formid", DataMapper.ConvertTo(formid, p.PropertyType)));
+            return Form == null ? 0 : pc.ExecuteNonQuery("delete from [" + Table + "] where [" + Col(Form) + "]=@formid", new SqlParameter("@formid", DataMapper.ConvertTo(formid, Form.PropertyType)));
+        }
+
+        /// <summary>
+        /// Updates the row of one form (FORMID = formid) where the key is another column: the entity
+        /// takes that row's key. Answers 0 when the form has no row.
+        /// </summary>
+        public int UpdateForm(T entity, string formid)
+        {
+            if (Form == null || Form == Key || string.IsNullOrEmpty(formid)) return Update(entity);
+            string key = pc.ExecuteScalar("select [" + Col(Key) + "] from [" + Table + "] where [" + Col(Form) + "]=@formid", new SqlParameter("@formid", DataMapper.ConvertTo(formid, Form.PropertyType)));
+            if (string.IsNullOrEmpty(key)) return 0;
+            Key.SetValue(entity, DataMapper.ConvertTo(key, Key.PropertyType));
+            return Update(entity);
         }
 
         public int Delete(Expression<Func<T, bool>> predicate)

@@ -7,6 +7,7 @@ namespace EMSPR.Model
         public string Approver { get; set; }
         public int? Create_By { get; set; }
         public DateTime Create_On { get; set; }
+        [System.ComponentModel.DataAnnotations.Schema.Column("Delegate Person")]
         public string Delegate_Person { get; set; }
         public string Function { get; set; }
         public int ID { get; set; }
