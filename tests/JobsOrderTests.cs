@@ -128,9 +128,11 @@ namespace SPR.WebAPI.Tests
         public void Order_from_an_approved_offer_is_saved_read_submitted_approved_listed_exported_and_deleted()
         {
             string offer = ApprovedOffer("A2"), id = SaveOrder(offer, Line(M1, 1, 2, "0", 90));
-            Assert.Equal("Success", Msg(server.Post("Order/Post_SaveOrder", new { orderInfo = Form(id, new { }), dtInfo = new[] { Line(M1, 1, 2, "0", 90), Line(M2, 2, 1) } })));
+            var again = Form(id, new { });
+            again.Remove("Id");   // saved again without its Id, the form is still one row
+            Assert.Equal("Success", Msg(server.Post("Order/Post_SaveOrder", new { orderInfo = again, dtInfo = new[] { Line(M1, 1, 2, "0", 90), Line(M2, 2, 1) } })));
             var detail = Detail(id);
-            string no = (string)detail["order"][0]["Order_NO"];
+            string no = (string)detail["order"].Single()["Order_NO"];
             Assert.StartsWith("SPREM", no);
             Assert.Equal(DateTime.Today, ((DateTime)detail["order"][0]["Created_Date"]).Date);
             Assert.Equal(new[] { M1, M2 }, detail["orderdetil"].Select(l => (string)l["Mlfb"]));
@@ -182,9 +184,10 @@ namespace SPR.WebAPI.Tests
         public void Order_with_the_offers_standard_lines_and_quantities_is_approved_at_submit()
         {
             string id = SaveOrder(Line(M1, 1, 2), Line(M2, 2, 3));
-            Assert.Equal("order_Message9", Msg(server.Post("Order/Post_SubmitOrder", new { orderInfo = Form(id, new { }), dtInfo = Lines(id) })));
+            Assert.Equal("order_Message9", Msg(server.Post("Order/Post_SubmitOrder", new { orderInfo = Form(id, new { Total_Net_Price = 345.04m }), dtInfo = Lines(id) })));
             var order = Detail(id)["order"][0];
             Assert.Equal(2, (int)order["Status"]);
+            Assert.Equal("订单总价大于报价总价", (string)Detail(id)["gValue"]);   // approved above the offer's total
             Assert.NotNull((DateTime?)order["Process_End_Date"]);
             var his = server.Get("ProcessInfo/Get_ApprovalHistory?processName=Order&incident=0&orderNo=" + order["Order_NO"])["data"]["data"]["data"].Single();
             Assert.Equal("提交申请", (string)his["Action"]);

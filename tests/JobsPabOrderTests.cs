@@ -371,13 +371,14 @@ namespace SPR.WebAPI.Tests
         {
             var f = Guid.NewGuid();
             string offer = "Offer " + Uid();
-            object info = new { FORMID = f, Offer_No = offer, Offer_Name = offer + " project", Sales_Name = "Sales " + offer, Est_OI_Date = "2030-01-01", Est_Delivery_Date = "2030-03-01" };
+            object info = new { FORMID = f, Offer_No = offer, Offer_Name = offer + " project", Sales_Name = "Sales " + offer, BDM_Name = "BDM " + offer, Est_OI_Date = "2030-01-01", Est_Delivery_Date = "2030-03-01" };
             var dt = new[] { new { MLFB = S.Mlfb1, Request_Qty = 10 }, new { MLFB = S.Mlfb2, Request_Qty = 4 } };
             Assert.Equal("Save_Success", Message(Post(Admin, "PreOrder/Post_SavePre_Order", new { Pre_OrderInfo = info, dtInfo = dt })));
             Func<JObject> detail = () => (JObject)Get(Admin, "PreOrder/Get_GetPre_OrderDetils?formid=" + f)["data"]["data"];
             var saved = (JObject)detail()["tabel_Base"][0];
             Assert.Equal(1, (int)saved["Status"]);
             Assert.StartsWith("Pre-Order-", (string)saved["Pre_Order_NO"]);
+            Assert.Equal("BDM " + offer, (string)saved["BDM_Name"]);
             var found = Post(Admin, "PreOrder/Post_SearchMyAssignment", Page(new { Project_Name = offer, Sales_Name = "Sales" }))["data"];
             Assert.Equal(new[] { (string)saved["Pre_Order_NO"] }, found["data"].Select(r => (string)r["Pre_Order_NO"]));
 

@@ -960,7 +960,59 @@ CREATE TABLE [dbo].[Proc_Order] (
     [VBEZ3] nvarchar(max) NULL,
     [VBEZ3_Name] nvarchar(max) NULL,
     [VBEZ3_Ratio] decimal(18,4) NULL,
-    [WF_Definition_ID] int NULL
+    [WF_Definition_ID] int NULL,
+    [End_User_No] nvarchar(max) NULL,
+    [End_User_Name_EN] nvarchar(max) NULL,
+    [End_User_Name_CN] nvarchar(max) NULL,
+    [Pab_NO] nvarchar(max) NULL,
+    [Pab_Name] nvarchar(max) NULL,
+    [Di_Name] nvarchar(max) NULL,
+    [Sold_To_Name_EN] nvarchar(max) NULL,
+    [Sold_To_Branch_Code] nvarchar(max) NULL,
+    [Sold_To_Province] nvarchar(max) NULL,
+    [Sold_To_City] nvarchar(max) NULL,
+    [Sold_To_Address_EN] nvarchar(max) NULL,
+    [Sold_To_Address_CN] nvarchar(max) NULL,
+    [Sold_To_Contact] nvarchar(max) NULL,
+    [Sold_To_Tel] nvarchar(max) NULL,
+    [EPC_Name] nvarchar(max) NULL,
+    [Order_Requet_Type] nvarchar(max) NULL,
+    [Requested_Discount_Off] decimal(18,4) NULL,
+    [Special_Discount_Off] decimal(18,4) NULL,
+    [Reason] nvarchar(max) NULL,
+    [Currency] nvarchar(max) NULL,
+    [Total_Net_Price] decimal(18,4) NULL,
+    [Est_Bidding_Date] datetime NULL,
+    [Est_OI_Date] datetime NULL,
+    [Est_Delivery_Date] datetime NULL,
+    [Valid_Date] datetime NULL,
+    [DAMEX_File_NO] nvarchar(max) NULL,
+    [Is_Cdd] bit NULL,
+    [Cdd_NO] nvarchar(max) NULL,
+    [Cdd_Expire_Date] datetime NULL,
+    [Is_Bonus] bit NULL,
+    [Bonus_Type] nvarchar(max) NULL,
+    [Is_PK] bit NULL,
+    [Is_HK] bit NULL,
+    [Is_SK] bit NULL,
+    [PK_Profit] decimal(18,4) NULL,
+    [HK_Profit] decimal(18,4) NULL,
+    [SK_Profit] decimal(18,4) NULL,
+    [SO_No] nvarchar(max) NULL,
+    [SO_Date] datetime NULL,
+    [Ship_To_Code] nvarchar(max) NULL,
+    [Ship_To_Name_CN] nvarchar(max) NULL,
+    [Ship_To_Name_EN] nvarchar(max) NULL,
+    [Ship_To_Province] nvarchar(max) NULL,
+    [Ship_To_City] nvarchar(max) NULL,
+    [Ship_To_Address_EN] nvarchar(max) NULL,
+    [Ship_To_Address_CN] nvarchar(max) NULL,
+    [Ship_To_Contact] nvarchar(max) NULL,
+    [Ship_To_Tel] nvarchar(max) NULL,
+    [Order_Tech_Status] int NULL,
+    [Order_Tech_Zip_Location] nvarchar(max) NULL,
+    [COC_Action_Status] int NULL,
+    [Customer_Action_Status] int NULL
 )
 GO
 
@@ -979,7 +1031,25 @@ CREATE TABLE [dbo].[Proc_Order_DT] (
     [Product_Source] nvarchar(max) NULL,
     [Sort_No] int NULL,
     [Standard] nvarchar(max) NULL,
-    [Description] nvarchar(max) NULL
+    [Description] nvarchar(max) NULL,
+    [Approval_Qty] int NULL,
+    [A_Grade] nvarchar(max) NULL,
+    [GA_Price] decimal(18,4) NULL,
+    [GA_Currency] nvarchar(max) NULL,
+    [Offer_Net_Price] decimal(18,4) NULL,
+    [Gross_Margin_After_SGA] decimal(18,4) NULL,
+    [HK_Cost] decimal(18,4) NULL,
+    [HK_Margin] decimal(18,4) NULL,
+    [SK_Cost] decimal(18,4) NULL,
+    [SK_Margin] decimal(18,4) NULL,
+    [PK_Cost] decimal(18,4) NULL,
+    [Standard_Discount_Off] decimal(18,4) NULL,
+    [Initial_Special_Discount_Off] decimal(18,4) NULL,
+    [Approval_Special_Discount_Off] decimal(18,4) NULL,
+    [Net_Price] decimal(18,4) NULL,
+    [Total_List_Price] decimal(18,4) NULL,
+    [Total_Net_Price] decimal(18,4) NULL,
+    [Gross_Margin] decimal(18,4) NULL
 )
 GO
 
@@ -1021,7 +1091,15 @@ CREATE TABLE [dbo].[Proc_Pab_Order] (
     [Staus5_Date] datetime NULL,
     [Staus6_Date] datetime NULL,
     [Staus7_Date] datetime NULL,
-    [Staus9_Date] datetime NULL
+    [Staus9_Date] datetime NULL,
+    [Comments_Closed] nvarchar(max) NULL,
+    [Is_Top_Pab] bit NULL,
+    [Top_Date_Pab] nvarchar(max) NULL,
+    [Is_Top_Dis] bit NULL,
+    [Top_Date_Dis] nvarchar(max) NULL,
+    [Staus8_Date] datetime NULL,
+    [Status8_UserName] nvarchar(max) NULL,
+    [Status8_RoleName] nvarchar(max) NULL
 )
 GO
 
@@ -1092,7 +1170,9 @@ CREATE TABLE [dbo].[Proc_Pre_Order] (
     [Sales_Name] nvarchar(max) NULL,
     [Status] int NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Sales_BA_Name] nvarchar(max) NULL,
+    [BDM_Name] nvarchar(max) NULL
 )
 GO
 

@@ -55,5 +55,57 @@ namespace EMSPR.Model
         public string VBEZ3_Name { get; set; }
         public decimal? VBEZ3_Ratio { get; set; }
         public int? WF_Definition_ID { get; set; }
+        public string End_User_No { get; set; }
+        public string End_User_Name_EN { get; set; }
+        public string End_User_Name_CN { get; set; }
+        public string Pab_NO { get; set; }
+        public string Pab_Name { get; set; }
+        public string Di_Name { get; set; }
+        public string Sold_To_Name_EN { get; set; }
+        public string Sold_To_Branch_Code { get; set; }
+        public string Sold_To_Province { get; set; }
+        public string Sold_To_City { get; set; }
+        public string Sold_To_Address_EN { get; set; }
+        public string Sold_To_Address_CN { get; set; }
+        public string Sold_To_Contact { get; set; }
+        public string Sold_To_Tel { get; set; }
+        public string EPC_Name { get; set; }
+        public string Order_Requet_Type { get; set; }
+        public decimal? Requested_Discount_Off { get; set; }
+        public decimal? Special_Discount_Off { get; set; }
+        public string Reason { get; set; }
+        public string Currency { get; set; }
+        public decimal? Total_Net_Price { get; set; }
+        public DateTime? Est_Bidding_Date { get; set; }
+        public DateTime? Est_OI_Date { get; set; }
+        public DateTime? Est_Delivery_Date { get; set; }
+        public DateTime? Valid_Date { get; set; }
+        public string DAMEX_File_NO { get; set; }
+        public bool? Is_Cdd { get; set; }
+        public string Cdd_NO { get; set; }
+        public DateTime? Cdd_Expire_Date { get; set; }
+        public bool? Is_Bonus { get; set; }
+        public string Bonus_Type { get; set; }
+        public bool? Is_PK { get; set; }
+        public bool? Is_HK { get; set; }
+        public bool? Is_SK { get; set; }
+        public decimal? PK_Profit { get; set; }
+        public decimal? HK_Profit { get; set; }
+        public decimal? SK_Profit { get; set; }
+        public string SO_No { get; set; }
+        public DateTime? SO_Date { get; set; }
+        public string Ship_To_Code { get; set; }
+        public string Ship_To_Name_CN { get; set; }
+        public string Ship_To_Name_EN { get; set; }
+        public string Ship_To_Province { get; set; }
+        public string Ship_To_City { get; set; }
+        public string Ship_To_Address_EN { get; set; }
+        public string Ship_To_Address_CN { get; set; }
+        public string Ship_To_Contact { get; set; }
+        public string Ship_To_Tel { get; set; }
+        public int? Order_Tech_Status { get; set; }
+        public string Order_Tech_Zip_Location { get; set; }
+        public int? COC_Action_Status { get; set; }
+        public int? Customer_Action_Status { get; set; }
     }
 }

@@ -32,5 +32,14 @@ namespace EMSPR.Model
         public DateTime? Staus6_Date { get; set; }
         public DateTime? Staus7_Date { get; set; }
         public DateTime? Staus9_Date { get; set; }
+        [System.ComponentModel.DataAnnotations.Schema.DatabaseGenerated(System.ComponentModel.DataAnnotations.Schema.DatabaseGeneratedOption.Identity)] public int Id { get; set; }
+        public string Comments_Closed { get; set; }
+        public bool? Is_Top_Pab { get; set; }
+        public string Top_Date_Pab { get; set; }
+        public bool? Is_Top_Dis { get; set; }
+        public string Top_Date_Dis { get; set; }
+        public DateTime? Staus8_Date { get; set; }
+        public string Status8_UserName { get; set; }
+        public string Status8_RoleName { get; set; }
     }
 }

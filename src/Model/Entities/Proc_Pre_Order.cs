@@ -20,5 +20,8 @@ namespace EMSPR.Model
         public int? Status { get; set; }
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
+        [System.ComponentModel.DataAnnotations.Schema.DatabaseGenerated(System.ComponentModel.DataAnnotations.Schema.DatabaseGeneratedOption.Identity)] public int ID { get; set; }
+        public string Sales_BA_Name { get; set; }
+        public string BDM_Name { get; set; }
     }
 }
