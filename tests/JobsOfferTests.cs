@@ -54,7 +54,6 @@ namespace SPR.WebAPI.Tests
             var r = new HttpRequestMessage(HttpMethod.Post, url) { Content = new StringContent(JsonConvert.SerializeObject(body), System.Text.Encoding.UTF8, "application/json") };
             r.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", server.Ticket);
             r.Headers.Add("CurrentRoleID", "1");
-            r.Headers.Add("CurrentLoginID", "admin");
             return server.Client.SendAsync(r).Result;
         }
 

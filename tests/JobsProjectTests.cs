@@ -53,7 +53,6 @@ namespace SPR.WebAPI.Tests
             var req = new HttpRequestMessage(HttpMethod.Post, url) { Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json") };
             req.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", server.Ticket);
             req.Headers.Add("CurrentRoleID", role);
-            req.Headers.Add("CurrentLoginID", "admin");
             return server.Client.SendAsync(req).Result;
         }
 

@@ -24,7 +24,6 @@ namespace SPR.WebAPI.Tests
             var request = new HttpRequestMessage(method, url) { Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json") };
             request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", server.Ticket);
             request.Headers.Add("CurrentRoleID", "1");
-            request.Headers.Add("CurrentLoginID", "admin");
             return server.Client.SendAsync(request).Result;
         }
 
@@ -212,8 +211,16 @@ namespace SPR.WebAPI.Tests
             return Encoding.ASCII.GetBytes("%PDF-1.4\n" + string.Concat(objects.Select((o, i) => $"{i + 1} 0 obj\n{o}\nendobj\n")) + "trailer<</Root 1 0 R>>\n%%EOF");
         }
 
+        // An image of the lines, drawn by ImageMagick (Debian's convert).
+        static byte[] Png(params string[] lines)
+        {
+            string file = Path.GetTempFileName() + ".png";
+            System.Diagnostics.Process.Start("/usr/bin/convert", "-size 1200x300 xc:white -font /usr/share/fonts/truetype/wqy/wqy-zenhei.ttc -pointsize 28 -annotate +40+50 \"" + string.Join("\\n", lines) + "\" " + file).WaitForExit();
+            return File.ReadAllBytes(file);
+        }
+
         [Fact]
-        public void Uploaded_pdf_and_csv_are_read_for_the_order_parties()
+        public void Uploaded_pdf_image_and_csv_are_read_for_the_order_parties()
         {
             string form = Guid.NewGuid().ToString();
             string Upload(string name, byte[] data) => ((string)Json(server.Upload("FileOpt/Post_Upload_Attachment?formid=" + form, name, data))["data"]["fileids"]).TrimEnd(',');
@@ -223,6 +230,8 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("N" + tag, (string)ok["data"]["number"]);
             Assert.Equal(" 2026-03-04", (string)ok["data"]["date"]);
             Assert.Equal("SHIP_EXCEPTION", (string)server.Post("Ocr/Post_RecognizeOCR", new { FileId = pdf, Sold_To_Name_EN = "ACME " + tag, Ship_To_Name_EN = "Other", End_User_Name_EN = "Gamma Inc" })["mate"]["message"]);
+            string png = Upload("e.png", Png("Date: 2026-03-04", "Customer (Buyer) ACME", "Recipient of Goods Beta Co", "Ultimate End-User Gamma Inc", "Order No, N4711"));
+            Assert.Equal("N4711", (string)server.Post("Ocr/Post_RecognizeOCR", new { FileId = png, Sold_To_Name_EN = "ACME", Ship_To_Name_EN = "Beta Co", End_User_Name_EN = "Gamma Inc" })["data"]["number"]);
 
             string csv = Upload("d.csv", Encoding.UTF8.GetBytes("No;Name;Customer;Date\nE1;x;C1;2026-01-01\nE2;y;C2;2026-02-02\n"));
             var found = server.Post("Ocr/Post_RecognizeCSV", new { FileId = csv, DamexENo = "E2" });

@@ -113,7 +113,6 @@ namespace SPR.WebAPI.Tests
             var request = new HttpRequestMessage(method, url) { Content = content };
             if (Ticket != null) request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Ticket);
             request.Headers.Add("CurrentRoleID", "1");
-            request.Headers.Add("CurrentLoginID", "admin");
             return Client.SendAsync(request).Result;
         }
 
