@@ -148,6 +148,7 @@ namespace SPR.WebAPI.Tests
             var list = server.Post("BaseLoAPG/Post_SearchBaseLoAPGManagementList", Page(new { Org2 = "P" + N, User_Name = "Admin" }, 10, "PG0", "asc"))["data"]["PageResult"];
             Assert.Equal(new[] { "LV", "UP0", "UP1" }, list.Select(r => (string)r["PG0"]));
             Assert.Equal(0.4m, (decimal)list[1]["LoA_Discount_Off"]);
+            Assert.Equal("0001", (string)list[1]["SLC_ID"]);
             Assert.Equal("2030-01-01", (string)list[1]["Inactive_Time"]);
             int id = (int)list[0]["ID"];
 

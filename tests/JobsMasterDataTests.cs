@@ -108,6 +108,7 @@ insert into Base_Branch_Code(Customer_NO, FYear_Code, Start_Date, End_Date) valu
             Assert.Equal("sys_DataRepeat_Error", Msg(server.Post("BaseCity/Post_BaseCityOMSave", new { City_Code = "B" + u, Org1 = "0001", Org2 = "00010001", OM = "admin" })));
             var list = server.Post("BaseCity/Post_SearchBaseCityOMManagementList", Page(new { City_Code = u, OM = "admin" }))["data"]["List"];
             Assert.Equal(new[] { "A" + u, "B" + u }, list.Select(r => (string)r["City_Code"]));
+            Assert.Equal("管理员", (string)list[0]["OM_Name"]);
             Assert.Equal("mes_dataOperate_true", Msg(server.Post("BaseCity/Post_BaseCityOMSave", new { ID = (int)list[1]["ID"], City_Code = "C" + u, Org1 = "0001", Org2 = "00010001", OM = "admin" })));
             var row = server.Get("BaseCity/Get_BaseCityOM_Info?ID=" + list[1]["ID"])["data"]["Record"].Single();
             Assert.Equal("C" + u, (string)row["City_Code"]);
@@ -118,11 +119,13 @@ insert into Base_Branch_Code(Customer_NO, FYear_Code, Start_Date, End_Date) valu
         [Fact]
         public void City_main_office_screen_saves_searches_reads_and_deletes()
         {
+            server.Post("Dictionary/Post_BaseDictionarySave", new { Type = "MAIN_OFFICE", Code = "M" + u, Name = "Office " + u });
             Assert.Equal("mes_dataOperate_true", Msg(server.Post("BaseCity/Post_BaseCMSave", new { City_Code = "A" + u, Main_Office_ID = "M" + u, Org1 = "0001", Org2 = "00010001" })));
             Assert.Equal("mes_dataOperate_true", Msg(server.Post("BaseCity/Post_BaseCMSave", new { City_Code = "B" + u, Main_Office_ID = "M" + u, Org1 = "0001", Org2 = "00010001" })));
             Assert.Equal("sys_DataRepeat_Error", Msg(server.Post("BaseCity/Post_BaseCMSave", new { City_Code = "B" + u, Main_Office_ID = "M" + u, Org2 = "00010001" })));
             var list = server.Post("BaseCity/Post_SearchBaseCMManagementList", Page(new { Main_Office_ID = "M" + u, Org1 = "0001" }))["data"]["List"];
             Assert.Equal(new[] { "A" + u, "B" + u }, list.Select(r => (string)r["City_Code"]));
+            Assert.Equal("Office " + u, (string)list[0]["Main_Office_Name"]);
             Assert.Equal("mes_dataOperate_true", Msg(server.Post("BaseCity/Post_BaseCMSave", new { ID = (int)list[0]["ID"], City_Code = "A" + u, Main_Office_ID = "N" + u, Org1 = "0001", Org2 = "00010001" })));
             Assert.Equal("N" + u, (string)server.Get("BaseCity/Get_BaseCM_Info?ID=" + list[0]["ID"])["data"]["Record"].Single()["Main_Office_ID"]);
             Assert.Equal(2, (int)Del("BaseCity/Post_BaseCM_Del", list[0]["ID"], list[1]["ID"])["data"]["Record"]);
@@ -136,6 +139,7 @@ insert into Base_Branch_Code(Customer_NO, FYear_Code, Start_Date, End_Date) valu
             Assert.Equal("sys_DataRepeat_Error", Msg(server.Post("BaseCity/Post_BaseMRSave", new { Region_ID = "R" + u, Main_Office_ID = "B" + u, Org2 = "00010001" })));
             var list = server.Post("BaseCity/Post_SearchBaseMRManagementList", Page(new { Region_ID = "R" + u, Org1 = "0001" }))["data"]["List"];
             Assert.Equal(new[] { "A" + u, "B" + u }, list.Select(r => (string)r["Main_Office_ID"]));
+            Assert.Equal("admin", (string)list[0]["RGM"]);
             Assert.Equal("mes_dataOperate_true", Msg(server.Post("BaseCity/Post_BaseMRSave", new { ID = (int)list[1]["ID"], Region_ID = "R" + u, Main_Office_ID = "B" + u, Org1 = "0001", Org2 = "00010001", RBD = "admin" })));
             Assert.Equal("admin", (string)server.Get("BaseCity/Get_BaseMR_Info?ID=" + list[1]["ID"])["data"]["Record"].Single()["RBD"]);
             Assert.Equal(2, (int)Del("BaseCity/Post_BaseMR_Del", list[0]["ID"], list[1]["ID"])["data"]["Record"]);
@@ -149,6 +153,7 @@ insert into Base_Branch_Code(Customer_NO, FYear_Code, Start_Date, End_Date) valu
             Assert.Equal("sys_DataRepeat_Error", Msg(server.Post("BaseCity/Post_BaseMRSaveDG", new { Region_ID = "S" + u, Main_Office_ID = "B" + u })));
             var list = server.Post("BaseCity/Post_SearchBaseMRManagementListDG", Page(new { Main_Office_ID = u }))["data"]["List"];
             Assert.Equal(new[] { "A" + u, "B" + u }, list.Select(r => (string)r["Main_Office_ID"]));
+            Assert.Equal("admin", (string)list[0]["Office_Approver"]);
             Assert.Equal(2, server.Get("BaseCity/Get_MainOfficeByRegionID?Region_ID=R" + u + ",S" + u)["data"]["Record"].Count());
             Assert.Equal("B" + u, (string)server.Get("BaseCity/Get_MainOfficeByRegionID?Region_ID=S" + u)["data"]["Record"].Single()["Main_Office_ID"]);
             Assert.Equal("mes_dataOperate_true", Msg(server.Post("BaseCity/Post_BaseMRSaveDG", new { ID = (int)list[1]["ID"], Region_ID = "S" + u, Main_Office_ID = "B" + u, RBD = "admin" })));
@@ -165,6 +170,7 @@ insert into Base_Branch_Code(Customer_NO, FYear_Code, Start_Date, End_Date) valu
             Assert.Equal("Data_ALREADY_EXIST", Msg(server.Post("BaseBranch/Post_BaseBranchSave", Branch("B" + u, null))));
             var list = server.Post("BaseBranch/Post_SearchBaseBranchManagementList", Page(new { Level_1 = "L" + u }))["data"]["rows"];
             Assert.Equal(new[] { "A" + u, "B" + u }, list.Select(r => (string)r["Level_4_CN"]));
+            Assert.Equal("A" + u, (string)list[0]["Level_4_Code"]);
             // a branch without a label is left out of a search by label, as SQL leaves out NULL
             Assert.Equal("A" + u, (string)server.Post("BaseBranch/Post_SearchBaseBranchManagementList", Page(new { Level_1 = "L" + u, Project_Special_Label = "Key" }))["data"]["rows"].Single()["Level_4_CN"]);
             Assert.Equal("base_SAVE_SUCCESS", Msg(server.Post("BaseBranch/Post_BaseBranchSave", Branch("B" + u, "Key", (int)list[1]["ID"]))));
@@ -193,6 +199,7 @@ insert into Base_Branch_Code(Customer_NO, FYear_Code, Start_Date, End_Date) valu
             var rows = server.Post("BaseBranch/Post_SearchBaseBranchManagementList", Page(new { Level_1 = "U" + u, Org1 = "QQ", Org2 = "QQ" }))["data"]["rows"];
             Assert.Equal(new[] { "East", "West" }, rows.Select(r => (string)r["Level_4_EN"]));
             Assert.Equal("Key", (string)rows[0]["Project_Special_Label"]);
+            Assert.Equal("L2", (string)rows[0]["Level_2"]);
         }
 
         [Fact]
@@ -268,6 +275,7 @@ insert into Base_Branch_Code(Customer_NO, FYear_Code, Start_Date, End_Date) valu
             Assert.Equal("Tip37", Msg(server.Post("BaseMail/Post_BaseMailSave", new { Mail_Category = "M" + u, Mail_Sub_Category = "2" })));
             var list = server.Post("BaseMail/Post_SearchBaseMailManagementList", Page(new { Mail_Category = "M" + u, Org2 = "00010001" }))["data"]["List"];
             Assert.Equal(new[] { "1", "2" }, list.Select(r => (string)r["Mail_Sub_Category"]));
+            Assert.Equal("Hello", (string)list[0]["Mail_Subject"]);
             Assert.Equal("Tip12", Msg(server.Post("BaseMail/Post_BaseMailSave", new { ID = (int)list[0]["ID"], Mail_Category = "M" + u, Mail_Sub_Category = "1", Mail_Subject = "Hi", Is_Enable = true, Org1 = "0001", Org2 = "00010001" })));
             var row = server.Get("BaseMail/Get_BaseMail_Info?ID=" + list[0]["ID"])["data"]["Info"].Single();
             Assert.Equal("Hi", (string)row["Mail_Subject"]);

@@ -38,7 +38,7 @@ namespace SPR.WebAPI.Tests
         JObject SaveUser(int id, string login, string en, bool valid = true, string office = "0001001", string vbez = null, params int[] roles) =>
             server.Post("User/Post_UserSave", new
             {
-                UserInfo = new { ID = id, Login_ID = login, Password = "p", User_Type = "1", Is_Valid = valid, User_Name_CN = "名" + en, User_Name_EN = en, Email = login + "@x", Main_Office_ID = office, Sales_Type = "0001" },
+                UserInfo = new { ID = id, Login_ID = login, Password = "p", User_Type = "1", Is_Valid = valid, User_Name_CN = "名" + en, User_Name_EN = en, Email = login + "@x", GID = "G" + login, Tel = "T" + login, Main_Office_ID = office, Sales_Type = "0001" },
                 UserRalate = roles.Select(r => new { Role_ID = r }),
                 UserVbezs = vbez == null ? new object[0] : new[] { new { Login_ID = login, VBEZ_Info = vbez } }
             });
@@ -83,7 +83,7 @@ namespace SPR.WebAPI.Tests
             Assert.Equal(2, (int)page["page"]["totalnum"]);
             Assert.Single(page["data"]);
             var a = Info("a" + u);
-            Assert.Equal(new[] { "Alpha", "0001001", "Beijing" }, new[] { "User_Name_EN", "Main_Office_ID", "Main_Office_Name" }.Select(k => (string)a["list"][k]));
+            Assert.Equal(new[] { "Alpha", "0001001", "Beijing", "Ga" + u }, new[] { "User_Name_EN", "Main_Office_ID", "Main_Office_Name", "GID" }.Select(k => (string)a["list"][k]));
             Assert.Equal("UR" + u, (string)a["rolelist"].Single()["Role_Name"]);
             Assert.Equal("VA" + u, (string)a["bululist"].Single()["VBEZ_Info"]);
 
@@ -152,7 +152,7 @@ namespace SPR.WebAPI.Tests
             Assert.Equal(2, (int)page["pageInfo"]["totalnum"]);
             Assert.Single(page["list"]);
             int a = RoleId("RA" + u), b = RoleId("RB" + u);
-            Assert.Contains(server.Post("User/Post_GetBuRoleList", "")["data"]["list"], r => (int)r["Role_ID"] == b);
+            Assert.Contains(server.Post("User/Post_GetBuRoleList", "")["data"]["list"], r => (int)r["Role_ID"] == b && (string)r["Role_Mark"] == "csr");
             var info = server.Get("User/Get_Role_Info?Role_ID=" + a)["data"];
             Assert.Equal(new[] { "MENU_001", "MENU_002" }, info["roleList"].Select(m => (string)m["Menu_Key"]));
             Assert.Empty(info["userList"]);
@@ -249,6 +249,7 @@ namespace SPR.WebAPI.Tests
             server.Post("User/Post_UserSave", new { UserInfo = new { ID = 0, Login_ID = "e" + u, User_Type = "2", Is_Valid = true, Main_Office_ID = office, PAB_NO = "P" + u }, UserRalate = new object[0], UserVbezs = new object[0] });
             JToken Scope(string agreement) => server.Get("User/Get_ExternalSalesList?Main_Office_ID=" + office + "&Ext_Login_ID=e" + u + "&Agreement_No=" + agreement)["data"]["data"];
             Assert.Equal(new[] { "s1" + u, "s2" + u }, Scope("AG" + u).Select(x => (string)x["Login_ID"]).OrderBy(x => x));
+            Assert.Equal("Ts1" + u, (string)Scope("AG" + u).Single(x => (string)x["Login_ID"] == "s1" + u)["Tel"]);
             Assert.Empty(Scope("none" + u));
         }
 
@@ -278,6 +279,14 @@ namespace SPR.WebAPI.Tests
             Assert.Equal(DateTime.Today, ((DateTime)info["Create_On"]).Date);
             Assert.Equal(2, (int)server.Post("Delegation/Post_AuthDelegation_Del?Ids=" + id1 + "," + second["id"], "")["data"]["Row"]);
             Assert.Empty(server.Get("Delegation/Get_AuthDelegation_Info?ID=" + id1)["data"]["query"]);
+
+            // An open offer task of the engine (on an incident of no form, so that no draft joins it)
+            // counts for its assignee until a current delegation of offers (0002) hands it to the delegate.
+            ServerFixture.Sql("UltimusDB", "insert into Tasks (TASKID, PROCESSNAME, INCIDENT, STEPLABEL, ASSIGNEDTOUSER, STATUS, STARTTIME) values (@p0, 'offer', -1, 'SM', @p1, 1, GETDATE())", Guid.NewGuid().ToString(), "ULTIMUS/p4" + u);
+            int Tasks(string login) => (int)server.Get("Dictionary/Get_TaskNumberfore2e?loginId=" + login)["data"]["data"];
+            Assert.Equal(new[] { 1, 0 }, new[] { Tasks("p4" + u), Tasks("d" + u) });
+            server.Post("Delegation/Post_AuthDelegationSave", Row(0, "p4" + u, "0002", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd")));
+            Assert.Equal(new[] { 0, 1 }, new[] { Tasks("p4" + u), Tasks("d" + u) });
         }
 
         [Fact]

@@ -183,7 +183,9 @@ namespace SPR.WebAPI.Tests
             string[] ids = new[] { "a.txt", "b.csv" }.Select(name =>
                 (string)Json(server.Upload("FileOpt/Post_Upload_Attachment?formid=" + form, name, Encoding.UTF8.GetBytes(name + tag)))["data"]["fileids"]).Select(s => s.TrimEnd(',')).ToArray();
             Assert.Equal(new[] { "a", "b" }, Values(server.Get("FileOpt/Get_Attachment_List?formid=" + form)["data"]["returndata"]["data"], "File_Name"));
-            Assert.Equal("a", (string)server.Get("FileOpt/Get_Attachment?formid=" + form)["data"]["returndata"]["data"]["File_Name"]);
+            var first = server.Get("FileOpt/Get_Attachment?formid=" + form)["data"]["returndata"]["data"];
+            Assert.Equal("a", (string)first["File_Name"]);
+            Assert.Equal(1, (int)first["Is_Active"]);
             Assert.Equal("b.csv" + tag, server.Raw(HttpMethod.Get, "FileOpt/Get_Download_Attachment?fileid=" + ids[1]).Content.ReadAsStringAsync().Result);
 
             server.Post("FileOpt/FileRemove?fileid=" + ids[1], "");

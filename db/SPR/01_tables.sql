@@ -39,7 +39,8 @@ CREATE TABLE [dbo].[Auth_External_User_Profile] (
     [Sub_Customer_Name] nvarchar(max) NULL,
     [Update_By] int NULL,
     [Update_On] datetime NULL,
-    [User_Name_CN] nvarchar(max) NULL
+    [User_Name_CN] nvarchar(max) NULL,
+    [Tel] nvarchar(max) NULL
 )
 GO
 
@@ -56,7 +57,10 @@ CREATE TABLE [dbo].[Auth_Internal_User_Profile] (
     [Update_By] int NULL,
     [Update_On] datetime NULL,
     [User_Name_CN] nvarchar(max) NULL,
-    [User_Name_EN] nvarchar(max) NULL
+    [User_Name_EN] nvarchar(max) NULL,
+    [Is_Valid] bit NULL,
+    [Tel] nvarchar(max) NULL,
+    [Department] nvarchar(max) NULL
 )
 GO
 
@@ -322,7 +326,9 @@ CREATE TABLE [dbo].[Base_LoA_PG] (
     [Active_Time] datetime NULL,
     [Inactive_Time] datetime NULL,
     [Org1] nvarchar(max) NULL,
-    [Org2] nvarchar(max) NULL
+    [Org2] nvarchar(max) NULL,
+    [SLC_ID] nvarchar(max) NULL,
+    [OC_ID] nvarchar(max) NULL
 )
 GO
 
@@ -674,7 +680,9 @@ CREATE TABLE [dbo].[COM_EmailNotice] (
     [ProcessName] nvarchar(max) NULL,
     [RemindUserCode] nvarchar(max) NULL,
     [RetryCount] int NULL,
-    [TableName] nvarchar(max) NULL
+    [TableName] nvarchar(max) NULL,
+    [CC_UserCode] nvarchar(max) NULL,
+    [Create_On] datetime NULL
 )
 GO
 

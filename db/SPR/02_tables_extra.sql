@@ -1,12 +1,4 @@
 -- Columns the code's SQL names on entity tables that the entity classes do not carry.
-ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Is_Valid] bit NULL
-GO
-ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Tel] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Auth_Internal_User_Profile] ADD [Department] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Auth_External_User_Profile] ADD [Tel] nvarchar(200) NULL
-GO
 ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
 ALTER TABLE [dbo].[Base_DI_Basic_Info] ADD [Di_Name_En] nvarchar(200) NULL
@@ -48,10 +40,6 @@ GO
 ALTER TABLE [dbo].[Base_PAB_Basic_Info] ADD [Status] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[COM_EmailNotice] ADD [ID] int IDENTITY(1,1) NOT NULL
-GO
-ALTER TABLE [dbo].[COM_EmailNotice] ADD [CC_UserCode] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[COM_EmailNotice] ADD [Create_On] datetime NULL
 GO
 ALTER TABLE [dbo].[Base_Holiday] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO

@@ -20,5 +20,6 @@ namespace EMSPR.Model
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
         public string User_Name_CN { get; set; }
+        public string Tel { get; set; }
     }
 }

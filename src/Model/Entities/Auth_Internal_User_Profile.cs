@@ -17,5 +17,8 @@ namespace EMSPR.Model
         public DateTime? Update_On { get; set; }
         public string User_Name_CN { get; set; }
         public string User_Name_EN { get; set; }
+        public bool? Is_Valid { get; set; }
+        public string Tel { get; set; }
+        public string Department { get; set; }
     }
 }

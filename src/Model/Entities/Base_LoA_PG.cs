@@ -21,5 +21,7 @@ namespace EMSPR.Model
         public DateTime? Inactive_Time { get; set; }
         public string Org1 { get; set; }
         public string Org2 { get; set; }
+        public string SLC_ID { get; set; }
+        public string OC_ID { get; set; }
     }
 }

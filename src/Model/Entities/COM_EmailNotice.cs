@@ -14,5 +14,7 @@ namespace EMSPR.Model
         public string RemindUserCode { get; set; }
         public int? RetryCount { get; set; }
         public string TableName { get; set; }
+        public string CC_UserCode { get; set; }
+        public DateTime? Create_On { get; set; }
     }
 }

@@ -11,5 +11,9 @@ namespace EMSPR.Model
         public string File_Type { get; set; }
         public int? File_Size { get; set; }
         public string Created_Name { get; set; }
+        public int ID { get; set; }
+        public string File_Path { get; set; }
+        public int? Created_By { get; set; }
+        public int? Is_Active { get; set; }
     }
 }

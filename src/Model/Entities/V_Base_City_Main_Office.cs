@@ -9,5 +9,11 @@ namespace EMSPR.Model
         public string Main_Office_ID { get; set; }
         public string Org1 { get; set; }
         public string Org2 { get; set; }
+        public int? Create_By { get; set; }
+        public DateTime Create_On { get; set; }
+        public int? Update_By { get; set; }
+        public DateTime? Update_On { get; set; }
+        public string City_Name { get; set; }
+        public string Main_Office_Name { get; set; }
     }
 }

@@ -17,5 +17,9 @@ namespace EMSPR.Model
         public string User_Login_ID { get; set; }
         public string User_Name_CN { get; set; }
         public string User_Name_EN { get; set; }
+        public int? Create_By { get; set; }
+        public DateTime Create_On { get; set; }
+        public int? Update_By { get; set; }
+        public DateTime? Update_On { get; set; }
     }
 }

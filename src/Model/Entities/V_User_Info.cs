@@ -24,5 +24,8 @@ namespace EMSPR.Model
         public string User_Name_CN { get; set; }
         public string User_Name_EN { get; set; }
         public string User_Type { get; set; }
+        public string GID { get; set; }
+        public DateTime? Create_On { get; set; }
+        public DateTime? Update_On { get; set; }
     }
 }
