@@ -124,6 +124,7 @@ namespace SPR.WebAPI.Tests
             var row = list["data"].Single();
             Assert.Equal("OEM,Project", (string)row["slcNames"]);
             Assert.Equal("Project", (string)row["ocNames"]);
+            Assert.Empty(server.Post("BaseLoA/Post_SearchBaseLoAManagementList", Page(new { Org2 = org2 }))["data"]["data"]);   // no Org1: Org1 LIKE NULL, no row
             int id = (int)row["ID"];
 
             Assert.Equal("Success_Save", Msg(server.Post("BaseLoA/Post_BaseLoASave", new { ID = id, User_Login_ID = "admin", SLC_ID = "0001", LoA_Discount_Off = 0.5, Org1 = "0001", Org2 = org2 })));

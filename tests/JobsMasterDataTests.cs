@@ -163,7 +163,7 @@ insert into Base_Branch_Code(Customer_NO, FYear_Code, Start_Date, End_Date) valu
             Assert.Equal("base_SAVE_SUCCESS", Msg(server.Post("BaseBranch/Post_BaseBranchSave", Branch("A" + u, "Key"))));
             Assert.Equal("base_SAVE_SUCCESS", Msg(server.Post("BaseBranch/Post_BaseBranchSave", Branch("B" + u, null))));
             Assert.Equal("Data_ALREADY_EXIST", Msg(server.Post("BaseBranch/Post_BaseBranchSave", Branch("B" + u, null))));
-            var list = server.Post("BaseBranch/Post_SearchBaseBranchManagementList", Page(new { Level_1 = "L" + u }))["data"]["rows"];
+            var list = server.Post("BaseBranch/Post_SearchBaseBranchManagementList", Page(new { Level_1 = "l" + u }))["data"]["rows"];   // case ignored
             Assert.Equal(new[] { "A" + u, "B" + u }, list.Select(r => (string)r["Level_4_CN"]));
             // a branch without a label is left out of a search by label, as SQL leaves out NULL
             Assert.Equal("A" + u, (string)server.Post("BaseBranch/Post_SearchBaseBranchManagementList", Page(new { Level_1 = "L" + u, Project_Special_Label = "Key" }))["data"]["rows"].Single()["Level_4_CN"]);
@@ -219,6 +219,7 @@ insert into Base_Branch_Code(Customer_NO, FYear_Code, Start_Date, End_Date) valu
             Assert.Equal("Message_ExistPG3", Msg(server.Post("ProductGroup/Post_BaseDivisionSave", new { PG3 = "A" + u })));
             var list = server.Post("ProductGroup/Post_SearchBaseProductGroupManagementList", Page(new { PG3 = u }))["data"]["mainData"];
             Assert.Equal(new[] { "A" + u, "B" + u }, list.Select(r => (string)r["PG3"]));
+            Assert.Equal("A" + u, (string)server.Post("ProductGroup/Post_SearchBaseProductGroupManagementList", Page(new { PG3 = "a" + u }))["data"]["mainData"].Single()["PG3"]);
             Assert.Equal("Message_Hav_Exist", Msg(server.Post("ProductGroup/Post_BaseDivisionSave", new { ID = (int)list[1]["ID"], PG3 = "B" + u })));
             Assert.Equal("Message_Save_Right", Msg(server.Post("ProductGroup/Post_BaseDivisionSave", new { ID = (int)list[1]["ID"], PG3 = "C" + u })));
             Assert.Equal("C" + u, (string)server.Get("ProductGroup/Get_BaseProductGroup_Info?ID=" + list[1]["ID"])["data"]["value"].Single()["PG3"]);
@@ -234,6 +235,8 @@ insert into Base_Branch_Code(Customer_NO, FYear_Code, Start_Date, End_Date) valu
             Assert.Equal("已经存在记录", Msg(server.Post("BaseSysParameter/Post_BaseSysParameterSave", new { Org1 = "0001", Org2 = "00010001", WF_Category = cat, Para_Name = "P" + u, Para_Value = "1" })));
             // categories that differ only by trailing spaces are one entry of the drop-down
             Assert.Single(server.Get("BaseSysParameter/Get_SysParameterDropDown")["data"], c => (string)c["WF_Category"] == cat);
+            // ... and the filter by the entry finds both, as = ignores trailing spaces
+            Assert.Equal(2, server.Post("BaseSysParameter/Post_SearchBaseSysParameterManagementList", Page(new { WF_Category = cat }))["data"]["dt"].Count());
             var search = server.Post("BaseSysParameter/Post_SearchBaseSysParameterManagementList", Page(new { Org2 = "00010001", WF_Category = cat }))["data"];
             var row = search["dt"].Single();
             Assert.Equal("P" + u, (string)row["Para_Name"]);

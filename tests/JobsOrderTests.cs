@@ -160,6 +160,7 @@ namespace SPR.WebAPI.Tests
             var sheet = ServerFixture.Rows(Bytes("Order/Post_OrderDTOutput", new { formid = id, roleName = "Sales", Order_NO = no }));
             Assert.StartsWith("No.,产品型号", sheet[0]);
             Assert.Equal(new[] { M1, M2 }, sheet.Skip(1).Select(r => r.Split(',')[1]));
+            Assert.Equal(new[] { "0.05", "0.05" }, sheet.Skip(1).Select(r => r.Split(',')[10]));   // Offer_Special_Discount_Off/100 of 5
 
             Assert.Equal(1, (int)server.Get("Order/Get_Order_Delete?formid=" + id)["data"]["num"]);
             Assert.Empty(Detail(id)["order"]);
@@ -211,9 +212,10 @@ namespace SPR.WebAPI.Tests
             var lines = Answer(server.Upload("Order/Post_Upload_MLFB_Data_Frame", "lines.xlsx", sheet))["data"]["data"];
             Assert.Equal(new[] { M3 + ":2:5", M4 + ":1:6" }, lines.Select(l => l["MLFB_Sort_Option"] + ":" + l["Initial_Qty"] + ":" + l["Initial_Special_Discount_Off"]));
 
-            Assert.Equal("save_Msg", Msg(server.Post("BaseAgreement/Post_BaseAgreementSave", new { BaseAgreementInfo = new { ID = 0, Agreement_NO = "AG" + N, Dis_NO = Cust, Request_Type_Code = "0003", Org1 = "0001", Org2 = "00010001", Start_Date = "2020-01-01", End_Date = "2099-01-01" }, BaseAgreementDetailInfo = new[] { new { PG0 = "CP", PG1 = "P1", Step1 = 0, Step1_Discount = 30 } }, Type = "New" })));
+            Assert.Equal("save_Msg", Msg(server.Post("BaseAgreement/Post_BaseAgreementSave", new { BaseAgreementInfo = new { ID = 0, Agreement_NO = "AG" + N, Dis_NO = Cust, Request_Type_Code = "0003", Org1 = "0001", Org2 = "00010001", Start_Date = "2020-01-01", End_Date = "2099-01-01" }, BaseAgreementDetailInfo = new[] { new { PG0 = "CP", PG1 = "P1", Step1 = 0, Step1_Discount = 30, Step2 = 500, Step2_Discount = 35 } }, Type = "New" })));
             Assert.Equal("AG" + N, (string)server.Get("Order/Get_AgreeMentNo?type=0003&venderNo=" + Cust)["data"]["data"].Single()["Agreement_NO"]);
             var priced = Answer(server.Upload("Order/Post_Upload_MLFB_Data_FrameNew?agreementNo=AG" + N, "lines.xlsx", sheet, new { Org1 = "0001", Org2 = "00010001" }));
+            // the total list price, 300, is compared with the steps as a number: the first step (0 to 500)
             Assert.Equal(new[] { 30m, 30m }, priced["data"]["data"].Select(l => (decimal)l["Initial_Special_Discount_Off"]));
 
             string id = Guid.NewGuid().ToString();

@@ -267,6 +267,11 @@ namespace SPR.WebAPI.Tests
             var special = Post(S.PabUser, "PabOrder/Post_MLFB_Special_Discount_Off?formid=" + f + "&agreementNo=A" + S.D1, new { });
             Assert.Equal("拆分不符合热卖品规则", Message(special));
             Assert.Equal(new[] { "1:2" }, special["data"]["dtSearch"].Select(r => r["Sort_No"] + ":" + r["Siemens_Qty"]));
+            // Steps 0 to 500 at 0.3, from 500 at 0.35: the total list price, 200, is compared with them as a number.
+            string ag = "S" + Uid();
+            Assert.Equal("save_Msg", Message(Post(Admin, "BaseAgreement/Post_BaseAgreementSave", new { BaseAgreementInfo = new { Agreement_NO = ag }, BaseAgreementDetailInfo = new[] { new { PG0 = "DI", Step1 = 0, Step1_Discount = 0.3, Step2 = 500, Step2_Discount = 0.35 } }, Type = "" })));
+            var stepped = Post(S.PabUser, "PabOrder/Post_MLFB_Special_Discount_Off?formid=" + f + "&agreementNo=" + ag, new { });
+            Assert.Equal(0.3m, (decimal)stepped["data"]["dtSearch"].Single()["Initial_Special_Discount_Off"]);
 
             // Quantities to ship.
             var ship = Download(S.Dis, "PabOrder/Post_PabShipQtyOutput", new { formid = f, Req_NO = reqNo });

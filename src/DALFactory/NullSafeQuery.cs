@@ -9,7 +9,8 @@ namespace EMSPR.DALFactory
     /// <summary>
     /// A query over rows in memory that reads a string method on a NULL column as SQL does:
     /// u.Name.Contains(x) on a row whose Name is NULL is false, not a NullReferenceException; and
-    /// compares text with == and != regardless of case, as SQL Server's default collation does.
+    /// compares text with ==, !=, Contains, StartsWith and EndsWith regardless of case, as SQL Server's
+    /// default collation does; Contains, StartsWith and EndsWith of a NULL are false, as LIKE NULL is.
     /// </summary>
     public class NullSafeQuery<T> : IOrderedQueryable<T>, IQueryProvider
     {
@@ -35,6 +36,7 @@ namespace EMSPR.DALFactory
         private class Coalesce : ExpressionVisitor
         {
             private static readonly System.Reflection.MethodInfo TextEquals = typeof(string).GetMethod("Equals", new[] { typeof(string), typeof(string), typeof(StringComparison) });
+            private static readonly Type[] TextAndComparison = { typeof(string), typeof(StringComparison) };
 
             protected override Expression VisitBinary(BinaryExpression node)
             {
@@ -47,8 +49,16 @@ namespace EMSPR.DALFactory
             protected override Expression VisitMethodCall(MethodCallExpression node)
             {
                 node = (MethodCallExpression)base.VisitMethodCall(node);
-                return node.Object is MemberExpression && node.Object.Type == typeof(string)
-                    ? node.Update(Expression.Coalesce(node.Object, Expression.Constant("")), node.Arguments) : node;
+                if (!(node.Object is MemberExpression) || node.Object.Type != typeof(string)) return node;
+                Expression text = Expression.Coalesce(node.Object, Expression.Constant(""));
+                string name = node.Method.Name;
+                if (node.Arguments.Count != 1 || node.Arguments[0].Type != typeof(string) || name != "Contains" && name != "StartsWith" && name != "EndsWith")
+                    return node.Update(text, node.Arguments);
+                Expression arg = node.Arguments[0], ignoreCase = Expression.Constant(StringComparison.OrdinalIgnoreCase);
+                Expression match = name == "Contains"
+                    ? Expression.GreaterThanOrEqual(Expression.Call(text, typeof(string).GetMethod("IndexOf", TextAndComparison), arg, ignoreCase), Expression.Constant(0))
+                    : (Expression)Expression.Call(text, typeof(string).GetMethod(name, TextAndComparison), arg, ignoreCase);
+                return Expression.AndAlso(Expression.NotEqual(arg, Expression.Constant(null, typeof(string))), match);
             }
         }
     }

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.IO;
-using System.Reflection;
 using System.Transactions;
 using Mono.Data.Sqlite;
 using IsolationLevel = System.Data.IsolationLevel;
@@ -24,15 +23,6 @@ namespace SPR.Stubs.SqlServer
         public override DbCommand CreateCommand() => new StandInCommand();
         public override DbParameter CreateParameter() => new StandInParameter();
         public override DbDataAdapter CreateDataAdapter() => new StandInAdapter();
-
-        /// <summary>Registers the provider with DbProviderFactories where no config file names it (tests).</summary>
-        public static void Register()
-        {
-            DbProviderFactories.GetFactoryClasses();   // loads the table read by GetFactory
-            var t = (DataTable)typeof(DbProviderFactories).GetField("_providerTable", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            if (t.Select("InvariantName = 'SPR.Stubs.SqlServer'").Length == 0)
-                t.Rows.Add("SQL Server stand-in", "T-SQL on SQLite", "SPR.Stubs.SqlServer", typeof(SqlServerStandInFactory).AssemblyQualifiedName);
-        }
     }
 
     public class StandInAdapter : DbDataAdapter { }

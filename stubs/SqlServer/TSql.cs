@@ -103,10 +103,18 @@ namespace SPR.Stubs.SqlServer
         HashSet<string> text;
         static readonly ConcurrentDictionary<string, Proc> Parsed = new ConcurrentDictionary<string, Proc>();
 
-        static Db() => SqliteFunction.RegisterFunction(typeof(NewId));
+        static Db() { SqliteFunction.RegisterFunction(typeof(NewId)); SqliteFunction.RegisterFunction(typeof(SqlServerCollation)); }
 
         [SqliteFunction(Name = "newid", Arguments = 0, FuncType = FunctionType.Scalar)]
         class NewId : SqliteFunction { public override object Invoke(object[] args) => Guid.NewGuid().ToString(); }
+
+        /// <summary>The text columns' collation: as SQL Server's default one, case is ignored and so are trailing
+        /// spaces (= pads the shorter text with spaces).</summary>
+        [SqliteFunction(Name = "sqlserver", FuncType = FunctionType.Collation)]
+        class SqlServerCollation : SqliteFunction
+        {
+            public override int Compare(string a, string b) => string.CompareOrdinal(a.TrimEnd(' ').ToLowerInvariant(), b.TrimEnd(' ').ToLowerInvariant());
+        }
 
         public static Db Open(string file, string scripts)
         {
@@ -371,7 +379,7 @@ namespace SPR.Stubs.SqlServer
             if ((create || view) && TSql.Is(s, 2, "dbo") && s.At(3) == ".") s.RemoveRange(2, 2);
             if (create && schema != null && s.At(3) != ".") s.InsertRange(2, TSql.Lex($"[{schema}] ."));
             if (create && s.At(s.Count - 1) == ")" && s.At(s.Count - 2) == ",") s.RemoveAt(s.Count - 2);   // SQL Server takes a comma after the last column
-            var rw = new Rw(this) { Create = create };
+            var rw = new Rw(this) { Create = create || w == "alter" };
             string sql = rw.Expr(s, 0, s.Count, out _);
             if (view)   // views are TEMP views, made on each open, so that they may join tables of any database
             {
@@ -443,6 +451,7 @@ namespace SPR.Stubs.SqlServer
             ["object_id"] = "(select 1 from pragma_table_list where name = {0} collate nocase limit 1)",
         };
         static readonly HashSet<string> TextFns = new HashSet<string>("right left substring stuff".Split(' '));
+        static readonly HashSet<string> Cmp = new HashSet<string>("= < > <= >= <> !=".Split(' '));
         static readonly HashSet<string> TextTypes = new HashSet<string>("nvarchar varchar nchar char ntext text sysname uniqueidentifier".Split(' '));
         static readonly Dictionary<string, string> Units = new Dictionary<string, string>
         {
@@ -491,7 +500,9 @@ namespace SPR.Stubs.SqlServer
                 string l = k.K == 'w' ? k.L : null, id = k.Id.ToLowerInvariant();
                 switch (k.K)
                 {
-                    case 's': Emit(k.T[0] == '\'' ? k.T : k.T.Substring(1)); segText = true; continue;
+                    case 's':
+                        string lit = k.T[0] == '\'' ? k.T : k.T.Substring(1);
+                        Emit(Number(t, i, a, end) ? "cast(" + lit + " as numeric)" : lit); segText = true; continue;
                     case 'n': Emit(k.T); continue;
                     case 'p':
                         l = k.L;
@@ -510,7 +521,7 @@ namespace SPR.Stubs.SqlServer
                         }
                         else if (k.T == "+") Emit("\u0001");
                         else if (k.T == ",") { Fin(); if (inSel) { EndItem(); itemStart = true; } Emit(","); }
-                        else { if ("= < > <= >= <> !=".Split(' ').Contains(k.T)) Fin(); Emit(k.T); }
+                        else { if (Cmp.Contains(k.T)) Fin(); Emit(k.T); }
                         continue;
                 }
                 // words and [names]
@@ -518,13 +529,14 @@ namespace SPR.Stubs.SqlServer
                 if ((id == "on" || id == "textimage_on") && TSql.Is(t, i + 1, "primary")) { i++; continue; }   // ON [PRIMARY]
                 if (Create)
                 {
-                    bool col = i >= 2 && (t[i - 2].T == "(" || t[i - 2].T == ",") && TSql.Name(t[i - 1]);
+                    bool col = i >= 2 && (t[i - 2].T == "(" || t[i - 2].T == "," || TSql.Is(t, i - 2, "add")) && TSql.Name(t[i - 1]);
                     if (dropPk && id == "primary") { i++; dropPk = false; continue; }
                     if (col && (id == "int" || id == "bigint") && TSql.Is(t, i + 1, "identity")) { Emit("integer primary key autoincrement"); i = TSql.Close(t, i + 2); dropPk = true; continue; }
-                    if (col)   // a column's type: the size kept (but max), text compared case-insensitively
-                    {
+                    if (col)   // a column's type: the size kept (but max), text compared as SQL Server does, decimals
+                    {          // kept as REAL ("decimal(18,4) real" reads as decimal) so that 8/100 is not 0
                         int j = i + 1 < end && t[i + 1].T == "(" ? TSql.Close(t, i + 1) : i;
-                        Emit(id + (j == i || TSql.Is(t, i + 2, "max") ? "" : string.Concat(t.Skip(i + 1).Take(j - i).Select(x => x.T))) + (TextTypes.Contains(id) ? " collate nocase" : ""));
+                        string type = id + (j == i || TSql.Is(t, i + 2, "max") ? "" : string.Concat(t.Skip(i + 1).Take(j - i).Select(x => x.T)));
+                        Emit(TextTypes.Contains(id) ? type + " collate sqlserver" : (id == "decimal" || id == "numeric") && j > i ? "\"" + type + " real\"" : type);
                         i = j;
                         continue;
                     }
@@ -563,6 +575,23 @@ namespace SPR.Stubs.SqlServer
             if (limit != null) r += " limit" + limit;
             if (forXml) { r = "select group_concat(__v,'') from (" + r + ")"; text = true; }
             return r;
+        }
+
+        /// <summary>Whether the string literal at i holds a number and is compared with an expression of numbers (no
+        /// string, no text column): SQL Server then compares numbers, SQLite would rank any text above any number.
+        /// A lone column is left to SQLite, whose column affinity already does so.</summary>
+        bool Number(List<Tok> t, int i, int a, int end)
+        {
+            int step = Cmp.Contains(t.At(i + 1)) ? 1 : i > a && Cmp.Contains(t[i - 1].T) ? -1 : 0;
+            if (step == 0 || !double.TryParse(t[i].T.Substring(t[i].T.IndexOf('\'') + 1).TrimEnd('\''), NumberStyles.Float, CultureInfo.InvariantCulture, out _)) return false;
+            var side = new List<Tok>();   // the other side: up to a keyword, comma or comparison outside parentheses
+            for (int j = i + 2 * step, d = 0; j >= a && j < end; j += step)
+            {
+                if (d == 0 && (t[j].T == "," || t[j].T == ";" || Cmp.Contains(t[j].T) || t[j].K == 'w' && TSql.Kw.Contains(t[j].L))) break;
+                d += t[j].T == "(" ? step : t[j].T == ")" ? -step : 0;
+                side.Add(t[j]);
+            }
+            return side.Any(x => x.K == 'o' && x.T != ".") && !side.Any(x => x.K == 's' || x.K == 'p' && b.Vars.TryGetValue(x.L, out var v) && v is string || TSql.Name(x) && b.Db.IsText(x.Id));
         }
 
         /// <summary>Function calls SQLite lacks or spells otherwise, and calls of the scripts' scalar functions.</summary>
