@@ -80,7 +80,7 @@ namespace SPR.WebAPI.Tests
 
         object Registry(string name, string city = City) => new
         {
-            projectInfo = new { Project_Name_CN = name, Project_Name_EN = name + " EN", Province_Code = "11", City_Code = city, Level_4_Code = Branch, Delivery_Term = "DDP", Is_Special = false, Project_Status = "", org1 = "0001", org2 = "00010001" },
+            projectInfo = new { Project_Name_CN = name, Project_Name_EN = name + " EN", Province_Code = "11", City_Code = city, Level_4_Code = Branch, Delivery_Term = "DDP", Is_Special = false, Project_Status = "", Win_Rate = "70%", org1 = "0001", org2 = "00010001" },
             dtInfo = new[] { new { Created_Date = "2024-01-01" }, new { Created_Date = "2024-02-01" } }
         };
 
@@ -134,11 +134,12 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("Message_19", Msg(Approve(detail, task, "1", i => { i["Project_Name_EN"] = name + " v2"; i["Project_Status"] = "0004"; })));
             Assert.Equal(1, Sql("SPR", "select count(1) from TASKSEND_TEMP where formid = @p0 and type = 'Approval' and taskid = @p1", formid, task).Rows[0][0]);
 
-            Assert.Contains(server.Post("ProjectRegistry/Post_SearchView", new { PageParam = Page(), ItemParam = Items("Project_Name_CN", name) })["data"]["data"], p => (string)p["FORMID"] == formid);
+            Assert.Contains(server.Post("ProjectRegistry/Post_SearchView", new { PageParam = Page(), ItemParam = Items("Project_Name_CN", name, "Win_Rate", "70%") })["data"]["data"], p => (string)p["FORMID"] == formid);
             Assert.Contains(server.Post("ProjectRegistry/Post_SearchAllView", new { PageParam = Page(), ItemParam = Items("Project_Name_CN", name) })["data"]["dt"], p => (string)p["FORMID"] == formid);
             Assert.Contains(server.Post("ProjectRegistry/Post_AllView", new { PageParam = Page(), ItemParam = Items("Project_Name_CN", name) })["data"]["items"], p => (string)p["FORMID"] == formid);
             var sheet = Sheet(Send("ProjectRegistry/Post_ProjectExcelOutput", new { ItemParam = Items("Project_Name_CN", name) }));
-            Assert.Equal(no, (string)sheet.Select("Project_Name_CN = '" + name + "'").Single()["Project_NO"]);
+            var exported = sheet.Select("Project_Name_CN = '" + name + "'").Single();
+            Assert.Equal((no, "行业J13"), ((string)exported["Project_NO"], (string)exported["Branch_Name_CN"]));   // the branch of the project's Org1/Org2
             Assert.Contains("Submit_Date", sheet.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
 
             var log = server.Post("ProjectRegistry/Post_RPEditLogdata", new { PageParam = Page(), ItemParam = new { Project_NO = no, Modify_Element = "Project_Name_EN,Project_Status", Modify_Date_Start = "", Modify_Date_End = "" } })["data"];
@@ -261,6 +262,7 @@ namespace SPR.WebAPI.Tests
             var nos = new[] { "a", "b" }.Select(x => (int)Submitted(name + x)["dataInfo"][0]["Project_NO"]).ToList();
             var page = server.Post("ProjectRegistry/Post_SearchView", new { PageParam = new { pageNum = 2, pageSize = 1, sortItem = "Project_NO", sortType = "asc" }, ItemParam = Items("Project_Name_CN", name) })["data"];
             Assert.Equal((2, nos.Max()), ((int)page["page"]["totalnum"], (int)page["data"].Single()["Project_NO"]));
+            Assert.Equal(nos.Max(), (int)server.Post("ProjectRegistry/Post_SearchView", new { PageParam = Page(1), ItemParam = Items("Project_Name_CN", name) })["data"]["data"].Single()["Project_NO"]);   // newest first by ID
 
             string dg = Unique("DG分页");
             var dgNames = new[] { "a", "b" }.Select(x => { server.Post("DGRegistry/Post_SubmitProject", DG(Guid.NewGuid(), dg + x)); return dg + x; }).ToList();
@@ -287,16 +289,16 @@ namespace SPR.WebAPI.Tests
 
         JObject DG(Guid formid, string name, string city = DGCity) => JObject.FromObject(new
         {
-            projectInfo = new { FORMID = formid, Project_Name_CN = name, Project_Name_EN = name + " EN", City_Code = city, Bidding_Date = "2031-01-01", OI_Date = "2031-02-01", OI_Volume = 1000, Project_Status = "0001", Applicant_Name = "管理员", Status = 1, org1 = "0001", org2 = "00010001" },
+            projectInfo = new { FORMID = formid, Project_Name_CN = name, Project_Name_EN = name + " EN", City_Code = city, Bidding_Date = "2031-01-01", OI_Date = "2031-02-01", OI_Volume = 1000, Project_Status = "0001", Applicant_Name = "管理员", Status = 1, Province_Code = "11", org1 = "0001", org2 = "00010001" },
             dtInfo = new[] { new { } },
-            CPdtInfo = new[] { new { }, new { } },
+            CPdtInfo = new[] { new { CPNameCN = "成套厂甲" }, new { CPNameCN = "成套厂乙" } },
             PGdtInfo = new[] { new { PG2 = "7SJ686", Qty = 3 }, new { PG2 = "SICAM P1", Qty = 5 } },
             EPdtInfo = new[] { new { City_Code = city } }
         });
 
         JToken DGDetail(Guid formid) => server.Get("DGRegistry/Get_ProjectDetail?Formid=" + formid)["data"]["data"];
 
-        static JObject DGSearch(string name) => JObject.FromObject(new { PageParam = Page(), ItemParam = new { Project_Name = name, Project_NO = "", Province_Code = "", City_Code = DGCity, Main_Office_ID = Office, OI_Date_Start = "2031-01-01", OI_Date_End = "", Submit_Date_Start = "", Submit_Date_End = "", Applicant_Name = "管理员" } });
+        static JObject DGSearch(string name, string province = "") => JObject.FromObject(new { PageParam = Page(), ItemParam = new { Project_Name = name, Project_NO = "", Province_Code = province, City_Code = DGCity, Main_Office_ID = Office, OI_Date_Start = "2031-01-01", OI_Date_End = "", Submit_Date_Start = "", Submit_Date_End = "", Applicant_Name = "管理员" } });
 
         [Fact]
         public void DG_project_is_saved_submitted_approved_found_exported_changed_and_deleted()
@@ -325,11 +327,12 @@ namespace SPR.WebAPI.Tests
             Assert.Equal(1, Sql("SPR", "select count(1) from TASKSEND_TEMP where formid = @p0 and type = 'Approval' and taskid = @p1", formid.ToString(), task).Rows[0][0]);
 
             Assert.Equal(no, (string)server.Post("DGRegistry/Post_SearchView", DGSearch(name))["data"]["table"].Single()["Project_NO"]);
-            var all = server.Post("DGRegistry/Post_SearchAllView", DGSearch(name))["data"];
+            var all = server.Post("DGRegistry/Post_SearchAllView", DGSearch(name, "11"))["data"];
             Assert.Equal((1, no), ((int)all["page"]["totalnum"], (string)all["data"][0]["Project_NO"]));
             var export = Send("DGRegistry/Post_ProjectExcelOutput", DGSearch(name));
             Assert.Equal(name, (string)Sheet(export).Rows[0]["项目名称(中文)"]);
             Assert.Equal(new[] { 2, 1, 2 }, new[] { 1, 2, 3 }.Select(i => Sheet(export, i).Rows.Count));
+            Assert.Contains("成套厂甲", Sheet(export, 3).Rows.Cast<DataRow>().Select(r => (string)r["成套厂名称(中文)"]));
 
             // Changed once it has its number, and again in its lines once approved (Status 2).
             body["projectInfo"]["Project_NO"] = no; body["projectInfo"]["Bidding_Date"] = "2031-03-01"; body["projectInfo"]["Project_Status"] = "0002"; body["projectInfo"]["Status"] = 2;

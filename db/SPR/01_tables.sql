@@ -735,14 +735,22 @@ GO
 
 CREATE TABLE [dbo].[Proc_DG_Project_CPInfo_DT] (
     [FORMID] uniqueidentifier NULL,
-    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [CPNameCN] nvarchar(max) NULL,
+    [CPNameEN] nvarchar(max) NULL
 )
 GO
 
 CREATE TABLE [dbo].[Proc_DG_Project_EPCInfo_DT] (
     [City_Code] nvarchar(max) NULL,
     [FORMID] uniqueidentifier NULL,
-    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY
+    [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [EPCNameCN] nvarchar(max) NULL,
+    [EPCNameEN] nvarchar(max) NULL,
+    [EPCAddress] nvarchar(max) NULL,
+    [Province_Code] nvarchar(max) NULL,
+    [Province_Name] nvarchar(max) NULL,
+    [City_Name] nvarchar(max) NULL
 )
 GO
 
@@ -750,7 +758,10 @@ CREATE TABLE [dbo].[Proc_DG_Project_PGInfo_DT] (
     [FORMID] uniqueidentifier NULL,
     [ID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [PG2] nvarchar(max) NULL,
-    [Qty] int NULL
+    [Qty] int NULL,
+    [PG0] nvarchar(max) NULL,
+    [PG1] nvarchar(max) NULL,
+    [Volume] decimal(18,4) NULL
 )
 GO
 
@@ -776,7 +787,25 @@ CREATE TABLE [dbo].[Proc_DG_Project_Registry] (
     [Status] int NULL,
     [OI_Date] datetime NULL,
     [OI_Volume] decimal(18,4) NULL,
-    [Project_Status] nvarchar(max) NULL
+    [Project_Status] nvarchar(max) NULL,
+    [Project_Address] nvarchar(max) NULL,
+    [Province_Code] nvarchar(max) NULL,
+    [End_User_Name_CN] nvarchar(max) NULL,
+    [Level_4_Code_Name] nvarchar(max) NULL,
+    [Distributor_Name] nvarchar(max) NULL,
+    [SI_Name] nvarchar(max) NULL,
+    [Win_Rate] nvarchar(max) NULL,
+    [Cur_Project_Volume] decimal(18,4) NULL,
+    [Init_Project_Volume] decimal(18,4) NULL,
+    [Sales_Comments] nvarchar(max) NULL,
+    [OA_Comments] nvarchar(max) NULL,
+    [Project_Nation] nvarchar(max) NULL,
+    [Project_Country] nvarchar(max) NULL,
+    [Involved_Sales_Name] nvarchar(max) NULL,
+    [IS_Distributor_Involved] bit NULL,
+    [Applicant_Type] nvarchar(max) NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL
 )
 GO
 
@@ -1129,13 +1158,13 @@ CREATE TABLE [dbo].[Proc_Project_Registry] (
     [City_Code] nvarchar(max) NULL,
     [Created_By] int NULL,
     [Created_Date] datetime NULL,
-    [FORMID] uniqueidentifier NOT NULL PRIMARY KEY,
+    [FORMID] uniqueidentifier NULL,
     [Incident] int NULL,
     [Level_4_Code] nvarchar(max) NULL,
     [Modified_By] int NULL,
     [Modified_Date] datetime NULL,
     [ProcessName] nvarchar(max) NULL,
-    [Project_NO] int NULL,
+    [Project_NO] int IDENTITY(1,1) NOT NULL,
     [Project_Name_CN] nvarchar(max) NULL,
     [Project_Name_EN] nvarchar(max) NULL,
     [Project_Source] int NULL,
@@ -1151,7 +1180,17 @@ CREATE TABLE [dbo].[Proc_Project_Registry] (
     [Province_Code] nvarchar(max) NULL,
     [RGM] nvarchar(max) NULL,
     [Region_ID] nvarchar(max) NULL,
-    [WF_Definition_ID] int NULL
+    [WF_Definition_ID] int NULL,
+    [Org1] nvarchar(max) NULL,
+    [Org2] nvarchar(max) NULL,
+    [Cusomer_NO] nvarchar(max) NULL,
+    [End_User_Name_CN] nvarchar(max) NULL,
+    [Pab_List] nvarchar(max) NULL,
+    [Potential_Volume] decimal(18,4) NULL,
+    [Product_Line] nvarchar(max) NULL,
+    [Win_Rate] nvarchar(max) NULL,
+    [Bidding_Date] datetime NULL,
+    [Approved_Date] datetime NULL
 )
 GO
 

@@ -63,69 +63,11 @@ ALTER TABLE [dbo].[Proc_Comments] ADD [Sort] int NULL
 GO
 ALTER TABLE [dbo].[Proc_Comments] ADD [Content] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[Proc_DG_Project_CPInfo_DT] ADD [CPNameCN] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_CPInfo_DT] ADD [CPNameEN] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_EPCInfo_DT] ADD [EPCNameCN] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_EPCInfo_DT] ADD [EPCNameEN] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_EPCInfo_DT] ADD [EPCAddress] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_EPCInfo_DT] ADD [Province_Code] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_EPCInfo_DT] ADD [Province_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_EPCInfo_DT] ADD [City_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_PGInfo_DT] ADD [PG0] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_PGInfo_DT] ADD [PG1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_PGInfo_DT] ADD [Volume] decimal(18,4) NULL
-GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [ID] int IDENTITY(1,1) NOT NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Project_Address] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Province_Code] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [End_User_Name_CN] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Level_4_Code] nvarchar(200) NULL
 GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Level_4_Code_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Distributor_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [SI_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Win_Rate] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Cur_Project_Volume] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Init_Project_Volume] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Sales_Comments] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [OA_Comments] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Project_Nation] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Project_Country] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Involved_Sales_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [IS_Distributor_Involved] bit NULL
-GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Applicant] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Applicant_Type] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Org1] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Org2] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
@@ -417,51 +359,9 @@ ALTER TABLE [dbo].[Proc_Pre_Order] ADD [Sales_BA_Name] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pre_Order] ADD [BDM_Name] nvarchar(200) NULL
 GO
--- Project_NO is numbered by the database when a project is first saved (the code reads it right after
--- the insert); the generated table cannot say so, so the table is made again here with its extra columns.
-DROP TABLE [dbo].[Proc_Project_Registry]
-GO
-CREATE TABLE [dbo].[Proc_Project_Registry] (
-    [Applicant] nvarchar(max) NULL,
-    [BDM] nvarchar(max) NULL,
-    [City_Code] nvarchar(max) NULL,
-    [Created_By] int NULL,
-    [Created_Date] datetime NULL,
-    [FORMID] uniqueidentifier NULL,
-    [Incident] int NULL,
-    [Level_4_Code] nvarchar(max) NULL,
-    [Modified_By] int NULL,
-    [Modified_Date] datetime NULL,
-    [ProcessName] nvarchar(max) NULL,
-    [Project_NO] int IDENTITY(1,1) NOT NULL,
-    [Project_Name_CN] nvarchar(max) NULL,
-    [Project_Name_EN] nvarchar(max) NULL,
-    [Project_Source] int NULL,
-    [Project_Source_NO] nvarchar(max) NULL,
-    [Project_Status] nvarchar(max) NULL,
-    [RBD] nvarchar(max) NULL,
-    [Status] int NULL,
-    [Valid_Date] datetime NULL,
-    [Delivery_Term] nvarchar(max) NULL,
-    [Is_Special] bit NULL,
-    [Main_Office_ID] nvarchar(max) NULL,
-    [OM] nvarchar(max) NULL,
-    [Province_Code] nvarchar(max) NULL,
-    [RGM] nvarchar(max) NULL,
-    [Region_ID] nvarchar(max) NULL,
-    [WF_Definition_ID] int NULL,
-    [ID] int NULL,
-    [Org1] nvarchar(200) NULL,
-    [Org2] nvarchar(200) NULL,
-    [Cusomer_NO] nvarchar(200) NULL,
-    [End_User_Name_CN] nvarchar(200) NULL,
-    [Pab_List] nvarchar(4000) NULL,
-    [Potential_Volume] decimal(18,4) NULL,
-    [Product_Line] nvarchar(200) NULL,
-    [Win_Rate] nvarchar(200) NULL,
-    [Bidding_Date] datetime NULL,
-    [Approved_Date] datetime NULL
-)
+-- ID numbers the projects in the order they are made (the lists show the newest first); Project_NO, the
+-- project's number, is the identity column of the table in 01_tables.sql.
+ALTER TABLE [dbo].[Proc_Project_Registry] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
 ALTER TABLE [dbo].[Proc_SO] ADD [SO_Date] datetime NULL
 GO

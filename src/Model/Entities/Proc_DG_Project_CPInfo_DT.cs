@@ -6,5 +6,7 @@ namespace EMSPR.Model
     {
         public Guid FORMID { get; set; }
         public int ID { get; set; }
+        public string CPNameCN { get; set; }
+        public string CPNameEN { get; set; }
     }
 }

@@ -8,5 +8,8 @@ namespace EMSPR.Model
         public int ID { get; set; }
         public string PG2 { get; set; }
         public int? Qty { get; set; }
+        public string PG0 { get; set; }
+        public string PG1 { get; set; }
+        public decimal? Volume { get; set; }
     }
 }

@@ -27,5 +27,25 @@ namespace EMSPR.Model
         public DateTime? OI_Date { get; set; }
         public decimal? OI_Volume { get; set; }
         public string Project_Status { get; set; }
+        public string Project_Address { get; set; }
+        public string Province_Code { get; set; }
+        public string End_User_Name_CN { get; set; }
+        public string Level_4_Code_Name { get; set; }
+        public string Distributor_Name { get; set; }
+        public string SI_Name { get; set; }
+        public string Win_Rate { get; set; }
+        public decimal? Cur_Project_Volume { get; set; }
+        public decimal? Init_Project_Volume { get; set; }
+        public string Sales_Comments { get; set; }
+        public string OA_Comments { get; set; }
+        public string Project_Nation { get; set; }
+        public string Project_Country { get; set; }
+        public string Involved_Sales_Name { get; set; }
+        public bool? IS_Distributor_Involved { get; set; }
+        public string Applicant_Type { get; set; }
+        public string Org1 { get; set; }
+        public string Org2 { get; set; }
+        [System.ComponentModel.DataAnnotations.Schema.DatabaseGenerated(System.ComponentModel.DataAnnotations.Schema.DatabaseGeneratedOption.Identity)]
+        public int ID { get; set; }
     }
 }

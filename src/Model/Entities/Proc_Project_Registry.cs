@@ -33,5 +33,17 @@ namespace EMSPR.Model
         public string RGM { get; set; }
         public string Region_ID { get; set; }
         public int? WF_Definition_ID { get; set; }
+        public string Org1 { get; set; }
+        public string Org2 { get; set; }
+        public string Cusomer_NO { get; set; }
+        public string End_User_Name_CN { get; set; }
+        public string Pab_List { get; set; }
+        public decimal? Potential_Volume { get; set; }
+        public string Product_Line { get; set; }
+        public string Win_Rate { get; set; }
+        public DateTime? Bidding_Date { get; set; }
+        public DateTime? Approved_Date { get; set; }
+        [System.ComponentModel.DataAnnotations.Schema.DatabaseGenerated(System.ComponentModel.DataAnnotations.Schema.DatabaseGeneratedOption.Identity)]
+        public int ID { get; set; }
     }
 }
