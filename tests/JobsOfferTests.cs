@@ -92,7 +92,7 @@ namespace SPR.WebAPI.Tests
 
         static JArray Lines(string[] m, string pg0) => JArray.FromObject(m.Select((x, i) => new
         {
-            Mlfb = x, PG0 = pg0, PG1 = pg0 + "1", PG2 = pg0 + "12", Sort_No = i + 1, Initial_Qty = 2 + i, Approval_Qty = 2 + i, List_Price = 100 * (i + 1), Net_Price = 70 * (i + 1)
+            Mlfb = x, Description = "part " + x, PG0 = pg0, PG1 = pg0 + "1", PG2 = pg0 + "12", Sort_No = i + 1, Initial_Qty = 2 + i, Approval_Qty = 2 + i, List_Price = 100 * (i + 1), Net_Price = 70 * (i + 1)
         }));
 
         JToken Detail(string formid) => server.Get("Offer/Get_GetOfferDetils?view_only=false&Formid=" + formid)["data"]["dt"];
@@ -127,6 +127,7 @@ namespace SPR.WebAPI.Tests
             Assert.Matches("^OFFER.*" + DateTime.Now.ToString("yyyyMMdd") + @"\d{4}$", no);
             Assert.Equal(new[] { m[0] + ":2:70", m[1] + ":3:140" }, dt["dt_second"].Select(x => x["Mlfb"] + ":" + x["Initial_Qty"] + ":" + x["Net_Price"]));
             Assert.Equal("Tower PRJ" + u, (string)dt["dt_first"][0]["Project_Name"]);
+            Assert.Equal(DateTime.Today, ((DateTime)dt["dt_first"][0]["Created_Date"]).Date);
 
             // Price its products; an unknown one is left out.
             var prices = server.Post("Offer/Post_MLFBPrice", new { mlfbs = new[] { m[0], m[1], "NONE" + u } })["data"]["data"];
@@ -156,7 +157,7 @@ namespace SPR.WebAPI.Tests
             // The engine's tasks: the start step done, the BDM step open for admin.
             Task("S" + formid, "Sales", 3);
             Task("B" + formid, "BDM", 1);
-            var item = new { Offer_No = no };
+            var item = new { Offer_No = no, Submit_Date_Start = DateTime.Today.ToString("yyyy-MM-dd") };
             Assert.Equal("BDM", (string)List("Post_SearchMyAssignment", item).Single()["STEPLABEL"]);
             Assert.Equal(no, (string)List("Post_MyWorkflow", item).Single()["Offer_NO"]);
             foreach (var list in new[] { "Post_SearchView", "Post_AllView", "Post_SearchView_His" })
@@ -187,14 +188,14 @@ namespace SPR.WebAPI.Tests
             Mail("00020009", "Won");
             var win = (JObject)server.Get("Offer/Get_FigureBookingDetail?formid=" + formid)["data"]["data"];
             Assert.Equal("coc" + u, (string)win["CoC"]);
-            win["Type"] = "WinLoss"; win["Win_Status"] = "Win";
+            win["Type"] = "WinLoss"; win["Win_Status"] = "Win"; win["WinLossUpdatedOn"] = "2024-05-06";
             Assert.Equal("Tip__success", (string)server.Post("Offer/Post_FigureBookingSave", win)["mate"]["message"]);
             Assert.Equal("Won " + no, Db("SPR", "select Mail_Body from COM_EmailNotice where FORMID = @p0 and RemindUserCode = @p1", formid, "coc" + u).Rows[0][0]);
             Assert.Empty(List("Post_SalesWinLossList", item));
             var split = new { Formid = formid, VBEZ1 = "admin", VBEZ1_Ratio = 60, VBEZ2 = "sm" + u, VBEZ2_Ratio = 40 };
             Assert.Equal("Tip__success", (string)server.Post("Offer/Post_FigureBookingSave", split)["mate"]["message"]);
             win = (JObject)server.Get("Offer/Get_FigureBookingDetail?formid=" + formid)["data"]["data"];
-            Assert.Equal("Win:admin:60:sm" + u + ":40:", string.Join(":", new[] { "Win_Status", "VBEZ1", "VBEZ1_Ratio", "VBEZ2", "VBEZ2_Ratio", "VBEZ3" }.Select(k => (string)win[k])));
+            Assert.Equal("Win:admin:60:sm" + u + ":40::2024-05-06", string.Join(":", new[] { "Win_Status", "VBEZ1", "VBEZ1_Ratio", "VBEZ2", "VBEZ2_Ratio", "VBEZ3" }.Select(k => (string)win[k])) + ":" + ((DateTime)win["WinLossUpdatedOn"]).ToString("yyyy-MM-dd"));
 
             // Exports: the offers list and the offer's lines.
             var all = Download(PostFile("Offer/Post_OfferExcelOutput", new { ItemParam = item }));
@@ -202,15 +203,19 @@ namespace SPR.WebAPI.Tests
             Assert.Equal(new[] { no }, all.Skip(1).Select(r => r[3]));
             var dtx = Download(PostFile("Offer/Post_OfferDTOutput", new { formid, roleName = "Sales", Offer_NO = no }));
             Assert.Equal(new[] { "No.", "产品型号" }, dtx[0].Take(2));
-            Assert.Equal(new[] { "1:" + m[0], "2:" + m[1] }, dtx.Skip(1).Select(r => r[0] + ":" + r[1]));
+            Assert.Equal(new[] { "1:" + m[0] + ":part " + m[0], "2:" + m[1] + ":part " + m[1] }, dtx.Skip(1).Select(r => r[0] + ":" + r[1] + ":" + r[2]));
 
             // Attachments of the offer number.
             server.Upload("FileOpt/Post_Upload_Attachment?formid=" + formid, "terms.txt", new byte[] { 65 });
             Assert.Equal("terms", (string)server.Post("Offer/Post_OfferAllAttachment", new { Offer_No = no })["data"]["data"].Single()["File_Name"]);
 
-            // Comments: saved and read back.
+            // Comments: saved, answered and read back.
             Assert.Equal("Tip__success", (string)server.Post("Offer/Post_CommentsSave", new { Formid = formid, Remark = "check price " + u, SPR_Type = "Offer" })["mate"]["message"]);
-            Assert.Equal("check price " + u, (string)server.Get($"Offer/Get_Comments?formid={formid}&processName=Offer")["data"]["data"].Single()["Remark"]);
+            var comment = (JObject)server.Get($"Offer/Get_Comments?formid={formid}&processName=Offer")["data"]["data"].Single();
+            comment["Content"] = "price ok " + u;
+            Assert.Equal("Tip__success", (string)server.Post("Offer/Post_CommentsSave", comment)["mate"]["message"]);
+            comment = (JObject)server.Get($"Offer/Get_Comments?formid={formid}&processName=Offer")["data"]["data"].Single();
+            Assert.Equal("check price " + u + ":price ok " + u, comment["Remark"] + ":" + comment["Content"]);
 
             // Close, then delete with its lines.
             server.Get("Offer/Get_OfferColse?formid=" + formid);

@@ -729,7 +729,10 @@ CREATE TABLE [dbo].[Proc_Comments] (
     [Remark] nvarchar(max) NULL,
     [SPR_Type] nvarchar(max) NULL,
     [Update_By] int NULL,
-    [Update_On] datetime NULL
+    [Update_On] datetime NULL,
+    [Invited_By] nvarchar(max) NULL,
+    [View_List] nvarchar(max) NULL,
+    [Content] nvarchar(max) NULL
 )
 GO
 
@@ -866,7 +869,45 @@ CREATE TABLE [dbo].[Proc_Offer] (
     [Org2] nvarchar(max) NULL,
     [Project_Name] nvarchar(max) NULL,
     [Sold_To_Name_CN] nvarchar(max) NULL,
-    [Order_Requet_Type] nvarchar(max) NULL
+    [Order_Requet_Type] nvarchar(max) NULL,
+    [End_User_No] nvarchar(max) NULL,
+    [End_User_Name_EN] nvarchar(max) NULL,
+    [End_User_Name_CN] nvarchar(max) NULL,
+    [Pab_NO] nvarchar(max) NULL,
+    [Pab_Name] nvarchar(max) NULL,
+    [Di_Name] nvarchar(max) NULL,
+    [Sold_To_Name_EN] nvarchar(max) NULL,
+    [Sold_To_Branch_Code] nvarchar(max) NULL,
+    [Sold_To_Province] nvarchar(max) NULL,
+    [Sold_To_City] nvarchar(max) NULL,
+    [Sold_To_Address_EN] nvarchar(max) NULL,
+    [Sold_To_Address_CN] nvarchar(max) NULL,
+    [Sold_To_Contact] nvarchar(max) NULL,
+    [Sold_To_Tel] nvarchar(max) NULL,
+    [EPC_Name] nvarchar(max) NULL,
+    [Requested_Discount_Off] decimal(18,4) NULL,
+    [Special_Discount_Off] decimal(18,4) NULL,
+    [Reason] nvarchar(max) NULL,
+    [Currency] nvarchar(max) NULL,
+    [Total_Net_Price] decimal(18,4) NULL,
+    [Est_Bidding_Date] datetime NULL,
+    [Est_OI_Date] datetime NULL,
+    [Est_Delivery_Date] datetime NULL,
+    [DAMEX_File_NO] nvarchar(max) NULL,
+    [Is_Cdd] bit NULL,
+    [Cdd_NO] nvarchar(max) NULL,
+    [Cdd_Choice] nvarchar(max) NULL,
+    [Cdd_Expire_Date] datetime NULL,
+    [Is_Win] bit NULL,
+    [Is_Bonus] bit NULL,
+    [Bonus_Type] nvarchar(max) NULL,
+    [Is_PK] bit NULL,
+    [Is_HK] bit NULL,
+    [Is_SK] bit NULL,
+    [PK_Profit] decimal(18,4) NULL,
+    [HK_Profit] decimal(18,4) NULL,
+    [SK_Profit] decimal(18,4) NULL,
+    [Process_End_Date] datetime NULL
 )
 GO
 
@@ -883,7 +924,24 @@ CREATE TABLE [dbo].[Proc_Offer_DT] (
     [Initial_Qty] int NULL,
     [Approval_Qty] int NULL,
     [List_Price] decimal(18,4) NULL,
-    [Net_Price] decimal(18,4) NULL
+    [Net_Price] decimal(18,4) NULL,
+    [A_Grade] nvarchar(max) NULL,
+    [GA_Price] decimal(18,4) NULL,
+    [GA_Currency] nvarchar(max) NULL,
+    [Gross_Margin_After_SGA] decimal(18,4) NULL,
+    [HK_Cost] decimal(18,4) NULL,
+    [HK_Margin] decimal(18,4) NULL,
+    [SK_Cost] decimal(18,4) NULL,
+    [SK_Margin] decimal(18,4) NULL,
+    [PK_Cost] decimal(18,4) NULL,
+    [PK_Margin] decimal(18,4) NULL,
+    [Description] nvarchar(max) NULL,
+    [Standard_Discount_Off] decimal(18,4) NULL,
+    [Initial_Special_Discount_Off] decimal(18,4) NULL,
+    [Approval_Special_Discount_Off] decimal(18,4) NULL,
+    [Total_List_Price] decimal(18,4) NULL,
+    [Total_Net_Price] decimal(18,4) NULL,
+    [Gross_Margin] decimal(18,4) NULL
 )
 GO
 
@@ -905,7 +963,8 @@ CREATE TABLE [dbo].[Proc_Offer_Win] (
     [VBEZ3] nvarchar(max) NULL,
     [VBEZ3_Name] nvarchar(max) NULL,
     [VBEZ3_Ratio] decimal(18,4) NULL,
-    [Win_Status] nvarchar(max) NULL
+    [Win_Status] nvarchar(max) NULL,
+    [WinLossUpdatedOn] datetime NULL
 )
 GO
 

@@ -55,13 +55,7 @@ ALTER TABLE [dbo].[COM_EmailNotice] ADD [Create_On] datetime NULL
 GO
 ALTER TABLE [dbo].[Base_Holiday] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
-ALTER TABLE [dbo].[Proc_Comments] ADD [Invited_By] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Comments] ADD [View_List] nvarchar(4000) NULL
-GO
 ALTER TABLE [dbo].[Proc_Comments] ADD [Sort] int NULL
-GO
-ALTER TABLE [dbo].[Proc_Comments] ADD [Content] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_CPInfo_DT] ADD [CPNameCN] nvarchar(200) NULL
 GO
@@ -129,123 +123,11 @@ ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Org2] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [End_User_No] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [End_User_Name_EN] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [End_User_Name_CN] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Pab_NO] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Pab_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Di_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Name_EN] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Branch_Code] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Province] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_City] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Address_EN] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Address_CN] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Contact] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Sold_To_Tel] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [EPC_Name] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Requested_Discount_Off] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Special_Discount_Off] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Reason] nvarchar(4000) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Currency] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Total_Net_Price] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Est_Bidding_Date] datetime NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Est_OI_Date] datetime NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Est_Delivery_Date] datetime NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [DAMEX_File_NO] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Is_Cdd] bit NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Cdd_NO] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Cdd_Choice] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Cdd_Expire_Date] datetime NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Is_Win] bit NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Is_Bonus] bit NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Bonus_Type] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Is_PK] bit NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Is_HK] bit NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Is_SK] bit NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [PK_Profit] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [HK_Profit] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [SK_Profit] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer] ADD [Process_End_Date] datetime NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [A_Grade] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [GA_Price] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [GA_Currency] nvarchar(200) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Gross_Margin_After_SGA] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [HK_Cost] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [HK_Margin] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [SK_Cost] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [SK_Margin] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [PK_Cost] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [PK_Margin] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Description] nvarchar(4000) NULL
-GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Qty] int NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Standard_Discount_Off] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Initial_Special_Discount_Off] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Approval_Special_Discount_Off] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Total_List_Price] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Total_Net_Price] decimal(18,4) NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Gross_Margin] decimal(18,4) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_DT] ADD [Standard] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Offer_Win] ADD [ID] int IDENTITY(1,1) NOT NULL
-GO
-ALTER TABLE [dbo].[Proc_Offer_Win] ADD [WinLossUpdatedOn] datetime NULL
 GO
 ALTER TABLE [dbo].[Proc_Order] ADD [End_User_No] nvarchar(200) NULL
 GO

@@ -14,5 +14,8 @@ namespace EMSPR.Model
         public string SPR_Type { get; set; }
         public int? Update_By { get; set; }
         public DateTime? Update_On { get; set; }
+        public string Invited_By { get; set; }
+        public string View_List { get; set; }
+        public string Content { get; set; }
     }
 }

@@ -13,7 +13,7 @@ namespace EMSPR.Model
         public string CoC { get; set; }
         public string Coordinator { get; set; }
         public int? Created_By { get; set; }
-        public DateTime? Created_Date { get; set; }
+        public DateTime Created_Date { get; set; }
         public string Customer_No { get; set; }
         [System.ComponentModel.DataAnnotations.Key]
         public Guid FORMID { get; set; }
@@ -41,5 +41,45 @@ namespace EMSPR.Model
         public string Project_Name { get; set; }
         public string Sold_To_Name_CN { get; set; }
         public string Order_Requet_Type { get; set; }
+        [System.ComponentModel.DataAnnotations.Schema.DatabaseGenerated(System.ComponentModel.DataAnnotations.Schema.DatabaseGeneratedOption.Identity)]
+        public int ID { get; set; }
+        public string End_User_No { get; set; }
+        public string End_User_Name_EN { get; set; }
+        public string End_User_Name_CN { get; set; }
+        public string Pab_NO { get; set; }
+        public string Pab_Name { get; set; }
+        public string Di_Name { get; set; }
+        public string Sold_To_Name_EN { get; set; }
+        public string Sold_To_Branch_Code { get; set; }
+        public string Sold_To_Province { get; set; }
+        public string Sold_To_City { get; set; }
+        public string Sold_To_Address_EN { get; set; }
+        public string Sold_To_Address_CN { get; set; }
+        public string Sold_To_Contact { get; set; }
+        public string Sold_To_Tel { get; set; }
+        public string EPC_Name { get; set; }
+        public decimal? Requested_Discount_Off { get; set; }
+        public decimal? Special_Discount_Off { get; set; }
+        public string Reason { get; set; }
+        public string Currency { get; set; }
+        public decimal? Total_Net_Price { get; set; }
+        public DateTime? Est_Bidding_Date { get; set; }
+        public DateTime? Est_OI_Date { get; set; }
+        public DateTime? Est_Delivery_Date { get; set; }
+        public string DAMEX_File_NO { get; set; }
+        public bool? Is_Cdd { get; set; }
+        public string Cdd_NO { get; set; }
+        public string Cdd_Choice { get; set; }
+        public DateTime? Cdd_Expire_Date { get; set; }
+        public bool? Is_Win { get; set; }
+        public bool? Is_Bonus { get; set; }
+        public string Bonus_Type { get; set; }
+        public bool? Is_PK { get; set; }
+        public bool? Is_HK { get; set; }
+        public bool? Is_SK { get; set; }
+        public decimal? PK_Profit { get; set; }
+        public decimal? HK_Profit { get; set; }
+        public decimal? SK_Profit { get; set; }
+        public DateTime? Process_End_Date { get; set; }
     }
 }

@@ -23,5 +23,6 @@ namespace EMSPR.Model
         public string VBEZ3_Name { get; set; }
         public decimal? VBEZ3_Ratio { get; set; }
         public string Win_Status { get; set; }
+        public DateTime? WinLossUpdatedOn { get; set; }
     }
 }
