@@ -132,12 +132,13 @@ namespace EMSPR.DALFactory
         }
 
         /// <summary>
-        /// Properties left null keep their column's value: callers update a row from an entity that
-        /// carries only what they change (OrderVCBController's reviews).
+        /// Properties left null (or a date left default, which SQL Server's datetime cannot hold) keep
+        /// their column's value: callers update a row from an entity that carries only what they change
+        /// (OrderVCBController's reviews).
         /// </summary>
         public int Update(T entity)
         {
-            var cols = Written.Where(p => p != Key && p.GetValue(entity) != null).ToList();
+            var cols = Written.Where(p => p != Key && p.GetValue(entity) != null && !Equals(p.GetValue(entity), default(DateTime))).ToList();
             string sql = "update [" + Table + "] set " + string.Join(",", cols.Select(p => "[" + Col(p) + "]=@" + p.Name))
                 + " where [" + Col(Key) + "]=@" + Key.Name;
             return pc.ExecuteNonQuery(sql, Columns.Select(p => Param(p, entity)).ToArray());
