@@ -69,9 +69,9 @@ ALTER TABLE [dbo].[Proc_Pab_Order] ADD [Comments] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_Pre_Order] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
--- ID numbers the projects in the order they are made (the lists show the newest first); Project_NO, the
--- project's number, is the identity column of the table in 01_tables.sql.
-ALTER TABLE [dbo].[Proc_Project_Registry] ADD [ID] int IDENTITY(1,1) NOT NULL
+-- ID numbers the projects in the order they are made (the lists show the newest first): it is Project_NO,
+-- the table's identity column in 01_tables.sql (a table has only one).
+ALTER TABLE [dbo].[Proc_Project_Registry] ADD [ID] AS [Project_NO]
 GO
 ALTER TABLE [dbo].[Proc_SO] ADD [SO_Date] datetime NULL
 GO

@@ -349,6 +349,13 @@ namespace SPR.Stubs.SqlServer
                 Query($"create trigger [{x}_{c}_identity] after insert on [{x}] when new.[{c}] is null begin update [{x}] set [{c}] = (select ifnull(max([{c}]), 0) + 1 from [{x}]) where rowid = new.rowid; end");
                 return;
             }
+            // ALTER TABLE x ADD c AS column: a computed column.
+            var cc = Regex.Match(TSql.Raw(s, 0, s.Count), @"^alter\s+table\s+(?:\[?dbo\]?\s*\.\s*)?\[?(\w+)\]?\s+add\s+\[?(\w+)\]?\s+as\s+\[?(\w+)\]?\s*$", RegexOptions.IgnoreCase);
+            if (cc.Success)
+            {
+                Query($"alter table [{cc.Groups[1].Value}] add [{cc.Groups[2].Value}] as ([{cc.Groups[3].Value}])");
+                return;
+            }
             int from = TSql.Find(s, 1, s.Count, j => TSql.Is(s, j, "from"));
             if (w == "delete" && from == 2)   // DELETE x FROM x JOIN ... WHERE ...
                 s = TSql.Lex($"delete from {Table(s, 3, s[1].Id)} where rowid in (select {s[1].T}.rowid from {TSql.Raw(s, 3, s.Count)})");

@@ -44,7 +44,7 @@ namespace EMSPR.Model
         public string Win_Rate { get; set; }
         public DateTime? Bidding_Date { get; set; }
         public DateTime? Approved_Date { get; set; }
-        [System.ComponentModel.DataAnnotations.Schema.DatabaseGenerated(System.ComponentModel.DataAnnotations.Schema.DatabaseGeneratedOption.Identity)]
+        [System.ComponentModel.DataAnnotations.Schema.DatabaseGenerated(System.ComponentModel.DataAnnotations.Schema.DatabaseGeneratedOption.Computed)]
         public int ID { get; set; }
     }
 }
