@@ -49,12 +49,13 @@ namespace SPR.WebAPI.Tests
                 .Select(row => Enumerable.Range(0, row.LastCellNum).Select(c => f.FormatCellValue(row.GetCell(c))).ToArray()).ToArray();
         }
 
-        HttpResponseMessage PostFile(string url, object body)
+        /// <summary>A GET (no body) or POST as login in role.</summary>
+        HttpResponseMessage Send(string url, object body, string login = "admin", int role = 1)
         {
-            var r = new HttpRequestMessage(HttpMethod.Post, url) { Content = new StringContent(JsonConvert.SerializeObject(body), System.Text.Encoding.UTF8, "application/json") };
+            var r = new HttpRequestMessage(body == null ? HttpMethod.Get : HttpMethod.Post, url) { Content = body == null ? null : new StringContent(JsonConvert.SerializeObject(body), System.Text.Encoding.UTF8, "application/json") };
             r.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", server.Ticket);
-            r.Headers.Add("CurrentRoleID", "1");
-            r.Headers.Add("CurrentLoginID", "admin");
+            r.Headers.Add("CurrentRoleID", role.ToString());
+            r.Headers.Add("CurrentLoginID", login);
             return server.Client.SendAsync(r).Result;
         }
 
@@ -143,8 +144,8 @@ namespace SPR.WebAPI.Tests
             // Submit: approval definition found, workflow request and mail queued, approvers set on the offer.
             offer["Offer_NO"] = no;
             Assert.Equal("Submitsuccessfully", (string)server.Post("Offer/Post_SubmitOffer", new { offerInfo = offer, dtInfo = lines })["mate"]["message"]);
-            var request = Db("SPR", "select type, stepname, varstr from TASKSEND_TEMP where formid = @p0", formid).Rows[0];
-            Assert.Equal(new object[] { "NewRequest", "Sales", "RETURNSTEP|0$CONTINUE|$DOANEXTSTEP|BDM$A_BDM|admin$A_SM|sm" + u }, request.ItemArray);
+            var request = Db("SPR", "select type, taskid, stepname, varstr from TASKSEND_TEMP where formid = @p0", formid).Rows[0];
+            Assert.Equal(new object[] { "NewRequest", "Offer-Begin", "Sales", "RETURNSTEP|0$CONTINUE|$DOANEXTSTEP|BDM$A_BDM|admin$A_SM|sm" + u }, request.ItemArray);
             Assert.Equal("Please approve " + no, Db("SPR", "select Mail_Body from COM_EmailNotice where FORMID = @p0 and Message = N'提交申请'", formid).Rows[0][0]);
             var head = Detail(formid)["dt_first"][0];
             Assert.Equal("1|admin|sm" + u, head["Status"] + "|" + head["BDM"] + "|" + head["SM"]);
@@ -197,10 +198,10 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("Win:admin:60:sm" + u + ":40:", string.Join(":", new[] { "Win_Status", "VBEZ1", "VBEZ1_Ratio", "VBEZ2", "VBEZ2_Ratio", "VBEZ3" }.Select(k => (string)win[k])));
 
             // Exports: the offers list and the offer's lines.
-            var all = Download(PostFile("Offer/Post_OfferExcelOutput", new { ItemParam = item }));
+            var all = Download(Send("Offer/Post_OfferExcelOutput", new { ItemParam = item }));
             Assert.Equal("offer_no", all[0][3].ToLower());
             Assert.Equal(new[] { no }, all.Skip(1).Select(r => r[3]));
-            var dtx = Download(PostFile("Offer/Post_OfferDTOutput", new { formid, roleName = "Sales", Offer_NO = no }));
+            var dtx = Download(Send("Offer/Post_OfferDTOutput", new { formid, roleName = "Sales", Offer_NO = no }));
             Assert.Equal(new[] { "No.", "产品型号" }, dtx[0].Take(2));
             Assert.Equal(new[] { "1:" + m[0], "2:" + m[1] }, dtx.Skip(1).Select(r => r[0] + ":" + r[1]));
 
@@ -338,7 +339,7 @@ namespace SPR.WebAPI.Tests
         }
 
         [Fact]
-        public void Revoking_after_an_invitation_rejects_the_offer_and_tells_the_invited_it_lapsed()
+        public void The_invited_finds_the_offer_and_its_comments_until_a_revoke_rejects_it_and_tells_them_it_lapsed()
         {
             string pg0 = "V" + u, customer = "CV" + u, formid = Guid.NewGuid().ToString();
             Definition(pg0, customer);
@@ -347,6 +348,17 @@ namespace SPR.WebAPI.Tests
             var offer = Offer(formid, customer, "PRJV" + u);
             Assert.Equal("Submitsuccessfully", (string)server.Post("Offer/Post_SubmitOffer", new { offerInfo = offer, dtInfo = Lines(new[] { "1RV" + u }, pg0) })["mate"]["message"]);
             Assert.Equal("Tip__success", (string)server.Post("Offer/Post_CommentsSave", new { Formid = formid, Remark = "your view?", SPR_Type = "Offer", Invited = "in" + u })["mate"]["message"]);
+            // While the engine has a step of the offer open (under its incident), the invited, a sales user,
+            // finds the offer in My Assignment and reads the invitation.
+            int incident = new Random().Next(100000, 999999);
+            Db("SPR", "update Proc_Offer set Incident = @p0 where FORMID = @p1", incident, formid);
+            Db("UltimusDB", "INSERT INTO Tasks (TASKID, PROCESSNAME, INCIDENT, STEPLABEL, ASSIGNEDTOUSER, STATUS) VALUES (@p0, 'Offer', @p1, 'BDM', 'ULTIMUS/admin', 1)", "T" + u, incident);
+            server.Post("User/Post_RoleSave", new { RoleInfo = new { Role_Name = "SM" + u, Role_Mark = "SM", Org1 = "0001", Org2 = "00010001", Is_Valid = true }, RoleMenus = new object[0], RoleUsers = new object[0] });
+            int role = (int)server.Post("User/Post_GetRoles", new { ItemParam = new { Role_Name = "SM" + u, Org1 = "", Org2 = "" }, PageParam = Page() })["data"]["list"].First(r => (string)r["Role_Name"] == "SM" + u)["Role_ID"];
+            Assert.Equal("successMessage012", (string)server.Post("User/Post_UserSave", new { UserInfo = new { Login_ID = "in" + u, User_Type = "1", Is_Valid = true }, UserRalate = new[] { new { Role_ID = role } }, UserVbezs = new object[0] })["mate"]["message"]);
+            JObject As(string url, object body = null) => JObject.Parse((string)JToken.Parse(Send(url, body, "in" + u, role).Content.ReadAsStringAsync().Result));
+            Assert.Equal("ULTIMUS/in" + u, (string)As("Offer/Post_SearchMyAssignment", new { PageParam = Page(), ItemParam = new { Project_Name = "PRJV" + u } })["data"]["data"].Single()["Invited"]);
+            Assert.Equal("your view?", (string)As($"Offer/Get_Comments?formid={formid}&processName=Offer")["data"]["data"].Single()["Remark"]);
 
             Assert.Equal("撤销Offer成功", Approve(formid, "T" + u, "2"));
             Assert.Equal("4", (string)Detail(formid)["dt_first"][0]["Status"]);

@@ -140,6 +140,7 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("debite价格不变", (string)detail["checkPurchaseMsg"]);
 
             Assert.Equal("order_Message9", Msg(server.Post("Order/Post_SubmitOrder", new { orderInfo = Form(id, new { VBEZ1 = "admin", VBEZ1_Ratio = 100 }), dtInfo = Lines(id) })));
+            Assert.Equal("Order-Begin", ServerFixture.Sql("SPR", "select taskid from TASKSEND_TEMP where formid = @p0 and type = 'NewRequest'", id).Rows[0][0]);
             var order = Form(id, new { TaskID = "T" + N, StepName = "BDM", ActionType = "1", Comments = "fine" });
             Assert.Equal(new object[] { 1L, "bdm" + N, "admin" }, new[] { "Status", "BDM", "VBEZ1" }.Select(k => ((JValue)order[k]).Value));
 
@@ -147,6 +148,9 @@ namespace SPR.WebAPI.Tests
             AddTask("T" + N, 1, "BDM");
             var mine = server.Post("Order/Post_SearchMyAssignment", Page(new { Offer_No = no, Status = "1" }))["data"]["data"].Single();
             Assert.Equal(new[] { "T" + N, "BDM" }, new[] { (string)mine["TASKID"], (string)mine["STEPLABEL"] });
+            // A user invited to comment finds the order in My Assignment.
+            Assert.Equal("Tip__success", Msg(server.Post("Offer/Post_CommentsSave", new { Formid = id, Remark = "check", SPR_Type = "Order", Invited = Coc })));
+            Assert.Equal("ULTIMUS/" + Coc, (string)As(Coc, cocRole, "Order/Post_SearchMyAssignment", Page(new { Offer_No = no }))["data"]["data"].Single()["Invited"]);
             Assert.Equal("Enum_SER_029", Msg(server.Post("Order/Post_ApprovalOrder", new { orderInfo = order, dtInfo = Lines(id) })));
 
             Assert.Equal(no, (string)server.Post("Order/Post_MyWorkflow", Page(new { Offer_No = no }))["data"]["Rows"].Single()["Order_NO"]);

@@ -138,7 +138,8 @@ namespace SPR.WebAPI.Tests
             Assert.Contains(server.Post("ProjectRegistry/Post_SearchAllView", new { PageParam = Page(), ItemParam = Items("Project_Name_CN", name) })["data"]["dt"], p => (string)p["FORMID"] == formid);
             Assert.Contains(server.Post("ProjectRegistry/Post_AllView", new { PageParam = Page(), ItemParam = Items("Project_Name_CN", name) })["data"]["items"], p => (string)p["FORMID"] == formid);
             var sheet = Sheet(Send("ProjectRegistry/Post_ProjectExcelOutput", new { ItemParam = Items("Project_Name_CN", name) }));
-            Assert.Equal(no, (string)sheet.Select("Project_Name_CN = '" + name + "'").Single()["Project_NO"]);
+            var exported = sheet.Select("Project_Name_CN = '" + name + "'").Single();
+            Assert.Equal((no, "Approved"), ((string)exported["Project_NO"], (string)exported["Project_Status_Name"]));
             Assert.Contains("Submit_Date", sheet.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
 
             var log = server.Post("ProjectRegistry/Post_RPEditLogdata", new { PageParam = Page(), ItemParam = new { Project_NO = no, Modify_Element = "Project_Name_EN,Project_Status", Modify_Date_Start = "", Modify_Date_End = "" } })["data"];

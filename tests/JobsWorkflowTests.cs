@@ -96,6 +96,9 @@ namespace SPR.WebAPI.Tests
             var overlap = server.Post("WorkFlow/Post_Save_WorkFlow", Definition("C", "1", "GM"));
             Assert.Equal("batchinsert_msg_11", (string)overlap["mate"]["message"]);
             Assert.Equal("A" + tag, (string)overlap["data"]["worksheetassnum"]);
+            var shared = JObject.FromObject(Definition("D", "1", "GM"));
+            shared["Org2"] = "n" + tag + ",9" + tag;
+            Assert.Equal("batchinsert_msg_11", (string)server.Post("WorkFlow/Post_Save_WorkFlow", shared)["mate"]["message"]);
             Assert.Equal("batchinsert_msg_18", (string)server.Post("WorkFlow/Post_Save_WorkFlow", "null")["mate"]["message"]);
         }
 
@@ -160,9 +163,16 @@ namespace SPR.WebAPI.Tests
         {
             AddTask("Offer", "admin", 1, "open" + tag);
             AddTask("Order", "admin", 2, "done" + tag);
-            var summaries = server.Post("ShowReport/Post_SearchSIPManagementList", "{}")["data"]["data"].Select(t => (string)t["SUMMARY"]).ToList();
+            // An order's task carries the order's number, under the incident the engine gave it.
+            string order = Guid.NewGuid().ToString();
+            server.Post("Order/Post_SaveOrder", new { orderInfo = new { FORMID = order, Round = 1 }, dtInfo = new object[0] });
+            AddTask("Order", "admin", 1, "order" + tag);
+            ServerFixture.Sql("SPR", "update Proc_Order set Incident = @p0 where FORMID = @p1", incident, order);
+            var tasks = server.Post("ShowReport/Post_SearchSIPManagementList", "{}")["data"]["data"];
+            var summaries = tasks.Select(t => (string)t["SUMMARY"]).ToList();
             Assert.Contains("open" + tag, summaries);
             Assert.DoesNotContain("done" + tag, summaries);
+            Assert.Equal((string)server.Get("Order/Get_GetOrderDetils?formid=" + order)["data"]["data"]["order"][0]["Order_NO"], (string)tasks.Single(t => (string)t["SUMMARY"] == "order" + tag)["FORM_NO"]);
         }
 
         [Fact]
@@ -174,6 +184,17 @@ namespace SPR.WebAPI.Tests
             Assert.Equal(new[] { "a", "b" }, all.Rows.Cast<DataRow>().Select(r => (string)r["PG1"]).OrderBy(v => v));
             var one = Sheet(Send(HttpMethod.Post, "ShowReport/Post_ReportExcelOutput", new { ReportType = "SummaryByPGOrder", PG0 = pg0, PG1 = "b" }));
             Assert.Equal("b", (string)one.Rows.Cast<DataRow>().Single()["PG1"]);
+
+            // The reports by case, their columns as set up for the role in ReportTemplate (no endpoint writes it):
+            // an offer or an order by its first line's groups, a project by its product line.
+            server.Post("Offer/Post_SaveOffer", new { offerInfo = new { FORMID = Guid.NewGuid(), Round = 1 }, dtInfo = new[] { new { Mlfb = "A" + tag, PG0 = pg0, PG1 = "a", Sort_No = 1 } } });
+            foreach (var type in new[] { "ProjectSummaryList", "SummaryByCaseOffer", "SummaryByCaseOrder" })
+            {
+                ServerFixture.Sql("SPR", "insert into ReportTemplate (RptType, FiledName, ShowName, OrderBy) values (@p0, 'PG1', 'PG1', 1)", type);
+                ServerFixture.Sql("SPR", "insert into ReportTemplateByUser (RptType, FiledName, UserRole, iShow) values (@p0, 'PG1', 'admin', 1)", type);
+                var rows = Sheet(Send(HttpMethod.Post, "ShowReport/Post_ReportExcelOutput", new { ReportType = type, PG0 = pg0 })).Rows.Cast<DataRow>().Select(r => (string)r["PG1"]);
+                Assert.Equal(type == "ProjectSummaryList" ? new string[0] : new[] { "a" }, rows);
+            }
         }
 
         [Fact]

@@ -61,8 +61,6 @@ ALTER TABLE [dbo].[Proc_Comments] ADD [Invited_By] nvarchar(200) NULL
 GO
 ALTER TABLE [dbo].[Proc_Comments] ADD [View_List] nvarchar(4000) NULL
 GO
-ALTER TABLE [dbo].[Proc_Comments] ADD [Sort] int NULL
-GO
 ALTER TABLE [dbo].[Proc_Comments] ADD [Content] nvarchar(4000) NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_CPInfo_DT] ADD [CPNameCN] nvarchar(200) NULL

@@ -255,7 +255,8 @@ CREATE VIEW [dbo].[Proc_Offer_Withold_ListPrice] AS
 SELECT * FROM Proc_Offer
 GO
 
--- Open tasks of the workflow engine on offers, with the delegate of the assignee, and the drafts.
+-- Open tasks of the workflow engine on offers, with the delegate of the assignee, the drafts, and the
+-- invitations to comment (Proc_Comments.Invited, a login) on offers with an open task, for the invited.
 CREATE VIEW [dbo].[V_Offer_Task] AS
 SELECT v.*, t.ASSIGNEDTOUSER, t.STEPLABEL, t.TASKID, t.STARTTIME, 'ULTIMUS/' + d.Delegate_Person DelegatePerson,
        CAST(NULL AS nvarchar(200)) Invited, 0 invitedid
@@ -267,6 +268,11 @@ UNION ALL
 SELECT v.*, NULL, NULL, NULL, NULL, NULL, NULL, 0
 FROM V_Offer_Info_His v
 WHERE v.Status = '0'
+UNION ALL
+SELECT v.*, NULL, NULL, NULL, NULL, NULL, 'ULTIMUS/' + c.Invited, c.Id
+FROM V_Offer_Info_His v
+JOIN Proc_Comments c ON c.Formid = v.FORMID AND c.Invited <> ''
+WHERE EXISTS (SELECT 1 FROM UltimusDB.dbo.Tasks t WHERE t.PROCESSNAME = v.ProcessName AND t.INCIDENT = v.Incident AND t.STATUS = 1)
 GO
 
 -- Offers whose tasks a user has finished.
@@ -379,6 +385,11 @@ UNION ALL
 SELECT v.*, NULL, NULL, NULL, NULL, NULL, NULL, 0
 FROM V_Order_Info_His v
 WHERE v.Status = '0'
+UNION ALL
+SELECT v.*, NULL, NULL, NULL, NULL, NULL, 'ULTIMUS/' + c.Invited, c.Id
+FROM V_Order_Info_His v
+JOIN Proc_Comments c ON c.Formid = v.FORMID AND c.Invited <> ''
+WHERE EXISTS (SELECT 1 FROM UltimusDB.dbo.Tasks t WHERE t.PROCESSNAME = v.ProcessName AND t.INCIDENT = v.Incident AND t.STATUS = 1)
 GO
 
 CREATE VIEW [dbo].[V_Order_WorkFlow] AS
@@ -659,17 +670,23 @@ JOIN Proc_Offer_DT d ON d.FORMID = f.FORMID AND d.Mlfb = f.MLFB
 GO
 
 -- Reports (ShowReportController): rows filtered by Org1/Org2, Created_Date (the summaries' [提交时间])
--- and PG0..PG3.
+-- and PG0..PG3. A project's product group is its product line; an offer's or order's, in the reports by
+-- case, that of its first line.
 CREATE VIEW [dbo].[V_ProjectSummaryList] AS
-SELECT * FROM V_Project_Registry
+SELECT p.*, p.Product_Line PG0, CAST(NULL AS nvarchar(200)) PG1, CAST(NULL AS nvarchar(200)) PG2, CAST(NULL AS nvarchar(200)) PG3
+FROM V_Project_Registry p
 GO
 
 CREATE VIEW [dbo].[V_SummaryByCaseOffer] AS
-SELECT * FROM V_Offer_Info
+SELECT o.*, d.PG0, d.PG1, d.PG2, d.PG3
+FROM V_Offer_Info o
+LEFT JOIN Proc_Offer_DT d ON d.FORMID = o.FORMID AND d.Sort_No = (SELECT MIN(x.Sort_No) FROM Proc_Offer_DT x WHERE x.FORMID = o.FORMID)
 GO
 
 CREATE VIEW [dbo].[V_SummaryByCaseOrder] AS
-SELECT * FROM V_Order_Info
+SELECT o.*, d.PG0, d.PG1, d.PG2, d.PG3
+FROM V_Order_Info o
+LEFT JOIN Proc_Order_DT d ON d.FORMID = o.FORMID AND d.Sort_No = (SELECT MIN(x.Sort_No) FROM Proc_Order_DT x WHERE x.FORMID = o.FORMID)
 GO
 
 CREATE VIEW [dbo].[V_SummaryByMLFBOffer] AS

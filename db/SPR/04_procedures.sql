@@ -1,11 +1,19 @@
 -- Functions and procedures the code calls.
 
--- 1 when the comma list @list (passed as ',' + column) holds the item @item (passed as value + ','), else 0.
+-- 1 when the comma list @list (passed as ',' + column) and the comma list @item (passed as value + ',')
+-- share an item, else 0. Each item of @item that starts at a position p up to 1000 (at 1 or after a
+-- comma) is looked for as ',item,' in @list + ','.
 CREATE FUNCTION [dbo].[FN_CheckRepeat] (@list nvarchar(max), @item nvarchar(max))
 RETURNS int
 AS
 BEGIN
-    RETURN (CASE WHEN CHARINDEX(',' + @item, @list + ',') > 0 THEN 1 ELSE 0 END)
+    RETURN (SELECT CASE WHEN COUNT(*) > 0 THEN 1 ELSE 0 END
+            FROM (SELECT 1 + a.n + 10 * b.n + 100 * c.n p
+                  FROM (SELECT 0 n UNION ALL SELECT 1 UNION ALL SELECT 2 UNION ALL SELECT 3 UNION ALL SELECT 4 UNION ALL SELECT 5 UNION ALL SELECT 6 UNION ALL SELECT 7 UNION ALL SELECT 8 UNION ALL SELECT 9) a,
+                       (SELECT 0 n UNION ALL SELECT 1 UNION ALL SELECT 2 UNION ALL SELECT 3 UNION ALL SELECT 4 UNION ALL SELECT 5 UNION ALL SELECT 6 UNION ALL SELECT 7 UNION ALL SELECT 8 UNION ALL SELECT 9) b,
+                       (SELECT 0 n UNION ALL SELECT 1 UNION ALL SELECT 2 UNION ALL SELECT 3 UNION ALL SELECT 4 UNION ALL SELECT 5 UNION ALL SELECT 6 UNION ALL SELECT 7 UNION ALL SELECT 8 UNION ALL SELECT 9) c) x
+            WHERE x.p <= LEN(@item) AND SUBSTRING(',' + @item, x.p, 1) = ','
+              AND CHARINDEX(',' + SUBSTRING(@item, x.p, CHARINDEX(',', SUBSTRING(@item + ',', x.p, LEN(@item) + 1)) - 1) + ',', @list + ',') > 0)
 END
 GO
 
@@ -136,7 +144,7 @@ BEGIN
     FROM UltimusDB.dbo.Tasks t
     LEFT JOIN (SELECT ProcessName, Incident, Offer_NO FORM_NO FROM Proc_Offer
                UNION ALL SELECT ProcessName, Incident, Order_NO FROM Proc_Order
-               UNION ALL SELECT ProcessName, Incident, Project_NO FROM Proc_Project_Registry) f
+               UNION ALL SELECT ProcessName, Incident, CAST(Project_NO AS nvarchar(50)) FROM Proc_Project_Registry) f
       ON f.ProcessName = t.PROCESSNAME AND f.Incident = t.INCIDENT
     WHERE t.STATUS = 1 AND t.ASSIGNEDTOUSER = 'ULTIMUS/' + @LoginId
       AND LEFT(CONVERT(nvarchar(20), t.STARTTIME, 23), 7) = CAST(@Year AS nvarchar(4)) + '-' + RIGHT('0' + CAST(@Month AS nvarchar(2)), 2)

@@ -107,7 +107,11 @@ INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Creat
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PROJECT_STATUS', '0003', N'Won', 3, 1, '0001', '00010001', GETDATE())
 GO
-INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PROJECT_STATUS', '0004', N'Lost', 4, 1, '0001', '00010001', GETDATE())
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PROJECT_STATUS', '0004', N'Approved', 4, 1, '0001', '00010001', GETDATE())
+GO
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PROJECT_STATUS', '0005', N'Expired', 5, 1, '0001', '00010001', GETDATE())
+GO
+INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PROJECT_STATUS', '0006', N'Rejected', 6, 1, '0001', '00010001', GETDATE())
 GO
 INSERT INTO Base_Dictionary (Type, Code, Name, Sort, Is_Valid, Org1, Org2, Create_On) VALUES ('PROJECT_SOURCE', '0001', N'Sales', 1, 1, '0001', '00010001', GETDATE())
 GO
