@@ -138,7 +138,7 @@ namespace SPR.WebAPI.Tests
             Assert.Contains(server.Post("ProjectRegistry/Post_AllView", new { PageParam = Page(), ItemParam = Items("Project_Name_CN", name) })["data"]["items"], p => (string)p["FORMID"] == formid);
             var sheet = Sheet(Send("ProjectRegistry/Post_ProjectExcelOutput", new { ItemParam = Items("Project_Name_CN", name) }));
             var exported = sheet.Select("Project_Name_CN = '" + name + "'").Single();
-            Assert.Equal((no, "行业J13"), ((string)exported["Project_NO"], (string)exported["Branch_Name_CN"]));   // the branch of the project's Org1/Org2
+            Assert.Equal((no, "行业J13", "Approved"), ((string)exported["Project_NO"], (string)exported["Branch_Name_CN"], (string)exported["Project_Status_Name"]));   // the branch of the project's Org1/Org2
             Assert.Contains("Submit_Date", sheet.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
 
             var log = server.Post("ProjectRegistry/Post_RPEditLogdata", new { PageParam = Page(), ItemParam = new { Project_NO = no, Modify_Element = "Project_Name_EN,Project_Status", Modify_Date_Start = "", Modify_Date_End = "" } })["data"];

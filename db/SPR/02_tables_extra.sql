@@ -43,8 +43,6 @@ ALTER TABLE [dbo].[COM_EmailNotice] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
 ALTER TABLE [dbo].[Base_Holiday] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
-ALTER TABLE [dbo].[Proc_Comments] ADD [Sort] int NULL
-GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [ID] int IDENTITY(1,1) NOT NULL
 GO
 ALTER TABLE [dbo].[Proc_DG_Project_Registry] ADD [Level_4_Code] nvarchar(200) NULL
