@@ -187,12 +187,13 @@ namespace SPR.WebAPI.Tests
             // The reports by case, their columns as set up for the role in ReportTemplate (no endpoint writes it):
             // an offer or an order by its first line's groups, a project by its product line.
             server.Post("Offer/Post_SaveOffer", new { offerInfo = new { FORMID = Guid.NewGuid(), Round = 1 }, dtInfo = new[] { new { Mlfb = "A" + tag, PG0 = pg0, PG1 = "a", Sort_No = 1 } } });
-            foreach (var type in new[] { "ProjectSummaryList", "SummaryByCaseOffer", "SummaryByCaseOrder" })
+            server.Post("ProjectRegistry/Post_SaveRegisteredProject", new { projectInfo = new { Project_Name_CN = "P" + tag, Product_Line = pg0, org1 = "0001", org2 = "00010001" }, dtInfo = new object[0] });
+            foreach (var (type, field, want) in new[] { ("ProjectSummaryList", "Project_Name_CN", "P" + tag), ("SummaryByCaseOffer", "PG1", "a"), ("SummaryByCaseOrder", "PG1", "a") })
             {
-                ServerFixture.Sql("SPR", "insert into ReportTemplate (RptType, FiledName, ShowName, OrderBy) values (@p0, 'PG1', 'PG1', 1)", type);
-                ServerFixture.Sql("SPR", "insert into ReportTemplateByUser (RptType, FiledName, UserRole, iShow) values (@p0, 'PG1', 'admin', 1)", type);
-                var rows = Sheet(Send(HttpMethod.Post, "ShowReport/Post_ReportExcelOutput", new { ReportType = type, PG0 = pg0 })).Rows.Cast<DataRow>().Select(r => (string)r["PG1"]);
-                Assert.Equal(type == "ProjectSummaryList" ? new string[0] : new[] { "a" }, rows);
+                ServerFixture.Sql("SPR", "insert into ReportTemplate (RptType, FiledName, ShowName, OrderBy) values (@p0, @p1, @p1, 1)", type, field);
+                ServerFixture.Sql("SPR", "insert into ReportTemplateByUser (RptType, FiledName, UserRole, iShow) values (@p0, @p1, 'admin', 1)", type, field);
+                var rows = Sheet(Send(HttpMethod.Post, "ShowReport/Post_ReportExcelOutput", new { ReportType = type, PG0 = pg0 })).Rows.Cast<DataRow>().Select(r => (string)r[field]);
+                Assert.Equal(new[] { want }, rows);
             }
         }
 
