@@ -14,16 +14,14 @@ namespace EMSPR.Common
     {
         public static List<T> ToList<T>(DataTable table) where T : new()
         {
-            var props = typeof(T).GetProperties().Where(p => p.CanWrite && IsColumnType(p.PropertyType)).ToList();
+            var props = typeof(T).GetProperties().Where(p => p.CanWrite && IsColumnType(p.PropertyType))
+                .Select(p => new { p, column = table.Columns[ColumnName(p)] }).Where(x => x.column != null).ToList();
             var list = new List<T>();
             foreach (DataRow row in table.Rows)
             {
                 var item = new T();
-                foreach (var p in props)
-                {
-                    if (table.Columns.Contains(ColumnName(p)))
-                        p.SetValue(item, ConvertTo(row[ColumnName(p)], p.PropertyType));
-                }
+                foreach (var x in props)
+                    x.p.SetValue(item, ConvertTo(row[x.column], x.p.PropertyType));
                 list.Add(item);
             }
             return list;
