@@ -183,23 +183,30 @@ namespace SPR.WebAPI.Tests
         [Fact]
         public void MLFB_screen_saves_cleaned_codes_lists_exports_and_deletes_from_price_history()
         {
-            object Save(int id, string mlfb, decimal price) => new
+            object Save(int id, int mdId, string mlfb, decimal price) => new
             {
                 BaseMLFBInfo = new { ID = id, Mlfb_Sort_Option = mlfb, Description = "d " + mlfb, List_Price = price, List_Price_Currency = "CNY", Sales_Org = "1001" },
-                BaseMLFBMDInfo = new { ID = id, PG0 = "G" + N, Is_Valid = true }
+                BaseMLFBMDInfo = new { ID = mdId, PG0 = "G" + N, Is_Valid = true }
             };
+            // A detail row deleted and made again on its own moves the two tables' IDs apart.
+            Assert.Equal("Save_Success", Msg(server.Post("BaseMLFB/Post_BaseMLFBSave", Save(0, 0, "X" + N, 1))));
+            server.Post("BaseMLFB/Post_BaseMLFBMD_Del", "\"" + (int)server.Get("BaseMLFB/Get_BaseMLFB_Info?Mlfb_Sort_Option=X" + N)["data"]["MLFBMDInfo"]["ID"] + "\"");
+            server.Post("BaseMLFB/Post_BaseNewMLFBSave", new { Mlfb_Sort_Option = "X" + N });
             string zCode = "6ES7" + N + "ZA01B02";
             Assert.Equal(zCode, (string)server.Post("BaseMLFB/Post_SortZOption", new { mlfb = "6ES7" + N + "ZB02A01" })["data"]["mlfb"]);
-            Assert.Equal("Save_Success", Msg(server.Post("BaseMLFB/Post_BaseMLFBSave", Save(0, "6ES7-" + N + "Z/B02A01", 100))));
-            Assert.Equal("Save_Success", Msg(server.Post("BaseMLFB/Post_BaseMLFBSave", Save(0, "3RT" + N, 50))));
-            Assert.Equal("MLFB_Error", Msg(server.Post("BaseMLFB/Post_BaseMLFBSave", Save(0, "3RT-" + N, 60))));
+            Assert.Equal("Save_Success", Msg(server.Post("BaseMLFB/Post_BaseMLFBSave", Save(0, 0, "6ES7-" + N + "Z/B02A01", 100))));
+            Assert.Equal("Save_Success", Msg(server.Post("BaseMLFB/Post_BaseMLFBSave", Save(0, 0, "3RT" + N, 50))));
+            Assert.Equal("MLFB_Error", Msg(server.Post("BaseMLFB/Post_BaseMLFBSave", Save(0, 0, "3RT-" + N, 60))));
 
             var rows = server.Post("BaseMLFB/Post_SearchBaseMLFBManagementList", Page(new { PG0 = "G" + N, Org1 = "0001" }, 10, "List_Price", "asc"))["data"]["data"];
             Assert.Equal(new[] { "3RT" + N, zCode }, rows.Select(r => (string)r["MLFB_Sort_Option"]));
+            int id = (int)rows[0]["ID"];
             var info = server.Get("BaseMLFB/Get_BaseMLFB_Info?Mlfb_Sort_Option=3RT" + N)["data"];
-            int id = (int)info["MLFBInfo"]["ID"];
+            Assert.Equal(id, (int)info["MLFBInfo"]["ID"]);
+            int mdId = (int)info["MLFBMDInfo"]["ID"];
+            Assert.NotEqual(id, mdId);
             Assert.Equal("00010001", (string)info["MLFBMDInfo"]["Org2"]);
-            Assert.Equal("Save_Success", Msg(server.Post("BaseMLFB/Post_BaseMLFBSave", Save(id, "3RT" + N, 70))));
+            Assert.Equal("Save_Success", Msg(server.Post("BaseMLFB/Post_BaseMLFBSave", Save(id, mdId, "3RT" + N, 70))));
             Assert.Equal(70m, (decimal)server.Get("BaseMLFB/Get_BaseMLFB_Info?Mlfb_Sort_Option=3RT" + N)["data"]["MLFBInfo"]["List_Price"]);
 
             var sheet = ServerFixture.Rows(PostFile("BaseMLFB/Post_BaseMLFBOutput", Page(new { PG0 = "G" + N })));

@@ -184,16 +184,16 @@ namespace SPR.WebAPI.Tests
             var one = Sheet(Send(HttpMethod.Post, "ShowReport/Post_ReportExcelOutput", new { ReportType = "SummaryByPGOrder", PG0 = pg0, PG1 = "b" }));
             Assert.Equal("b", (string)one.Rows.Cast<DataRow>().Single()["PG1"]);
 
-            // The reports by case, their columns as set up for the role in ReportTemplate (no endpoint writes it):
-            // an offer or an order by its first line's groups, a project by its product line.
+            // The reports by case and by product, with the columns that the first rows give the administrator in
+            // the view's order: an offer or an order by its first line's groups, a project by its product line.
             server.Post("Offer/Post_SaveOffer", new { offerInfo = new { FORMID = Guid.NewGuid(), Round = 1 }, dtInfo = new[] { new { Mlfb = "A" + tag, PG0 = pg0, PG1 = "a", Sort_No = 1 } } });
             server.Post("ProjectRegistry/Post_SaveRegisteredProject", new { projectInfo = new { Project_Name_CN = "P" + tag, Product_Line = pg0, org1 = "0001", org2 = "00010001" }, dtInfo = new object[0] });
-            foreach (var (type, field, want) in new[] { ("ProjectSummaryList", "Project_Name_CN", "P" + tag), ("SummaryByCaseOffer", "PG1", "a"), ("SummaryByCaseOrder", "PG1", "a") })
+            foreach (var (type, first, label, want) in new[] { ("ProjectSummaryList", "Applicant", "Project Name CN", new[] { "P" + tag }), ("SummaryByCaseOffer", "Applicant", "PG1", new[] { "a" }),
+                ("SummaryByCaseOrder", "Applicant", "PG1", new[] { "a" }), ("SummaryByMLFBOffer", "Offer NO", "PG1", new[] { "a" }), ("SummaryByMLFBOrder", "Order NO", "PG1", new[] { "a", "b" }) })
             {
-                ServerFixture.Sql("SPR", "insert into ReportTemplate (RptType, FiledName, ShowName, OrderBy) values (@p0, @p1, @p1, 1)", type, field);
-                ServerFixture.Sql("SPR", "insert into ReportTemplateByUser (RptType, FiledName, UserRole, iShow) values (@p0, @p1, 'admin', 1)", type, field);
-                var rows = Sheet(Send(HttpMethod.Post, "ShowReport/Post_ReportExcelOutput", new { ReportType = type, PG0 = pg0 })).Rows.Cast<DataRow>().Select(r => (string)r[field]);
-                Assert.Equal(new[] { want }, rows);
+                var sheet = Sheet(Send(HttpMethod.Post, "ShowReport/Post_ReportExcelOutput", new { ReportType = type, PG0 = pg0 }));
+                Assert.Equal(first, sheet.Columns[0].ColumnName);
+                Assert.Equal(want, sheet.Rows.Cast<DataRow>().Select(r => (string)r[label]).OrderBy(v => v));
             }
         }
 

@@ -170,9 +170,11 @@ SELECT m.Ship_To_Address_Code ShipToAddressCode, m.Cusomer_NO CustomerNo,
 FROM Base_Sold_To_Ship_To_Mapping m
 GO
 
--- Products: the master data (Base_MLFB_MD) with the price list (Base_MLFB)
+-- Products: the master data (Base_MLFB_MD) with the price list (Base_MLFB), a product by Base_MLFB's ID
 CREATE VIEW [dbo].[V_Base_MLFB] AS
-SELECT m.*, b.Mlfb_Sort, b.Mlfb_Options, b.Description, b.Description_CN, b.Profit_Center, b.Country,
+SELECT m.Active_Time, m.Create_By, m.Create_On, m.HK_Cost, b.ID, m.Inactive_Time, m.Is_Valid, m.MLFB_Sort_Option,
+       m.Org1, m.Org2, m.PG0, m.PG1, m.PG2, m.PG3, m.PG4, m.PG5, m.PG6, m.PG7, m.PK_Cost, m.SK_Cost,
+       m.Standard_Discount_Off, m.Update_By, m.Update_On, b.Mlfb_Sort, b.Mlfb_Options, b.Description, b.Description_CN, b.Profit_Center, b.Country,
        b.GA_Price, b.GA_Currency, b.List_Price, b.List_Price_Currency, b.Min_Qty, b.Material_Status,
        b.Dist_Channel, b.Sales_Org, b.Mlfb_Print, b.Material_Group, b.Item_Category, b.GBK, b.Product_Hierarchy,
        b.Vendor_Name, b.Vendor_NO, b.Price_Group, b.Price_Unit, b.Order_Price_Unit, b.Material_Pricing_Group,
