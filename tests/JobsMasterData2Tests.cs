@@ -37,9 +37,9 @@ namespace SPR.WebAPI.Tests
         [Fact]
         public void Agreement_screen_saves_with_details_lists_reads_copies_and_deletes()
         {
-            object Save(int id, string no, string dis, string type, object details, string kind = "New") => new
+            object Save(int id, string no, string dis, string type, object details, string kind = "New", string end = "2099-01-01") => new
             {
-                BaseAgreementInfo = new { ID = id, Agreement_NO = no, Factory_ID = "F" + N, Dis_NO = dis, Request_Type_Code = type, End_Date = "2099-01-01" },
+                BaseAgreementInfo = new { ID = id, Agreement_NO = no, Factory_ID = "F" + N, Dis_NO = dis, Request_Type_Code = type, End_Date = end },
                 BaseAgreementDetailInfo = details, Type = kind
             };
             Assert.Equal("save_Msg", Msg(server.Post("BaseAgreement/Post_BaseAgreementSave", Save(0, "AG1" + N, "D" + N, "0002", new[] { new { PG0 = "LV", Step1 = 1.5 }, new { PG0 = "MV", Step1 = 2.0 } }))));
@@ -61,6 +61,9 @@ namespace SPR.WebAPI.Tests
             Assert.NotNull((string)info["detail"]["Create_On"]);
             Assert.Equal("existence_Msg", Msg(server.Post("BaseAgreement/Post_BaseAgreementSave", Save(id, "AG1" + N, "E" + N, "0002", new object[0], "Copy"))));
             Assert.Contains("0002", server.Get("BaseAgreement/GetCustomerSpecialAgreementType?CustomerNO=E" + N)["data"]["success"].Select(t => (string)t["Code"]));
+            // a customer's own agreement that has ended gives no type
+            Assert.Equal("save_Msg", Msg(server.Post("BaseAgreement/Post_BaseAgreementSave", Save(0, "AG3" + N, "G" + N, "0002", new object[0], end: "2000-01-01"))));
+            Assert.DoesNotContain("0002", server.Get("BaseAgreement/GetCustomerSpecialAgreementType?CustomerNO=G" + N)["data"]["success"].Select(t => (string)t["Code"]));
 
             Assert.Equal(1, (int)server.Post("BaseAgreement/Post_BaseAgreement_Del?Ids=" + id, new { })["data"]["success"]);
             Assert.False(server.Get("BaseAgreement/Get_BaseAgreement_Info?ID=" + id)["data"].HasValues);

@@ -279,7 +279,7 @@ namespace SPR.WebAPI.Controllers
         [HttpGet]
         public string GetCustomerSpecialAgreementType(string CustomerNO)
         {
-            String sql = String.Format(@"select distinct b.Code,b.Name from base_agreement a left join base_dictionary b on a.request_type_code=b.code and b.type='agree_type' where a.dis_no='{0}' or isnull(a.dis_no,'')='' and end_date>getdate()", (CustomerNO ?? "").Replace("'", "''"));
+            String sql = String.Format(@"select distinct b.Code,b.Name from base_agreement a left join base_dictionary b on a.request_type_code=b.code and b.type='agree_type' where (a.dis_no='{0}' or isnull(a.dis_no,'')='') and end_date>getdate()", (CustomerNO ?? "").Replace("'", "''"));
             DataTable dt = pc.ExecuteDataTable(sql);
             datenew = new { success = dt };
             return APIResult.ResponseJson(true, message, status, datenew);
