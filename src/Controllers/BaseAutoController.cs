@@ -298,7 +298,7 @@ namespace SPR.WebAPI.Controllers
                     u.Sales_Login_ID,
                     CityName = string.IsNullOrEmpty(u.OEM_City) ? "" : CityService.IQueryable(x => x.City_Code == u.OEM_City).First().City_Name,
                     ProviniceName = string.IsNullOrEmpty(u.OEM_Province) ? "" : ProvinceService.IQueryable(x => x.Province_Code == u.OEM_Province).First().Province_Name,
-                    UserName = GetUserName(u.Sales_Login_ID),
+                    UserName = string.IsNullOrEmpty(u.Sales_Login_ID) ? "" : GetUserName(u.Sales_Login_ID),
                     BranchNameCN = string.IsNullOrEmpty(u.Level_4_Code) ? "" : BranchService.IQueryable(x => x.Level_4_Code == u.Level_4_Code).First().Level_4_CN,
                     BranchNameEN = string.IsNullOrEmpty(u.Level_4_Code) ? "" : BranchService.IQueryable(x => x.Level_4_Code == u.Level_4_Code).First().Level_4_EN,
                     u.Status
