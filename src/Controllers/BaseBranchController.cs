@@ -166,7 +166,6 @@ namespace SPR.WebAPI.Controllers
             return APIResult.ResponseJson(true, message, status, datenew);
         }
         [HttpPost]
-        [AllowAnonymous]
         public string Post_BaseBranch_Upload()
         {
             HttpFileCollection hfc = HttpContext.Current.Request.Files;
@@ -216,7 +215,7 @@ namespace SPR.WebAPI.Controllers
                     message += error;
                 }
             }
-            return null;
+            return string.IsNullOrEmpty(message) ? null : message;
 
         }
 
