@@ -512,13 +512,14 @@ namespace SPR.WebAPI.Controllers
             // returned.
             if (!string.IsNullOrEmpty(Region_ID))
             {
-                // With a comma, the test runs the other way: the whole parameter string must
-                // contain each row's Region_ID. For example, "R1,R2" keeps the rows whose
-                // Region_ID appears anywhere in that text. Without a comma, rows whose Region_ID
+                // With a comma, the parameter is split into a list of IDs, and only rows whose
+                // Region_ID equals one of them are kept. For example, "R1,R2" keeps the rows
+                // whose Region_ID is R1 or R2. Without a comma, rows whose Region_ID
                 // contains the parameter are kept.
                 if (Region_ID.Contains(","))
                 {
-                    modelLs = modelLs.Where(u => Region_ID.Contains(u.Region_ID));
+                    List<string> regionIds = Region_ID.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
+                    modelLs = modelLs.Where(u => regionIds.Contains(u.Region_ID));
                 }
                 else
                 {
