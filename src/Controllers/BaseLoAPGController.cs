@@ -143,7 +143,6 @@ namespace SPR.WebAPI.Controllers
 
 
         [HttpPost]
-        [AllowAnonymous]
         public string Post_BaseLoAPG_Upload()
         {
             string suggest = "";
@@ -275,7 +274,7 @@ namespace SPR.WebAPI.Controllers
             }
             else
             {
-                var fInfo = new Base_LoA_PG();
+                var fInfo = new Base_PGList();
                 if (fInfo.GetType().GetProperty(page.sortItem, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase) != null)
                 {
                     if (page.sortType.ToLower() == "asc")
