@@ -196,11 +196,11 @@ namespace SPR.WebAPI.Controllers
         /// </summary>
         /// <returns>上传结果</returns>
         [HttpPost]
-        [AllowAnonymous]
         public string Post_BaseSGAQuotaRecord_Upload()
         {
             HttpFileCollection files = HttpContext.Current.Request.Files;
             string fileName = "";
+            bool uploadFailed = false;
 
             foreach (string key in files.AllKeys)
             {
@@ -256,6 +256,7 @@ namespace SPR.WebAPI.Controllers
                         {
                             LogHelper.WriteLog("BaseSGAQuotaRecordUpload:" + DateTime.Now.ToString() + "上传错误" + ex.ToString() + "错误源：" + ex.Source + "堆栈信息：" + ex.StackTrace);
                             message = Enum_Message.Msg_Save_Fail;
+                            uploadFailed = true;
                             continue;
                         }
                         finally
@@ -265,7 +266,10 @@ namespace SPR.WebAPI.Controllers
                     }
                 }
             }
-            message = Enum_Message.Msg_New;
+            if (!uploadFailed)
+            {
+                message = Enum_Message.Msg_New;
+            }
             return APIResult.ResponseJson(true, message, status, datenew);
         }
         #endregion
