@@ -397,6 +397,8 @@ namespace SPR.WebAPI.Tests
         {
             const string head = "客户,盘厂,名CN,名EN,代码,地址CN,地址EN,联系人,电话,有效";
             string Upload(params string[] rows) => Msg(Json(server.Upload("BaseSoldToShipToMapping/Post_BaseSoldToShipToMapping_Upload", "ship.xlsx", ServerFixture.Xlsx(new[] { head }.Concat(rows).ToArray()), new { Org1 = "0001", Org2 = "R" + N })));
+            Assert.Equal("操作成功", Msg(server.Post("BaseSoldTo/Post_BaseSoldToSave", SoldTo(0, "R" + N, "收" + N, true, 0, 0))));
+            Assert.Equal("ODA_SCODE4", Upload("X" + N + ",,收,S,V1" + N + ",地,Ad,P,1,是"));
             Assert.Equal("失败", Upload("R" + N + ",,收,S,V1" + N + ",地,Ad,P,1,是", "R" + N + ",,收,S,V2" + N + ",地,Ad,P,1,否"));
             Assert.Equal("ODA_SCODE2", Upload(",,收,S,V3" + N + ",地,Ad,P,1,是"));
             Assert.Equal("Save_Fail", Upload("R" + N + ",,收,S,V3" + N + ",,Ad,P,1,是"));

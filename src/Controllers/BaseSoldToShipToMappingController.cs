@@ -293,7 +293,6 @@ namespace SPR.WebAPI.Controllers
         /// </summary>
         /// <returns></returns>
         [HttpPost]
-        [AllowAnonymous]
         public string Post_BaseSoldToShipToMapping_Upload()
         {
 
@@ -386,13 +385,13 @@ namespace SPR.WebAPI.Controllers
                     {
                         return APIResult.ResponseJson(false, message = Enum_Message.ODA_SCODE2, status, datenew = null);
                     }
-                    var count1 = basepabinfos.Join(listnew, a => a.PAB_NO, b => b.PAB_NO, (a, b) => new { a, b }).Where(o => o.a.PAB_NO != "" && o.a.PAB_NO != o.b.PAB_NO).Count();
+                    var count1 = listnew.Where(o => o.PAB_NO != "" && !basepabinfos.Any(a => a.PAB_NO == o.PAB_NO)).Count();
                     if (count1 > 0)
                     {
                         return APIResult.ResponseJson(false, message = Enum_Message.ODA_SCODE3, status, datenew = null);
                     }
 
-                    var count2 = baseTordoinfos.Join(listnew, a => a.Cusomer_NO, b => b.Cusomer_NO, (a, b) => new { a, b }).Where(o => o.a.Cusomer_NO != "" && o.a.Cusomer_NO != o.b.Cusomer_NO).Count();
+                    var count2 = listnew.Where(o => o.Cusomer_NO != "" && !baseTordoinfos.Any(a => a.Cusomer_NO == o.Cusomer_NO)).Count();
                     if (count2 > 0)
                     {
                         return APIResult.ResponseJson(false, message = Enum_Message.ODA_SCODE4, status, datenew = null);
@@ -448,7 +447,7 @@ namespace SPR.WebAPI.Controllers
                         catch (Exception ex)
                         {
                             LogHelper.WriteLog("MLFBUpload:" + DateTime.Now.ToString() + "上传错误" + ex.ToString() + "错误源：" + ex.Source + "堆栈信息：" + ex.StackTrace);
-                            message = default(Enum_Message);
+                            return APIResult.ResponseJson(false, message = Enum_Message.Save_Fail, status, datenew = null);
                         }
                         finally
                         {
