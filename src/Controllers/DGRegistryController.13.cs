@@ -25,7 +25,6 @@ namespace SPR.WebAPI.Controllers
         /// </summary>
         /// <returns></returns>
         [HttpPost]
-        [AllowAnonymous]
         public HttpResponseMessage Post_ChangeLogExcelOutput(dynamic obj)
         {
             string Project_NO = obj.Project_NO;
