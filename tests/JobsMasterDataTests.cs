@@ -210,9 +210,9 @@ insert into Base_Branch_Code(Customer_NO, FYear_Code, Start_Date, End_Date) valu
             Assert.Equal("Message_37", Msg(server.Post("Division/Post_BaseDivisionSave", new { PG0 = "A" + u, PG3 = "G2", Org1 = "0001", Org2 = "00010001" })));
             var list = server.Post("Division/Post_SearchBaseDivisionManagementList", Page(new { PG0 = u, Org1 = "0001" }))["data"]["rows"];
             Assert.Equal(new[] { "A" + u, "B" + u }, list.Select(r => (string)r["PG0"]));
-            // an unchanged row is a repeat of itself; a changed PG3 saves
+            // an unchanged row is no repeat of itself; a changed PG3 saves
             var same = new { ID = (int)list[0]["ID"], PG0 = "A" + u, PG3 = "G1", Org1 = "0001", Org2 = "00010001" };
-            Assert.Equal("Message_11", Msg(server.Post("Division/Post_BaseDivisionSave", same)));
+            Assert.Equal("Message_12", Msg(server.Post("Division/Post_BaseDivisionSave", same)));
             Assert.Equal("Message_12", Msg(server.Post("Division/Post_BaseDivisionSave", new { same.ID, same.PG0, PG3 = "G2", same.Org1, same.Org2 })));
             Assert.Equal("G2", (string)server.Get("Division/Get_BaseDivision_Info?ID=" + list[0]["ID"])["data"]["DivisionInfo"].Single()["PG3"]);
             Assert.Equal(2, (int)Del("Division/Post_BaseDivision_Del", list[0]["ID"], list[1]["ID"])["data"]["nResult"]);

@@ -106,6 +106,7 @@ namespace SPR.WebAPI.Controllers
                 //验证组合条件数据是否相同
                 StringBuilder sqlwhereStr = new StringBuilder();
                 sqlwhereStr.Append(" select * from Base_Division where 1=1 ");
+                sqlwhereStr.Append(" and ID <> " + division.ID + " ");
                 //循环 需要验证是否相同的属性
                 foreach (System.Reflection.PropertyInfo property in division.GetType().GetProperties())
                 {
