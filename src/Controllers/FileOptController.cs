@@ -54,7 +54,6 @@ namespace SPR.WebAPI.Controllers
         }
 
         [HttpGet]
-        [AllowAnonymous]
         public HttpResponseMessage ExcelOutput()
         {
             string Sheet = HttpContext.Current.Request["ui"];
@@ -181,6 +180,10 @@ namespace SPR.WebAPI.Controllers
         {
             Guid fileId = new Guid(fileid);
             FS_FileManager fileManager = FileManagerService.FindEntityByNoTracking(u => u.File_Id == fileId);
+            if (fileManager == null)
+            {
+                return Request.CreateResponse(HttpStatusCode.NotFound, Enum_Message.Error_Attachment_Not_Exist);
+            }
             string serverPath = attachmentsPath;
 			if (serverPath == null)
 			{
