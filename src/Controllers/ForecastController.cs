@@ -196,7 +196,7 @@ namespace SPR.WebAPI.Controllers
                             }
                             else//如果是周末的 也加上去
                             {
-                                switch (Convert.ToInt32(DateTime.Now.DayOfWeek))
+                                switch (Convert.ToInt32(bzday.DayOfWeek))
                                 {
                                     case 0:
                                         zmFeast = 1;
