@@ -431,6 +431,7 @@ where Mlfb_Sort_Option=@Mlfb_Sort_Option ";
 
 
                                 DataTable dt = pc.ExecuteDataTable(sql_drop + sqlbuilder?.ToString());
+                                pc.ExecuteDataTable(sql_drop);
 
                                 //编辑询价单，如果初次询价折扣信息为空，如有上一轮折扣使用上一轮折扣
 
