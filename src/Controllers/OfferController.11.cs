@@ -33,7 +33,6 @@ namespace SPR.WebAPI.Controllers
         /// </summary>
         /// <returns></returns>
         [HttpPost]
-        [AllowAnonymous]
         public string Post_Upload_MLFB_COC()
         {
             try
