@@ -68,7 +68,7 @@ namespace SPR.WebAPI.Controllers
             #endregion
 
             #region 查詢條件
-            string strSql = @" select case when status=1 then  N'Submitted(提交流程)' when status=2 then N'Approved(审批通过)' when status=4 then N'Rejected(审批拒绝）'  when status=0 then N'Draft(草稿）'  when status=7 then N'Close(关闭）' end  OfferStatus,V_Offer_Info.*,case when forecast.FORMID is null then '0' else '1' end Forecast from V_Offer_Info left join (select distinct formid from proc_forecast ) forecast on v_offer_info.formid=forecast.formid where (Created_By=@Created_By or Coordinator like @Coordinator or CoC like @CoC or BDM like @BDM or BD_TL like @BD_TL or SM like @SM or GM like @GM ) ";
+            string strSql = @" select case when status=1 then  N'Submitted(提交流程)' when status=2 then N'Approved(审批通过)' when status=4 then N'Rejected(审批拒绝）'  when status=0 then N'Draft(草稿）'  when status=7 then N'Close(关闭）' end  OfferStatus,V_Offer_Info.*,case when forecast.FORMID is null then '0' else '1' end Forecast from V_Offer_Info left join (select distinct formid from proc_forecast ) forecast on v_offer_info.formid=forecast.formid where (Created_By=@Created_By or ','+Coordinator+',' like @Coordinator or ','+CoC+',' like @CoC or ','+BDM+',' like @BDM or ','+BD_TL+',' like @BD_TL or ','+SM+',' like @SM or ','+GM+',' like @GM ) ";
             StringBuilder strBDM_Filter = new StringBuilder();
 
             // ID below zero is treated like an admin here and below. Such users never read
@@ -172,7 +172,7 @@ namespace SPR.WebAPI.Controllers
                     // dimension to be visible through scope. The leading 1=1 lets each fragment
                     // start with " and". The trailing status!='0' applies to all rows, so these
                     // users also stop seeing their own drafts.
-                    strSql = @" select case when status=1 then  N'Submitted(提交流程)' when status=2 then N'Approved(审批通过)' when status=4 then N'Rejected(审批拒绝）'  when status=0 then N'Draft(草稿）'  when status=7 then N'Close(关闭）' end  OfferStatus,v_offer_info.*,case when forecast.FORMID is null then '0' else '1' end Forecast from V_Offer_Info left join (select distinct formid from proc_forecast ) forecast on v_offer_info.formid=forecast.formid  where (Created_By=@Created_By or Coordinator like @Coordinator or CoC like @CoC or BDM like @BDM or BD_TL like @BD_TL or SM like @SM or GM like @GM or (1=1 " + strBDM_Filter + ")  ) and status!='0'";
+                    strSql = @" select case when status=1 then  N'Submitted(提交流程)' when status=2 then N'Approved(审批通过)' when status=4 then N'Rejected(审批拒绝）'  when status=0 then N'Draft(草稿）'  when status=7 then N'Close(关闭）' end  OfferStatus,v_offer_info.*,case when forecast.FORMID is null then '0' else '1' end Forecast from V_Offer_Info left join (select distinct formid from proc_forecast ) forecast on v_offer_info.formid=forecast.formid  where (Created_By=@Created_By or ','+Coordinator+',' like @Coordinator or ','+CoC+',' like @CoC or ','+BDM+',' like @BDM or ','+BD_TL+',' like @BD_TL or ','+SM+',' like @SM or ','+GM+',' like @GM or (1=1 " + strBDM_Filter + ")  ) and status!='0'";
                 }
             }
             #endregion
@@ -189,14 +189,15 @@ namespace SPR.WebAPI.Controllers
             else
             {
                 paraList.Add(new SqlParameter("@Created_By", userinfo.ID));
-                // The participant columns use a substring LIKE on the login. Any column value that
-                // contains the login text matches.
-                paraList.Add(new SqlParameter("@Coordinator", "%" + userinfo.Login_ID + "%"));
-                paraList.Add(new SqlParameter("@CoC", "%" + userinfo.Login_ID + "%"));
-                paraList.Add(new SqlParameter("@BDM", "%" + userinfo.Login_ID + "%"));
-                paraList.Add(new SqlParameter("@BD_TL", "%" + userinfo.Login_ID + "%"));
-                paraList.Add(new SqlParameter("@SM", "%" + userinfo.Login_ID + "%"));
-                paraList.Add(new SqlParameter("@GM", "%" + userinfo.Login_ID + "%"));
+                // The participant columns are matched as comma-separated lists. A column value
+                // matches only when one of its entries equals the login; an empty login matches none.
+                string loginPattern = string.IsNullOrEmpty(userinfo.Login_ID) ? null : "%," + userinfo.Login_ID + ",%";
+                paraList.Add(new SqlParameter("@Coordinator", (object)loginPattern ?? DBNull.Value));
+                paraList.Add(new SqlParameter("@CoC", (object)loginPattern ?? DBNull.Value));
+                paraList.Add(new SqlParameter("@BDM", (object)loginPattern ?? DBNull.Value));
+                paraList.Add(new SqlParameter("@BD_TL", (object)loginPattern ?? DBNull.Value));
+                paraList.Add(new SqlParameter("@SM", (object)loginPattern ?? DBNull.Value));
+                paraList.Add(new SqlParameter("@GM", (object)loginPattern ?? DBNull.Value));
             }
 
             // All optional filters are appended with " and" after the access clause. Each one
