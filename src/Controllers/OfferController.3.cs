@@ -214,14 +214,14 @@ namespace SPR.WebAPI.Controllers
             }
             if (!string.IsNullOrEmpty(condition_Process_End_Date_Start))
             {
-                // Process_End_Date is compared as a value, not as day text as with created_date.
-                // An end value without a time stops at the start of that day.
+                // Process_End_Date start is compared directly; the end bound is compared by date
+                // only, so an end value given as a bare date covers that whole day.
                 strWhere.Append(" and Process_End_Date >= @Process_End_DateS ");
                 paraList.Add(new SqlParameter("@Process_End_DateS", condition_Process_End_Date_Start));
             }
             if (!string.IsNullOrEmpty(condition_Process_End_Date_End))
             {
-                strWhere.Append(" and Process_End_Date <= @Process_End_Date ");
+                strWhere.Append(" and convert(date,Process_End_Date) <= @Process_End_Date ");
                 paraList.Add(new SqlParameter("@Process_End_Date", condition_Process_End_Date_End));
             }
 

@@ -98,15 +98,14 @@ namespace SPR.WebAPI.Controllers
             }
             if (!string.IsNullOrEmpty(Process_End_Date_Start))
             {
-                // Process_End_Date is compared directly rather than converted like created_date.
-                // An end value given as a bare date therefore only matches up to the start of that
-                // day.
+                // Process_End_Date start is compared directly; the end bound is compared by date
+                // only, so an end value given as a bare date covers that whole day.
                 sb.Append(" and Process_End_Date >= @Process_End_DateS ");
                 parms.Add(new SqlParameter("@Process_End_DateS", Process_End_Date_Start));
             }
             if (!string.IsNullOrEmpty(Process_End_Date_End))
             {
-                sb.Append(" and Process_End_Date <= @Process_End_Date ");
+                sb.Append(" and convert(date,Process_End_Date) <= @Process_End_Date ");
                 parms.Add(new SqlParameter("@Process_End_Date", Process_End_Date_End));
             }
             if (!string.IsNullOrEmpty(Offer_Type))
