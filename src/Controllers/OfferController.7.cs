@@ -142,6 +142,11 @@ namespace SPR.WebAPI.Controllers
                 {
                     offer.ProcessName = "Offer";
                     offer.Applicant = userInfo.Login_ID;
+                    if (offer.Category == "0005" && !CheckKeyAccountOffer(offer.Applicant, offer.Key_Account_Name))
+                    {
+                        message = Enum_Message.msg13;
+                        return APIResult.ResponseJson(true, message, status, datenew);
+                    }
                     offer.Incident = 0;
                     if (offer.Created_Date == DateTime.MinValue)
                     {
