@@ -44,7 +44,8 @@ namespace SPR.WebAPI.Controllers
 
             //判断状态
             var ffromid = offer.FORMID;
-            var currentStatus = OfferService.FindEntityByNoTracking(u=>u.FORMID==ffromid).Status;
+            var storedOffer = OfferService.FindEntityByNoTracking(u=>u.FORMID==ffromid);
+            var currentStatus = storedOffer.Status;
                 if (currentStatus == 2) {
                 offer.Status = 2;
             }
@@ -102,11 +103,11 @@ namespace SPR.WebAPI.Controllers
                     decimal loA_Volume = Convert.ToDecimal((d1.Rows[i]["LoA_Volume"].ToString() == "") ? "0" : d1.Rows[i]["LoA_Volume"].ToString());
                     decimal loa_Discount_Off = Convert.ToDecimal((d1.Rows[i]["LoA_Discount_Off"].ToString() == "") ? "0" : d1.Rows[i]["LoA_Discount_Off"].ToString());
 
-                    if (offer.Gross_Margin >= loa_Margin || loa_Margin == 0)
+                    if (storedOffer.Gross_Margin >= loa_Margin || loa_Margin == 0)
                     {
-                        if (offer.Total_Price <= loA_Volume || loA_Volume == 0)
+                        if (storedOffer.Total_Price <= loA_Volume || loA_Volume == 0)
                         {
-                            if (offer.Final_Discount_Off <= loa_Discount_Off || loa_Discount_Off == 0)
+                            if (storedOffer.Final_Discount_Off <= loa_Discount_Off || loa_Discount_Off == 0)
                             {
                                 var sql = @"with t as
                                                     (select b.LoA_Discount_Off 
