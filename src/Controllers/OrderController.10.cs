@@ -197,7 +197,7 @@ and Offer_Form_ID='" + formOfferId + "'");
                 string _url = System.Configuration.ConfigurationManager.AppSettings["ETEServiceUrl"] + "api/v4/order/SOInquiry";
                 _client.DefaultRequestHeaders.Add("Token", _returnToken);
                 _client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                JObject _jsonContent = JObject.Parse("{\"F_TYPE\": \"SOInquiry\",\"F_Customer_NO\": \"" + CustomerNO + "\",\"F_PO_Number\": \"\",\"F_SPR_Number\": \"" + OrderNO + "\",\"F_Org\": \"1001\"}");
+                JObject _jsonContent = new JObject { { "F_TYPE", "SOInquiry" }, { "F_Customer_NO", CustomerNO ?? "" }, { "F_PO_Number", "" }, { "F_SPR_Number", OrderNO ?? "" }, { "F_Org", "1001" } };
                 HttpResponseMessage response = _client.PostAsJsonAsync(_url, _jsonContent).Result;
                 if (response.IsSuccessStatusCode)
                 {
@@ -227,7 +227,7 @@ and Offer_Form_ID='" + formOfferId + "'");
                 string _url = System.Configuration.ConfigurationManager.AppSettings["ETEServiceUrl"] + "api/v4/order/SPRSecondarySubmission";
                 _client.DefaultRequestHeaders.Add("Token", _returnToken);
                 _client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                JObject _jsonContent = JObject.Parse("{\"F_TYPE\": \"SPRSecondarySubmission\",\"F_SPR_NO\": \"" + OrderNO + "\",\"F_Description\": \"" + Status + "\"}");
+                JObject _jsonContent = new JObject { { "F_TYPE", "SPRSecondarySubmission" }, { "F_SPR_NO", OrderNO ?? "" }, { "F_Description", Status ?? "" } };
                 HttpResponseMessage response = _client.PostAsJsonAsync(_url, _jsonContent).Result;
                 if (response.IsSuccessStatusCode)
                 {
