@@ -169,7 +169,6 @@ namespace SPR.WebAPI.Controllers
         /// </summary>
         /// <returns></returns>
         [HttpPost]
-        [AllowAnonymous]
         public string Post_Upload_MLFB_Data_Frame()
         {
             try
@@ -292,7 +291,6 @@ namespace SPR.WebAPI.Controllers
         /// <param name="agreementNo">协议号</param>
         /// <returns></returns>
         [HttpPost]
-        [AllowAnonymous]
         public string Post_Upload_MLFB_Data_FrameNew(string agreementNo)
         {
             try
