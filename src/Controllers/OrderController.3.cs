@@ -51,7 +51,7 @@ namespace SPR.WebAPI.Controllers
             string Org2 = obj.ItemParam.Org2;
             List<SqlParameter> SelectParams = new List<SqlParameter>();
             //如果登录人是admin角色，具有全部权限
-            var sql = " select case when status=1 then  N'Submitted(提交流程)' when status=2 then N'Approved(审批通过)' when status=4 then N'Rejected(审批拒绝）'  when status=0 then N'Draft(草稿）' end  OrderStatus,a.* from V_Order_Info a left join (select ka_no,OfferSales from Base_KeyAccount with (nolock)) b on a.Key_Account_Name=b.KA_No  where ((Created_By=@Created_By or (customer_no=@Customer_NO and applicantType=2) or b.OfferSales=@OfferSales) or Coordinator like @Coordinator or CoC like @CoC or BDM like @BDM or BD_TL like @BD_TL or SM like @SM or GM like @GM or ApplicantManager like @ApplicantManager ";
+            var sql = " select case when status=1 then  N'Submitted(提交流程)' when status=2 then N'Approved(审批通过)' when status=4 then N'Rejected(审批拒绝）'  when status=0 then N'Draft(草稿）' end  OrderStatus,a.* from V_Order_Info a left join (select ka_no,OfferSales from Base_KeyAccount with (nolock)) b on a.Key_Account_Name=b.KA_No  where ((Created_By=@Created_By or (customer_no=@Customer_NO and applicantType=2) or b.OfferSales=@OfferSales) or ','+Coordinator+',' like @Coordinator or ','+CoC+',' like @CoC or ','+BDM+',' like @BDM or ','+BD_TL+',' like @BD_TL or ','+SM+',' like @SM or ','+GM+',' like @GM or ','+ApplicantManager+',' like @ApplicantManager ";
             // Admins, and any user whose ID is negative, get the unrestricted query, so none of
             // the per-user parameters below are added and the visibility clause is never opened.
             if (AdminRole.Count > 0 || userInfo.ID < 0)
@@ -65,15 +65,16 @@ namespace SPR.WebAPI.Controllers
                 // A null login ID is turned into "" so that a SqlParameter with a null value is
                 // not sent.
                 SelectParams.Add(new SqlParameter("@OfferSales", userInfo.Login_ID ?? ""));
-                // All role columns are matched by substring, so a login ID that is contained in
-                // another user's ID also matches that user's orders.
-                SelectParams.Add(new SqlParameter("@Coordinator", "%" + userInfo.Login_ID + "%"));
-                SelectParams.Add(new SqlParameter("@CoC", "%" + userInfo.Login_ID + "%"));
-                SelectParams.Add(new SqlParameter("@BDM", "%" + userInfo.Login_ID + "%"));
-                SelectParams.Add(new SqlParameter("@BD_TL", "%" + userInfo.Login_ID + "%"));
-                SelectParams.Add(new SqlParameter("@SM", "%" + userInfo.Login_ID + "%"));
-                SelectParams.Add(new SqlParameter("@GM", "%" + userInfo.Login_ID + "%"));
-                SelectParams.Add(new SqlParameter("@ApplicantManager", "%" + userInfo.Login_ID + "%"));
+                // The role columns are matched as comma-separated lists: a column matches only when
+                // one of its entries equals the login; an empty login matches none.
+                object rolePattern = string.IsNullOrEmpty(userInfo.Login_ID) ? (object)DBNull.Value : "%," + userInfo.Login_ID + ",%";
+                SelectParams.Add(new SqlParameter("@Coordinator", rolePattern));
+                SelectParams.Add(new SqlParameter("@CoC", rolePattern));
+                SelectParams.Add(new SqlParameter("@BDM", rolePattern));
+                SelectParams.Add(new SqlParameter("@BD_TL", rolePattern));
+                SelectParams.Add(new SqlParameter("@SM", rolePattern));
+                SelectParams.Add(new SqlParameter("@GM", rolePattern));
+                SelectParams.Add(new SqlParameter("@ApplicantManager", rolePattern));
             }
             StringBuilder totalwhere = new StringBuilder();
             // The non-admin query opened a parenthesised OR group; both branches below must close

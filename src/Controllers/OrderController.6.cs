@@ -71,7 +71,7 @@ namespace SPR.WebAPI.Controllers
             Sold_To_Name_CN,End_User_Name_CN,Currency,Requested_Discount_Off,Final_Discount_Off,Total_Net_Price
             ,Created_Date,
             case when status=1 then  N'Submitted(提交流程)' when status=2 then N'Approved(审批通过)' when status=4 then N'Rejected(审批拒绝）'  when status=0 then N'Draft(草稿）' end  OrderStatus
-            ,Process_End_Date,Valid_Date from V_Order_Info  where (Created_By=@Created_By or Coordinator like @Coordinator or CoC like @CoC or BDM like @BDM or BD_TL like @BD_TL or SM like @SM or GM like @GM or ApplicantManager like @ApplicantManager ";
+            ,Process_End_Date,Valid_Date from V_Order_Info  where (Created_By=@Created_By or ','+Coordinator+',' like @Coordinator or ','+CoC+',' like @CoC or ','+BDM+',' like @BDM or ','+BD_TL+',' like @BD_TL or ','+SM+',' like @SM or ','+GM+',' like @GM or ','+ApplicantManager+',' like @ApplicantManager ";
             List<SqlParameter> varsList = new List<SqlParameter>();
 
             // Admins and users with a negative ID get no ownership or organisation scope. "where
@@ -100,16 +100,18 @@ namespace SPR.WebAPI.Controllers
                 varsList.Add(new SqlParameter("@BDM", user.Login_ID));
             }
             else {
-                // Every role column except Created_By is matched as a substring of the login ID.
-                // This means a login contained inside a longer one also matches.
+                // Every role column except Created_By is matched as a comma-separated list: it
+                // matches only when one of its entries equals the login ID; an empty login
+                // matches none.
                 varsList.Add(new SqlParameter("@Created_By", user.ID));
-                varsList.Add(new SqlParameter("@Coordinator", "%" + user.Login_ID + "%"));
-                varsList.Add(new SqlParameter("@CoC", "%" + user.Login_ID + "%"));
-                varsList.Add(new SqlParameter("@BDM", "%" + user.Login_ID + "%"));
-                varsList.Add(new SqlParameter("@BD_TL", "%" + user.Login_ID + "%"));
-                varsList.Add(new SqlParameter("@SM", "%" + user.Login_ID + "%"));
-                varsList.Add(new SqlParameter("@GM", "%" + user.Login_ID + "%"));
-                varsList.Add(new SqlParameter("@ApplicantManager", "%" + user.Login_ID + "%"));
+                object rolePattern = string.IsNullOrEmpty(user.Login_ID) ? (object)DBNull.Value : "%," + user.Login_ID + ",%";
+                varsList.Add(new SqlParameter("@Coordinator", rolePattern));
+                varsList.Add(new SqlParameter("@CoC", rolePattern));
+                varsList.Add(new SqlParameter("@BDM", rolePattern));
+                varsList.Add(new SqlParameter("@BD_TL", rolePattern));
+                varsList.Add(new SqlParameter("@SM", rolePattern));
+                varsList.Add(new SqlParameter("@GM", rolePattern));
+                varsList.Add(new SqlParameter("@ApplicantManager", rolePattern));
             }
 
             #region 根据bdm标示查询出相应的组织机构列表进行授权    组合语句
