@@ -264,7 +264,7 @@ namespace SPR.WebAPI.Controllers
                     }
                     else
                     {
-                        if (varStr.ToLower().Contains("finish"))
+                        if (teTemp.varstr.ToLower().Contains("finish"))
                         {
                             //审批完成增加订单审批完成事件
                             string strSqlMail = "exec spLocalSendMail @Order_NO=@Order_NO,@Round=@Round,@Status=N'2'";
