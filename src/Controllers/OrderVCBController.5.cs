@@ -76,7 +76,7 @@ namespace SPR.WebAPI.Controllers
             string Order_DT_Id = obj.Order_DT_Id;
             string Action_Type = obj.Action_Type;
             string Is_Standard = obj.Is_Standard;
-            int standard = Is_Standard == null ? 0 : obj.Is_Standard;
+            int standard = string.IsNullOrEmpty(Is_Standard) ? 0 : obj.Is_Standard;
             // The whole request is kept as text in the history record.
             string detailInfo = Convert.ToString(obj);
             V_User_Info user = currentUserInfo.GetUserInfo();
@@ -329,6 +329,8 @@ namespace SPR.WebAPI.Controllers
                     }
                  
                     break;
+                case 4: //已完成
+                    return APIResult.ResponseJson(true, message, Enum_HttpStatus.OK, datenew);
                 default:
                     break;
             }
