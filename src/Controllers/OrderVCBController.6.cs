@@ -43,6 +43,10 @@ namespace SPR.WebAPI.Controllers
                     {
                         review = GetCustomerVCBInfo(ProjectId, productid, orderDB.Customer_No);
                     }
+                    if (review == null)
+                    {
+                        return APIResult.ResponseJson(true, Enum_Message.REVIEWSUCCESS, Enum_HttpStatus.Ok);
+                    }
                     string dbdrawingno = review.Diagram_No1_Name;
                     string dbengno = review.Diagram_No2_Name;
                     string formdrawingno = obj.Diagram_No1_Name;
@@ -88,7 +92,7 @@ namespace SPR.WebAPI.Controllers
             var result = new HttpResponseMessage(HttpStatusCode.OK);
             if (IsInsideAttachmentsFolder(_path) && File.Exists(_path))
             {
-                var stream = new FileStream(_path, FileMode.OpenOrCreate);
+                var stream = new FileStream(_path, FileMode.Open, FileAccess.Read, FileShare.Read);
                 result.Content = new StreamContent(stream);
                 if (_path.EndsWith(".pdf"))
                 {
@@ -213,7 +217,6 @@ namespace SPR.WebAPI.Controllers
             return null;
         }
 
-        [AllowAnonymous]
         [HttpGet]
         public string ResetAllVCBOrders(string key)
         {
@@ -230,7 +233,6 @@ namespace SPR.WebAPI.Controllers
             return "KEY-1-8 WRONG";
         }
 
-        [AllowAnonymous]
         [HttpGet]
         public string ResetVCBOrder(string orderNo)
         {
