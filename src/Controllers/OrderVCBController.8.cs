@@ -178,7 +178,7 @@ namespace SPR.WebAPI.Controllers
         private void GenerateOrderVCBZips(Proc_Order order, List<WF_Tech_Review> reviews,string role)
         {
             // File.Create does not create directories, so this folder must already exist. A
-            // failure here is caught below, and the path is still returned by the caller.
+            // failure here is logged below and rethrown to the caller.
             string zipParentPath = Path.Combine(attachmentsVCBPath, order.Project_Id, order.Order_NO);
             try
             {
@@ -221,12 +221,13 @@ namespace SPR.WebAPI.Controllers
             catch (Exception ee)
             {
                 Console.WriteLine("Exception during processing {0}", ee);
+                throw;
             }
         }
 
         private void GenerateZip(String parentPath, String[] srcFileNames, String zipFileName)
         {
-            // Any failure is written to the console and swallowed. The caller gets no signal.
+            // Any failure is written to the console and rethrown to the caller.
             try
             {
                using (ZipFile zip = new ZipFile(System.Text.Encoding.UTF8))
@@ -252,6 +253,7 @@ namespace SPR.WebAPI.Controllers
             catch (Exception ee)
             {
                 Console.WriteLine("Exception during processing {0}", ee);
+                throw;
             }
         }
 
