@@ -140,6 +140,11 @@ namespace SPR.WebAPI.Controllers
                 string sql = "select Count(*) FROM Proc_Order a inner join (select order_no order_no_m, MAX(round) round from Proc_Order group by order_no) m" +
                     "  on a.order_no = m.order_no_m and a.Round = m.round WHERE Order_Tech_Status > 0 AND Customer_Action_Status > 0 and Customer_No = '"
                     + SqlLiteral(customNo) + "' AND Order_Tech_Status <> 4";
+                if (!user.IsGroup.HasValue || user.IsGroup.ToString().ToLower() == "false")
+                {
+                    string mainOfficeId = SqlLiteral(user.Main_Office_ID);
+                    sql += " and substring(sold_to_branch_code,len(sold_to_branch_code)-2,3) = substring('" + mainOfficeId + "',len('" + mainOfficeId + "')-2,3)";
+                }
                 count4s = pc.ExecuteScalar(sql);
             }
             else if (isSales || isAdmin)
