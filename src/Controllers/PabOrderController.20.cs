@@ -183,8 +183,9 @@ namespace SPR.WebAPI.Controllers
                             }
                         });
                         //删除原来回写单号
-                        result = result + ProcPabBathOrderService.Delete(u => u.Req_NO == reqNo && u.Order_NO == orderNo);
-                        if (result > 0)
+                        int deletedCount = ProcPabBathOrderService.Delete(u => u.Req_NO == reqNo && u.Order_NO == orderNo);
+                        result = result + deletedCount;
+                        if (result > 0 && deletedCount > 0)
                         {
                             scope.Complete();
                             LogHelper.WriteLog("DeleteWriteBackOrderNo方法,需求单号:" + reqNo + ",订单号:" + orderNo + "删除已回写单号成功");
