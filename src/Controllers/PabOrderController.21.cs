@@ -77,9 +77,14 @@ namespace SPR.WebAPI.Controllers
                         var tmpOrderDTEntity = PabOrderDtService.FindEntityByNoTracking(u => u.FORMID == order.FORMID && u.Can_Ship_Qty > 0);
                         if (tmpOrderDTEntity == null)
                         {
-                            order.Status = 5;
-                            order.Staus5_Date = DateTime.Now;
-                            result += PabOrderService.Update(order);
+                            var tmpOrderEntity = PabOrderService.FindEntityByNoTracking(u => u.FORMID == order.FORMID);
+                            if (tmpOrderEntity != null)
+                            {
+                                tmpOrderEntity.Status = 5;
+                                tmpOrderEntity.Staus5_Date = DateTime.Now;
+                                result += PabOrderService.Update(tmpOrderEntity);
+                                order.Status = 5;
+                            }
                         }
                         #endregion
 
