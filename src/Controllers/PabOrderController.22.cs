@@ -122,6 +122,9 @@ namespace SPR.WebAPI.Controllers
                             {
                                 order.Status = 6;
                                 order.Staus6_Date = System.DateTime.Now;
+                                orderModel.Status = order.Status;
+                                orderModel.Staus6_Date = order.Staus6_Date;
+                                result += PabOrderService.Update(orderModel);
                             }
                         }
                     }
