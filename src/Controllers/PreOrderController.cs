@@ -275,6 +275,15 @@ namespace SPR.WebAPI.Controllers
         public string Post_Pre_Order_Delete(string formid)
         {
             Guid guid = new Guid(formid);
+            var user = currentUserInfo.GetUserInfo();
+            var order = PreOrderService.FindEntityByNoTracking(u => u.FORMID == guid);
+            bool isAdmin = currentUserInfo.GetAuthRoleOrg().Any(u => u.Role_Mark.ToLower() == "admin") || user.ID < 0;
+            if (order != null && !isAdmin && order.Created_By != user.ID)
+            {
+                message = Enum_Message.DelFailed;
+                datenew = new { count = 0 };
+                return APIResult.ResponseJson(true, message, status, datenew);
+            }
             var count = PreOrderService.Delete(u => u.FORMID == guid);
             PreOrderDtService.Delete(u => u.FORMID == guid);
             if (count < 0)
@@ -503,6 +512,14 @@ namespace SPR.WebAPI.Controllers
 
             if (Pre_Order != null)
             {
+                var user = currentUserInfo.GetUserInfo();
+                var current = PreOrderService.FindEntityByNoTracking(u => u.FORMID == Pre_Order.FORMID);
+                bool isAdmin = currentUserInfo.GetAuthRoleOrg().Any(u => u.Role_Mark.ToLower() == "admin") || user.ID < 0;
+                if (current == null || (!isAdmin && !string.Equals(current.Approver_Login_ID, user.Login_ID, StringComparison.OrdinalIgnoreCase)))
+                {
+                    message = Enum_Message.Approval_FAIL;
+                    return APIResult.ResponseJson(true, message, status, datenew);
+                }
                 UploadDataitem.ForEach(u =>
                 {
                     u.FORMID = Pre_Order.FORMID;
@@ -666,7 +683,6 @@ namespace SPR.WebAPI.Controllers
         /// 导出预订单匹配表
         /// </summary>
         [HttpGet]
-        [AllowAnonymous]
         public System.Net.Http.HttpResponseMessage Get_PreOrderDTExcelOutput(string Formid)
         {
             Guid formid = new Guid(Formid);
@@ -693,7 +709,6 @@ namespace SPR.WebAPI.Controllers
 
         #region 批量导入ERP编号
         [HttpPost]
-        [AllowAnonymous]
         public string Post_Upload_MLFB_Data_Approve(string Formid)
         {
             try
@@ -747,7 +762,7 @@ namespace SPR.WebAPI.Controllers
                                         message = Enum_Message.PreOrder_RowNull;
                                         return APIResult.ResponseJson(true, message, status, datenew);  
                                     }
-                                    string mlfb = dataTable.Rows[i]["MLFB"].ToString().Replace("'", "''").Replace("-", "").Replace("+", "").Replace("=", "");
+                                    string mlfb = dataTable.Rows[i]["MLFB"].ToString().Replace("'", "''");
                                     string Request_Qty = dataTable.Rows[i]["Request_Qty"].ToString();
                                     string Approval_Qty = dataTable.Rows[i]["Approval_Qty"].ToString();
                                     string Vendor_NO = dataTable.Rows[i]["Vendor_NO"].ToString().Replace("'", "''");
