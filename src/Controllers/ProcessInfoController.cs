@@ -125,7 +125,7 @@ where formid=@formid";
                 if (item.Name == "ID") continue;
                 FormSql += "," + item.Name + "= @" + item.Name + " ";
 
-                paras.Add(new SqlParameter("@" + item.Name, item.GetValue(workFlowEntity, null)));
+                paras.Add(new SqlParameter("@" + item.Name, item.GetValue(workFlowEntity, null) ?? DBNull.Value));
 
             }
             var FormSqlWhere = " where ID= @ID";
