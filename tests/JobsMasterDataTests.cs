@@ -227,7 +227,7 @@ insert into Base_Branch_Code(Customer_NO, FYear_Code, Start_Date, End_Date) valu
             var list = server.Post("ProductGroup/Post_SearchBaseProductGroupManagementList", Page(new { PG3 = u }))["data"]["mainData"];
             Assert.Equal(new[] { "A" + u, "B" + u }, list.Select(r => (string)r["PG3"]));
             Assert.Equal("A" + u, (string)server.Post("ProductGroup/Post_SearchBaseProductGroupManagementList", Page(new { PG3 = "a" + u }))["data"]["mainData"].Single()["PG3"]);
-            Assert.Equal("Message_Hav_Exist", Msg(server.Post("ProductGroup/Post_BaseDivisionSave", new { ID = (int)list[1]["ID"], PG3 = "B" + u })));
+            Assert.Equal("Message_Save_Right", Msg(server.Post("ProductGroup/Post_BaseDivisionSave", new { ID = (int)list[1]["ID"], PG3 = "B" + u })));
             Assert.Equal("Message_Save_Right", Msg(server.Post("ProductGroup/Post_BaseDivisionSave", new { ID = (int)list[1]["ID"], PG3 = "C" + u })));
             Assert.Equal("C" + u, (string)server.Get("ProductGroup/Get_BaseProductGroup_Info?ID=" + list[1]["ID"])["data"]["value"].Single()["PG3"]);
             Assert.Equal(2, (int)Del("ProductGroup/Post_BaseProductGroup_Del", list[0]["ID"], list[1]["ID"])["data"]["value"]);

@@ -106,6 +106,7 @@ namespace SPR.WebAPI.Controllers
                     }
                 }
 
+                stringSql.Append(" and ID <> " + productGroup.ID);
                 var dataRecord = pc.ExecuteDataTable(stringSql.ToString());
                 if (dataRecord.Rows.Count > 0)
                 {
