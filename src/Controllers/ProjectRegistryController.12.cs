@@ -22,7 +22,6 @@ namespace SPR.WebAPI.Controllers
 {
     public partial class ProjectRegistryController : BaseApiController
     {
-        [AllowAnonymous]
         [HttpGet]
         public HttpResponseMessage Get_ChangeLogExcelOutput(int Project_NO, string Modify_Element)
         {
