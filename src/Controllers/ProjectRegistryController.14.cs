@@ -67,7 +67,6 @@ namespace SPR.WebAPI.Controllers
 
         #region 项目登记上传Excel
 
-        [AllowAnonymous]
         [HttpPost]
         public string Post_Upload_ProjectRegistry_Data()
         {
@@ -131,10 +130,10 @@ namespace SPR.WebAPI.Controllers
                                     Int32.Parse(user.Rows[0]["ID"].ToString());
                                     var Project_Name_CN = dt.Rows[i]["Project_Name_CN"].ToString();
                                     var Project_Name_EN = dt.Rows[i]["Project_Name_EN"].ToString();
-                                    var procModel = ProcProjectRegistryService.FindEntityByNoTracking(u => u.Project_Name_CN == Project_Name_CN || u.Project_Name_EN == Project_Name_EN);
+                                    var procModel = ProcProjectRegistryService.FindEntityByNoTracking(u => (Project_Name_CN != "" && u.Project_Name_CN == Project_Name_CN) || (Project_Name_EN != "" && u.Project_Name_EN == Project_Name_EN));
                                     if (procModel != null)
                                     {
-                                        if (procModel.Project_Name_CN == Project_Name_CN) { errorMsg += i + ": 项目中文名称已经存在;"; }
+                                        if (Project_Name_CN != "" && procModel.Project_Name_CN == Project_Name_CN) { errorMsg += i + ": 项目中文名称已经存在;"; }
                                         else if (procModel.Project_Name_EN == Project_Name_EN) { errorMsg += i + ": 项目英文名称已经存在;"; }
                                         else
                                         {
