@@ -49,7 +49,7 @@ namespace SPR.WebAPI.Controllers
                         {
                             //om邮箱 销售邮箱  获取销售邮箱
                             var cityom = CityOmService.IQueryable(u => u.City_Code == project.City_Code).AsNoTracking().FirstOrDefault();
-                            var omemail = AuthInternalUserProfileService.IQueryable(u => u.Login_ID == cityom.OM).AsNoTracking().FirstOrDefault();
+                            var omemail = cityom == null ? null : AuthInternalUserProfileService.IQueryable(u => u.Login_ID == cityom.OM).AsNoTracking().FirstOrDefault();
                             emailNotice.Mail_Subject = "删除通知";
                             emailNotice.Mail_Body = $"您好 <br/> LPSPR 项目注册模块中有如下渠道管理模块推送项目已被删除：<br/> {project.Project_Source_NO}|{project.Project_Name_CN}<br/> LPSPR 团队";
                             var omemail1 = omemail == null ? "" : omemail.Email;
@@ -78,7 +78,7 @@ namespace SPR.WebAPI.Controllers
                 catch (Exception err)
                 {
                     LogHelper.WriteLog("UserSave:" + DateTime.Now.ToString() + "保存错误" + err.ToString() + "错误源：" + err.Source + "堆栈信息：" + err.StackTrace);
-                    this.message = default(Enum_Message);
+                    this.message = Enum_Message.Err_Save;
                 }
                 finally
                 {
@@ -151,10 +151,6 @@ select * from t where rn=1 and Project_Id='{PNNO_no}'");
             {
                 dataInfo = dataInfo.Where(u => u.Project_Name_CN.Contains(Project_Name_CN));
             }
-            if (recordNo != 0)
-            {
-                dataInfo = dataInfo.Take(recordNo);
-            }
             if (!string.IsNullOrEmpty(Org1))
             {
                 dataInfo = dataInfo.Where(u => u.Org1.Contains(Org1) || string.IsNullOrEmpty(u.Org1));
@@ -162,6 +158,10 @@ select * from t where rn=1 and Project_Id='{PNNO_no}'");
             if (!string.IsNullOrEmpty(Org2))
             {
                 dataInfo = dataInfo.Where(u => u.Org2.Contains(Org2) || string.IsNullOrEmpty(u.Org2));
+            }
+            if (recordNo != 0)
+            {
+                dataInfo = dataInfo.Take(recordNo);
             }
             datenew = new { dataInfo = dataInfo.ToList() };
             return APIResult.ResponseJson(true, message, status, datenew);
