@@ -120,7 +120,7 @@ namespace SPR.WebAPI.Controllers
             DataTable nextStepInfo = projectNextStep.GetNextStepInfo(organization1, organization2, projectRegistry.Region_ID, projectRegistry.Main_Office_ID, projectRegistry.Level_4_Code, curUser.Login_ID, projectRegistry.Is_Special.ToString());
             if (nextStepInfo.Rows.Count > 0)
             {
-                int wfDefinitionId = Convert.ToInt32((nextStepInfo.Rows[0]["WF_Definition_ID"] == null) ? (object)0 : nextStepInfo.Rows[0]["WF_Definition_ID"]);
+                int wfDefinitionId = Convert.ToInt32((nextStepInfo.Rows[0]["WF_Definition_ID"] == null || nextStepInfo.Rows[0]["WF_Definition_ID"] == DBNull.Value) ? (object)0 : nextStepInfo.Rows[0]["WF_Definition_ID"]);
                 projectRegistry.WF_Definition_ID = wfDefinitionId;
                 new WF_Audit().SaveWfAudit(wfDefinitionId.ToString(), formid.ToString(), "0", processName);
                 List<EMSPR.Model.V_User_Info> source = JsonConvert.DeserializeObject<List<EMSPR.Model.V_User_Info>>(((JObject)JsonConvert.DeserializeObject(nextStepInfo.Rows[0]["Node1"].ToString()))["Users"].ToString());
