@@ -92,6 +92,7 @@ namespace SPR.WebAPI.Tests
             Assert.Equal(new[] { "Alpha2", "Shanghai", "False" }, new[] { "User_Name_EN", "Main_Office_Name", "Is_Valid" }.Select(k => (string)a["list"][k]));
             Assert.Equal("VC" + u, (string)a["bululist"].Single()["VBEZ_Info"]);
             Assert.Equal("b" + u, (string)Search(new { Login_Id = u, Is_Valid = true })["data"].Single()["Login_ID"]);
+            Assert.Equal("b" + u, (string)Search(new { Login_Id = "b" + u, User_Name_CN = "名", Is_Valid = "" })["data"].Single()["Login_ID"]);
 
             Assert.Equal(2, (int)server.Post("User/Post_User_Del?userIDs=a" + u + ",b" + u, "")["data"]["i"]);
             Assert.Equal(0, (int)Search(new { Login_Id = u, Is_Valid = "" })["page"]["totalnum"]);

@@ -38,19 +38,20 @@ namespace SPR.WebAPI.Controllers
                 string Org2 = obj.ItemParam.Org2;
                 PageInfo PageParam = Newtonsoft.Json.JsonConvert.DeserializeObject<PageInfo>(obj.PageParam.ToString());
                 //总列表
-                var list = V_UserService.IQueryable(u => u.ID > 0).ToList();
+                var query = V_UserService.IQueryable(u => u.ID > 0);
                 if (!string.IsNullOrEmpty(_loginName))
                 {
-                    list = V_UserService.IQueryable(u => u.Login_ID.Contains(_loginName)).ToList();
+                    query = query.Where(u => u.Login_ID.Contains(_loginName));
                 }
                 if (!string.IsNullOrEmpty(_userName))
                 {
-                    list = V_UserService.IQueryable(u => u.User_Name_CN.Contains(_userName)).ToList();
+                    query = query.Where(u => u.User_Name_CN.Contains(_userName));
                 }
                 if (!string.IsNullOrEmpty(_company))
                 {
-                    list = V_UserService.IQueryable(u => u.Com_Company_Name.Contains(_company)).ToList();
+                    query = query.Where(u => u.Com_Company_Name.Contains(_company));
                 }
+                var list = query.ToList();
                 if (!string.IsNullOrEmpty(obj.ItemParam.Is_Valid.ToString()))
                 {
                     bool valid = obj.ItemParam.Is_Valid;
