@@ -116,7 +116,7 @@ namespace SPR.WebAPI.Controllers
                         });
                         AuthUserRelationService.Insert(roleList);
                     }
-                    else if (userData != null && au2 != null)                                                    //编辑的Login_ID已存在，则更新User表和角色
+                    else if (userData != null && au2 != null && userData.ID == au.ID)                                                    //编辑的Login_ID已存在，则更新User表和角色
                     {
                         au.Update_On = DateTime.Now;
                         au.Update_By = loginUser.ID;
