@@ -97,6 +97,7 @@ namespace SPR.WebAPI.Tests
             Assert.Equal(2, (int)server.Post("User/Post_User_Del?userIDs=a" + u + ",b" + u, "")["data"]["i"]);
             Assert.Equal(0, (int)Search(new { Login_Id = u, Is_Valid = "" })["page"]["totalnum"]);
             Assert.Equal("账户不存在", Msg(server.Get("User/Get_User_Info?Login_Id=")));
+            Assert.Equal("账户不存在", Msg(server.Get("User/Get_User_Info?Login_Id=a" + u)));
         }
 
         [Fact]

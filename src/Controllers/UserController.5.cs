@@ -24,6 +24,11 @@ namespace SPR.WebAPI.Controllers
             if (!string.IsNullOrEmpty(Login_Id))
             {
                 V_User_Info userInfo = V_UserService.IQueryable(u => u.Login_ID == Login_Id).FirstOrDefault();
+                if (userInfo == null)
+                {
+                    message = Model.Enum.Enum_Message.账户不存在;
+                    return APIResult.ResponseJson(true, message, status, datenew);
+                }
                 var role = AuthRoleService.IQueryable(u => u.Is_Valid);//角色表信息
                 var authUserRelation = AuthUserRelationService.IQueryable(u => u.User_ID == userInfo.ID);
                 var c = role.Join(authUserRelation, u => u.Role_ID, t => t.Role_ID, (u, t) => new
