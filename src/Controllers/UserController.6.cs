@@ -70,7 +70,7 @@ namespace SPR.WebAPI.Controllers
                         userlist.ForEach(u => { u.Role_ID = role.Role_ID; });
                         AuthUserRelationService.Insert(userlist);
                         menulist.ForEach(u => { u.Object_ID = role.Role_ID; u.Object_Type = 1; u.Resource_Type = 1; });
-                        AuthorizationService.Delete(u => u.Object_ID == role.Role_ID);
+                        AuthorizationService.Delete(u => u.Object_ID == role.Role_ID && u.Object_Type == 1);
                         AuthorizationService.Insert(menulist);
                     }
                     tran.Complete();
