@@ -36,10 +36,9 @@ namespace SPR.WebAPI.Controllers
             }
             else
             {
-                // If the requested role does not exist, inScope stays true and the next query
-                // dereferences a null userRole.
+                // If the requested role does not exist, inScope is false and roleList stays empty.
                 var userRole = AuthRoleService.FindEntityByNoTracking(u => u.Role_ID == Role_ID);
-                bool inScope = true;
+                bool inScope = userRole != null;
                 // A caller with a positive ID may only ask for a role whose Org1 and Org2 both
                 // appear among their own roles' orgs. When the check fails, roleList stays empty
                 // and only the admin extras can be returned.
@@ -114,7 +113,7 @@ namespace SPR.WebAPI.Controllers
             else
             {
                 var userRole = AuthRoleService.FindEntityByNoTracking(u => u.Role_ID == Role_ID);
-                bool inScope = true;
+                bool inScope = userRole != null;
                 if (user.ID > 0 && userRole != null)
                 {
                     var roles = currentUserInfo.GetAuthRoleOrg();
