@@ -211,9 +211,9 @@ namespace SPR.WebAPI.DOA
                         JObject nextUsersTmp = (JObject)JsonConvert.DeserializeObject(dtDefine.Rows[i + 1]["value"].ToString());
                         nextStepName = nextUsersTmp["Node_Name"].ToString().TrimEnd();
                         List<V_User_Info> usersTmp = (List<V_User_Info>)JsonConvert.DeserializeObject(nextUsersTmp["Users"].ToString(), typeof(List<V_User_Info>));
-                        // Checked against the joined id string, so any login id containing the
-                        // current user's id as a substring also counts as a match.
-                        if (string.Join(",", usersTmp.Select((u) => u.Login_ID).ToArray()).Contains(cu.Login_ID))
+                        // Checked for an exact login id match; an empty current user id never
+                        // matches.
+                        if (!string.IsNullOrEmpty(cu.Login_ID) && usersTmp.Any((u) => u.Login_ID == cu.Login_ID))
                         {
                             isSelfStep = true;
                             selfIndex = i;
@@ -350,7 +350,7 @@ namespace SPR.WebAPI.DOA
                         JObject nextUsersTmp = (JObject)JsonConvert.DeserializeObject(dtDefine.Rows[i + 1]["value"].ToString());
                         nextStepName = nextUsersTmp["Node_Name"].ToString().TrimEnd();
                         List<V_User_Info> usersTmp = (List<V_User_Info>)JsonConvert.DeserializeObject(nextUsersTmp["Users"].ToString(), typeof(List<V_User_Info>));
-                        if (string.Join(",", usersTmp.Select((u) => u.Login_ID).ToArray()).Contains(cu.Login_ID))
+                        if (!string.IsNullOrEmpty(cu.Login_ID) && usersTmp.Any((u) => u.Login_ID == cu.Login_ID))
                         {
                             isSelfStep = true;
                             selfIndex = i;
@@ -463,10 +463,9 @@ namespace SPR.WebAPI.DOA
 
             var roleList = currentUserInfo.GetAuthRoleOrg().Where((u) => u.Role_Mark.ToLower() == "bdm").ToList();
 
-            // The ?? binds to the whole concatenated string, which is never null, so a null wfId
-            // just leaves the id empty in the query.
-            var pgtype = pc.ExecuteScalar("select pg0 from wf_definition where wf_definition_id=" + wfId ?? "0");
-            if (dt.Rows.Count > 0 || pgtype.ToLower().Equals("cp"))
+            // A null wfId falls back to id 0; a missing row counts as an empty pg0.
+            var pgtype = pc.ExecuteScalar("select pg0 from wf_definition where wf_definition_id=" + (wfId ?? 0));
+            if (dt.Rows.Count > 0 || (pgtype ?? "").ToLower().Equals("cp"))
             {
                 isAdd = true;
             }
