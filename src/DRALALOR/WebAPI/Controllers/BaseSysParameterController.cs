@@ -83,9 +83,9 @@ namespace SPR.WebAPI.Controllers
             }
             else
             {
-                Base_End_User user = new Base_End_User();
+                Base_Sys_Parameter user = new Base_Sys_Parameter();
                 var type = user.GetType();
-                // The sort column is checked against the public properties of Base_End_User,
+                // The sort column is checked against the public properties of Base_Sys_Parameter,
                 // case-insensitively, so a name that is not a property there is dropped and no
                 // order clause is added.
                 var pro = type.GetProperty(
