@@ -235,6 +235,7 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("收货成功", Message(Post(S.PabUser, "PabOrder/Post_PabAllReceive", receipt)));
             lines = (JArray)Detail(a)["dt1"];
             Assert.Equal(new[] { "5:0:2", "3:0:2" }, lines.Select(l => l["Has_Receive_Qty"] + ":" + l["HasNo_Receive_Qty"] + ":" + l["Ship_Status"]));
+            Assert.Equal(6, Status(a));
 
             // The PAB rates the distributor.
             Assert.Equal("操作成功", Message(Post(S.PabUser, "PabOrder/Post_PabSorce", Form(a, (o, l) => { o["Dis_Service_Attitude"] = 5; o["Dis_Total_Score"] = 4.5; }))));

@@ -59,7 +59,7 @@ namespace SPR.WebAPI.Controllers
                                 shipStatus = 2;
                             }
 
-                            count += pc.ExecuteNonQuery("update Proc_Pab_Order_DT set Has_Receive_Qty=" + shipReceiveQty_had + ",Ship_Status=" + shipStatus + ",HasNo_Receive_Qty=" + have_not_ship_Qty + " where Id=" + u.PabOrder_DT_Id + "");
+                            count += pc.ExecuteNonQuery("update Proc_Pab_Order_DT set Has_Receive_Qty=" + ((object)shipReceiveQty_had ?? "NULL") + ",Ship_Status=" + ((object)shipStatus ?? "NULL") + ",HasNo_Receive_Qty=" + ((object)have_not_ship_Qty ?? "NULL") + " where Id=" + u.PabOrder_DT_Id + "");
                         }
 
 
@@ -71,8 +71,9 @@ namespace SPR.WebAPI.Controllers
                         bool? c = ProcPabShipReceiveService.FindEntityByNoTracking(u => u.Req_NO == pabOrder.Req_NO && (u.Is_Receive == false || u.Is_Receive == null)) == null;
                         if (c == true)
                         {
-                            pabOrder.Status = 6;
-                            pabOrder.Staus6_Date = DateTime.Now;
+                            ord.Status = 6;
+                            ord.Staus6_Date = DateTime.Now;
+                            PabOrderService.Update(ord);
                         }
                     }
                     if (count > 0)
