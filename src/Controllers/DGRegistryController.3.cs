@@ -48,7 +48,7 @@ namespace SPR.WebAPI.Controllers
 
             // This query is the default for non-administrators. Its @Created_By, @OM and @RBD
             // parameters are added only in the else branch below.
-            string strSql = @" select * from  V_DGProject where (Created_By=@Created_By or Office_Approver like @OM or RBD like @RBD )  and status!= 0 ";
+            string strSql = @" select * from  V_DGProject where (Created_By=@Created_By or ','+Office_Approver+',' like @OM or ','+RBD+',' like @RBD )  and status!= 0 ";
             List<SqlParameter> parameters = new List<SqlParameter>();
             // Users with an "admin" role mark, compared case-insensitively, and users with a
             // negative ID see every record whose status is not 0. Everyone else is limited to the
@@ -61,10 +61,10 @@ namespace SPR.WebAPI.Controllers
             {
                 //传入PMC LOGIN ID
                 parameters.Add(new SqlParameter("@Created_By", user.Login_ID));
-                // The wildcards make this a substring match. For Login_ID "abc", the pattern is
-                // "%abc%", which matches any Office_Approver or RBD value containing "abc".
-                parameters.Add(new SqlParameter("@OM", "%" + user.Login_ID + "%"));
-                parameters.Add(new SqlParameter("@RBD", "%" + user.Login_ID + "%"));
+                // Office_Approver and RBD are matched as comma-separated lists: for Login_ID "abc",
+                // a value matches only when one of its entries is "abc".
+                parameters.Add(new SqlParameter("@OM", "%," + user.Login_ID + ",%"));
+                parameters.Add(new SqlParameter("@RBD", "%," + user.Login_ID + ",%"));
             }
 
             // Every filter fragment starts with " and ". This lets it be appended straight after

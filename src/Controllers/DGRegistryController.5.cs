@@ -72,7 +72,7 @@ namespace SPR.WebAPI.Controllers
 
             //搜索条件
 
-            string strSqlByProject = " select  Project_NO  from V_DGProject where 1=1  and (Created_By=@Created_By or Office_Approver like @OM or RBD like @RBD )  ";
+            string strSqlByProject = " select  Project_NO  from V_DGProject where 1=1  and (Created_By=@Created_By or ','+Office_Approver+',' like @OM or ','+RBD+',' like @RBD )  ";
 
             List<SqlParameter> parms = new List<SqlParameter>();
             // Users with one of the listed roles, or whose ID is below zero, get the unrestricted
@@ -86,11 +86,10 @@ namespace SPR.WebAPI.Controllers
             else
             {
                 parms.Add(new SqlParameter("@Created_By", userInfo.Login_ID));
-                // Office_Approver and RBD are matched with a surrounding wildcard, so the login
-                // only has to appear somewhere in those columns. For example, a login of "li" also
-                // matches any value containing "li".
-                parms.Add(new SqlParameter("@OM", "%" + userInfo.Login_ID + "%"));
-                parms.Add(new SqlParameter("@RBD", "%" + userInfo.Login_ID + "%"));
+                // Office_Approver and RBD are matched as comma-separated lists: a login of "li"
+                // matches only a value one of whose entries is "li".
+                parms.Add(new SqlParameter("@OM", "%," + userInfo.Login_ID + ",%"));
+                parms.Add(new SqlParameter("@RBD", "%," + userInfo.Login_ID + ",%"));
             }
 
             if (!string.IsNullOrEmpty(strProjectNO))

@@ -48,10 +48,11 @@ namespace SPR.WebAPI.Controllers
             string _org2 = obj.ItemParam.Org2.ToString();
             V_User_Info userInfo = currentUserInfo.GetUserInfo();//获取用户信息
             List<Auth_Role> adminrole = currentUserInfo.GetAuthRoleOrg().Where(u => u.Role_Mark.ToLower() == "admin").ToList();//管理员获取全部数据
-            // The default scope is projects the user created or where their login appears in BDM,
-            // RBD, OM or RGM. These are substring matches, not exact list entries.
-            var v_Project_Registries = VProjectRegistryService.IQueryable(u => u.Created_By == userInfo.ID || u.BDM.Contains(userInfo.Login_ID) || u.RBD.Contains(userInfo.Login_ID)
-            || u.OM.Contains(userInfo.Login_ID) || u.RGM.Contains(userInfo.Login_ID));
+            // The default scope is projects the user created or where their login is an entry of
+            // the comma-separated lists BDM, RBD, OM or RGM.
+            string login = "," + userInfo.Login_ID + ",";
+            var v_Project_Registries = VProjectRegistryService.IQueryable(u => u.Created_By == userInfo.ID || ("," + u.BDM + ",").Contains(login) || ("," + u.RBD + ",").Contains(login)
+            || ("," + u.OM + ",").Contains(login) || ("," + u.RGM + ",").Contains(login));
             // Tabs 1 to 3 replace the default scope rather than narrowing it. Any other value
             // keeps the default.
             if (worksheetState == "1") //草稿箱
@@ -60,11 +61,11 @@ namespace SPR.WebAPI.Controllers
             }
             else if (worksheetState == "2") //IR/DR
             {
-                v_Project_Registries = VProjectRegistryService.IQueryable(u => u.BDM.Contains(userInfo.Login_ID) || u.RBD.Contains(userInfo.Login_ID));
+                v_Project_Registries = VProjectRegistryService.IQueryable(u => ("," + u.BDM + ",").Contains(login) || ("," + u.RBD + ",").Contains(login));
             }
             else if (worksheetState == "3") //PR
             {
-                v_Project_Registries = VProjectRegistryService.IQueryable(u => u.OM.Contains(userInfo.Login_ID) || u.RGM.Contains(userInfo.Login_ID));
+                v_Project_Registries = VProjectRegistryService.IQueryable(u => ("," + u.OM + ",").Contains(login) || ("," + u.RGM + ",").Contains(login));
             }
 
             // An admin role or a negative user ID replaces the tab scope chosen above with every

@@ -51,7 +51,8 @@ namespace SPR.WebAPI.Controllers
             // Role names are compared lower-cased, so "Admin" and "ADMIN" both count.
             var isMoudleMange = currentUserInfo.GetAuthRoleOrg().Where(u => u.Role_Mark.ToLower() == "admin").ToList();
             //方便查看明细数据
-            var _Project = VProjectRegistryService.IQueryable(u => u.Created_By == userInfo.ID || u.BDM.Contains(userInfo.Login_ID) || u.RBD.Contains(userInfo.Login_ID) || u.OM.Contains(userInfo.Login_ID) || u.RGM.Contains(userInfo.Login_ID));
+            string login = "," + userInfo.Login_ID + ",";
+            var _Project = VProjectRegistryService.IQueryable(u => u.Created_By == userInfo.ID || ("," + u.BDM + ",").Contains(login) || ("," + u.RBD + ",").Contains(login) || ("," + u.OM + ",").Contains(login) || ("," + u.RGM + ",").Contains(login));
             // Each type value replaces the default scope instead of narrowing it. Type "1" limits
             // to the user's own projects and also hides status "0001", which the other scopes
             // keep.
@@ -63,12 +64,12 @@ namespace SPR.WebAPI.Controllers
             else if (_productTypeSelectedValues == "2")
             {
                 //BDM RBD
-                _Project = VProjectRegistryService.IQueryable(u => u.BDM.Contains(userInfo.Login_ID) || u.RBD.Contains(userInfo.Login_ID));
+                _Project = VProjectRegistryService.IQueryable(u => ("," + u.BDM + ",").Contains(login) || ("," + u.RBD + ",").Contains(login));
             }
             else if (_productTypeSelectedValues == "3")
             {
                 // om rgm
-                _Project = VProjectRegistryService.IQueryable(u => u.OM.Contains(userInfo.Login_ID) || u.RGM.Contains(userInfo.Login_ID));
+                _Project = VProjectRegistryService.IQueryable(u => ("," + u.OM + ",").Contains(login) || ("," + u.RGM + ",").Contains(login));
             }
             // Runs after the type branch on purpose, so an admin role or a negative user ID
             // overrides any narrower scope chosen above and starts from the whole view.
