@@ -55,8 +55,8 @@ namespace SPR.WebAPI.Controllers
             {
                 order.Status = (int)Enum_Order_Status.Rejected;
             }
-            var odStstaus = OrderService.FindEntityByNoTracking(u => u.FORMID == order.FORMID)
-                .Status;
+            var storedOrder = OrderService.FindEntityByNoTracking(u => u.FORMID == order.FORMID);
+            var odStstaus = storedOrder.Status;
             if (odStstaus == (int)Enum_Order_Status.Finish)
             {
                 order.Status = (int)Enum_Order_Status.Finish;
@@ -131,8 +131,8 @@ namespace SPR.WebAPI.Controllers
                         {
                             //购物车中毛利总和小于BDM对应权限或BDM毛利权限无设置，并且求购单总价小于BDM采购权限或BDM采购权限无设置
                             //并且订单折扣小于BDM折扣权限或BDM折扣权限无设置
-                            if ((order.Gross_Margin >= LoA_Margin || LoA_Margin == 0) && (order.Total_Price <= LoA_Total_Price || LoA_Total_Price == 0)
-                                && (order.Final_Discount_Off <= LoA_Discount_Off || LoA_Discount_Off == 0))
+                            if ((storedOrder.Gross_Margin >= LoA_Margin || LoA_Margin == 0) && (storedOrder.Total_Price <= LoA_Total_Price || LoA_Total_Price == 0)
+                                && (storedOrder.Final_Discount_Off <= LoA_Discount_Off || LoA_Discount_Off == 0))
                             {
                                 string strSqlKW = @"with t as
                                                     (select b.LoA_Discount_Off 
