@@ -106,7 +106,7 @@ namespace SPR.WebAPI.Controllers
                                 _status = 2;
                             }
 
-                            result += pc.ExecuteNonQuery("update Proc_Pab_Order_DT set Has_Receive_Qty=" + _num + ",Ship_Status=" + _status + ",HasNo_Receive_Qty=" + _no + " where Id=" + u.PabOrder_DT_Id);
+                            result += pc.ExecuteNonQuery("update Proc_Pab_Order_DT set Has_Receive_Qty=" + _num + ",Ship_Status=" + ((object)_status ?? "NULL") + ",HasNo_Receive_Qty=" + ((object)_no ?? "NULL") + " where Id=" + u.PabOrder_DT_Id);
                         }
 
                     });
