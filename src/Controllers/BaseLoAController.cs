@@ -174,7 +174,7 @@ namespace SPR.WebAPI.Controllers
         /// 下载LoA Excel 模板  
         /// </summary>
         /// <returns></returns>
-        [HttpGet,AllowAnonymous]
+        [HttpGet]
         public async Task<HttpResponseMessage> Get_BaseLoA_Download()
         {
             try

@@ -269,7 +269,6 @@ namespace SPR.WebAPI.Controllers
         }
 
         //导出Excel
-        [AllowAnonymous]
         [HttpGet]
         public HttpResponseMessage Get_ForecastQtyExcelOutput(string Formid)
         {
@@ -384,7 +383,6 @@ namespace SPR.WebAPI.Controllers
         }
 
         //导出Excel
-        [AllowAnonymous]
         [HttpGet]
         public HttpResponseMessage Get_ForecastVolExcelOutput(string Formid)
         {

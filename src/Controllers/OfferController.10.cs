@@ -288,7 +288,6 @@ where Mlfb_Sort_Option=@Mlfb_Sort_Option ";
         /// 上传MLFB行项目
         /// </summary>
         [HttpPost]
-        [AllowAnonymous]//不需要登录就可调用
         public string Post_Upload_MLFB_Data(string formid = "")
         {
             //采用TempTable暂存数据，再根据条件查找出数据一次性返回

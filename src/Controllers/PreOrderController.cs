@@ -607,7 +607,6 @@ namespace SPR.WebAPI.Controllers
         /// 上传Excel
         /// </summary>
         [HttpPost]
-        [AllowAnonymous]
         public string Post_Upload_MLFB_Data_Sales()
         {
             try
