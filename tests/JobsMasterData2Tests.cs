@@ -37,9 +37,9 @@ namespace SPR.WebAPI.Tests
         [Fact]
         public void Agreement_screen_saves_with_details_lists_reads_copies_and_deletes()
         {
-            object Save(int id, string no, string dis, string type, object details, string kind = "New") => new
+            object Save(int id, string no, string dis, string type, object details, string kind = "New", string end = "2099-01-01") => new
             {
-                BaseAgreementInfo = new { ID = id, Agreement_NO = no, Factory_ID = "F" + N, Dis_NO = dis, Request_Type_Code = type, End_Date = "2099-01-01" },
+                BaseAgreementInfo = new { ID = id, Agreement_NO = no, Factory_ID = "F" + N, Dis_NO = dis, Request_Type_Code = type, End_Date = end },
                 BaseAgreementDetailInfo = details, Type = kind
             };
             Assert.Equal("save_Msg", Msg(server.Post("BaseAgreement/Post_BaseAgreementSave", Save(0, "AG1" + N, "D" + N, "0002", new[] { new { PG0 = "LV", Step1 = 1.5 }, new { PG0 = "MV", Step1 = 2.0 } }))));
@@ -61,6 +61,9 @@ namespace SPR.WebAPI.Tests
             Assert.NotNull((string)info["detail"]["Create_On"]);
             Assert.Equal("existence_Msg", Msg(server.Post("BaseAgreement/Post_BaseAgreementSave", Save(id, "AG1" + N, "E" + N, "0002", new object[0], "Copy"))));
             Assert.Contains("0002", server.Get("BaseAgreement/GetCustomerSpecialAgreementType?CustomerNO=E" + N)["data"]["success"].Select(t => (string)t["Code"]));
+            // a customer's own agreement that has ended gives no type
+            Assert.Equal("save_Msg", Msg(server.Post("BaseAgreement/Post_BaseAgreementSave", Save(0, "AG3" + N, "G" + N, "0002", new object[0], end: "2000-01-01"))));
+            Assert.DoesNotContain("0002", server.Get("BaseAgreement/GetCustomerSpecialAgreementType?CustomerNO=G" + N)["data"]["success"].Select(t => (string)t["Code"]));
 
             Assert.Equal(1, (int)server.Post("BaseAgreement/Post_BaseAgreement_Del?Ids=" + id, new { })["data"]["success"]);
             Assert.False(server.Get("BaseAgreement/Get_BaseAgreement_Info?ID=" + id)["data"].HasValues);
@@ -394,6 +397,8 @@ namespace SPR.WebAPI.Tests
         {
             const string head = "客户,盘厂,名CN,名EN,代码,地址CN,地址EN,联系人,电话,有效";
             string Upload(params string[] rows) => Msg(Json(server.Upload("BaseSoldToShipToMapping/Post_BaseSoldToShipToMapping_Upload", "ship.xlsx", ServerFixture.Xlsx(new[] { head }.Concat(rows).ToArray()), new { Org1 = "0001", Org2 = "R" + N })));
+            Assert.Equal("操作成功", Msg(server.Post("BaseSoldTo/Post_BaseSoldToSave", SoldTo(0, "R" + N, "收" + N, true, 0, 0))));
+            Assert.Equal("ODA_SCODE4", Upload("X" + N + ",,收,S,V1" + N + ",地,Ad,P,1,是"));
             Assert.Equal("失败", Upload("R" + N + ",,收,S,V1" + N + ",地,Ad,P,1,是", "R" + N + ",,收,S,V2" + N + ",地,Ad,P,1,否"));
             Assert.Equal("ODA_SCODE2", Upload(",,收,S,V3" + N + ",地,Ad,P,1,是"));
             Assert.Equal("Save_Fail", Upload("R" + N + ",,收,S,V3" + N + ",,Ad,P,1,是"));

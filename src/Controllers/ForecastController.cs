@@ -196,7 +196,7 @@ namespace SPR.WebAPI.Controllers
                             }
                             else//如果是周末的 也加上去
                             {
-                                switch (Convert.ToInt32(DateTime.Now.DayOfWeek))
+                                switch (Convert.ToInt32(bzday.DayOfWeek))
                                 {
                                     case 0:
                                         zmFeast = 1;
@@ -269,7 +269,6 @@ namespace SPR.WebAPI.Controllers
         }
 
         //导出Excel
-        [AllowAnonymous]
         [HttpGet]
         public HttpResponseMessage Get_ForecastQtyExcelOutput(string Formid)
         {
@@ -384,7 +383,6 @@ namespace SPR.WebAPI.Controllers
         }
 
         //导出Excel
-        [AllowAnonymous]
         [HttpGet]
         public HttpResponseMessage Get_ForecastVolExcelOutput(string Formid)
         {
