@@ -11,7 +11,7 @@ using Xunit;
 
 namespace SPR.WebAPI.Tests
 {
-    // Master data II (issue 12): agreements, end users, key accounts, LoA, PG, MLFB, SGA quota,
+    // Master data II: agreements, end users, key accounts, LoA, PG, MLFB, SGA quota,
     // sold-to, ship-to mapping, transfer and sync, each screen through its endpoints in order.
     [Collection("Server")]
     public class JobsMasterData2Tests

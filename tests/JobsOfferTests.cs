@@ -11,7 +11,7 @@ using Xunit;
 
 namespace SPR.WebAPI.Tests
 {
-    // Offers and forecasts (issue 15). Master data, the mail template and the approval definition are
+    // Offers and forecasts. Master data, the mail template and the approval definition are
     // made through their screens' endpoints; the workflow engine is not rebuilt, so the rows it writes
     // (UltimusDB.dbo.Tasks, WF_Approval_His, an offer's approval and its Proc_Offer_Win row) and the rows
     // synced from outside systems (OEMs, customers' branch codes) are written into the database here, and

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SPR.WebAPI.Tests
 {
-    // Orders, frame orders, SO rows and VCB orders (issue 16): an order from an approved offer
+    // Orders, frame orders, SO rows and VCB orders: an order from an approved offer
     // through the order, SO and VCB endpoints, acting as the admin, a distributor and a CoC user.
     [Collection("Server")]
     public class JobsOrderTests

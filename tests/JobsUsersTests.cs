@@ -11,7 +11,7 @@ using Xunit;
 
 namespace SPR.WebAPI.Tests
 {
-    // Sign-in, users, roles, menus, delegation and the sample values (issue 10), each screen through
+    // Sign-in, users, roles, menus, delegation and the sample values, each screen through
     // its endpoints in order; a CSR's calls carry the admin's ticket with the CSR's login and role.
     [Collection("Server")]
     public class JobsUsersTests
