@@ -189,9 +189,9 @@ namespace SPR.WebAPI.Controllers
 
                         if (today2 > bzday)
                         {
-                            if (((IBase_HolidayService)BaseHolidayService).FindEntityByNoTracking(u => u.Holiday_Date == bzday && u.Holiday_Type == 1) != null)
+                            if (BaseHolidayService.FindEntityByNoTracking(u => u.Holiday_Date == bzday && u.Holiday_Type == 1) != null)
                             {
-                                List<Base_Holiday> dates = ((IBase_HolidayService)this.BaseHolidayService).IQueryable(u => u.Holiday_Date > bzday && u.Holiday_Date <= today2 && u.Holiday_Type == 1).AsEnumerable().ToList();
+                                List<Base_Holiday> dates = this.BaseHolidayService.IQueryable(u => u.Holiday_Date > bzday && u.Holiday_Date <= today2 && u.Holiday_Type == 1).AsEnumerable().ToList();
                                 if (dates != null) zmFeast = dates.Count;
                             }
                             else//如果是周末的 也加上去

@@ -123,7 +123,7 @@ and Offer_Form_ID='" + formOfferId + "'");
                     }).Select(m => m.Key.PG2).ToList();
 
                     Guid offerGuid = new Guid(formOfferId);
-                    var offerPG2 = ((IProc_Offer_DTService)OfferDtService).IQueryable(u => u.FORMID == offerGuid).Select(u => u.PG2).Distinct().AsNoTracking().ToList();
+                    var offerPG2 = OfferDtService.IQueryable(u => u.FORMID == offerGuid).Select(u => u.PG2).Distinct().AsNoTracking().ToList();
 
                     var sCount = dtdoc.Rows.Count;
                     string org2 = string.Empty;
@@ -276,7 +276,7 @@ and Offer_Form_ID='" + formOfferId + "'");
         private bool CheckPreOrderNO(Proc_Order order)
         {
             bool result = true;
-            if (((IProc_OrderService)OrderService).FindEntityByNoTracking(u => u.Pre_Order_No == order.Pre_Order_No && u.Status != (int)Enum_Status.作废 && u.Order_NO != order.Order_NO) != null)
+            if (OrderService.FindEntityByNoTracking(u => u.Pre_Order_No == order.Pre_Order_No && u.Status != (int)Enum_Status.作废 && u.Order_NO != order.Order_NO) != null)
             {
                 result = false;
             }
