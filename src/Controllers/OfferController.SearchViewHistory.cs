@@ -19,7 +19,7 @@ namespace SPR.WebAPI.Controllers
         {
             // PageParam is serialised again and then deserialised into PageInfo. The paging and
             // sort fields come from it, and the same instance is returned in the response.
-            PageInfo pageInfo = JsonConvert.DeserializeObject<EMSPR.Model.PageInfo>((string)obj.PageParam.ToString()); //分页
+            PageInfo pageInfo = JsonConvert.DeserializeObject<EMSPR.Model.PageInfo>(obj.PageParam.ToString()); //分页
 
             StringBuilder strSql = new StringBuilder();
             StringBuilder strTemp = new StringBuilder();
