@@ -287,6 +287,10 @@ namespace SPR.WebAPI.Tests
 
             Assert.Equal("AddOK", Msg(server.Post("BaseMLFB/Post_BaseNewMLFBSave", new { Mlfb_Sort_Option = mlfb, Description = "registered", List_Price = 10, PG0 = "LV" })));
             Assert.Equal("AddOK", Msg(server.Post("BaseMLFB/Post_BaseNewMLFBSave", new { Mlfb_Sort_Option = mlfb, Description = "again", List_Price = 12, PG0 = "MV" })));
+            // A code whose Z options come unsorted is the product of the sorted code.
+            foreach (var z in new[] { "6EP" + N + "ZA01B02", "6EP" + N + "ZB02A01" })
+                Assert.Equal("AddOK", Msg(server.Post("BaseMLFB/Post_BaseNewMLFBSave", new { Mlfb_Sort_Option = z, List_Price = 5 })));
+            Assert.Equal(1, (int)server.Post("BaseMLFB/Post_SearchBaseMLFBMDManagementList", Page(new { Mlfb_Sort_Option = "6EP" + N }))["data"]["PageParam"]["totalnum"]);
             Assert.Empty(server.Post("BaseMLFB/Post_SearchNewMLFBManagementList", Page(new { Mlfb = mlfb }))["data"]["data"]);
             var info = server.Get("BaseMLFB/Get_BaseMLFB_Info?Mlfb_Sort_Option=" + mlfb)["data"];
             Assert.Equal(12m, (decimal)info["MLFBInfo"]["List_Price"]);

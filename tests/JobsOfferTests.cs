@@ -72,14 +72,14 @@ namespace SPR.WebAPI.Tests
             return m;
         }
 
-        /// <summary>An offer approval definition for the customer and product group: BDM admin, then SM.</summary>
-        void Definition(string pg0, string customer)
+        /// <summary>An offer approval definition for the customer and product group: BDM (admin), then SM.</summary>
+        void Definition(string pg0, string customer, string bdm = "admin", string sm = null)
         {
             Func<string, string, string> node = (n, user) => JsonConvert.SerializeObject(new { Node_Name = n, Users = new[] { new { Login_ID = user } } });
             Assert.Equal("batchinsert_msg_12", (string)server.Post("WorkFlow/Post_Save_WorkFlow", new
             {
                 WF_Definition_Name = "Offer " + pg0, WF_Type = "2", WF_Category = "0001", Org1 = "0001", Org2 = "00010001", Is_valid = true,
-                Sold_To = customer, PG0 = pg0, PG1 = "All", PG2 = "All", Node20 = "0", Node1 = node("BDM", "admin"), Node2 = node("SM", "sm" + u)
+                Sold_To = customer, PG0 = pg0, PG1 = "All", PG2 = "All", Node20 = "0", Node1 = node("BDM", bdm), Node2 = node("SM", sm ?? "sm" + u)
             })["mate"]["message"]);
         }
 
@@ -364,6 +364,9 @@ namespace SPR.WebAPI.Tests
             JObject As(string url, object body = null) => JObject.Parse((string)JToken.Parse(Send(url, body, "in" + u, role).Content.ReadAsStringAsync().Result));
             Assert.Equal("ULTIMUS/in" + u, (string)As("Offer/Post_SearchMyAssignment", new { PageParam = Page(), ItemParam = new { Project_Name = "PRJV" + u } })["data"]["data"].Single()["Invited"]);
             Assert.Equal("your view?", (string)As($"Offer/Get_Comments?formid={formid}&processName=Offer")["data"]["data"].Single()["Remark"]);
+            // The lines' export has the columns of the role acted in, whatever role the body names; the history is the admin's.
+            Assert.DoesNotContain("成本", Download(Send("Offer/Post_OfferDTOutput", new { formid, roleName = "ADMIN", Offer_NO = "O" + u }, "in" + u, role))[0]);
+            Assert.Empty(As("Offer/Post_SearchView_His", new { PageParam = Page(), ItemParam = new { Project_Name = "PRJV" + u } })["data"]["data"]);
 
             Assert.Equal("撤销Offer成功", Approve(formid, "T" + u, "2"));
             Assert.Equal("4", (string)Detail(formid)["dt_first"][0]["Status"]);
@@ -384,6 +387,15 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("Submitsuccessfully", (string)server.Post("Offer/Post_SubmitOffer", new { offerInfo = offer, dtInfo = Lines(new[] { "1AL" + u }, pg0) })["mate"]["message"]);
             Assert.Equal("处理成功", Approve(formid, "L" + u, "1"));
             Assert.Equal("RETURNSTEP|0$CONTINUE|$DOANEXTSTEP|Finish", Db("SPR", "select varstr from TASKSEND_TEMP where formid = @p0 and type = 'Approval'", formid).Rows[0][0]);
+        }
+
+        [Fact]
+        public void Submitting_goes_to_the_first_step_when_the_applicant_approves_a_later_one()
+        {
+            string pg0 = "K" + u, customer = "CK" + u, formid = Guid.NewGuid().ToString();
+            Definition(pg0, customer, "bdm" + u, "admin");
+            Assert.Equal("Submitsuccessfully", (string)server.Post("Offer/Post_SubmitOffer", new { offerInfo = Offer(formid, customer, "PRJK" + u), dtInfo = Lines(new[] { "1KS" + u }, pg0) })["mate"]["message"]);
+            Assert.StartsWith("RETURNSTEP|0$CONTINUE|$DOANEXTSTEP|BDM$", (string)Db("SPR", "select varstr from TASKSEND_TEMP where formid = @p0", formid).Rows[0][0]);
         }
 
         [Fact]

@@ -160,6 +160,12 @@ namespace SPR.WebAPI.Tests
                 Assert.Equal("Submitted(提交流程)", (string)server.Post("Order/" + url, Page(new { Offer_No = no, Customer_No = Cust }, "Order_NO"))["data"][rows].Single()["OrderStatus"]);
             var his = (JObject)server.Get("Order/Get_GetOrderDetilsHis?formid=" + id)["data"]["data"];
             Assert.Equal(new[] { 2, 1 }, his["dt5"].Select(l => (int)l["Order_Qty"]));
+            // The next round, at list prices, keeps the fixed-price message of the round before; the history is the admin's.
+            var round2 = Form(id, new { FORMID = Guid.NewGuid().ToString(), Round = 2 });
+            round2.Remove("Id");
+            Assert.Equal("Success", Msg(server.Post("Order/Post_SaveOrder", new { orderInfo = round2, dtInfo = new[] { Line(M1, 1, 2) } })));
+            Assert.Equal("订单价格不变对应原始报价总价", (string)server.Get("Order/Get_GetOrderDetilsHis?formid=" + round2["FORMID"])["data"]["data"]["rOrderRequired"]);
+            Assert.Empty(As(Coc, cocRole, "Order/Post_SearchViewHis", Page(new { Offer_No = no }))["data"]["data"]);
 
             var list = ServerFixture.Rows(Bytes("Order/Post_OrderExcelOutput", Page(new { Offer_No = no })));
             Assert.Contains(no, list[1]);
@@ -167,9 +173,20 @@ namespace SPR.WebAPI.Tests
             Assert.StartsWith("No.,产品型号", sheet[0]);
             Assert.Equal(new[] { M1, M2 }, sheet.Skip(1).Select(r => r.Split(',')[1]));
             Assert.Equal(new[] { "0.05", "0.05" }, sheet.Skip(1).Select(r => r.Split(',')[10]));   // Offer_Special_Discount_Off/100 of 5
+            // Another role than the one acted in gives the columns of the one acted in.
+            Assert.DoesNotContain("成本", ServerFixture.Rows(Send(Coc, cocRole, "Order/Post_OrderDTOutput", Json(new { formid = id, roleName = "ADMIN", Order_NO = no })).Content.ReadAsByteArrayAsync().Result)[0]);
 
             Assert.Equal(1, (int)server.Get("Order/Get_Order_Delete?formid=" + id)["data"]["num"]);
             Assert.Empty(Detail(id)["order"]);
+        }
+
+        [Fact]
+        public void KA_order_registers_its_project_and_a_project_name_in_use_gets_its_message()
+        {
+            object Ka(string en) => new { orderInfo = new { FORMID = Guid.NewGuid(), Round = 1, Category = "0005", Key_Account_Name = "KA" + N }, dtInfo = new object[0], projectInfo = new { FORMID = Guid.NewGuid(), Project_Name_CN = "KA plant " + N, Project_Name_EN = en }, projectdtinfo = new object[0] };
+            Assert.Equal("Success", Msg(server.Post("Order/Post_SaveOrder", Ka("A" + N))));
+            Assert.Equal("Manage_CodeRepeat", Msg(server.Post("Order/Post_SaveOrder", Ka("B" + N))));
+            Assert.Single(server.Get("Dictionary/Get_GeneralDBData?cells=FORMID&tablename=Proc_Project_Registry&where=" + Uri.EscapeDataString("where Project_Name_CN='KA plant " + N + "'"))["data"]["data"]);
         }
 
         [Fact]
@@ -329,7 +346,8 @@ namespace SPR.WebAPI.Tests
             string no = (string)Detail(SaveOrder(Line(M3, 1, 1)))["order"][0]["Order_NO"];
             Assert.Equal("open_plan_exists", Msg(server.Post("OrderVCB/Post_VCBSubmit", new { Project_Id = "P", Order_No = no, Product_Id = M3, Order_DT_Id = "0", Action_Type = "1" })));
             // A user in a distributor's role with no customer of its own.
-            Assert.Equal("Common_NoHasAuth", Msg(As(Coc, extRole, "OrderVCB/Post_VCBSearchOrders", Page(new { }))));
+            Assert.Equal("successMessage012", Msg(server.Post("User/Post_UserSave", new { UserInfo = new { Login_ID = "nc" + N, User_Type = "1", Is_Valid = true }, UserRalate = new[] { new { Role_ID = extRole } }, UserVbezs = new object[0] })));
+            Assert.Equal("Common_NoHasAuth", Msg(As("nc" + N, extRole, "OrderVCB/Post_VCBSearchOrders", Page(new { }))));
             Assert.Equal(System.Net.HttpStatusCode.NotFound, server.Raw(HttpMethod.Get, "OrderVCB/Download?path=none.zip").StatusCode);
             Assert.Equal(JTokenType.Null, server.Post("Order/Post_OrderForDamexE", new { End_User_Name_CN = "E", Customer_No = Cust, Ship_To_Code = "S" })["data"]["data"].Type);
         }

@@ -50,8 +50,8 @@ namespace SPR.WebAPI.Tests
                 Post(Admin, "BaseAgreement/Post_BaseAgreementSave", new { BaseAgreementInfo = new { ID = 0, Agreement_NO = "A" + d, Factory_ID = p.Pab, Dis_NO = d, Sold_To_Branch_Code = "", Request_Type_Code = "0002", FYear_Code = fy, Start_Date = "2020-01-01", End_Date = "2099-12-31" }, BaseAgreementDetailInfo = new object[0], Type = "" });
             }
             Assert.Equal("Synchronization_Successful", Message(Get(Admin, "SyncData/Get_Synchronize?syncType=pab_dis")));
-            p.PabUser = User("pab" + s, roles["PAB"], new { ExternalType = "2", PAB_NO = p.Pab });
-            p.Dis = User("dis" + s, roles["BA"], new { ExternalType = "1", Customer_NO = p.D1, IsGroup = true, Company_Name = p.Company, Sold_To_Branch_Code = "" });
+            p.PabUser = User("pab" + s, roles["PAB"], new { ExternalType = "2", PAB_NO = p.Pab }, roles["Other"]);
+            p.Dis = User("dis" + s, roles["BA"], new { ExternalType = "1", Customer_NO = p.D1, IsGroup = true, Company_Name = p.Company, Sold_To_Branch_Code = "" }, roles["Buyer"], roles["Sales"]);
             p.Buyer = new Who { Login = p.Dis.Login, Role = roles["Buyer"] };
             p.Sales = new Who { Login = p.Dis.Login, Role = roles["Sales"] };
             p.OtherOrg = new Who { Login = p.PabUser.Login, Role = roles["Other"] };
@@ -60,11 +60,12 @@ namespace SPR.WebAPI.Tests
             return p;
         }
 
-        Who User(string login, int role, object profile)
+        /// <summary>A login of the role, holding the other roles too; it acts in one of them at a time.</summary>
+        Who User(string login, int role, object profile, params int[] others)
         {
             var info = JObject.FromObject(profile);
             info.Merge(JObject.FromObject(new { ID = 0, Login_ID = login, Password = "x", User_Type = "2", Is_Valid = true }));
-            Assert.Equal("successMessage012", Message(Post(Admin, "User/Post_UserSave", new { UserInfo = info, UserRalate = new[] { new { Role_ID = role } }, UserVbezs = new object[0] })));
+            Assert.Equal("successMessage012", Message(Post(Admin, "User/Post_UserSave", new { UserInfo = info, UserRalate = new[] { role }.Concat(others).Select(r => new { Role_ID = r }), UserVbezs = new object[0] })));
             return new Who { Login = login, Role = role };
         }
 

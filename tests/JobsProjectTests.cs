@@ -48,11 +48,12 @@ namespace SPR.WebAPI.Tests
             return id;
         }
 
-        HttpResponseMessage Send(string url, object body, string role = "1")
+        HttpResponseMessage Send(string url, object body, string role = "1", string login = null)
         {
             var req = new HttpRequestMessage(HttpMethod.Post, url) { Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json") };
             req.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", server.Ticket);
             req.Headers.Add("CurrentRoleID", role);
+            if (login != null) req.Headers.Add("CurrentLoginID", login);   // acting as that login
             return server.Client.SendAsync(req).Result;
         }
 
@@ -373,8 +374,10 @@ namespace SPR.WebAPI.Tests
             string role = Unique("Distributor ");
             server.Post("User/Post_RoleSave", new { RoleInfo = new { Role_Name = role, Role_Mark = "distributor", Org1 = "0001", Org2 = "00010001", Is_Valid = true }, RoleMenus = new object[0], RoleUsers = new object[0] });
             string id = (string)server.Post("User/Post_GetBuRoleList", new { })["data"]["list"].Single(r => (string)r["Role_Name"] == role)["Role_ID"];
+            string login = Unique("dis");
+            server.Post("User/Post_UserSave", new { UserInfo = new { Login_ID = login, User_Type = "1", Is_Valid = true }, UserRalate = new[] { new { Role_ID = id } }, UserVbezs = new object[0] });
             bool IsSelf(string roleId, int days, params object[] lines) =>
-                (bool)JToken.Parse(Send("DGRegistry/IsSelf?Bidding_Date=" + DateTime.Today.AddDays(days).ToString("yyyy-MM-dd"), lines, roleId).Content.ReadAsStringAsync().Result);
+                (bool)JToken.Parse(Send("DGRegistry/IsSelf?Bidding_Date=" + DateTime.Today.AddDays(days).ToString("yyyy-MM-dd"), lines, roleId, roleId == id ? login : null).Content.ReadAsStringAsync().Result);
             Assert.True(IsSelf(id, 365, new { PG2 = "7SJ58", Qty = 15 }, new { PG2 = "SICAM P3", Qty = 100 }));
             Assert.False(IsSelf(id, 365, new { PG2 = "7SJ58", Qty = 16 }));
             Assert.False(IsSelf(id, 365, new { PG2 = "SICAM P3", Qty = 101 }));

@@ -70,6 +70,22 @@ namespace SPR.WebAPI.Tests
             Assert.Equal("用户或密码有误", Msg(wrongPassword));
             var wrongCode = server.Post("Login/Post_Authenticate", new { userName = "admin", password = "admin", verifyCode = "-", backendKey = (string)code["CheckKey"] });
             Assert.Equal("验证码错误", Msg(wrongCode));
+
+            // Another login's ticket acts as that login, in its own roles only.
+            SaveRole(0, "SR" + u, "csr", "00010001", new[] { 1 });
+            SaveUser(0, "s" + u, "Sign", roles: RoleId("SR" + u));
+            string own = (string)server.Post("Login/Post_Authenticate", new { userName = "s" + u, password = "p", verifyCode = (string)code["CheckCode"], backendKey = (string)code["CheckKey"] })["data"]["ticket"];
+            HttpStatusCode As(string login, int role)
+            {
+                var req = new HttpRequestMessage(HttpMethod.Get, "User/Get_UserMenuInfo");
+                req.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", own);
+                req.Headers.Add("CurrentRoleID", role.ToString());
+                req.Headers.Add("CurrentLoginID", login);
+                return server.Client.SendAsync(req).Result.StatusCode;
+            }
+            Assert.Equal(HttpStatusCode.OK, As("s" + u, RoleId("SR" + u)));
+            Assert.Equal(HttpStatusCode.Unauthorized, As("admin", 1));
+            Assert.Equal(HttpStatusCode.Unauthorized, As("s" + u, 1));
         }
 
         [Fact]
@@ -147,6 +163,10 @@ namespace SPR.WebAPI.Tests
             SaveUser(0, "m" + u, "Member");
             int member = UserId("m" + u);
             Assert.Equal("角色名称不能为空", Msg(SaveRole(0, " ", "csr", "00010001", new int[0])));
+            var unnamed = SaveRole(0, null, "csr", "00010001", new int[0]);
+            Assert.Equal("操作失败:417", Msg(unnamed) + ":" + unnamed["mate"]["status"]);
+            // A login with no role saves a dictionary entry in the default orgs.
+            Assert.Equal("Info_Dict_Save_Success", Msg(Call("Dictionary/Post_BaseDictionarySave", new { Type = "T" + u, Code = "A", Name = "A" }, "m" + u, 0)));
             SaveRole(0, "RA" + u, "csr", "00010001", new[] { 1, 2 });
             SaveRole(0, "RB" + u, "csr", "00010001", new[] { 4 });
             Assert.Equal("角色名称已存在", Msg(SaveRole(0, "RA" + u, "csr", "00010001", new int[0])));

@@ -44,12 +44,12 @@ namespace SPR.WebAPI.Controllers
 
 
 
-                Base_MLFB Base_MLFB2 = BaseMLFBService.FindEntityByNoTracking(u => u.Mlfb_Sort_Option == Base_MLFB.Mlfb_Sort_Option);
-                Base_MLFB_MD Base_MLFB_MD2 = BaseMLFBMDService.FindEntityByNoTracking(u => u.MLFB_Sort_Option == Base_MLFB.Mlfb_Sort_Option);
                 if (Base_MLFB.Mlfb_Sort_Option.Contains("Z"))
                 {
                     Base_MLFB.Mlfb_Sort_Option = new API.WebApiClass().SortZOption(Base_MLFB.Mlfb_Sort_Option);
                 }
+                Base_MLFB Base_MLFB2 = BaseMLFBService.FindEntityByNoTracking(u => u.Mlfb_Sort_Option == Base_MLFB.Mlfb_Sort_Option);
+                Base_MLFB_MD Base_MLFB_MD2 = BaseMLFBMDService.FindEntityByNoTracking(u => u.MLFB_Sort_Option == Base_MLFB.Mlfb_Sort_Option);
                 //处理MLFB_MD主数据数据处理
                 if (Base_MLFB_MD2 == null)
                 {

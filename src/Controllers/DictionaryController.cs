@@ -8,6 +8,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web.Http;
 
 namespace SPR.WebAPI.Controllers
@@ -143,8 +144,8 @@ namespace SPR.WebAPI.Controllers
                 }
 
                 List<Auth_Role> roleInfolist = currentUserInfo.GetAuthRoleOrg();
-                string Org1 = roleInfolist[0].Org1;
-                string Org2 = roleInfolist[0].Org2;
+                string Org1 = roleInfolist.Count > 0 ? roleInfolist[0].Org1 : "0001";
+                string Org2 = roleInfolist.Count > 0 ? roleInfolist[0].Org2 : "00010001";
 
                 Dictionary.Org1 = Org1;
                 Dictionary.Org2 = Org2;
@@ -424,15 +425,49 @@ namespace SPR.WebAPI.Controllers
         [HttpGet]
         public string Get_GeneralDBData(string cells, string tablename, string where = "")
         {
-            string SQLQuery = "select " + cells + " from " + tablename + " " + where;
+            List<SqlParameter> parameters = new List<SqlParameter>();
+            string SQLQuery = "select " + SqlFragment(cells, parameters) + " from " + SqlFragment(tablename, parameters) + " " + SqlFragment(where, parameters);
 
-            var list = pc.ExecuteDataTable(SQLQuery);
+            var list = pc.ExecuteDataTable(SQLQuery, parameters.ToArray());
 
             datenew = new
             {
                 data = list
             };
             return APIResult.ResponseJson(true, message, status, datenew);
+        }
+
+        /// <summary>
+        /// A column list, table name or where clause of Get_GeneralDBData rebuilt from its tokens:
+        /// each literal becomes a parameter, each name other than a clause word is bracketed, and
+        /// any other text (a statement separator, a comment, ...) is refused.
+        /// </summary>
+        private static string SqlFragment(string text, List<SqlParameter> parameters)
+        {
+            string[] clauseWords = { "where", "and", "or", "not", "like", "in", "is", "null", "between", "order", "by", "asc", "desc", "as", "distinct" };
+            StringBuilder sql = new StringBuilder();
+            foreach (Match token in Regex.Matches(text ?? "", @"(?<text>N?'(?:[^']|'')*')|(?<name>[^\W\d]\w*|\[[^\]]*\])|(?<keep>\s+|-?\d+(?:\.\d+)?|[<>!]=|<>|[=<>(),.*])|."))
+            {
+                string t = token.Value;
+                if (token.Groups["text"].Success)
+                {
+                    sql.Append("@p" + parameters.Count);
+                    parameters.Add(new SqlParameter("@p" + parameters.Count, t.Substring(t.IndexOf('\'') + 1, t.Length - t.IndexOf('\'') - 2).Replace("''", "'")));
+                }
+                else if (token.Groups["name"].Success)
+                {
+                    sql.Append(t[0] == '[' || clauseWords.Contains(t.ToLower()) ? t : "[" + t + "]");
+                }
+                else if (token.Groups["keep"].Success)
+                {
+                    sql.Append(t);
+                }
+                else
+                {
+                    throw new ArgumentException("Get_GeneralDBData: " + t);
+                }
+            }
+            return sql.ToString();
         }
 
 

@@ -63,7 +63,7 @@ namespace SPR.WebAPI.Controllers
             // at most once because every filter is independent.
             List < SqlParameter > parameters = new List<SqlParameter>();
             // A negative v_User_Info.ID is treated the same as holding an "admin" role mark;
-            // either one enables the base select.
+            // either one selects the rows.
             if (haveAdmin.Count > 0 || v_User_Info.ID < 0)
             {
                 // The base query ends with "where 1=1" so every later filter can start with " and"
@@ -71,6 +71,11 @@ namespace SPR.WebAPI.Controllers
                 // Forecast column is '1' only when the form ID appears in proc_forecast.
                 item = " select case when status=1 then  N'Submitted(提交流程)' when status=2 then N'Approved(审批通过)' when status=4 then N'Rejected(审批拒绝）'  when status=0 then N'Draft(草稿）'  when status=7 then N'Close(关闭）'  end   OfferStatus,V_Offer_Info_His.*,case when forecast.FORMID is null then '0' else '1' end Forecast from V_Offer_Info_His left join (select distinct formid from proc_forecast ) forecast on V_Offer_Info_His.formid=forecast.formid where 1=1 and status!='0'   ";
             } 
+            else
+            {
+                // Others get the same list with no rows.
+                item = " select * from V_Offer_Info_His where 1=0 ";
+            }
             // Each filter below is applied only when its value is non-empty. Missing JSON fields
             // cast to null and are skipped the same way as empty strings.
             if (!string.IsNullOrEmpty(Org1))
@@ -232,9 +237,7 @@ namespace SPR.WebAPI.Controllers
                     }
                 }
             }
-            // When the caller is neither an admin nor has a negative user ID, item stays empty, so
-            // the text passed on starts with " and ..." and no base select is sent; only the admin
-            // path builds a query that returns rows.
+            // Only the admin path builds a query that returns rows.
             DataTable huiDT = pc.ExecuteSkipDataTable(item + strSql.ToString(), strTemp.ToString(), pageInfo, "", parameters.ToArray());
             datenew = new h<DataTable, EMSPR.Model.PageInfo>(huiDT, pageInfo);
 

@@ -142,7 +142,7 @@ namespace SPR.WebAPI.Controllers
 
                 if (dtCurrentOrder.Rows.Count > 0)
                 {
-                    var dtOrderFormId = pc.ExecuteDataTable($"select formid from proc_order_withold_listprice where offer_no='{ dtCurrentOrder.Rows[0]["order_no"].ToString().Replace("'", "''")}' and round='{dtCurrentOrder.Rows[0]["round"].ToString()}'");
+                    var dtOrderFormId = pc.ExecuteDataTable($"select formid from proc_order_withold_listprice where order_no='{ dtCurrentOrder.Rows[0]["order_no"].ToString().Replace("'", "''")}' and round='{dtCurrentOrder.Rows[0]["round"].ToString()}'");
 
                     if (dtOrderFormId.Rows.Count > 0)
                     {

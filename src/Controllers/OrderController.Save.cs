@@ -83,6 +83,7 @@ namespace SPR.WebAPI.Controllers
                 postData.Add("Proc_Order", order);
                 postData.Add("Proc_Order_DT", orderDetail);
                 string mesg = OrderService.SaveData(BllType1, postData, order.FORMID.ToString());
+                message = mesg == "ok" ? Enum_Message.Success : Enum_Message.Failed;
                 //当订单中的报价类型为“海外KA”“国内KA”时，需要将订单中的项目信息保存到项目登记表中
                 if (order.Category == "0005" && !string.IsNullOrEmpty(order.Key_Account_Name))
                 {
@@ -90,8 +91,6 @@ namespace SPR.WebAPI.Controllers
                     SaveRegisteredProject(obj.projectInfo.ToString(), obj.projectdtinfo.ToString(), order.FORMID.ToString());
 
                 }
-                  
-                message = mesg == "ok" ? Enum_Message.Success : Enum_Message.Failed;
 
             }
             else
@@ -131,6 +130,7 @@ namespace SPR.WebAPI.Controllers
                     {
                         message = Enum_Message.Manage_CodeRepeat;
                     }
+                    return;
                 }
                 if (string.IsNullOrEmpty(projectRegistry.Project_Status))
                 {
@@ -145,6 +145,7 @@ namespace SPR.WebAPI.Controllers
                 projectDetail.ForEach(u => u.FORMID = projectRegistry.FORMID);
                 //此判断用于判断是不是在某单据下面添加记录,判断的依据是项目的ID，此处的projectRegistry.FORMID是项目ID
                 var existingProject = ProcProjectRegistryService.FindEntityByNoTracking(u => u.FORMID == projectRegistry.FORMID);
+                string result;
                 if (existingProject == null)
                 {
                     projectRegistry.FORMID = System.Guid.NewGuid();
@@ -156,7 +157,7 @@ namespace SPR.WebAPI.Controllers
                     projectRegistry.Project_Status = "0002";
                     //为单据明细表的关联字段赋值
                     projectDetail.ForEach(u => u.FORMID = projectRegistry.FORMID);
-                    string result = ProcProjectRegistryService.SaveData(SaveDataOperation.Create, postData, "");
+                    result = ProcProjectRegistryService.SaveData(SaveDataOperation.Create, postData, "");
 
                 }
                 else
@@ -187,7 +188,12 @@ namespace SPR.WebAPI.Controllers
                         }
                         postData.Add("Proc_Project_Change_Log", logList);
                     }
-                    var returnMesg = ProcProjectRegistryService.SaveData(SaveDataOperation.Edit, postData, projectRegistry.FORMID.ToString());
+                    result = ProcProjectRegistryService.SaveData(SaveDataOperation.Edit, postData, projectRegistry.FORMID.ToString());
+                }
+                if (result != "ok")
+                {
+                    message = Enum_Message.Failed;
+                    return;
                 }
                 //保存成功后，需要将项目id存入到订单中。
                 SaveProjectIDToOrder(projectRegistry.FORMID.ToString(), order_formid);

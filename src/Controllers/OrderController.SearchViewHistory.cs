@@ -79,6 +79,11 @@ public partial class OrderController : BaseApiController
                 // OrderStatus. Any other code yields NULL for OrderStatus.
                 strStates = " select case when status=1 then  N'Submitted(提交流程)' when status=2 then N'Approved(审批通过)' when status=4 then N'Rejected(审批拒绝）'  when status=0 then N'Draft(草稿）' end   OrderStatus,* from V_Order_Info_His  where 1=1 and  status!='0' ";
             }
+            else
+            {
+                // Others get the same list with no rows.
+                strStates = " select * from V_Order_Info_His where 1=0 ";
+            }
 
             // Each filter is added only when its value is non-empty. A missing or empty parameter
             // leaves that column unfiltered, and every condition is joined with AND.

@@ -126,7 +126,8 @@ namespace SPR.WebAPI.Controllers
                             keyValuePairs.Add("WF_Attachment", attachment);
                         }
 
-                        result = PabOrderService.SaveData(dataOperation, keyValuePairs, o.FORMID.ToString());
+                        string saved = PabOrderService.SaveData(dataOperation, keyValuePairs, o.FORMID.ToString());
+                        if (saved != "ok") result = saved;
                     });
                     if (result == "ok")
                     {

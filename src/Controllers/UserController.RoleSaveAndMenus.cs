@@ -80,6 +80,7 @@ namespace SPR.WebAPI.Controllers
                     EMSPR.Common.LogHelper.WriteLog("RoleSave:" + DateTime.Now.ToString() + "保存错误" + ex.ToString() + "错误源：" + ex.Source + "堆栈信息：" +
                 ex.StackTrace);
                     message = Enum_Message.操作失败;
+                    status = Enum_HttpStatus.ExpectationFailed;
                 }
                 finally
                 {

@@ -211,9 +211,9 @@ namespace SPR.WebAPI.DOA
                         JObject nextUsersTmp = (JObject)JsonConvert.DeserializeObject(dtDefine.Rows[i + 1]["value"].ToString());
                         nextStepName = nextUsersTmp["Node_Name"].ToString().TrimEnd();
                         List<V_User_Info> usersTmp = (List<V_User_Info>)JsonConvert.DeserializeObject(nextUsersTmp["Users"].ToString(), typeof(List<V_User_Info>));
-                        // Checked for an exact login id match; an empty current user id never
-                        // matches.
-                        if (!string.IsNullOrEmpty(cu.Login_ID) && usersTmp.Any((u) => u.Login_ID == cu.Login_ID))
+                        // Checked for the node after the current step only, by an exact login id
+                        // match; an empty current user id never matches.
+                        if (nowStep == nametmne && !string.IsNullOrEmpty(cu.Login_ID) && usersTmp.Any((u) => u.Login_ID == cu.Login_ID))
                         {
                             isSelfStep = true;
                             selfIndex = i;
@@ -271,8 +271,8 @@ namespace SPR.WebAPI.DOA
                             nextStep = nextStepName;
                         }
                     }
-                    // Once the current user is found in a following node, that node is jumped
-                    // over: the step becomes the one two places after selfIndex, or Finish.
+                    // When the current user is found in the node after the current step, that
+                    // node is jumped over: the step becomes the one two places after selfIndex, or Finish.
                     if (isSelfStep) //如果当前用户是该分支的 则跳过 下一分支
                     {
                         if (selfIndex + 2 < dtDefine.Rows.Count)
@@ -350,7 +350,7 @@ namespace SPR.WebAPI.DOA
                         JObject nextUsersTmp = (JObject)JsonConvert.DeserializeObject(dtDefine.Rows[i + 1]["value"].ToString());
                         nextStepName = nextUsersTmp["Node_Name"].ToString().TrimEnd();
                         List<V_User_Info> usersTmp = (List<V_User_Info>)JsonConvert.DeserializeObject(nextUsersTmp["Users"].ToString(), typeof(List<V_User_Info>));
-                        if (!string.IsNullOrEmpty(cu.Login_ID) && usersTmp.Any((u) => u.Login_ID == cu.Login_ID))
+                        if (nowStep == nametmne && !string.IsNullOrEmpty(cu.Login_ID) && usersTmp.Any((u) => u.Login_ID == cu.Login_ID))
                         {
                             isSelfStep = true;
                             selfIndex = i;

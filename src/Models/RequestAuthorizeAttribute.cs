@@ -39,7 +39,7 @@ namespace SPR.WebAPI.Models
            if (authValue != null && authValue.Parameter != null)
            {
                string encryptTicket = authValue.Parameter;
-               if (ValidateTicket(encryptTicket))
+               if (ValidateTicket(encryptTicket) && MayActAs())
                {
                    base.IsAuthorized(actionContext);
                }
@@ -91,6 +91,35 @@ namespace SPR.WebAPI.Models
                 LogHelper.WriteLog("ValidateTicket:" + "方法错误" + ex.ToString() + "错误源：" + ex.Source + "堆栈信息：" + ex.StackTrace);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// The headers may name another login than the ticket's only for an administrator, and
+        /// a role (other than 0, all roles) only one that the acting login holds.
+        /// </summary>
+        private bool MayActAs()
+        {
+            DbSession db = new DbSession();
+            string ticketLogin = HttpContext.Current.User.Identity.Name;
+            string login = Convert.ToString(HttpContext.Current.Session["CurrentLoginID"]);
+            int roleId;
+            int.TryParse(Convert.ToString(HttpContext.Current.Session["CurrentRoleID"]), out roleId);
+            if (string.IsNullOrEmpty(login) || string.Equals(login, ticketLogin, StringComparison.OrdinalIgnoreCase))
+            {
+                login = ticketLogin;
+            }
+            else
+            {
+                List<int> ticketRoles = RolesOf(db, ticketLogin);
+                if (!db.Auth_RoleDAL.IQueryable(u => ticketRoles.Contains(u.Role_ID) && u.Role_Mark.ToLower() == "admin").Any()) return false;
+            }
+            return roleId == 0 || RolesOf(db, login).Contains(roleId);
+        }
+
+        private static List<int> RolesOf(DbSession db, string login)
+        {
+            Auth_User user = db.Auth_UserDAL.FindEntityByNoTracking(u => u.Login_ID == login);
+            return user == null ? new List<int>() : user.Auth_User_Relation.Select(u => u.Role_ID).ToList();
         }
 
         public class BasicAuthenticationIdentity : GenericIdentity
