@@ -60,6 +60,17 @@ namespace SPR.WebAPI
             return AuthRoleList;
         }
 
+        /// <summary>
+        /// The role mark named, where the current user acts in a role of that mark; else the
+        /// current role's mark ("" without a role).
+        /// </summary>
+        public string GetActingRoleMark(string roleMark)
+        {
+            List<Auth_Role> roles = GetAuthRoleOrg();
+            if (roles.Any(u => string.Equals(u.Role_Mark, roleMark, StringComparison.OrdinalIgnoreCase))) return roleMark;
+            return roles.Count > 0 ? roles[0].Role_Mark ?? "" : "";
+        }
+
         public V_User_Info GetUserInfo()
         {
             #region 定义LoginId

@@ -226,10 +226,8 @@ where a.cusomer_no like @Cusomer_NO
         {
             string formId = ((dynamic)obj).formid;
             string roleName = ((dynamic)obj).roleName;
+            roleName = currentUserInfo.GetActingRoleMark(roleName);
             string Offer_NO = ((dynamic)obj).Offer_NO;
-            // The columns are those of a role that the caller acts in, else of the current role.
-            List<Auth_Role> roles = currentUserInfo.GetAuthRoleOrg();
-            if (!roles.Any(u => string.Equals(u.Role_Mark, roleName, StringComparison.OrdinalIgnoreCase))) roleName = roles.Count > 0 ? roles[0].Role_Mark ?? "" : "";
 
             string strSql = "";
             string strTitle = "";

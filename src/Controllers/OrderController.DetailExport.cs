@@ -5,7 +5,6 @@ using EMSPR.Model.Enum;
 using Newtonsoft.Json;
 using SPR.WebAPI.Models;
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -22,10 +21,8 @@ namespace SPR.WebAPI.Controllers
         {
             string formid = obj.formid;
             string role = obj.roleName;
+            role = currentUserInfo.GetActingRoleMark(role);
             string pageOperType = obj.Order_NO;
-            // The columns are those of a role that the caller acts in, else of the current role.
-            List<Auth_Role> roles = currentUserInfo.GetAuthRoleOrg();
-            if (!roles.Any(u => string.Equals(u.Role_Mark, role, StringComparison.OrdinalIgnoreCase))) role = roles.Count > 0 ? roles[0].Role_Mark ?? "" : "";
             string columnList = string.Empty;
             string columnChName = string.Empty;
             switch (role.ToUpper())
